@@ -1,0 +1,602 @@
+using GraphicsEngine;
+using SharpDX;
+using SharpDX.Direct2D1;
+using SharpDX.Mathematics.Interop;
+using System;
+using System.Collections.Generic;
+
+namespace D2DEngine
+{
+    public class D2DExtruder
+    {
+        /// <summary>
+        /// Rounds both coordinates to the nearest 1/16 unit, so that points landing on the same
+        /// grid cell become exactly equal.
+        /// </summary>
+        public static RawVector2 SnapPoint(RawVector2 pt)
+        {
+            return new RawVector2 {
+                X = SnapCoordinate(pt.X),
+                Y = SnapCoordinate(pt.Y)
+            };
+        }
+
+        public static GraphicsVector2 SnapPoint(GraphicsVector2 pt)
+        {
+            return new GraphicsVector2 {
+                X = SnapCoordinate(pt.X),
+                Y = SnapCoordinate(pt.Y)
+            };
+        }
+
+        /// <summary>
+        /// Rounds to the nearest multiple of 1/16, with halves going up. For example, 1.03 gives
+        /// floor(16.98) / 16 = 1.0, 1.04 gives floor(17.14) / 16 = 1.0625, and -0.03 gives
+        /// floor(0.02) / 16 = 0.
+        /// </summary>
+        public static float SnapCoordinate(float x)
+        {
+            return (float)(Math.Floor(16f * x + 0.5f) / 16.0);
+        }
+
+        /// <summary>
+        /// Builds a triangle list for a solid from a 2D shape. Front and back faces come from
+        /// tessellating the snapped outline. Side walls come from replaying the unsnapped outline
+        /// as lines, and EndFigure snaps those points itself. Depth always runs from z 0 to z 2.
+        /// </summary>
+        public static GraphicsVertex[]? ExtrudeGeometry(Factory1 pFactory, SharpDX.Direct2D1.Geometry pGeometry, float height)
+        {
+            // Curves are reduced to line segments here, with tolerance 1, before any outline or
+            // snapping.
+            var geometry = Flatten(pFactory, pGeometry, 1);
+            // The outline pass runs on the flattened geometry. Its result feeds both the face pass
+            // and the wall pass.
+            var geometry2 = Outline(pFactory, geometry);
+            var geometry3 = Snap(pFactory, geometry2);
+            var extrudingSink = new ExtrudingSink(height);
+            // Face triangles and wall triangles both go into the same sink, so the returned array
+            // holds faces first and then walls.
+            geometry3.Tessellate(null, 0.25f, extrudingSink);
+            geometry2.Simplify(GeometrySimplificationOption.Lines, 0.25f, extrudingSink);
+            // The intermediate geometries are released only after both passes have read them.
+            geometry.Dispose();
+            geometry2.Dispose();
+            geometry3.Dispose();
+            // This returns a copy of the vertices the sink has gathered.
+            return extrudingSink.Vertices;
+        }
+
+        /// <summary>
+        /// Returns a new path geometry that only has line segments. The caller owns it and must
+        /// dispose it.
+        /// </summary>
+        public static Geometry Flatten(Factory1 factory, Geometry pGeometry, float flatteningTolerance)
+        {
+            var pathGeometry = new PathGeometry(factory);
+            var geometrySink = pathGeometry.Open();
+            try
+            {
+                pGeometry.Simplify(GeometrySimplificationOption.Lines, flatteningTolerance, geometrySink);
+            }
+            finally
+            {
+                geometrySink.Close();
+                geometrySink.Dispose();
+            }
+
+            return pathGeometry;
+        }
+
+        /// <summary>
+        /// Returns a new path geometry, owned by the caller, with every point moved to the 1/16
+        /// grid.
+        /// </summary>
+        public static Geometry Snap(Factory1 factory, Geometry pGeometry)
+        {
+            var pathGeometry = new PathGeometry(factory);
+            var geometrySink = pathGeometry.Open();
+            try
+            {
+                var pSink = new PointSnappingSink(geometrySink);
+                pGeometry.Simplify(GeometrySimplificationOption.Lines, 0.25f, pSink);
+            }
+            finally
+            {
+                geometrySink.Close();
+                geometrySink.Dispose();
+            }
+
+            return pathGeometry;
+        }
+
+        /// <summary>
+        /// Returns a new path geometry, owned by the caller, holding the outline of the input at
+        /// tolerance 0.25.
+        /// </summary>
+        public static Geometry Outline(Factory1 factory, Geometry pGeometry)
+        {
+            var pathGeometry = new PathGeometry(factory);
+            var geometrySink = pathGeometry.Open();
+            try
+            {
+                pGeometry.Outline(null, 0.25f, geometrySink);
+            }
+            finally
+            {
+                geometrySink.Close();
+                geometrySink.Dispose();
+            }
+
+            return pathGeometry;
+        }
+
+        /// <summary>
+        /// Wraps another sink and snaps every point before passing it on. Every other call,
+        /// including the COM reference counting, goes straight to the wrapped sink.
+        /// </summary>
+        private class PointSnappingSink : SimplifiedGeometrySink
+        {
+            private SimplifiedGeometrySink m_pSink;
+
+            public IDisposable Shadow { get; set; }
+
+            public PointSnappingSink(SimplifiedGeometrySink pSink)
+            {
+                m_pSink = pSink;
+            }
+
+            public void SetFillMode(FillMode fillMode)
+            {
+                m_pSink.SetFillMode(fillMode);
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.SetFillMode(FillMode fillMode)
+            {
+                SetFillMode(fillMode);
+            }
+
+            public void SetSegmentFlags(PathSegment vertexFlags)
+            {
+                m_pSink.SetSegmentFlags(vertexFlags);
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.SetSegmentFlags(PathSegment vertexFlags)
+            {
+                SetSegmentFlags(vertexFlags);
+            }
+
+            public void BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
+            {
+                var startPoint2 = D2DExtruder.SnapPoint(startPoint);
+                m_pSink.BeginFigure(startPoint2, figureBegin);
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
+            {
+                BeginFigure(startPoint, figureBegin);
+            }
+
+            /// <summary>
+            /// Forwards the points one line at a time. pointsCount must be at least 1: with 0, the
+            /// checked cast of -1 to uint throws OverflowException.
+            /// </summary>
+            public void AddLines(RawVector2[] points, uint pointsCount)
+            {
+                checked
+                {
+                    var num = (uint)(pointsCount - 1L);
+                    for (var i = default(uint); i <= num; i++)
+                    {
+                        var points2 = new[] {
+                        D2DExtruder.SnapPoint(points[(int)i])
+                    };
+                        m_pSink.AddLines(points2);
+                    }
+                }
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.AddLines(RawVector2[] points)
+            {
+                AddLines(points, (uint)points.Length);
+            }
+
+            /// <summary>
+            /// Bezier segments are not passed on. Simplify is always called with the Lines option,
+            /// so only lines reach this sink.
+            /// </summary>
+            public void AddBeziers(BezierSegment[] beziers, uint beziersCount)
+            {
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.AddBeziers(BezierSegment[] beziers)
+            {
+                AddBeziers(beziers, (uint)beziers.Length);
+            }
+
+            public void EndFigure(FigureEnd figureEnd)
+            {
+                m_pSink.EndFigure(figureEnd);
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.EndFigure(FigureEnd figureEnd)
+            {
+                EndFigure(figureEnd);
+            }
+
+            public void Close()
+            {
+                m_pSink.Close();
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.Close()
+            {
+                Close();
+            }
+
+            public Result QueryInterface(ref Guid guid, out nint comObject)
+            {
+                return m_pSink.QueryInterface(ref guid, out comObject);
+            }
+
+            public int AddReference()
+            {
+                return m_pSink.AddReference();
+            }
+
+            public int Release()
+            {
+                return m_pSink.Release();
+            }
+
+            public void Dispose()
+            {
+                m_pSink.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Collects output vertices. The tessellation callbacks add front and back faces, and each
+        /// figure closed through EndFigure adds its side walls. The list keeps growing across every
+        /// figure until Vertices is read.
+        /// </summary>
+        private class ExtrudingSink : CallbackBase, SimplifiedGeometrySink, TessellationSink
+        {
+            private List<Vertex2D> m_FigureVertices;
+
+            private float m_Height;
+
+            private RawVector2 m_LastPoint;
+
+            private RawVector2 m_StartPoint;
+
+            private List<GraphicsVertex> m_Vertices;
+            private float m_FrontZ;
+            private float m_BackZ;
+
+            public GraphicsVertex[] Vertices
+            {
+                get
+                {
+                    return m_Vertices.ToArray();
+                }
+            }
+
+            public new IDisposable Shadow { get; set; }
+
+            public ExtrudingSink(float height)
+            {
+                m_FigureVertices = new List<Vertex2D>();
+                m_Vertices = new List<GraphicsVertex>();
+                m_FrontZ = 0f;
+                m_BackZ = 2f;
+                m_Height = height;
+            }
+
+            /// <summary>
+            /// Scales the vector in place and returns the result.
+            /// </summary>
+            private GraphicsVector2 Normalize(GraphicsVector2 pt)
+            {
+                ref var x3 = ref pt.X;
+                ref readonly var x2 = ref x3;
+                x3 = (float)(x2 / Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y));
+                ref var y2 = ref pt.Y;
+                ref readonly var y = ref y2;
+                y2 = (float)(y / Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y));
+                return pt;
+            }
+
+            /// <summary>
+            /// Builds a normal for the edge from vertex i to the next vertex, wrapping from the
+            /// last vertex back to vertex 0.
+            /// </summary>
+            private GraphicsVector2 GetNormal(uint i)
+            {
+                GraphicsVector2 pt, pt2, matrix;
+                checked
+                {
+                    var index = (int)((i + 1L) % m_FigureVertices.Count);
+                    pt = m_FigureVertices[(int)i].pt;
+                    pt2 = m_FigureVertices[index].pt;
+                    matrix = new GraphicsVector2(pt2.Y - pt.Y, pt2.X - pt.X);
+                }
+
+                return Normalize(matrix);
+            }
+
+            public void SetFillMode(FillMode fillMode)
+            {
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.SetFillMode(FillMode fillMode)
+            {
+                SetFillMode(fillMode);
+            }
+
+            public void SetSegmentFlags(PathSegment vertexFlags)
+            {
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.SetSegmentFlags(PathSegment vertexFlags)
+            {
+                SetSegmentFlags(vertexFlags);
+            }
+
+            /// <summary>
+            /// Each figure begins with a fresh vertex list, so walls are never joined across
+            /// figures.
+            /// </summary>
+            public void BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
+            {
+                m_FigureVertices.Clear();
+                m_FigureVertices.Add(new Vertex2D {
+                    pt = new GraphicsVector2(startPoint.X, startPoint.Y)
+                });
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
+            {
+                BeginFigure(startPoint, figureBegin);
+            }
+
+            /// <summary>
+            /// A point is skipped when it exactly matches the previous one, so no zero-length edge
+            /// reaches the normal pass. pointsCount must be at least 1, because 0 makes the checked
+            /// cast throw.
+            /// </summary>
+            public void AddLines(RawVector2[] points, uint pointsCount)
+            {
+                checked
+                {
+                    var num = (uint)(pointsCount - 1L);
+                    for (var i = default(uint); i <= num; i++)
+                    {
+                        var item = new Vertex2D {
+                            pt = new GraphicsVector2(points[(int)i].X, points[(int)i].Y)
+                        };
+                        if (m_FigureVertices.Count == 0)
+                        {
+                            m_FigureVertices.Add(item);
+                            continue;
+                        }
+
+                        var pt = m_FigureVertices[m_FigureVertices.Count - 1].pt;
+                        if (item.pt.X != pt.X || item.pt.Y != pt.Y)
+                        {
+                            m_FigureVertices.Add(item);
+                        }
+                    }
+                }
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.AddLines(RawVector2[] points)
+            {
+                AddLines(points, (uint)points.Length);
+            }
+
+            public void AddBeziers(BezierSegment[] beziers, uint beziersCount)
+            {
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.AddBeziers(BezierSegment[] beziers)
+            {
+                AddBeziers(beziers, (uint)beziers.Length);
+            }
+
+            /// <summary>
+            /// BeginFigure must run first, since vertex 0 is read without a check.
+            /// </summary>
+            public void EndFigure(FigureEnd figureEnd)
+            {
+                checked
+                {
+                    var pt = m_FigureVertices[0].pt;
+                    var pt2 = m_FigureVertices[m_FigureVertices.Count - 1].pt;
+                    // The closing point is dropped when it repeats the start, because the loops
+                    // below already wrap from the last vertex to the first.
+                    if (pt.X == pt2.X && pt.Y == pt2.Y)
+                    {
+                        m_FigureVertices.RemoveAt(m_FigureVertices.Count - 1);
+                    }
+
+                    // A figure with zero or one distinct point has no edge, so it adds no walls.
+                    if (m_FigureVertices.Count <= 1)
+                    {
+                        return;
+                    }
+
+                    var num = (uint)(m_FigureVertices.Count - 1);
+                    // Each normal is computed before its points are snapped. The exception is the
+                    // wrap-around edge, whose end point, vertex 0, has already been snapped by
+                    // then.
+                    for (var i = default(uint); i <= num; i++)
+                    {
+                        var item = m_FigureVertices[(int)i];
+                        item.norm = GetNormal(i);
+                        item.pt = D2DExtruder.SnapPoint(item.pt);
+                        m_FigureVertices[(int)i] = item;
+                    }
+
+                    var num2 = (uint)(m_FigureVertices.Count - 1);
+                    for (var i = default(uint); i <= num2; i++)
+                    {
+                        // This gives the previous vertex with wrap-around. For example, when i is
+                        // 0 and Count is 5, the index is 4.
+                        var index = (int)((i + m_FigureVertices.Count - 1L) % m_FigureVertices.Count);
+                        var norm = m_FigureVertices[index].norm;
+                        var norm2 = m_FigureVertices[(int)i].norm;
+                        // When the dot product of the two edge normals is above 0.5 (an angle
+                        // under 60 degrees), they are averaged so the corner shades smoothly. For
+                        // example, (1,0) and (0.8,0.6) give a dot of 0.8, so they blend. At a
+                        // sharper corner, such as (1,0) and (0,1) with a dot of 0, each side keeps
+                        // its own normal and the corner shows a crease.
+                        if (norm.X * norm2.X + norm.Y * norm2.Y > 0.5f)
+                        {
+                            var matrix = m_FigureVertices[(int)i].norm + m_FigureVertices[index].norm;
+                            var item2 = m_FigureVertices[(int)i];
+                            item2.interpNorm1 = Normalize(matrix);
+                            item2.interpNorm2 = Normalize(matrix);
+                            m_FigureVertices[(int)i] = item2;
+                        }
+                        else
+                        {
+                            var item3 = m_FigureVertices[(int)i];
+                            item3.interpNorm1 = m_FigureVertices[index].norm;
+                            item3.interpNorm2 = m_FigureVertices[(int)i].norm;
+                            m_FigureVertices[(int)i] = item3;
+                        }
+                    }
+
+                    var num3 = (uint)(m_FigureVertices.Count - 1);
+                    for (var i = default(uint); i <= num3; i++)
+                    {
+                        var index2 = (int)((i + 1L) % m_FigureVertices.Count);
+                        var pt3 = m_FigureVertices[(int)i].pt;
+                        var pt4 = m_FigureVertices[index2].pt;
+                        var interpNorm = m_FigureVertices[(int)i].interpNorm2;
+                        var interpNorm2 = m_FigureVertices[index2].interpNorm1;
+                        // Each edge becomes one quad, made of two triangles that span from the
+                        // front at z 0 to the back at z 2. Each end of the edge uses the normal on
+                        // its own side of the corner.
+                        var array = new GraphicsVertex[6];
+                        array[0].Position = new GraphicsVector(pt3.X, pt3.Y, m_FrontZ);
+                        array[1].Position = new GraphicsVector(pt3.X, pt3.Y, m_BackZ);
+                        array[2].Position = new GraphicsVector(pt4.X, pt4.Y, m_BackZ);
+                        array[3].Position = new GraphicsVector(pt4.X, pt4.Y, m_BackZ);
+                        array[4].Position = new GraphicsVector(pt4.X, pt4.Y, m_FrontZ);
+                        array[5].Position = new GraphicsVector(pt3.X, pt3.Y, m_FrontZ);
+                        array[0].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
+                        array[1].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
+                        array[2].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
+                        array[3].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
+                        array[4].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
+                        array[5].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
+                        var num4 = (uint)(array.Length - 1);
+
+                        for (var j = 0u; j <= num4; j++)
+                        {
+                            m_Vertices.Add(array[(int)j]);
+                        }
+                    }
+                }
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.EndFigure(FigureEnd figureEnd)
+            {
+                EndFigure(figureEnd);
+            }
+
+            /// <summary>
+            /// This public overload does nothing. Direct2D calls the explicit interface
+            /// implementation below.
+            /// </summary>
+            public void AddTriangles(Triangle[] triangles, uint trianglesCount)
+            {
+            }
+
+            /// <summary>
+            /// The array must not be empty, because a length of 0 makes the checked cast of -1
+            /// throw.
+            /// </summary>
+            void SharpDX.Direct2D1.TessellationSink.AddTriangles(Triangle[] triangles)
+            {
+                checked
+                {
+                    var num = (uint)triangles.Length;
+                    var num2 = (uint)(num - 1L);
+                    for (var i = 0u; i <= num2; i++)
+                    {
+                        var triangle = triangles[(int)i];
+                        var value = new RawVector2(triangle.Point2.X - triangle.Point1.X, triangle.Point2.Y - triangle.Point1.Y);
+                        var value2 = new RawVector2(triangle.Point3.X - triangle.Point2.X, triangle.Point3.Y - triangle.Point2.Y);
+                        triangle.Point1 = D2DExtruder.SnapPoint(triangle.Point1);
+                        triangle.Point2 = D2DExtruder.SnapPoint(triangle.Point2);
+                        triangle.Point3 = D2DExtruder.SnapPoint(triangle.Point3);
+                        // Winding is worked out from the points before snapping. Triangles with a
+                        // negative cross product get two corners swapped, so every front triangle
+                        // ends up with the same winding.
+                        if (value.X * value2.Y - value.Y * value2.X < 0f)
+                        {
+                            var point = triangle.Point1;
+                            triangle.Point1 = triangle.Point2;
+                            triangle.Point2 = point;
+                        }
+
+                        var array = new GraphicsVertex[6];
+                        array[0].Position = new GraphicsVector(triangle.Point1.X, triangle.Point1.Y, m_FrontZ);
+                        array[1].Position = new GraphicsVector(triangle.Point2.X, triangle.Point2.Y, m_FrontZ);
+                        array[2].Position = new GraphicsVector(triangle.Point3.X, triangle.Point3.Y, m_FrontZ);
+                        // The back copy lists the first two corners in reverse order, so it winds
+                        // opposite to the front and faces +z.
+                        array[3].Position = new GraphicsVector(triangle.Point2.X, triangle.Point2.Y, m_BackZ);
+                        array[4].Position = new GraphicsVector(triangle.Point1.X, triangle.Point1.Y, m_BackZ);
+                        array[5].Position = new GraphicsVector(triangle.Point3.X, triangle.Point3.Y, m_BackZ);
+                        array[0].Normal = new GraphicsVector(0.0f, 0.0f, -1.0f);
+                        array[1].Normal = new GraphicsVector(0.0f, 0.0f, -1.0f);
+                        array[2].Normal = new GraphicsVector(0.0f, 0.0f, -1.0f);
+                        array[3].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
+                        array[4].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
+                        array[5].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
+                        var num3 = (uint)(array.Length - 1L);
+                        for (var j = 0u; j <= num3; j++)
+                        {
+                            m_Vertices.Add(array[(int)j]);
+                        }
+                    }
+                }
+            }
+
+            /// <summary>
+            /// There is nothing to flush here. The vertices stay available through Vertices.
+            /// </summary>
+            public void Close()
+            {
+            }
+
+            void SharpDX.Direct2D1.SimplifiedGeometrySink.Close()
+            {
+                Close();
+            }
+
+            void SharpDX.Direct2D1.TessellationSink.Close()
+            {
+                Close();
+            }
+        }
+
+        /// <summary>
+        /// norm belongs to the edge leading to the next vertex. interpNorm1 is the normal used at
+        /// this vertex by the incoming edge, and interpNorm2 is the one used by the outgoing edge.
+        /// </summary>
+        private struct Vertex2D
+        {
+            public GraphicsVector2 pt;
+
+            public GraphicsVector2 norm;
+
+            public GraphicsVector2 interpNorm1;
+
+            public GraphicsVector2 interpNorm2;
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using GraphicsEngine;
+
+namespace D2DEngine
+{
+    public class GDIBrush : GraphicsBrushResource
+    {
+        public GDIBrush(GraphicsBrushProperties p) : base(p)
+        {
+        }
+
+        /// <summary>
+        /// Start and end points are scaled as fractions of the given size, so (0.5, 1) on 200x100
+        /// gives (100, 100).
+        /// </summary>
+        public Brush? CreateBrush(float width, float height)
+        {
+            Brush? b = null;
+            switch (m_Properties.Type)
+            {
+                case GraphicsBrushType.LinearGradient:
+                    {
+                        var spt = new PointF(m_Properties.StartPoint.X * width, m_Properties.StartPoint.Y * height);
+                        var ept = new PointF(m_Properties.EndPoint.X * width, m_Properties.EndPoint.Y * height);
+
+                        // Only two-stop gradients are built; any other count returns null, and
+                        // callers must handle that.
+                        if (m_Properties.Stops != null && m_Properties.Stops.Length == 2)
+                        {
+                            b = new LinearGradientBrush(spt, ept,
+                                            GDIHelper.ToColor(m_Properties.Stops[0].Color),
+                                            GDIHelper.ToColor(m_Properties.Stops[1].Color));
+                        }
+                    }
+                    break;
+                case GraphicsBrushType.BitmapBrush:
+                    {
+                        var bmp = (GDIBitmap)m_Properties.Bitmap.GetResource();
+                        if (bmp != null)
+                        {
+                            b = new TextureBrush(bmp.Bitmap);
+                        }
+                    }
+                    break;
+                // Every type not matched above, including unknown ones, becomes a solid brush in
+                // the properties' color.
+                default:
+                    b = new SolidBrush(GDIHelper.ToColor(m_Properties.Color));
+                    break;
+            }
+            return b;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AvalonDock.Themes
+{
+    /// <summary>
+    /// MaterialGroup.xaml 的交互逻辑
+    /// </summary>
+    public partial class MaterialGroup : UserControl
+    {
+        /// <summary>
+        /// Builds the list control declared in the XAML; the list starts with no items.
+        /// </summary>
+        public MaterialGroup()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace NortaRix.VZMPKG
+{
+    public interface Encryption
+    {
+        byte[] Encrypt(byte[] source);
+        byte[] Decrypt(byte[] source);
+    }    
+}

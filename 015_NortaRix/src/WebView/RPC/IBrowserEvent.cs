@@ -1,0 +1,11 @@
+using StreamJsonRpc;
+using System.Threading.Tasks;
+namespace NortaRix.WebView.RPC
+{
+    public interface IBrowserEvent
+    {
+        Task<CreateBrowserData> GetCreateData();
+
+        Task<string> OnBrowserEvent(string eventName, string args);
+    }
+}

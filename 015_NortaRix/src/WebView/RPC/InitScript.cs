@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+namespace NortaRix.WebView.RPC
+{
+    public class InitScript
+    {
+        public List<string> scripts;
+    }
+}

@@ -1,0 +1,7 @@
+namespace GraphicsEngine;
+
+public class GraphicsDataEventArgs : System.EventArgs
+{
+    public IGraphicsDataItem Item;
+    public bool Handled;
+}

@@ -1,0 +1,15 @@
+namespace GraphicsEngine
+{
+    using System.ComponentModel;
+
+    /// <summary>
+    /// Replace is zero and is the default.
+    /// </summary>
+    public enum GraphicsTickerType
+    {
+        [Description("替换")]
+        Replace,
+        [Description("添加")]
+        Add
+    }
+}

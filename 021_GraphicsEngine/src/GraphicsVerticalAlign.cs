@@ -1,0 +1,12 @@
+namespace GraphicsEngine
+{
+    /// <summary>
+    /// Top is zero and is the default.
+    /// </summary>
+    public enum GraphicsVerticalAlign
+    {
+        Top,
+        Center,
+        Bottom
+    }
+}

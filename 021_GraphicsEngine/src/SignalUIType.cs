@@ -1,0 +1,11 @@
+namespace GraphicsEngine
+{
+    /// <summary>
+    /// Closed is zero.
+    /// </summary>
+    public enum SignalUIType
+    {
+        Closed,
+        Loaded
+    }
+}

@@ -1,0 +1,31 @@
+using System.Windows.Forms;
+using VZUtil;
+
+namespace NortaRix
+{
+    /// <summary>
+    /// Codes run without gaps from 49 to 65, one per window event. Appending a member means taking
+    /// 66 next, and existing values must stay fixed.
+    /// </summary>
+    public enum BroswerEventType
+    {
+       Show = 49,
+       Close = 50,
+       LoadUri = 51,
+       Kill = 52,
+       OpenMaterial = 53,
+       ShowMaterialDetail = 54,
+       SendPushStreamChartData = 55,
+       SendPushStreamSummaryData = 56,
+       SendDeviceChartData = 57,
+       SendDeviceChartSummartData = 58,
+       SwitchVpoly = 59,
+       GainFeature = 60,
+       RestartClient = 61,
+       SaveBrand = 62,
+       ChangeBrand = 63,
+       Logout = 64,
+       OpenUrlOnBroswer = 65
+    }
+
+}

@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO.Ports;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Timers;
+
+namespace NortaRix
+{
+    /// <summary>
+    /// Sends CRC-checked 9-byte frames "EB 90 04 &lt;preview&gt; &lt;program&gt; 00 00 crcLo
+    /// crcHi". A timer reopens the port, and a send thread writes one frame per 300 ms.
+    /// </summary>
+    public class SerialPortTallyLight : AbstractTallyLight
+    {
+        private SerialPort sp;
+        private System.Timers.Timer connectTimer;
+        private const string FORMAT = "EB 90 04 {0} {1} 00 00";
+        private ConcurrentQueue<byte[]> bufferQueue;
+        private Thread sendThread;
+        private bool sendFlag;
+
+
+        public SerialPortTallyLight(string comPortName, int baud, int reconnectInterval) : this()
+        {
+            sp = new SerialPort(comPortName, baud);
+            connectTimer = new System.Timers.Timer(reconnectInterval);
+            connectTimer.Elapsed += ConnectTimer_Elapsed;
+            bufferQueue = new ConcurrentQueue<byte[]>();
+            // Frames wait in the queue while the port is closed and are written once it opens
+            // again.
+            sendThread = new Thread(() => {
+                byte[] buffer = null;
+                while (sendFlag)
+                {
+                    if (IsConnected() && bufferQueue.TryDequeue(out buffer))
+                    {
+                        sp.Write(buffer, 0, buffer.Length);
+                    }
+                    Thread.Sleep(300);
+                }
+            });
+            sendThread.IsBackground = true;
+
+
+        }
+        public SerialPortTallyLight()
+        {
+        }
+        private void TryOpenAndStartup()
+        {
+            if (IsConnected())
+            {
+                OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Connected));
+                return;
+            }
+
+            try
+            {
+
+                sp.Open();
+                if (IsConnected())
+                {
+                    OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Connected));
+                    SendStartupData();
+                }
+                else
+                {
+                    OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Connecting));
+                }
+
+
+            }
+            catch (Exception ex)
+            {
+                OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.ConnectError, ex));
+                // Sleeps on the timer thread, so overlapping Elapsed calls may run while this one
+                // waits.
+                Thread.Sleep(2000);
+                OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Connecting));
+            }
+        }
+
+        private void ConnectTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            TryOpenAndStartup();
+        }
+
+        public override void Destory()
+        {
+            sendFlag = false;
+            sendThread.Join();
+            connectTimer.Stop();
+
+            //发送退出数据(一定程度上说让无线抠像地编报错更明显)
+            byte[] buffer = TallyLightUtils.hexToBytes(GetStartupData());
+            // The all-zero frame is written directly, because the send thread has already been
+            // joined.
+            sp.Write(buffer, 0, buffer.Length);
+            sp.Close();
+
+            OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Closed));
+        }
+
+        public override void Init()
+        {
+            // Waits at most 2 s for the first open before starting the timer and send thread.
+            Task.Factory.StartNew(() =>
+            {
+                TryOpenAndStartup();
+            }).Wait(2000);
+            connectTimer.Start();
+            sendFlag = true;
+            sendThread.Start();
+        }
+
+        private string GetStartupData()
+        {
+            string str;
+            str = string.Format(FORMAT, "00", "00");
+
+            string[] calcRes = TallyLightUtils.CRCCalc(str);
+
+            str = str + " " + calcRes[0] + " " + calcRes[1];
+            return str;
+        }
+        public override void SendStartupData()
+        {
+            Send(TallyLightUtils.hexToBytes(GetStartupData()));
+        }
+        public override bool IsConnected()
+        {
+            return sp.IsOpen;
+        }
+
+        public override void Send(byte[] buffer)
+        {
+            bufferQueue.Enqueue(buffer);
+
+            //用来截取数据 最大保存长度为100的发送队列
+            byte[] output = null;
+            // Caps the queue near 100 frames by dropping the oldest, so a long disconnect cannot
+            // grow it without limit.
+            if (bufferQueue.Count > 100)
+            {
+                bufferQueue.TryDequeue(out output);
+            }
+        }
+
+        public override void Send(int tallyLightNumber, int state)
+        {
+
+            // Zero or a negative number clears all lights.
+            if (tallyLightNumber <= 0)
+            {
+                SendStartupData();
+                return;
+            }
+            bool isInput = ((state & 1) == 1);//输入在 程序输出
+            bool isPreview = ((state & 2) == 2);//预选在 预选
+            // Light n maps to bit n-1; "x2" gives two hex digits only for lights 1-8. Example:
+            // light 3 gives 0x04 and "04".
+            int t = 1 << tallyLightNumber - 1;
+            string hex = t.ToString("x2");
+            string str = "";
+
+            if (isInput)
+            {
+                // Program goes in the second data byte and preview in the first, matching the byte
+                // order used in Send(int[], int[]).
+                str = string.Format(FORMAT, "00", hex);
+            }
+            else if (isPreview)
+            {
+                str = string.Format(FORMAT, hex, "00");
+            }
+            else
+            {
+                return;
+            }
+
+            string[] calcRes = TallyLightUtils.CRCCalc(str);
+
+            str = str + " " + calcRes[0] + " " + calcRes[1];
+            Send(TallyLightUtils.hexToBytes(str));
+        }
+
+        public override void Send(int[] tallyLightNumbers, int[] states)
+        {
+            if (tallyLightNumbers.Length != states.Length)
+            {
+                throw new ArgumentException("tallightNumbers length no eq states length");
+            }
+
+            if (tallyLightNumbers.Length == 0)
+            {
+                SendStartupData();
+                return;
+            }
+
+            int inputNum = 0;
+            int previewNum = 0;
+
+            for (int i = 0; i < tallyLightNumbers.Length; i++)
+            {
+                int tallyLightNumber = tallyLightNumbers[i];
+                int state = states[i];
+                int t = 1 << tallyLightNumber - 1;
+
+                bool isInput = ((state & 1) == 1);//输入在 程序输出
+                bool isPreview = ((state & 2) == 2);//预选在 预选
+
+                // The variable names are swapped, but program bits still go into the second byte,
+                // consistent with Send(int, int).
+                if (isInput)
+                {
+                    previewNum += t;
+                }
+                else if (isPreview)
+                {
+                    inputNum += t;
+                }
+            }
+
+            string inputHex = inputNum.ToString("x2");
+            string previewHex = previewNum.ToString("x2");
+
+            string res = string.Format(FORMAT, inputHex, previewHex);
+            string[] calcRes = TallyLightUtils.CRCCalc(res);
+
+            res = res + " " + calcRes[0] + " " + calcRes[1];
+            Send(TallyLightUtils.hexToBytes(res));
+
+        }
+
+        public override string GetName()
+        {
+            return sp?.PortName??"";
+        }
+
+        public override TallyLightConnectStatus GetConnectStatus()
+        {
+            if(!(sp?.IsOpen??false))
+            {
+                return TallyLightConnectStatus.Connecting;
+            }
+
+            return TallyLightConnectStatus.Connected;
+        }
+
+        public override void Send(int pinNumber)
+        {
+            Send(pinNumber,1);
+        }
+
+        public override Exception GetLastException()
+        {
+            return null;
+        }
+    }
+}
