@@ -43,6 +43,10 @@ namespace BugReport
             ".txt"
         };
         public const string DOMAIN_NAME = "http://liveapi.example/live/uploaderrinfo";
+        /// <summary>
+        /// The upload URL: the .config's appSettings "UploadUrl" when set, else DOMAIN_NAME.
+        /// </summary>
+        public static string UploadUrl => System.Configuration.ConfigurationManager.AppSettings["UploadUrl"] ?? DOMAIN_NAME;
 
         public static bool IsHidden(string logPath)
         {
@@ -200,7 +204,7 @@ namespace BugReport
                 // The query repeats the exact format string that was hashed, so the server can
                 // recompute sign from it. sign, datafrom, deviceid and logtype are not covered by
                 // the hash.
-                var requestUrl = "http://liveapi.example/live/uploaderrinfo?sign=" + sign + "&datafrom=" + dataFrom + "&deviceid=" + deviceId + "&logtype=" + logType + "&" + format;
+                var requestUrl = UploadUrl + "?sign=" + sign + "&datafrom=" + dataFrom + "&deviceid=" + deviceId + "&logtype=" + logType + "&" + format;
                 byte[] bytes;
                 using (WebClient wc = new WebClient { Encoding = Encoding.UTF8 })
                 {
