@@ -19,8 +19,12 @@ for exe in tests/*/bin/Release/net48/*.Tests.exe; do
   name=$(basename "$exe" .exe)
   log="tests/results/$name.log"
   echo "== $name"
-  (cd "$(dirname "$exe")" && timeout 1500 xvfb-run -a mono "$name.exe" -parallelMode none -noColor) > "$log" 2>&1
-  rc=$?
+  for try in 1 2; do
+    (cd "$(dirname "$exe")" && timeout 1500 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$name.exe" -parallelMode none -noColor) > "$log" 2>&1
+    rc=$?
+    # xvfb-run now and then hands over a display that is not up yet: run that exe once more.
+    grep -q "Could not open display" "$log" || break
+  done
   line=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$log" | tail -1)
   if [ -z "$line" ]; then
     echo "   no summary (exit $rc); see $log"; tail -20 "$log"
