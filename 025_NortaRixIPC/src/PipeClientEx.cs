@@ -53,8 +53,12 @@ namespace NortaRix.IPC
                     await writeStream.ConnectAsync(cancellationTokenSource.Token);
                     await writeStream.WriteAsync(buffer, 0, buffer.Length, cancellationTokenSource.Token);
 					// Blocks until the server has read everything, so the pipe is not closed while
-					// data is still unread.
-					writeStream.WaitForPipeDrain();
+					// data is still unread. Windows only: Mono lacks the call, and there the data
+					// written stays readable after the close.
+					if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+					{
+						writeStream.WaitForPipeDrain();
+					}
                     return true;
                 }
             }

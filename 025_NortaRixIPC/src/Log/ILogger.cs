@@ -1,0 +1,7 @@
+namespace NortaRix.IPC.Log
+{
+    public interface ILogger
+    {
+        void Error(string message);
+    }
+}

@@ -1,0 +1,12 @@
+namespace NortaRix.IPC.Log
+{
+    /// <summary>
+    /// Drops every message.
+    /// </summary>
+    public class NoLogger : ILogger
+    {
+        public void Error(string message)
+        {
+        }
+    }
+}
