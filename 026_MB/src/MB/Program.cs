@@ -31,11 +31,11 @@ namespace MB
             {
                 Trace.WriteLine($"set work directory error{ex.Message}");
             }
-            // The shared libraries live one folder above this executable. The check runs before
-            // any type from them is touched, so a missing file gives a readable message box
-            // instead of a load exception.
+            // The shared libraries live beside this executable (the runtime looks there first) or
+            // one folder above it. The check runs before any type from them is touched, so a
+            // missing file gives a readable message box instead of a load exception.
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\", "VZUtils.dll");
-            if (!File.Exists(path))
+            if (!File.Exists(path) && !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VZUtils.dll")))
             {
                 MessageBox.Show($"找不到文件{path}\r\n当前目录：{AppDomain.CurrentDomain.BaseDirectory}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
@@ -421,7 +421,7 @@ namespace MB
             {
                 launchArgs.SendToRecv(new JsonResult
                 {
-                    type = (int)BroswerEventType.OpenUrLOnBroswer,
+                    type = (int)BroswerEventType.OpenUrlOnBroswer,
                     content = openUrl
                 });
             };

@@ -4,8 +4,8 @@ using VZUtil;
 namespace NortaRix
 {
     /// <summary>
-    /// Codes run without gaps from 49 to 65, one per window event. Appending a member means taking
-    /// 66 next, and existing values must stay fixed.
+    /// Codes run without gaps from 49 to 75, one per window event. Appending a member means taking
+    /// 76 next, and existing values must stay fixed.
     /// </summary>
     public enum BroswerEventType
     {
@@ -25,7 +25,17 @@ namespace NortaRix
        SaveBrand = 62,
        ChangeBrand = 63,
        Logout = 64,
-       OpenUrlOnBroswer = 65
+       OpenUrlOnBroswer = 65,
+       LetterRead = 66,
+       Authorization = 67,
+       SetSwitchEthernet = 68,
+       BindService = 69,
+       SaveNotRestartClient = 70,
+       LogoutRecvClient = 71,
+       BroswerOpened = 72,
+       WXQRCode = 73,
+       Login = 74,
+       KuaiShouAuthor = 75
     }
 
 }

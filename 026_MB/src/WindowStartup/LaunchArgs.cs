@@ -108,14 +108,6 @@ namespace WindowStartup
         public string content { get; set; }
     }
 
-    public enum StartupErrorType
-    {
-        [System.ComponentModel.Description("成功")]
-        OK,
-        [System.ComponentModel.Description("跨站访问")]
-        CrossDomain
-    }
-
     public static class StartupErrorTypeExt
     {
         public static System.Windows.Forms.DialogResult ConvDialogResult(this StartupErrorType type, LaunchArgs args)
