@@ -13,6 +13,8 @@ namespace Miniblink
     public class MiniblinkBrowser : Control
     {
         readonly Dictionary<string, KeyValuePair<object, MethodInfo>> netFuncs = new Dictionary<string, KeyValuePair<object, MethodInfo>>();
+        // The response to a load comes a moment later, from the message loop, as over a network.
+        readonly Timer response = new Timer { Interval = 50 };
         string pendingUri;
 
         public event EventHandler<NetResponseEventArgs> NetResponse;
@@ -22,6 +24,11 @@ namespace Miniblink
         public event EventHandler<ConsoleMessageEventArgs> ConsoleMessage;
         public event EventHandler<NavigateEventArgs> NavigateBefore;
 
+        public MiniblinkBrowser()
+        {
+            response.Tick += (s, e) => Load();
+        }
+
         public bool FireDropFile { get; set; }
 
         /// <summary>The loaded page's title; a page drawn by nobody has none, so it reads as its URL.</summary>
@@ -30,19 +37,21 @@ namespace Miniblink
         /// <summary>The URL of the page loaded last.</summary>
         public string Url { get; private set; }
 
-        /// <summary>Starts loading; the events come from the message loop, once the control has a window.</summary>
+        /// <summary>Starts loading (a new load replaces one under way); the events come once the control has a window.</summary>
         public void LoadUri(string uri)
         {
             pendingUri = uri;
             if (IsHandleCreated)
             {
-                BeginInvoke(new Action(Load));
+                response.Stop();
+                response.Start();
             }
         }
 
         public void StopLoading()
         {
             pendingUri = null;
+            response.Stop();
         }
 
         protected override void OnHandleCreated(EventArgs e)
@@ -50,12 +59,22 @@ namespace Miniblink
             base.OnHandleCreated(e);
             if (pendingUri != null)
             {
-                BeginInvoke(new Action(Load));
+                response.Start();
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                response.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         void Load()
         {
+            response.Stop();
             var uri = pendingUri;
             pendingUri = null;
             if (uri == null || IsDisposed)

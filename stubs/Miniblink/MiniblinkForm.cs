@@ -107,7 +107,7 @@ namespace Miniblink
         protected override void OnShown(EventArgs e)
         {
             shown = true;
-            // The load is queued before the Shown handlers run, which may open a modal window.
+            // The load starts before the Shown handlers run, which may open a modal window.
             if (pendingUri != null)
             {
                 browser.LoadUri(pendingUri);

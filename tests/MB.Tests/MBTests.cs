@@ -32,20 +32,23 @@ namespace MB.Tests
 
         /// <summary>
         /// Runs Main(args) on an STA thread; page runs once the dialog's page has loaded and no
-        /// loading form is left open. Returns the exit code and the WM_COPYDATA contents sent.
+        /// loading form is left open. Returns the exit code, the WM_COPYDATA contents sent and
+        /// whether a loading form was seen open.
         /// </summary>
-        static (int code, List<string> sent) Run(string[] args, Action<MiniblinkForm> page)
+        static (int code, List<string> sent, bool loading) Run(string[] args, Action<MiniblinkForm> page)
         {
             var main = typeof(FrmLoading).Assembly.GetType("MB.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             var reports = new Reports();
             int code = -1;
             Exception error = null;
+            var loading = false;
             var thread = new Thread(() =>
             {
                 var done = false;
                 EventHandler idle = (s, e) =>
                 {
                     var forms = Application.OpenForms.Cast<Form>().ToList();
+                    loading |= forms.Any(f => f is FrmLoading && f.Visible);
                     var mb = forms.OfType<MiniblinkForm>().FirstOrDefault(f => f.Visible && f.Url != null);
                     if (done || mb == null || forms.Any(f => f is FrmLoading))
                         return;
@@ -72,7 +75,7 @@ namespace MB.Tests
             if (error != null)
                 throw new Exception("run failed", error);
             lock (reports.Lines)
-                return (code, reports.Lines.Where(l => l.StartsWith("WM_COPYDATA to " + Recv)).Select(l => l.Substring(l.IndexOf(": ") + 2)).ToList());
+                return (code, reports.Lines.Where(l => l.StartsWith("WM_COPYDATA to " + Recv)).Select(l => l.Substring(l.IndexOf(": ") + 2)).ToList(), loading);
         }
 
         static string[] Args(string id, string url) => new[] { "-i", id, "-u", url, "-o", "0", "-r", Recv, "-n", "u1" };
@@ -90,7 +93,7 @@ namespace MB.Tests
         public void EachIdOpensItsDialogOnItsUrlAndClosingItIsNotOk(string id, string title, int width, int height)
         {
             var url = "http://127.0.0.1/page" + id;
-            var (code, _) = Run(Args(id, url), mb =>
+            var (code, _, loading) = Run(Args(id, url), mb =>
             {
                 Assert.Equal(url, mb.Url);
                 // Without a fixed title the caption follows the page's title.
@@ -98,6 +101,7 @@ namespace MB.Tests
                 Assert.Equal(new Size(width, height), mb.ClientSize);
                 mb.Close();
             });
+            Assert.True(loading);
             Assert.Equal((int)DialogResult.Cancel, code);
         }
 
@@ -116,7 +120,7 @@ namespace MB.Tests
         [InlineData("5", "Logout", null, "{\"type\":71,\"content\":\"\"}")]
         public void PageCallReachesTheProxyWhichReportsAndClosesOk(string id, string func, string arg, string report)
         {
-            var (code, sent) = Run(Args(id, "https://127.0.0.1/p"), mb => mb.CallNetFunc(func, arg == null ? new object[0] : new object[] { arg }));
+            var (code, sent, _) = Run(Args(id, "https://127.0.0.1/p"), mb => mb.CallNetFunc(func, arg == null ? new object[0] : new object[] { arg }));
             Assert.Equal((int)DialogResult.OK, code);
             Assert.Equal(report, sent.Last());
         }
@@ -124,7 +128,7 @@ namespace MB.Tests
         [Fact]
         public void LetterClosesOnlyOnZeroAndReportsEachResult()
         {
-            var (code, sent) = Run(Args("3", "https://127.0.0.1/letter"), mb =>
+            var (code, sent, _) = Run(Args("3", "https://127.0.0.1/letter"), mb =>
             {
                 mb.CallNetFunc("SetResult", "1");
                 Assert.True(mb.Visible);
@@ -138,13 +142,14 @@ namespace MB.Tests
         public void KuaishouReportsTheCallbackUrlOnlyAfterTheGrant()
         {
             var callback = "https://127.0.0.1/cb?code=c1&state=s1";
-            var (code, sent) = Run(Args("2", "https://127.0.0.1/login"), mb =>
+            var (code, sent, _) = Run(Args("2", "https://127.0.0.1/login"), mb =>
             {
                 // The page's own navigations: a callback before the grant is not taken.
                 foreach (var url in new[] { callback, "https://127.0.0.1/oauth2/web/api/grant", callback })
                 {
                     mb.LoadUri(url);
-                    Application.DoEvents();
+                    while (mb.Url != url)
+                        Application.DoEvents();
                 }
             });
             Assert.Equal((int)DialogResult.OK, code);
