@@ -108,8 +108,8 @@ namespace MB.Tests
         [Fact]
         public void BadArgumentsAndUnknownIdGiveNoDialogAndCancel()
         {
-            Assert.Equal((int)DialogResult.Cancel, Run(new[] { "-i", "0" }, mb => mb.Close()).code);
-            Assert.Equal((int)DialogResult.Cancel, Run(Args("9", "http://127.0.0.1/x"), mb => mb.Close()).code);
+            Assert.Equal((int)DialogResult.Cancel, Run(new[] { "-i", "0" }, mb => Assert.Fail("a dialog opened")).code);
+            Assert.Equal((int)DialogResult.Cancel, Run(Args("9", "http://127.0.0.1/x"), mb => Assert.Fail("a dialog opened")).code);
         }
 
         [Theory]
@@ -123,6 +123,22 @@ namespace MB.Tests
             var (code, sent, _) = Run(Args(id, "https://127.0.0.1/p"), mb => mb.CallNetFunc(func, arg == null ? new object[0] : new object[] { arg }));
             Assert.Equal((int)DialogResult.OK, code);
             Assert.Equal(report, sent.Last());
+        }
+
+        [Fact]
+        public void PageResizesAndRestylesItsWindow()
+        {
+            Run(Args("0", "https://127.0.0.1/login"), mb =>
+            {
+                mb.CallNetFunc("SetFormSize", "{\"width\":\"800\",\"height\":\"600\"}");
+                mb.CallNetFunc("SetFormSize", "{\"width\":\"0\",\"height\":\"500\"}");
+                Assert.Equal(new Size(800, 600), mb.ClientSize);
+                mb.CallNetFunc("setFormStyle", "{\"formBorderStyle\":\"none\"}");
+                Assert.Equal(FormBorderStyle.None, mb.FormBorderStyle);
+                Assert.NotNull(mb.Region);
+                Assert.True(mb.DropByClass);
+                mb.Close();
+            });
         }
 
         [Fact]
