@@ -3,13 +3,15 @@ using Newtonsoft.Json;
 namespace VZUtils
 {
     /// <summary>
-    /// JSON conversions over Newtonsoft.Json.
+    /// JSON conversion through Newtonsoft.Json, as extension or static calls.
     /// </summary>
     public static class JsonExt
     {
-        /// <summary>
-        /// Reads the JSON text as a T (throws on malformed JSON).
-        /// </summary>
+        public static string ObjectToJson(this object obj)
+        {
+            return JsonConvert.SerializeObject(obj);
+        }
+
         public static T JsonToT<T>(this string json)
         {
             return JsonConvert.DeserializeObject<T>(json);
