@@ -1,0 +1,21 @@
+using System;
+
+namespace VZUtils
+{
+    public static class StringExt
+    {
+        public static void CheckSelfNullOrEmptyThrow(this string self, string name)
+        {
+            if (string.IsNullOrEmpty(self))
+                throw new ArgumentNullException(name);
+        }
+
+        /// <summary>
+        /// Reads the string as a whole number ("3" gives 3); false when it is not one.
+        /// </summary>
+        public static bool TryGetDigit(this string self, out int value)
+        {
+            return int.TryParse(self, out value);
+        }
+    }
+}
