@@ -56,7 +56,7 @@ namespace NortaRix.VZMPKG
     /// <summary>
     /// 头部数据
     /// </summary>
-    public class HeadInfo
+    public partial class HeadInfo
     {
         public string uid { get; set; }
 
@@ -66,31 +66,14 @@ namespace NortaRix.VZMPKG
         public int flag { get; set; }
 
         /// <summary>
-        /// 逻辑文件类型
-        /// </summary>
-        public PKGSourceType type { get; set; }
-
-        /// <summary>
         /// 内容的物理文件类型
         /// </summary>
         public string ctype { get; set; }
-
-        public string no { get; set; } = "";
-
-        /// <summary>
-        /// 标题
-        /// </summary>
-        public string name { get; set; } = "";
 
         /// <summary>
         /// 显示模式：1总是显示 2.试用模式
         /// </summary>
         public string showmode { get; set; } = "";
-
-        /// <summary>
-        /// 失效模式：以时间为限、次数为限、试用模式
-        /// </summary>
-        public ExpireMode expireMode { get; set; }
 
         /// <summary>
         /// 租赁的全部次数
@@ -139,32 +122,5 @@ namespace NortaRix.VZMPKG
         public string thumbnail { get; set; } = "";
     }
 
-    public static class HeadInfoEx
-    {
-        public static byte[] ToBytes(this HeadInfo head)
-        {
-            var json = head.ToJson();
-            return System.Text.Encoding.UTF8.GetBytes(json);
-        }
-        /// <summary>
-        /// 读取文件头部，确认是否可使用
-        /// </summary>
-        /// <returns></returns>
-        public static HeadInfo ToHead(this Stream stream)
-        {
-            var json = new byte[stream.Length];
-            stream.Read(json, 0, json.Length);
-            return System.Text.Encoding.UTF8.GetString(json).ToHead();
-        }
-
-        public static string ToJson(this HeadInfo head)
-        {
-            return Newtonsoft.Json.JsonConvert.SerializeObject(head);
-        }
-        public static HeadInfo ToHead(this string jsonStr)
-        {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<HeadInfo>(jsonStr);
-        }
-    }
     
 }

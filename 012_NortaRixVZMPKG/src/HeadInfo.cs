@@ -7,7 +7,7 @@ namespace NortaRix.VZMPKG
     /// Package header, serialized to JSON by HeadInfoEx and stored alongside the content; property
     /// names are the JSON keys, so renaming one breaks reading existing packages.
     /// </summary>
-    public class HeadInfo
+    public partial class HeadInfo
     {
         /// <summary>
         /// 编号

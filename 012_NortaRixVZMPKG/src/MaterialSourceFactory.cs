@@ -12,7 +12,7 @@ namespace NortaRix.VZMPKG
 
             // VirtualSet, VirtualSet3D and VirtualSet3DFigure all share VirtualSetSource, so they
             // are packed and unpacked the same way.
-            if (nortarixTitleFile.HeadInfo.type == PKGSourceType.XamlTitle)
+            if (nortarixTitleFile.HeadInfo.type == PKGSourceType.XAML)
             {
                 s = new XamlTitleSource(nortarixTitleFile);
             }

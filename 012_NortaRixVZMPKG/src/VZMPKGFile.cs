@@ -144,14 +144,14 @@ namespace NortaRix.VZMPKG
         {
             HeadInfo head = null;
             Stream contentStream = new MemoryStream();
-            using (var vzmpkg = Open(filePath, FileMode.Open, FileAccess.Read))
+            using (var vzmpkg = Open(new FileStream(filePath, FileMode.Open, FileAccess.Read), FileMode.Open, FileAccess.Read, encryption))
             {
                 head = vzmpkg.HeadInfo;
                 vzmpkg.Content.CopyTo(contentStream);
             }
             if (changeAction != null)
                 changeAction.Invoke(head);
-            using (var vzmpkg = Open(filePath, FileMode.Create, FileAccess.Write))
+            using (var vzmpkg = Open(new FileStream(filePath, FileMode.Create, FileAccess.Write), FileMode.Create, FileAccess.Write, encryption))
             {
                 vzmpkg.HeadInfo = head;
                 vzmpkg.SaveAs(contentStream as MemoryStream);
@@ -451,6 +451,8 @@ namespace NortaRix.VZMPKG
                 {
                     throw;
                 }
+                if (!available)
+                    throw new Exception("The material is not available");
                 this.Validation.Use(this);
             }
             return materialSource.SaveOriginFile();

@@ -54,9 +54,8 @@ namespace NortaRix.VZMPKG
 
             title.MainFile.Stream.CopyTo(stream);
             stream.Position = 0;
-            // title is disposed before AllXAMLFile streams are collected into the result.
-            title.Dispose();
 
+            // The caller closes each stream after writing it out.
             Dictionary<string, Stream> result = new Dictionary<string, Stream>();
             title.AllXAMLFile.ForEach(f =>
             {

@@ -30,7 +30,11 @@ namespace TaldeFen
 
         public Stream Package(List<string> uriList)
         {
-            return new MemoryStream();
+            if (uriList.Count != 1)
+            {
+                throw new Exception("DLL字幕只能提交一个文件");
+            }
+            return Package(uriList[0]);
         }
 
         public byte[] ReadThumbnal()

@@ -406,7 +406,7 @@ namespace TaldeFen
                 Directory.CreateDirectory(dir);
             }
             string path = Path.Combine(dir, name);
-            path += HeadInfo.titleType == TitleType.XAML ? ".xaml" : HeadInfo.titleType == TitleType.GT ? ".gtzip" : ".config";
+            path += HeadInfo.titleType == TitleType.XAML ? ".xaml" : HeadInfo.titleType == TitleType.GT ? ".gtzip" : HeadInfo.titleType == TitleType.DLL ? ".dll" : ".config";
             var stream = GetOriginTitle(checkAvailable);
             using (var fs = new FileStream(path, FileMode.Create, FileAccess.Write))
             {
