@@ -68,5 +68,21 @@ namespace VZUtils
                 return new List<string>();
             }
         }
+
+        public static bool IsFolderExist(string path)
+        {
+            return Directory.Exists(path);
+        }
+
+        /// <summary>
+        /// Deletes a file, or a folder (with its contents when recursive); nothing when neither exists.
+        /// </summary>
+        public static void Delete(string path, bool recursive)
+        {
+            if (Directory.Exists(path))
+                Directory.Delete(path, recursive);
+            else if (File.Exists(path))
+                File.Delete(path);
+        }
     }
 }
