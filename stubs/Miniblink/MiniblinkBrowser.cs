@@ -14,7 +14,7 @@ namespace Miniblink
     {
         readonly Dictionary<string, KeyValuePair<object, MethodInfo>> netFuncs = new Dictionary<string, KeyValuePair<object, MethodInfo>>();
         // The response to a load comes a moment later, from the message loop, as over a network.
-        readonly Timer response = new Timer { Interval = 50 };
+        readonly Timer response = new Timer { Interval = 300 };
         string pendingUri;
 
         public event EventHandler<NetResponseEventArgs> NetResponse;
