@@ -67,6 +67,8 @@ namespace NortaRix
        
         public void Dispose()
         {
+            // Stops the poll timer and drops the callback, as SetCallback(null) does.
+            SetCallback(null);
         }
         /// <summary>
         /// Resets the remembered write time so that the next poll of an existing file reports a

@@ -26,7 +26,7 @@ namespace NortaRix
         /// </summary>
         public enum NortaRixDataSourceSettingControlType
         {
-            CheckBox, RadioButton, Combobox, TextBlock
+            CheckBox, RadioButton, Combobox, TextBlock, TextBox, Bool
         }
 
         public NortaRixDataSourceSettingControl(string name, string text, NortaRixDataSourceSettingControlType type)

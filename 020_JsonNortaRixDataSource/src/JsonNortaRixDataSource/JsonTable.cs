@@ -34,9 +34,9 @@ namespace JsonNortaRixDataSource
             public string GetDisplayName()
             {
                 string result = this.Name;
-                // Elements named "item" or "rows" add nothing to the column path, so array
-                // elements take their parent's name.
-                if (result.CompareTo("item") == 0 || result.CompareTo("rows") == 0)
+                // Elements named "item" or "rows", and the text of a plain value, add nothing to
+                // the column path, so array elements take their parent's name.
+                if (result.CompareTo("item") == 0 || result.CompareTo("rows") == 0 || result.CompareTo("#text") == 0)
                 {
                     //如果节点名称为item，使用父节点名称，并只记录所有item的index
                     return "";
@@ -134,9 +134,8 @@ namespace JsonNortaRixDataSource
 
             public bool IsArrayType()
             {
-                // Throws NullReferenceException when Type is null, which GetNodeType returns for
-                // nodes without a type attribute.
-                if (this.Type.CompareTo(JsonTable.ARRAY_TYPE) == 0)
+                // Type is null for nodes without a type attribute; those are no arrays.
+                if (JsonTable.ARRAY_TYPE.CompareTo(this.Type) == 0)
                     return true;
                 else
                     return false;
@@ -155,6 +154,12 @@ namespace JsonNortaRixDataSource
             XmlDictionaryReader jsonReader = JsonReaderWriterFactory.CreateJsonReader(bytes, quotas); //把JSON数据转化为XmlReader   
             XmlDocument xml = new XmlDocument();
             xml.Load(jsonReader);
+            // .NET throws on input with no root element (empty or unreadable JSON); Mono's loader
+            // leaves DocumentElement null instead, so throw as .NET does.
+            if (xml.DocumentElement == null)
+            {
+                throw new XmlException("Root element is missing.");
+            }
 
             return xml;
         }
@@ -303,6 +308,11 @@ namespace JsonNortaRixDataSource
         private static string GetNodeType(XmlNode n)
         {
             //获取节点类型
+            // The text of a plain value (an array element such as 1 in [1,2]) takes its element's type.
+            if (n is XmlText)
+            {
+                return GetNodeType(n.ParentNode);
+            }
             if ((((n != null) ? n.Attributes : null) != null))
             {
                 XmlNode type = n.Attributes.GetNamedItem("type");

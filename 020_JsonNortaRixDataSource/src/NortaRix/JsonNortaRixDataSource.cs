@@ -146,11 +146,11 @@ namespace NortaRix
             var data = ReadJson();
             if (json != data)
             {
-                // The event fires before json and the cache are updated, so a handler that calls
-                // GetTable at once still sees the previous table.
-                OnTableContentUpdate();
+                // json and the cache are updated before the event, so a handler that calls
+                // GetTable at once sees the new table.
                 this.lastJsonTable = null;
                 json = data;
+                OnTableContentUpdate();
             }
         }
 
@@ -159,9 +159,9 @@ namespace NortaRix
             var data = ReadJson();
             if (json != data)
             {
-                OnTableContentUpdate();
                 this.lastJsonTable = null;
                 json = data;
+                OnTableContentUpdate();
             }
         }
 
