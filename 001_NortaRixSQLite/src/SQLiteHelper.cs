@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using SqlSugar;
 
@@ -28,7 +30,13 @@ namespace NortaRix.SQLite
             LogActionRef = logActionRef;
             dbLazy = new Lazy<SqlSugarClient>(() =>
             {
-                var client = new SqlSugarClient(new List<ConnectionConfig> { CreateConfig(dbPath) });
+                // The main database, named after its file, and beside it one database per [VZTenant]
+                // name of the types, named after it, which GetConncect switches to.
+                var mainId = Path.GetFileNameWithoutExtension(dbPath);
+                var configs = new List<ConnectionConfig> { CreateConfig(dbPath, mainId) };
+                configs.AddRange(types.Select(t => t.GetCustomAttribute<VZTenantAttribute>()?.Name).Where(n => n != null && n != mainId).Distinct()
+                    .Select(n => CreateConfig(Path.Combine(Path.GetDirectoryName(dbPath) ?? "", n + Path.GetExtension(dbPath)), n)));
+                var client = new SqlSugarClient(configs);
                 client.Aop.OnLogExecuting = (sql, pars) =>
                 {
                     if (LogActionRef?.TryGetTarget(out var logAction) ?? false)
@@ -46,6 +54,12 @@ namespace NortaRix.SQLite
                 if (types.Count > 0)
                 {
                     client.CodeFirst.InitTables(types.ToArray());//生成表
+                    foreach (var tenant in configs.Skip(1))
+                    {
+                        var tenantDb = client.GetConnection(tenant.ConfigId);
+                        tenantDb.DbMaintenance.CreateDatabase();
+                        tenantDb.CodeFirst.InitTables(types.Where(t => t.GetCustomAttribute<VZTenantAttribute>()?.Name == (string)tenant.ConfigId).ToArray());
+                    }
                 }
                 return client;
             });
@@ -56,10 +70,11 @@ namespace NortaRix.SQLite
         /// The path will be prepended by "DataSource="
         /// </summary>
         /// <param name="dbPath"></param>
-        private static ConnectionConfig CreateConfig(string dbPath)
+        private static ConnectionConfig CreateConfig(string dbPath, string configId)
         {
             return new ConnectionConfig()
             {
+                ConfigId = configId,
                 ConnectionString = ($"DataSource={dbPath}"),
                 DbType = DbType.Sqlite,
                 IsAutoCloseConnection = true,
@@ -217,7 +232,8 @@ namespace NortaRix.SQLite
 
         public bool Update<T>(object where, System.Linq.Expressions.Expression<Func<T, bool>> exp) where T : class, new()
         {
-            int ret = db.GetConncect<T>().Updateable<T>().Where(exp).ExecuteCommand();
+            // where holds the new column values; exp selects the rows.
+            int ret = db.GetConncect<T>().Updateable<T>(where).Where(exp).ExecuteCommand();
             return ret > 0 ? true : false;
         }
 
