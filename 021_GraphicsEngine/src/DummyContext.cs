@@ -1,8 +1,7 @@
 namespace GraphicsEngine
 {
     /// <summary>
-    /// Context whose calls all do nothing. Callers get null from CreateRenderTarget and must handle
-    /// it.
+    /// Context whose drawing calls all do nothing; render targets are placeholder surfaces.
     /// </summary>
     public class DummyContext : GraphicsContext
     {
@@ -79,7 +78,7 @@ namespace GraphicsEngine
         /// </summary>
         public override GraphicsRenderTarget CreateRenderTarget(GraphicsRenderTargetProperties props)
         {
-            return null;
+            return new GraphicsRenderTarget(new DummySurface(GraphicsSurfaceProperties.Create(props)), props.Quality, props.AlphaType);
         }
     }
 }

@@ -3,8 +3,9 @@ using System;
 namespace GraphicsEngine
 {
     /// <summary>
-    /// Graphics device that needs no hardware: surfaces and bitmaps are placeholder objects, and
-    /// most other resource factories return null, so callers must tolerate null resources.
+    /// Graphics device that needs no hardware: surfaces, bitmaps and text layouts are placeholder
+    /// objects, and most other resource factories return null, so callers must tolerate null
+    /// resources.
     /// </summary>
     public class DummyDevice : GraphicsDevice
     {
@@ -86,7 +87,7 @@ namespace GraphicsEngine
 
         public override GraphicsText CreateText(GraphicsTextProperties props)
         {
-            return null;
+            return new DummyText(props);
         }
 
         public override GraphicsBrushResource CreateBrush(GraphicsBrushProperties props)

@@ -27,7 +27,7 @@ namespace GraphicsEngine
 
             // Radii shrink only when a visible stroke will be drawn; the fill is then drawn with
             // the shrunk radii as well.
-            if (StrokeBrush is object && StrokeBrush.Type != GraphicsBrushType.None && g.StrokeWidth > 0)
+            if (StrokeBrush is object && StrokeBrush.Type != GraphicsBrushType.Transparent && g.StrokeWidth > 0)
             {
                 // Make sure the stroke scales inward towards the middle of the shape
                 g.Radius.X -= g.StrokeWidth / 2f;

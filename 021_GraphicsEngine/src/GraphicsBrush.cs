@@ -297,7 +297,7 @@ namespace GraphicsEngine
         {
             try
             {
-                if (this.Type == GraphicsBrushType.None)
+                if (this.Type == GraphicsBrushType.Transparent)
                     return null;
                 // The snapshot is taken before the checks so the stop count tested is the one
                 // handed to the device.

@@ -196,7 +196,7 @@ namespace GraphicsEngine
         {
             if (this.IsDesignMode)
             {
-                SuperPlayer.MediaObject.IsGlobalAutoPlay = true;
+                MediaObject.IsGlobalAutoPlay = true;
             }
             Messenger.Default.Send<string>(this.DevideId, GraphicsMessagerTokens.PlayAnimationToken);
         }
@@ -211,7 +211,7 @@ namespace GraphicsEngine
     
             if (this.IsDesignMode)
             {
-                SuperPlayer.MediaObject.IsGlobalAutoPlay = false;
+                MediaObject.IsGlobalAutoPlay = false;
             }
 
             using (CustomCountEvent countdownEvent = new CustomCountEvent())
@@ -252,7 +252,7 @@ namespace GraphicsEngine
         {
             if (this.IsDesignMode)
             {
-                SuperPlayer.MediaObject.IsGlobalAutoPlay = true;
+                MediaObject.IsGlobalAutoPlay = true;
                 Messenger.Default.Send<string>(this.DevideId, GraphicsMessagerTokens.ReplayAnimationToken);
                 return;
             }

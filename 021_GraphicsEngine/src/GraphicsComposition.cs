@@ -1,5 +1,4 @@
 using GraphicsEngine.Messaging;
-using MediaPlayer;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections;
@@ -609,7 +608,7 @@ namespace GraphicsEngine
 
         public GraphicsStoryboard[] GetAllStoryboards()
         {
-            return CollectionHelper.ToArray(m_Storyboards, 0);
+            return m_Storyboards.ToArray();
         }
 
         /// <summary>
@@ -857,7 +856,7 @@ namespace GraphicsEngine
                     IGraphicsDataItem i = m_Data.GetItem(n);
                     // Items that are read-only or hidden are left out; each remaining data name
                     // gets both a change-in and a change-out entry.
-                    if (i.Flags != (i.Flags | DataItemFlags.Read) & i.Flags != (i.Flags | DataItemFlags.Hidden))
+                    if (i.Flags != (i.Flags | GraphicsDataFlags.Read) & i.Flags != (i.Flags | GraphicsDataFlags.Hidden))
                     {
                         itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeIn, n));
                         itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeOut, n));
@@ -990,7 +989,7 @@ namespace GraphicsEngine
                 m_InitContinuous = true;
                 if (HasAnimations(GraphicsEventType.Continuous))
                 {
-                    GraphicsTimeline t = new GraphicsTimeline(m_Clock, GraphicsEventType.Continuous);
+                    GraphicsTimeline t = new GraphicsTimeline(m_Clock, GraphicsEventType.Continuous, false);
                     BuildTimeline(GraphicsEventType.Continuous, t, dataName);
                     if (GraphicsStoryboard.GetAnimationBuilderType(GraphicsEventType.Continuous) ==
                         GraphicsAnimationBuilderType.Continuous)

@@ -14,6 +14,9 @@ namespace GraphicsEngine
         Hidden     = 0x0001,
         NoEvents   = 0x0002,
         ShowVisible= 0x0004,
+        Static     = 0x0008,
+        Read       = 0x0010,
+        Resolved   = 0x0020,
     }
 
     /// <summary>

@@ -479,7 +479,7 @@ namespace GraphicsEngine
                     {
                         UnselectObject(og);
 
-                        m_Composition.Remove(og);
+                        m_Composition.Remove(og, false, false);
                     }
                 }
             }
@@ -634,7 +634,7 @@ namespace GraphicsEngine
                 if (v.X >= m_Composition.Width | v.Y >= m_Composition.Height)
                     return false;
 
-                m_Drag.Begin(v);
+                m_Drag.Begin(v, false);
                 m_PendingObject = (GraphicsObject) GraphicsXML.CreateByName(m_CreateObject, m_Composition);
 
                 m_PendingStart = new GraphicsVector2(v.X, v.Y);
@@ -647,7 +647,7 @@ namespace GraphicsEngine
                 m_PendingObject.Dimensions = vect;
                 m_PendingObject.Create();
 
-                m_Composition.Add(m_PendingObject);
+                m_Composition.Add(m_PendingObject, false);
                 UnselectAll(null);
                 SelectObject(m_PendingObject);
                 CreateObjectUndo(m_PendingObject);
@@ -707,7 +707,7 @@ namespace GraphicsEngine
 
         public void AddImageObject(ImageObject img)
         {
-            m_Composition.Add(img);
+            m_Composition.Add(img, false);
 
             var bmp = (GraphicsBitmapSource) img.Bitmap;
             // Waits up to 10 s for the bitmap so the object can take the image's native size; on
@@ -756,7 +756,7 @@ namespace GraphicsEngine
                 video.Height = (int) (video.Width / m_Composition.AspectRatio);
             }
 
-            m_Composition.Add(video);
+            m_Composition.Add(video, false);
             m_Composition.Editor.Clear();
             m_Composition.Editor.SelectObject(video);
             m_Composition.Editor.ClearPendingObject();

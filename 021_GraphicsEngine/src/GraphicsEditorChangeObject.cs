@@ -303,7 +303,7 @@ namespace GraphicsEngine
                             // Redo records the current value before the stored one is written
                             // back.
                             redo?.Add(o, m_Property.Property);
-                            p.SetValue(m_Value);
+                            p.SetValue(m_Value, null);
                         }
 
                         break;

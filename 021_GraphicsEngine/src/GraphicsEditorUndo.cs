@@ -1,14 +1,5 @@
 namespace GraphicsEngine
 {
-    public enum GraphicsEditorChangeType
-    {
-        AddObject,
-
-        RemoveObject,
-
-        PropertyChange
-    }
-
     public abstract class GraphicsEditorChange : GraphicsBase
     {
         protected string m_Name;

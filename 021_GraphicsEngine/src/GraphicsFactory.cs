@@ -16,7 +16,7 @@ namespace GraphicsEngine
 
         /// <summary>
         /// The device is created before the renderer because the renderer is built on it; both are
-        /// registered for disposal with this factory.
+        /// registered for disposal with this factory. Without a device there is no renderer.
         /// </summary>
         public GraphicsFactory(GraphicsRational fps)
         {
@@ -27,10 +27,13 @@ namespace GraphicsEngine
 
             AddDisp(m_Device);
 
-            // Renderer
-            m_Renderer = new GraphicsRenderer(m_Device);
+            // Renderer; a device that could not be created leaves the factory without one
+            if (m_Device != null)
+            {
+                m_Renderer = new GraphicsRenderer(m_Device);
 
-            AddDisp(m_Renderer);
+                AddDisp(m_Renderer);
+            }
         }
 
         public GraphicsInstance CreateInstance(GraphicsDocument doc)

@@ -2136,7 +2136,7 @@ namespace GraphicsEngine
         {
             XmlNode n = base.ToXML(x, flags);
 
-            if ((flags & GraphicsXMLFlags.Animations) == GraphicsXMLFlags.Animations)
+            if ((flags & GraphicsXMLFlags.IncludeAnimations) == GraphicsXMLFlags.IncludeAnimations)
             {
                 // Animations are gathered from the root composition, because that is where
                 // animation builders are kept.

@@ -302,7 +302,7 @@ namespace GraphicsEngine
             XmlNode node = x.CreateElement(m_TypeName);
             // Save default properties if forced
             bool saveDefaults = false;
-            if ((flags & GraphicsXMLFlags.DefaultProperties) == GraphicsXMLFlags.DefaultProperties)
+            if ((flags & GraphicsXMLFlags.IncludeDefault) == GraphicsXMLFlags.IncludeDefault)
                 saveDefaults = true;
             GraphicsProperty[] props = GetProperties();
             foreach (GraphicsProperty p in props)

@@ -26,7 +26,9 @@ namespace GraphicsEngine
 			// nothing.
 			m_Surface = dev.OpenShared2(handle) as GraphicsSurface;
 			m_Context = dev.GetContext();
-			m_GraphicsRenderTarget = new GraphicsRenderTarget(m_Surface, GraphicsQuality.High, GraphicsAlphaType.Straight);
+			if (m_Surface != null) {
+				m_GraphicsRenderTarget = new GraphicsRenderTarget(m_Surface, GraphicsQuality.High, GraphicsAlphaType.Straight);
+			}
 		}
         public override void FrameRendered(GraphicsRenderTarget rt)
         {

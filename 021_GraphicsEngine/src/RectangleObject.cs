@@ -47,7 +47,7 @@ namespace GraphicsEngine
 
             // Insets by half the stroke width so the whole stroke stays inside the surface; a
             // 10x10 rectangle with stroke 2 becomes 8x8 at (1,1).
-            if (StrokeBrush != null && StrokeBrush.Type != GraphicsBrushType.None && p.StrokeWidth > 0.0f)
+            if (StrokeBrush != null && StrokeBrush.Type != GraphicsBrushType.Transparent && p.StrokeWidth > 0.0f)
             {
                 p.Rectangle.X = p.StrokeWidth / 2;
                 p.Rectangle.Y = p.StrokeWidth / 2;

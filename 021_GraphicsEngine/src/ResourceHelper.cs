@@ -98,7 +98,7 @@ namespace GraphicsEngine
                     var dataItem = data.GetItem(name);
                     // Only image items not yet flagged Resolved are extracted; all other items are
                     // skipped.
-                    if ((dataItem.Flags & GraphicsDataItemFlags.Resolved) != GraphicsDataItemFlags.Resolved && dataItem.Type == GraphicsDataType.Image)
+                    if ((dataItem.Flags & GraphicsDataFlags.Resolved) != GraphicsDataFlags.Resolved && dataItem.Type == GraphicsDataType.Image)
                     {
                         // The folder sits under the user's roaming ApplicationData.
                         string cacheFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\nortarix\\tmp";

@@ -258,9 +258,9 @@ namespace GraphicsEngine
 
 		private void m_Text_TextChanged(object sender, EventArgs e)
 		{
-			// fireEvents false keeps this from looping back through OnPropertyChanged into SetText
+			// skipEvent keeps this from looping back through OnPropertyChanged into SetText
 			// while the user types.
-			GetProperty("Text").SetValue(m_Text.Text, null, fireEvents: false);
+			GetProperty("Text").SetValue(m_Text.Text, null, skipEvent: true);
 			UpdateTextDimensions();
 		}
 

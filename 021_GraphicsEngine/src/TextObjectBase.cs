@@ -551,13 +551,13 @@ namespace GraphicsEngine
 				}
 
 				input = m_Format.GetFormattedText(input);
-				// Flag test: true when ToUpper is among the set effect bits.
-				if (textEffect == (textEffect | GraphicsTextEffect.ToUpper))
+				// Flag test: true when Uppercase is among the set effect bits.
+				if (textEffect == (textEffect | GraphicsTextEffect.Uppercase))
 				{
 					input = input.ToUpper();
 				}
 
-				if (textEffect == (textEffect | GraphicsTextEffect.ToSingle))
+				if (textEffect == (textEffect | GraphicsTextEffect.SingleLine))
 				{
 					// "\r\n" is replaced before a lone "\r" so a Windows line break becomes one
 					// space, not two; a bare "\n" is left as is.
@@ -616,10 +616,10 @@ namespace GraphicsEngine
 			TextEffect = t.Effect;
 			IgnoreOverhang = t.IgnoreOverhang;
 			LineSpacing = t.LineSpacing;
-			if (t.Countdown != null)
+			if (!t.Countdown.Equals(default(GraphicsCountdownProperties)))
 			{
 				// A new countdown is built from the source values rather than keeping the source
-				// object; a null source gives a default countdown.
+				// object; an empty source gives a default countdown.
 				Countdown = new GraphicsCountdown(t.Countdown.Duration, t.Countdown.Start, t.Countdown.Reverse, t.Countdown.Format);
 			}
 			else
@@ -764,6 +764,26 @@ namespace GraphicsEngine
 		string[] IGraphicsFont.GetNames()
 		{
 			return IGraphicsFont_GetNames();
+		}
+
+		/// <summary>
+		/// True when a decoration at location d is in TextDecorations.
+		/// </summary>
+		public bool get_Decorations(GraphicsTextDecorationLocation d)
+		{
+			GraphicsPropertiesList l = TextDecorations;
+			if (l == null)
+			{
+				return false;
+			}
+			for (int i = 0; i < l.Count; i++)
+			{
+				if (l[i] is GraphicsTextDecoration && ((GraphicsTextDecoration)l[i]).Location == d)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public void set_Decorations(GraphicsTextDecorationLocation d, bool Value)

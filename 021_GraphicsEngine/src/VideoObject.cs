@@ -20,7 +20,7 @@ namespace GraphicsEngine
         private bool m_IsTimerFirstStart = false;
         private bool m_IsRender = false;
 
-        public VideoObject(GraphicsCompositionBase c) : base(c)
+        public VideoObject(GraphicsCompositionBase c) : base(c, false)
         {
             // Later redraws are driven by this timer message; OnRenderVideo itself invalidates
             // only for the very first frame.

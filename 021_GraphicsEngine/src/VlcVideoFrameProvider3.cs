@@ -384,7 +384,7 @@ namespace GraphicsEngine
                     if(m_MediaElement.HasMediaEnded)
                     {
                         Console.WriteLine("Stop 333333333333333333");
-                        await m_MediaElement.Stop();
+                        await m_MediaElement.Stop(MediaPlaySeekType.Start);
                         await m_MediaElement.Play();
                     }
                     else
@@ -403,7 +403,7 @@ namespace GraphicsEngine
                         else
                         {
                             Console.WriteLine("Stop 2222222222222222");
-                            await m_MediaElement.Stop();
+                            await m_MediaElement.Stop(MediaPlaySeekType.Start);
                             await m_MediaElement.Play();
                         }
                     }
@@ -496,7 +496,7 @@ namespace GraphicsEngine
                 }
                 if(m_MediaElement.IsPlaying)
                 {
-                    await m_MediaElement.Stop();
+                    await m_MediaElement.Stop(MediaPlaySeekType.None);
                 }
                 if(GraphicsHelper.IsDriveLetterPath(url) && File.Exists(url))
                 {
@@ -583,7 +583,7 @@ namespace GraphicsEngine
                         // beginning.
                         if(isMediaEnded || m_MediaElement.HasMediaEnded)
                         {
-                            await m_MediaElement.Stop();
+                            await m_MediaElement.Stop(MediaPlaySeekType.Start);
                         }
                         await m_MediaElement.Play();
                         m_MediaElement.MediaEnded += M_MediaElement_MediaEnded;
@@ -617,7 +617,7 @@ namespace GraphicsEngine
             }
             try
             {
-                await m_MediaElement?.Stop(seekEnd ? MediaPlaySeekType.SeekedEnd : MediaPlaySeekType.Start);
+                await m_MediaElement?.Stop(seekEnd ? MediaPlaySeekType.End : MediaPlaySeekType.Start);
             }
             catch
             {

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace GraphicsEngine.Tests
+{
+    /// <summary>Timelines, ticker, countdown and clock text, driven by the renderer's frames.</summary>
+    public class AnimationTests : IDisposable
+    {
+        readonly TestFactory factory = new TestFactory();
+
+        public void Dispose()
+        {
+            factory.Dispose();
+        }
+
+        [Fact]
+        public void TransitionInMovesTheTitleInAndRaisesTimelinesCompleted()
+        {
+            using (var inst = TestUtil.MakeTitle(factory, ""))
+            {
+                var c = inst.Composition;
+                var t = TestUtil.Find<TextObject>(c, "Title");
+                var completed = new ManualResetEventSlim();
+                c.TimelinesCompleted += (s, e) => completed.Set();
+                var xs = new List<float>();
+                c.BeginStoryboard(GraphicsEventType.TransitionIn);
+                while (!completed.IsSet && xs.Count < 500)
+                {
+                    xs.Add(t.Location.X);
+                    Thread.Sleep(10);
+                }
+                Assert.True(completed.Wait(5000));
+                // flown in step by step from beyond the left edge to where it stands
+                Assert.Contains(xs, x => x < 0);
+                Assert.True(xs.Where(x => x < 100).Distinct().Count() >= 3, string.Join(",", xs));
+                Assert.Equal(100f, t.Location.X);
+                Assert.Equal(100f, t.GetPropertVector("Location").X);
+            }
+        }
+
+        [Fact]
+        public void TickerCrawlsAndCountdownAndClockTextChangeWithTheClock()
+        {
+            using (var inst = factory.CreateInstance(new GraphicsDocument(1280, 720)))
+            {
+                var layer = (LayerObject)inst.Composition[0];
+                var ticker = new TickerObject(layer.Composition) { Name = "News", Width = 800, Height = 60, Text = "Breaking news" };
+                layer.Composition.Add(ticker, false);
+                var clock = new TextObject(layer.Composition) { Name = "Clock", Text = "{0:HH:mm:ss.fff}" };
+                layer.Composition.Add(clock, false);
+                var count = new TextObject(layer.Composition) { Name = "Count", Text = "" };
+                count.Countdown = new GraphicsCountdown(TimeSpan.FromSeconds(3).Ticks, 0, false, "mm:ss");
+                layer.Composition.Add(count, false);
+
+                Assert.True(TestUtil.WaitFor(() => ticker.Composition.Objects.Length > 0));
+                float x0 = ticker.Composition.Objects[0].X;
+                Assert.True(TestUtil.WaitFor(() => ticker.Composition.Objects[0].X < x0 - 20));
+
+                Func<string> clockText = () =>
+                {
+                    lock (factory.TestDevice.Texts)
+                        return factory.TestDevice.Texts.Select(x => x.Text).LastOrDefault(x => x != null && x.Contains(":") && x.Contains("."));
+                };
+                Assert.True(TestUtil.WaitFor(() => clockText() != null));
+                string first = clockText();
+                Assert.True(TestUtil.WaitFor(() => clockText() != first));
+
+                count.Countdown.StartCountdown(count);
+                Assert.Equal("00:03", count.Text);
+                Assert.True(TestUtil.WaitFor(() => count.Text == "00:02", 3000));
+                count.Countdown.StopCountdown(count, true);
+            }
+        }
+    }
+}

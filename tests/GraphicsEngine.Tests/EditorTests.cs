@@ -1,0 +1,78 @@
+using System;
+using System.Threading;
+using Xunit;
+
+namespace GraphicsEngine.Tests
+{
+    /// <summary>The editor on a title: select, move, align, order, copy and paste, undo and redo.</summary>
+    public class EditorTests : IDisposable
+    {
+        readonly TestFactory factory = new TestFactory();
+
+        public void Dispose()
+        {
+            factory.Dispose();
+        }
+
+        [Fact]
+        public void EditsAreDoneAndUndoneAndRedone()
+        {
+            using (var inst = TestUtil.MakeTitle(factory, ""))
+            {
+                var c = inst.Composition;
+                var layer = (LayerObject)c[0];
+                var lc = layer.Composition;
+                var ed = lc.Editor;
+                var t = TestUtil.Find<TextObject>(c, "Title");
+                var pic = TestUtil.Find<ImageObject>(c, "Pic");
+                var undo = c.Undo;
+
+                // click and drag the title by (30, 40)
+                var p = new GraphicsVector2(t.X + 5, t.Y + 5);
+                Assert.True(ed.MouseDown(p, false, false));
+                Assert.True(ed.IsSelected(t));
+                Thread.Sleep(150);
+                ed.MouseMove(new GraphicsVector2(p.X + 30, p.Y + 40), false);
+                ed.MouseUp(false, false);
+                Assert.Equal(new GraphicsVector(130, 240, 0), t.Location);
+
+                // nudge right, then undo both steps and redo them
+                ed.CommandPress(GraphicsCommandKey.Right);
+                Assert.Equal(131f, t.X);
+                undo.Undo();
+                Assert.Equal(130f, t.X);
+                undo.Undo();
+                Assert.Equal(new GraphicsVector(100, 200, 0), t.Location);
+                undo.Redo();
+                Assert.Equal(new GraphicsVector(130, 240, 0), t.Location);
+
+                // align to the horizontal centre and bring the title to the front
+                var r = lc.Align(GraphicsAlign.Center, t.Bounds);
+                Assert.Equal((float)Math.Round((1280 - t.Width) / 2f), r.X);
+                Assert.Equal(0, lc.GetObjectZIndex(t));
+                lc.MoveToFront(t);
+                Assert.Equal(1, lc.GetObjectZIndex(t));
+                Assert.Equal(0, lc.GetObjectZIndex(pic));
+
+                // copy goes through the user interface's clipboard; paste adds a renamed copy
+                ed.Copy();
+                Assert.Contains("TextBlock", factory.TestDevice.UI.Clipboard);
+                ed.Paste();
+                Assert.Equal(3, lc.Objects.Length);
+                var copy = lc.Objects[2] as TextObject;
+                Assert.NotNull(copy);
+                Assert.NotEqual("Title", copy.Name);
+                Assert.Equal(t.Text, copy.Text);
+                Assert.True(ed.IsSelected(copy));
+
+                // delete the copy; undo brings it back, undo of the paste takes it away
+                ed.Delete();
+                Assert.Equal(2, lc.Objects.Length);
+                undo.Undo();
+                Assert.Equal(3, lc.Objects.Length);
+                undo.Undo();
+                Assert.Equal(2, lc.Objects.Length);
+            }
+        }
+    }
+}
