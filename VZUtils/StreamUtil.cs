@@ -13,6 +13,8 @@ namespace VZUtils
         {
             if (string.IsNullOrEmpty(uri))
                 throw new ArgumentNullException(nameof(uri));
+            if (File.Exists(uri))
+                return new MemoryStream(File.ReadAllBytes(uri));
             Uri u;
             if (Uri.TryCreate(uri, UriKind.Absolute, out u) && !u.IsFile)
             {
