@@ -30,10 +30,6 @@ namespace TaldeFen
 
         public Stream Package(List<string> uriList)
         {
-            if (uriList.Count != 1)
-            {
-                throw new Exception("DLL字幕只能提交一个文件");
-            }
             return Package(uriList[0]);
         }
 
