@@ -415,9 +415,9 @@ namespace GraphicsEngine
 			// Timestamp is the clock position in 100-nanosecond units, taken before the advance at
 			// the end of this tick; for example 0.5 s gives 5000000.
 			m_Timestamp = (long)Math.Round(m_ClockTime * 10000000);
-			// Stopped and Holding timelines skip rendering entirely, so a held frame stays on
-			// screen until Begin or Finish changes the state.
-			if ((m_State != GraphicsTimelineState.Stopped) && (m_State != GraphicsTimelineState.Holding))
+			// Only a running timeline renders: Stopped and Holding ones keep their frame on screen
+			// until Begin or Finish changes the state, and a queued one (None) waits for Begin.
+			if (m_State == GraphicsTimelineState.Running)
 			{
 				GraphicsPropertiesList animations = Animations;
 				// Starts as Stopped and is raised by any animation still in range, so a timeline

@@ -26,16 +26,15 @@ namespace GraphicsEngine.Tests
                 var completed = new ManualResetEventSlim();
                 c.TimelinesCompleted += (s, e) => completed.Set();
                 var xs = new List<float>();
+                t.PropertyChanged += (s, e) => { if (e.Property.Name == "Location") lock (xs) xs.Add(t.Location.X); };
                 c.BeginStoryboard(GraphicsEventType.TransitionIn);
-                while (!completed.IsSet && xs.Count < 500)
+                Assert.True(completed.Wait(10000));
+                lock (xs)
                 {
-                    xs.Add(t.Location.X);
-                    Thread.Sleep(10);
+                    // flown in frame by frame from beyond the left edge to where it stands
+                    Assert.True(xs[0] < 0, string.Join(",", xs));
+                    Assert.True(xs.Count > 10, string.Join(",", xs));
                 }
-                Assert.True(completed.Wait(5000));
-                // flown in step by step from beyond the left edge to where it stands
-                Assert.Contains(xs, x => x < 0);
-                Assert.True(xs.Where(x => x < 100).Distinct().Count() >= 3, string.Join(",", xs));
                 Assert.Equal(100f, t.Location.X);
                 Assert.Equal(100f, t.GetPropertVector("Location").X);
             }

@@ -108,6 +108,16 @@ namespace GraphicsEngine.Tests
         }
 
         [Fact]
+        public void UntypedValuesReadAsVectorOnlyWithThreeParts()
+        {
+            // animation From/To are untyped: "1,2,3" is a vector, a single number stays a number
+            Assert.Equal(new GraphicsVector(1, 2.5f, 3), GraphicsXML.CreateFromString(typeof(object), "1,2.5,3"));
+            Assert.Equal(0.5f, GraphicsXML.CreateFromString(typeof(object), "0.5"));
+            Assert.Equal(new GraphicsVector(4, 5, 0), GraphicsXML.CreateFromString(typeof(GraphicsVector), "4,5"));
+            Assert.Equal(new GraphicsVector2(0.5f, 1), GraphicsXML.CreateFromString(typeof(GraphicsVector2), "0.5,1"));
+        }
+
+        [Fact]
         public void SavedZipXmlAndFolderOpenWithTheSameObjects()
         {
             string png = Path.Combine(dir, "pic.png");
