@@ -4,6 +4,9 @@ using System.IO;
 using System.Threading;
 using GraphicsEngine;
 
+// The engine keeps process-wide state (the title channel's instance, the messenger): one test at a time.
+[assembly: Xunit.CollectionBehavior(Xunit.CollectionBehavior.CollectionPerAssembly)]
+
 namespace GraphicsEngine.Tests
 {
     /// <summary>The hardware-free factory with a user interface that keeps its clipboard and a
