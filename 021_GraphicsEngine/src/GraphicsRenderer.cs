@@ -58,54 +58,67 @@ namespace GraphicsEngine
 		}
 		private void RenderThread()
 		{
-		    long time = 0L;
-		    Stopwatch s = Stopwatch.StartNew();
-		    bool rendered = false;
-		    while (!m_ThreadExit)	{
-	            rendered = false;
-			    // Each stage runs over every instance before the next stage starts. A failure is
-			    // logged and stops only that instance's stage, so the loop and the other
-			    // instances go on.
-			    lock (m_Instances)	{
-			        foreach (GraphicsInstance i in m_Instances) {
-                        Run(i.WriteSharedSurface, "GraphicsRenderer.WriteSharedSurface");
+		    try {
+			    long time = 0L;
+			    Stopwatch s = Stopwatch.StartNew();
+			    bool rendered = false;
+			    while (!m_ThreadExit)	{
+		            rendered = false;
+				    // Each stage runs over every instance before the next stage starts. A failure is
+				    // logged and stops only that instance's stage, so the loop and the other
+				    // instances go on.
+				    lock (m_Instances)	{
+				        foreach (GraphicsInstance i in m_Instances) {
+                            Run(i.WriteSharedSurface, "GraphicsRenderer.WriteSharedSurface");
+						}
+                        foreach (GraphicsInstance i in m_Instances) {
+                            Run(i.Render, "GraphicsRenderer.Render");
+						}
+                        foreach (GraphicsInstance i in m_Instances) {
+                            Run(i.Compose, "GraphicsRenderer.Compose");
+						}
+                        foreach (GraphicsInstance i in m_Instances) {
+                            if (Run(i.Present, "GraphicsRenderer.Present"))
+						        rendered = true;
+						}
 					}
-                    foreach (GraphicsInstance i in m_Instances) {
-                        Run(i.Render, "GraphicsRenderer.Render");
-					}
-                    foreach (GraphicsInstance i in m_Instances) {
-                        Run(i.Compose, "GraphicsRenderer.Compose");
-					}
-                    foreach (GraphicsInstance i in m_Instances) {
-                        GraphicsInstance inst = i;
-                        Run(() => { if (inst.Present()) rendered = true; }, "GraphicsRenderer.Present");
+
+				    if (rendered)	{
+				        ++m_FPS;
+				    }
+
+				    // The deadline grows by the fixed interval rather than from the current time,
+				    // so a late frame shortens the next wait instead of shifting the schedule.
+				    time += m_Interval;
+
+					// wait for rest of the time
+					while (time > s.ElapsedMilliseconds * 10000)	{
+						Thread.Sleep(1);
 					}
 				}
-
-			    if (rendered)	{
-			        ++m_FPS;
-			    }
-
-			    // The deadline grows by the fixed interval rather than from the current time,
-			    // so a late frame shortens the next wait instead of shifting the schedule.
-			    time += m_Interval;
-
-				// wait for rest of the time
-				while (time > s.ElapsedMilliseconds * 10000)	{
-					Thread.Sleep(1);
-				}
+			}
+			catch (Exception e)	{
+				ProjectData.SetProjectError(e);
+				Exception ex = e;
+				GraphicsLogging.WriteError(ex, "GraphicsRenderer.Thread");
+				ProjectData.ClearProjectError();
 			}
 		}
 		private static void Run(Action a, string category)
 		{
+		    Run(() => { a(); return false; }, category);
+		}
+		private static bool Run(Func<bool> a, string category)
+		{
 		    try {
-		        a();
+		        return a();
 		    }
 		    catch (Exception e)	{
 				ProjectData.SetProjectError(e);
 				Exception ex = e;
 				GraphicsLogging.WriteError(ex, category);
 				ProjectData.ClearProjectError();
+				return false;
 			}
 		}
 		/// <summary>
