@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -72,6 +73,44 @@ namespace GraphicsEngine.Tests
                 Assert.Equal(3, lc.Objects.Length);
                 undo.Undo();
                 Assert.Equal(2, lc.Objects.Length);
+            }
+        }
+
+        [Fact]
+        public void CreatesAnObjectByDraggingAndAnImageAtItsNativeSize()
+        {
+            string png = Path.Combine(Path.GetTempPath(), "ge-ed-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(png, TestUtil.Png());
+            try
+            {
+                using (var inst = factory.CreateInstance(new GraphicsDocument(1280, 720)))
+                {
+                    var lc = ((LayerObject)inst.Composition[0]).Composition;
+                    var ed = lc.Editor;
+                    ed.CreateObject = "Rectangle";
+                    Assert.True(ed.MouseDown(new GraphicsVector2(10, 20), false, false));
+                    ed.MouseMove(new GraphicsVector2(110, 70), false);
+                    ed.MouseUp(false, false);
+                    var r = Assert.IsType<RectangleObject>(Assert.Single(lc.Objects));
+                    Assert.Equal(new GraphicsVector(10, 20, 0), r.Location);
+                    Assert.Equal(100f, r.Width);
+                    Assert.Equal(50f, r.Height);
+                    Assert.Equal("", ed.CreateObject);
+
+                    // the dummy device loads every image as 100x100
+                    var img = new ImageObject(lc) { Name = "Pic" };
+                    ((GraphicsBitmapSource)img.Bitmap).Source = png;
+                    ed.AddImageObject(img);
+                    Assert.Equal(100f, img.Width);
+                    Assert.Equal(100f, img.Height);
+                    Assert.True(ed.IsSelected(img));
+                    inst.Composition.Undo.Undo();
+                    Assert.Single(lc.Objects);
+                }
+            }
+            finally
+            {
+                File.Delete(png);
             }
         }
     }
