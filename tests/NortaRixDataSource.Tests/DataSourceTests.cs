@@ -29,7 +29,7 @@ namespace NortaRixDataSource.Tests
         }
 
         /// <summary>A host: scans the plug-in assemblies for the attribute and creates the source named.</summary>
-        INortaRixDataSource Create(string name)
+        INortaRixDataSource Create(string name, int loopTimeMS = 100)
         {
             var found = new List<NortaRixDataSourceAttribute>();
             foreach (var file in new[] { "TextNortaRixDataSource.dll", "JsonNortaRixDataSource.dll" })
@@ -41,7 +41,7 @@ namespace NortaRixDataSource.Tests
                     found.Add(attr);
                 }
             Assert.Equal(new[] { "Text", "Json" }, found.OrderBy(a => a.Sort).Select(a => a.Name));
-            var source = (INortaRixDataSource)Activator.CreateInstance(found.Single(a => a.Name == name).Type, 100);
+            var source = (INortaRixDataSource)Activator.CreateInstance(found.Single(a => a.Name == name).Type, loopTimeMS);
             sources.Add((IDisposable)source);
             return source;
         }
@@ -212,7 +212,8 @@ namespace NortaRixDataSource.Tests
             try
             {
                 NortaRixDataSourceBase.WebReq = new WebRequest();
-                var source = Create("Json");
+                // Polls overlap (a timer thread each) and block on the request: keep them apart.
+                var source = Create("Json", 1000);
                 source.Configure(new Uri("http://127.0.0.1:" + port + "/feed.json"), Defaults(source));
                 var handler = new Handler(source);
                 source.SetCallback(handler);
