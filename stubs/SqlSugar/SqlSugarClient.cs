@@ -9,7 +9,7 @@ using Microsoft.Data.Sqlite;
 
 namespace SqlSugar
 {
-    public interface ISqlSugarClient : IDisposable
+    public interface ISqlSugarClient
     {
         QueryableProvider<T> Queryable<T>();
         InsertableProvider<T> Insertable<T>(T[] insertObjs);
@@ -115,7 +115,7 @@ namespace SqlSugar
         }
     }
 
-    public class SqlSugarClient : ISqlSugarClient
+    public class SqlSugarClient : ISqlSugarClient, IDisposable
     {
         private readonly List<ConnectionConfig> configs;
 
