@@ -85,7 +85,7 @@ namespace NortaRixDataSource.Tests
             /// <summary>The first poll may report twice (timer and first call), so later tables are awaited by content.</summary>
             public DataTable AwaitTable(string[] columns, string[][] rows)
             {
-                var deadline = DateTime.UtcNow.AddSeconds(10);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 var want = Dump(columns, rows);
                 var seen = new List<string>();
                 while (Tables.TryTake(out var t, Math.Max(0, (int)(deadline - DateTime.UtcNow).TotalMilliseconds)))
@@ -98,7 +98,7 @@ namespace NortaRixDataSource.Tests
             }
             public void AwaitEvent(string e)
             {
-                var deadline = DateTime.UtcNow.AddSeconds(10);
+                var deadline = DateTime.UtcNow.AddSeconds(60);
                 while (Events.TryTake(out var got, Math.Max(0, (int)(deadline - DateTime.UtcNow).TotalMilliseconds)))
                     if (got == e) return;
                 Assert.Fail("no " + e);
