@@ -43,15 +43,21 @@ namespace VZUtils
         }
 
         /// <summary>
-        /// One command line of the arguments: an empty one or one with a space or quote is put in
-        /// quotes, its quotes escaped.
+        /// One command line of the arguments: an empty one or one with a space, quote or backslash
+        /// is put in quotes, its quotes escaped and its trailing backslashes doubled (read alike by
+        /// Windows and by Mono, which treats a bare backslash as an escape).
         /// </summary>
         private static string JoinArguments(IEnumerable<string> args)
         {
             return string.Join(" ", (args ?? Enumerable.Empty<string>()).Select(a =>
             {
                 a = a ?? "";
-                return a.Length == 0 || a.IndexOfAny(new[] { ' ', '\t', '"' }) >= 0 ? "\"" + a.Replace("\"", "\\\"") + "\"" : a;
+                if (a.Length > 0 && a.IndexOfAny(new[] { ' ', '\t', '"', '\\' }) < 0)
+                {
+                    return a;
+                }
+                var trailing = a.Length - a.TrimEnd('\\').Length;
+                return "\"" + a.Replace("\"", "\\\"") + new string('\\', trailing) + "\"";
             }));
         }
     }

@@ -126,8 +126,8 @@ public class FrmSelectVersion : CustomCaptionForm
     {
         base.OnFormClosing(e);
         // User and Task Manager closes are cancelled, so a close is only let through for other
-        // reasons, such as the DialogResult set by a click.
-        if (e.CloseReason == CloseReason.UserClosing || e.CloseReason == CloseReason.TaskManagerClosing)
+        // reasons, such as the DialogResult set by a click (which Mono reports as UserClosing).
+        if ((e.CloseReason == CloseReason.UserClosing || e.CloseReason == CloseReason.TaskManagerClosing) && DialogResult == DialogResult.None)
         {
             e.Cancel = true;
         }

@@ -146,12 +146,13 @@ namespace Startup
                     var restartTime = DateTime.Now;
                     var args = Program.args;
                     string param = "";
-                    // The first launch passes the launcher's own arguments joined by spaces. A
+                    // The first launch passes the launcher's own arguments joined by spaces (one
+                    // holding a space is quoted, so a file path reaches the child whole). A
                     // restart clears them and uses the command line the child sent. With no
                     // command line the restart runs with no arguments.
                     if (!isRestart && args.Length > 0)
                     {
-                        param = string.Join(" ", args);
+                        param = string.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
                     }
                     else if (isRestart && commandLine != null)
                     {
@@ -269,6 +270,9 @@ namespace Startup
                                 }
                             }
                         } while (!p.WaitForExit(1000));
+                        // The timed wait returns before the redirected output has drained; this
+                        // one waits for it, so a restart line sent just before exit is read.
+                        p.WaitForExit();
 
                         WindowsApi.ShowTask(); // 显示任务栏
                         if (startTime == DateTime.MinValue)
@@ -362,8 +366,7 @@ namespace Startup
                             !string.IsNullOrEmpty(value?.ToString()))
                         {
                             // This runs on the output-reading thread. The Start loop reads restart
-                            // only after the child exits, so the child should send this before
-                            // quitting.
+                            // after the child exits and its output has drained.
                             commandLine = value?.ToString().JsonToT<CommandLine>();
                             restart = true;
                         }
