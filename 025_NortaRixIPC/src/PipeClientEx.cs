@@ -65,7 +65,12 @@ namespace NortaRix.IPC
             catch (Exception ex)
             {
                 Logging.Impl.Error($"readPipeName:{readPipeName},writePipeName:{writePipeName},reason:{ex.Message}");
-                await Task.Delay(2000);
+                // No pause once stopped: nothing retries then, and a timer started while the
+                // program exits aborts Mono.
+                if (!cancellationTokenSource.IsCancellationRequested)
+                {
+                    await Task.Delay(2000);
+                }
                 return false;
             }
         }
@@ -106,7 +111,12 @@ namespace NortaRix.IPC
             catch (Exception ex)
             {
                 Logging.Impl.Error($"readPipeName:{readPipeName},writePipeName:{writePipeName},reason:{ex.Message}");
-                await Task.Delay(2000);
+                // No pause once stopped: nothing retries then, and a timer started while the
+                // program exits aborts Mono.
+                if (!cancellationTokenSource.IsCancellationRequested)
+                {
+                    await Task.Delay(2000);
+                }
                 return buffer;
             }
         }

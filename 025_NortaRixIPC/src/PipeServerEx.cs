@@ -29,13 +29,18 @@ namespace NortaRix.IPC
             this.writePipeName = writePipeName;
 
             this.cancellationTokenSource = cancellationTokenSource;
+
+            // Both pipes listen from the start: a client's connection then waits for its message
+            // instead of retrying to connect.
+            readStream = CreateStream(readPipeName);
+            writeStream = CreateStream(writePipeName);
         }
 
         public async Task<bool> Write(byte[] buffer)
         {
             try
             {
-                var stream = writeStream ?? CreateStream(writePipeName);
+                var stream = writeStream;
                 await stream.WaitForConnectionAsync(cancellationTokenSource.Token);
                 // The next instance listens before this one closes, so a client connecting in
                 // between is kept instead of refused.
@@ -55,7 +60,12 @@ namespace NortaRix.IPC
             catch (Exception ex)
             {
                 Logging.Impl.Error($"readPipeName:{readPipeName},writePipeName:{writePipeName},reason:{ex.Message}");
-                await Task.Delay(2000);
+                // No pause once stopped: nothing retries then, and a timer started while the
+                // program exits aborts Mono.
+                if (!cancellationTokenSource.IsCancellationRequested)
+                {
+                    await Task.Delay(2000);
+                }
                 return false;
             }
         }
@@ -66,7 +76,7 @@ namespace NortaRix.IPC
 
             try
             {
-                var stream = readStream ?? CreateStream(readPipeName);
+                var stream = readStream;
                 await stream.WaitForConnectionAsync(cancellationTokenSource.Token);
                 // A client may connect and write its next message while this one is read: the
                 // next instance already listens, so the message is not lost when this one closes.
@@ -90,7 +100,12 @@ namespace NortaRix.IPC
             catch (Exception ex)
             {
                 Logging.Impl.Error($"readPipeName:{readPipeName},writePipeName:{writePipeName},reason:{ex.Message}");
-                await Task.Delay(2000);
+                // No pause once stopped: nothing retries then, and a timer started while the
+                // program exits aborts Mono.
+                if (!cancellationTokenSource.IsCancellationRequested)
+                {
+                    await Task.Delay(2000);
+                }
                 return buffer;
             }
         }
