@@ -17,7 +17,7 @@ public sealed class LoggerModule : QModule, IInitializable
     {
         // One shared logger. It forwards to SplatLogger.LoggerInterface, which stays null until
         // Initialize runs, and SplatLogger drops writes while it is null.
-        context.ServiceBuilder.Register(ctx => new WrappingFullLogger(new SplatLogger())).SingleInstance();
+        context.ServiceBuilder.Register(ctx => new WrappingFullLogger(new SplatLogger())).AsSelf().As<ILogger>().SingleInstance();
     }
 
     public override void OnPreApplicationInitialization(ApplicationInitializationContext context)

@@ -220,8 +220,8 @@ namespace NortaRix.WinForm
         {
             var host = CreateBuilder()
                 .Build();
-            // Blocks until the host stops; it starts after StartAsync returns, i.e. after the main
-            // window has closed.
+            // Blocks until the host stops, which StartAsync asks for once the main window has
+            // closed.
             host.Run();
             host.Dispose();
         }
@@ -235,10 +235,12 @@ namespace NortaRix.WinForm
 
             application.Initialize();
             // With no IMainWindowHolder<Form> registered, no message loop starts and StartAsync
-            // returns at once.
+            // returns at once; otherwise the host stops when the main window has closed.
             if (ServiceProvider.TryGetService(typeof(IMainWindowHolder<Form>), out object window))
             {
+                NortaRix.WinForm.Message.Messager.Instance.Invoker = new NortaRix.WinForm.Message.UIInvoker(null);
                 Application.Run((window as IMainWindowHolder<Form>).Value);
+                ServiceProvider.GetService<IHostApplicationLifetime>().StopApplication();
             }
             await Task.CompletedTask;
         }

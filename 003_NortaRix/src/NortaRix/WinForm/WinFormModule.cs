@@ -13,8 +13,8 @@ namespace NortaRix.WinForm
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
             // Scans the assemblies containing these two types for Autofac modules.
-            context.ServiceBuilder.RegisterAssemblyModules(typeof(NortaRix.WinForm.Views.LoadingView));
-            context.ServiceBuilder.RegisterAssemblyModules(typeof(NortaRix.WinForm.Dialog.IDialogFactory));
+            context.ServiceBuilder.RegisterAssemblyModules(typeof(NortaRix.WinForm.Views.LoadingView).Assembly);
+            context.ServiceBuilder.RegisterAssemblyModules(typeof(NortaRix.WinForm.Dialog.IDialogFactory).Assembly);
            
 
             //构建公用组件

@@ -28,7 +28,7 @@ namespace NortaRix.WinForm.Message
         /// Kept as a long so Interlocked can read and swap it atomically; 1 means disposed and 0
         /// means live.
         /// </summary>
-        public bool IsDisposed { get => Interlocked.Read(in _IsDisposed) == 1; set => Interlocked.Exchange(ref _IsDisposed, value ? 1 : 0); }
+        public bool IsDisposed { get => Interlocked.Read(ref _IsDisposed) == 1; set => Interlocked.Exchange(ref _IsDisposed, value ? 1 : 0); }
 
         private readonly MessageToken token;
 
@@ -49,6 +49,20 @@ namespace NortaRix.WinForm.Message
             this.exp = exp;
         }
 
+        /// <summary>
+        /// Hands a message to the action unless this registration is disposed or the filter refuses
+        /// it; with uiThread the action runs through the messager's UI invoker.
+        /// </summary>
+        public void Run(T msg, bool uiThread)
+        {
+            if (IsDisposed) return;
+            if (exp != null && !exp(msg)) return;
+            if (uiThread && messager.Invoker != null)
+                messager.Invoker.Invoke(() => doAction(msg));
+            else
+                doAction(msg);
+        }
+
         public void Dispose()
         {
 
@@ -56,9 +70,9 @@ namespace NortaRix.WinForm.Message
             // flag clear.
             if (IsDisposed) return;
             IsDisposed = true;
-            // Unregisters this receiver and token from the shared default messenger, not from the
-            // messager field.
-            StrongReferenceMessenger.Default.Unregister<VZEmptyReceiver, MessageToken>(receiver, token);
+            // Unregisters this receiver's VZMessageBox<T> handler for the token from the shared
+            // default messenger, not from the messager field.
+            StrongReferenceMessenger.Default.Unregister<VZMessageBox<T>, MessageToken>(receiver, token);
 
         }
 

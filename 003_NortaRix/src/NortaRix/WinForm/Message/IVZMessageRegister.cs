@@ -1,0 +1,9 @@
+namespace NortaRix.WinForm.Message
+{
+    /// <summary>
+    /// A message registration.
+    /// </summary>
+    public interface IVZMessageRegister
+    {
+    }
+}
