@@ -20,9 +20,9 @@ namespace NortaRix.WinForm.Logging
     {
         public static IHostBuilder UseQLog(this IHostBuilder builder)
         {
-            // Provider is assigned only by the QLogger constructor, so a QLogger must exist before
-            // this call or null is passed on.
-            var provider = QLogger.Provider;
+            // Provider is assigned only by the QLogger constructor; without a QLogger the host logs
+            // through the static Serilog logger alone.
+            var provider = QLogger.Provider ?? new SerilogLoggerProvider(null, false);
 
             var collection = new LoggerProviderCollection();
 
