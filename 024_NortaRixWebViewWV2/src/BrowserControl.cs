@@ -148,11 +148,12 @@ namespace NortaRix.WebView.WV2
                     userDataPath = helper.UserDataPath;
                 }
             }
-            // Empty or missing helper path falls back to the global folder, and a null runtime
-            // path falls back to the global runtime path.
-            if (string.IsNullOrEmpty(userDataPath))
+            // Empty or missing helper path falls back to the user data folder under the global
+            // app data folder (the one the helper's ClearCache deletes), and a null runtime path
+            // falls back to the global runtime path.
+            if (string.IsNullOrEmpty(userDataPath) && !string.IsNullOrEmpty(NortaRixWebView2Helper.GlobalAppDataFolder))
             {
-                userDataPath = NortaRixWebView2Helper.GlobalAppDataFolder;
+                userDataPath = Path.Combine(NortaRixWebView2Helper.GlobalAppDataFolder, "WebView2", "UserData");
             }
             if (string.IsNullOrEmpty(runtimePath))
             {

@@ -152,9 +152,13 @@ namespace NortaRix.StreamJsonRpc
                         };
                     }
 
-                    // The loop goes straight on to open another client stream, so tmpProxy is
-                    // replaced whenever a new connection succeeds.
                     tmpProxy = proxy;
+                    // A new client stream is opened only after this connection ends, so the live
+                    // proxy is not replaced by connections that nobody serves.
+                    if (rpc != null)
+                    {
+                        await rpc.Completion.WithCancellation(CTS.Token);
+                    }
                 }
                 catch (Exception)
                 {

@@ -43,7 +43,7 @@ namespace NortaRix.WebView.WV2.Process
             this.client = client;
             this.operImpl = operImpl;
             this.Load += Form1_Load;
-            this.Shown += Form1_Shown;
+            this.Shown += Form_Shown;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.Manual;
             // Placed off screen, almost fully outside the top-left, as a further guard against
@@ -112,24 +112,25 @@ namespace NortaRix.WebView.WV2.Process
             catch
             {
             }
-            browserControl = new BrowserControl(data.uri, false, data.enableDevTools)
-            {
-                Dock = DockStyle.Fill,
-            };
             // Init scripts are fetched before the browser initializes so they are registered to
             // run on every new document.
+            scripts = null;
             if (data.existInitScript)
             {
                 var p = await client?.GetProxy();
                 scripts = await p.OnBrowserEvent("OnInitScripts", "");
                 logger.Information($"scripts:{scripts}");
-                if (!String.IsNullOrEmpty(scripts))
+            }
+            browserControl = new BrowserControl(data.uri, false, data.enableDevTools)
+            {
+                Dock = DockStyle.Fill,
+            };
+            if (!String.IsNullOrEmpty(scripts))
+            {
+                browserControl.OnInitialization += async (object sender, EventArgs e) =>
                 {
-                    browserControl.OnInitialization += async (object sender, EventArgs e) =>
-                    {
-                        await (browserControl.Browser as NortaRixWebView2).CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(scripts);
-                    };
-                }
+                    await (browserControl.Browser as NortaRixWebView2).CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(scripts);
+                };
             }
             // style and color are cast directly from the creation data with no range check.
             this.FormBorderStyle = (System.Windows.Forms.FormBorderStyle)data.style;
