@@ -104,8 +104,9 @@ namespace NortaRix.WebView.WV2.Process.Tests
 
             var oper = await server.GetProxy();
             Assert.NotNull(oper);
-            oper.SetValue("Text", "Host title");
-            Assert.Equal("Host title", await Poll(() => oper.GetValue("Text"), (object)"Host title"));
+            // Hidden until the page has loaded, the form is now shown when the main program asks.
+            oper.SetValue("Visible", true);
+            Assert.Equal(true, await Poll(() => oper.GetValue("Visible"), (object)true));
             await oper.ExecMethod("SetJsResult", new object[] { "answer", 42 });
             Assert.Equal(42L, await oper.ExecMethod("GetJsResult", new object[] { "answer" }));
             // The init script from the main program ran in the page, and the page's message comes back.

@@ -23,13 +23,15 @@ namespace NortaRix.WebView.WV2.Process
         public ConcurrentDictionary<string, object> JSResult { get; private set; } = new ConcurrentDictionary<string, object>();
 
         /// <summary>
-        /// Forces the form hidden every time the window is created, so it never flashes on screen.
+        /// Forces the form hidden every time the window is created before the first page load, so it
+        /// never flashes on screen (Mono reads CreateParams on every style change, so an unconditional
+        /// hide would keep the form from ever being shown).
         /// </summary>
         protected override CreateParams CreateParams
         {
             get
             {
-                this.Visible = false;
+                if (!loadEndOK) this.Visible = false;
                 return base.CreateParams;
             }
         }
