@@ -30,7 +30,7 @@ namespace TaldeFen
 
         public Stream Package(List<string> uriList)
         {
-            return new MemoryStream();
+            return Package(uriList[0]);
         }
 
         public byte[] ReadThumbnal()
