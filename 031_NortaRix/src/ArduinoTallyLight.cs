@@ -112,12 +112,11 @@ namespace NortaRix
 
         /// <summary>
         /// Only tallyLightNumbers is used; states is ignored, and a pin is on when its number is in
-        /// the array. Pin 0 is outside 1..maxPin and calc drops it, while pin maxPin is never
-        /// visited.
+        /// the array. Pin 0 is outside 1..maxPin and calc drops it.
         /// </summary>
         public override void Send(int[] tallyLightNumbers, int[] states)
         {
-            for (int i = 0; i < maxPin; i++)
+            for (int i = 0; i <= maxPin; i++)
             {
                 Send(i, tallyLightNumbers.Contains(i));
             }
@@ -134,11 +133,11 @@ namespace NortaRix
             {
                 if (a)
                 {
-                    calc(i, false);
+                    dataQueue.Enqueue(calc(i, false));
                 }
                 else
                 {
-                    calc(i, flags[i - 1]);
+                    dataQueue.Enqueue(calc(i, flags[i - 1]));
                 }
             }
         }
@@ -406,12 +405,11 @@ namespace NortaRix
         }
 
         /// <summary>
-        /// Lights only pinNumber. Loop index 0 is rejected by calc, and pin maxPin is never
-        /// visited.
+        /// Lights only pinNumber. Loop index 0 is rejected by calc.
         /// </summary>
         public override void Send(int pinNumber)
         {
-            for (int i = 0; i < maxPin; i++)
+            for (int i = 0; i <= maxPin; i++)
             {
                 Send(i, i == pinNumber);
             }

@@ -20,7 +20,7 @@ namespace NortaRix {
 
         private CancellationTokenSource tokenSource;
         private Task sendTask;
-        private WebSocket m_WebSocket;
+        private WebSocketSharp.WebSocket m_WebSocket;
 
         private volatile bool isOpen;
         private System.Timers.Timer heartBeatTimer;
@@ -62,7 +62,7 @@ namespace NortaRix {
         private void NewConn (string wsUrl){
             if (string.IsNullOrEmpty (wsUrl)) return;
             try {
-                var _m_WebSocket = new WebSocket (wsUrl);
+                var _m_WebSocket = new WebSocketSharp.WebSocket (wsUrl);
                 m_WebSocket = _m_WebSocket;
                 _m_WebSocket.OnClose += WebSocket_OnClose;
                 _m_WebSocket.OnError += WebSocket_OnError;
@@ -180,7 +180,7 @@ namespace NortaRix {
             // called; blank or whitespace-only messages are always ignored.
             if (m_WebSocket == null || tokenSource.IsCancellationRequested || string.IsNullOrWhiteSpace (msg)) return;
 
-            if (m_WebSocket.ReadyState != WebSocketState.Open){
+            if (m_WebSocket.ReadyState != WebSocketSharp.WebSocketState.Open){
                 return;
             }
 
@@ -236,7 +236,7 @@ namespace NortaRix {
                             continue;
                         }
 
-                        if (m_WebSocket.ReadyState != WebSocketState.Open){
+                        if (m_WebSocket.ReadyState != WebSocketSharp.WebSocketState.Open){
                             Thread.Sleep (2000); //等待重连
 
                             // While the socket is not open, the backlog is trimmed from the oldest

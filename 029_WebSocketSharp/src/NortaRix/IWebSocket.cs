@@ -11,7 +11,8 @@ namespace NortaRix
         WebSocketSharp,
         MS,
         MS2,
-        WebSocket4Net2
+        WebSocket4Net2,
+        UWP_StreamDeck
     }
 
     /// <summary>

@@ -19,8 +19,8 @@ namespace NortaRix
                 {
                     return WebSocketState.Closed;
                 }
-                // A plain numeric cast: the library enum begins with New, so the shared enum reads
-                // each value one step off.
+                // A plain numeric cast: websocket-sharp's enum runs Connecting=0 to Closed=3 in the
+                // same order as the shared enum.
                 return (WebSocketState)webSocket.ReadyState;
             }
         }

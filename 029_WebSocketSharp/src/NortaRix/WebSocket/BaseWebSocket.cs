@@ -118,7 +118,7 @@ namespace NortaRix.WebSocket
                 }
                 else if (ClientType == ClientType.WebSocket4Net2)
                 {
-                    w = new WebSocket4NetWrapper(wsUrl);
+                    w = new WebSocket4NetWrapper2(wsUrl);
                 }
                 else if (ClientType == ClientType.MS)
                 {
