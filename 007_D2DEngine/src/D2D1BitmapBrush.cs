@@ -14,8 +14,8 @@ public class D2D1BitmapBrush : D2D1Brush
     }
 
     /// <summary>
-    /// Modes other than USER stretch the bitmap to the given size, so a 64-wide bitmap at width 128
-    /// scales by 2. USER applies BitmapScale, or unit scale when it is zero. Offset is a fraction
+    /// Modes other than Original stretch the bitmap to the given size, so a 64-wide bitmap at width 128
+    /// scales by 2. Original applies BitmapScale, or unit scale when it is zero. Offset is a fraction
     /// of the size added to x and y.
     /// </summary>
     public override void Resize(float x, float y, float width, float height)
@@ -23,7 +23,7 @@ public class D2D1BitmapBrush : D2D1Brush
         Matrix3x2 identity = Matrix3x2.Identity;
         if (m_Bitmap != null)
         {
-            if (m_Properties.BitmapSizeMode != GraphicsEngine.GraphicsSizeMode.USER)
+            if (m_Properties.BitmapSizeMode != GraphicsEngine.GraphicsSizeMode.Original)
             {
                 identity.M11 = width / m_Bitmap.Size.Width;
                 identity.M22 = height / m_Bitmap.Size.Height;

@@ -93,7 +93,7 @@ public class D2D1Context : D3D11Context
             // Top.
             d2D1Brush.Resize(0f, 0f, props.Rectangle.Width, props.Rectangle.Height);
             // Sharp corners ignore the radius.
-            if (props.CornerStyle == GraphicsCornerStyle.SHARP)
+            if (props.CornerStyle == GraphicsCornerStyle.Square)
             {
                 m_D2Context.DrawRectangle(roundedRectangle.Rect, d2D1Brush.Brush, props.StrokeWidth, d2D1StrokeStyle.StrokeStyle);
             }

@@ -19,7 +19,6 @@ using System.Windows.Media.Imaging;
 using GraphicsEngine;
 using ZXing;
 using ZXing.Common;
-using ZXing.Windows.Compatibility;
 using SharpDX.DirectWrite;
 using Bitmap = SharpDX.Direct2D1.Bitmap;
 using Factory = SharpDX.Direct2D1.Factory;
@@ -183,7 +182,7 @@ namespace D2DEngine
         public override GraphicsSurface CreateSurfaceInternal(GraphicsSurfaceProperties props, bool proxy)
         {
 
-            if (props.Type == GraphicsSurfaceType.Surface)
+            if (props.Type == GraphicsSurfaceType.RenderTarget && proxy)
             {
                 return new D2D1Surface(this, props, m_D2Context, proxy, new GraphicsData());
             }
@@ -207,7 +206,7 @@ namespace D2DEngine
 
             switch (type)
             {
-                case GraphicsBitmapGeneratorType.QRcode:
+                case GraphicsBitmapGeneratorType.QRCode:
                     {
                         BarcodeWriter writer = new BarcodeWriter();
                         writer.Format = BarcodeFormat.QR_CODE;
@@ -352,7 +351,7 @@ namespace D2DEngine
 
             GraphicsSurfaceProperties props = new GraphicsSurfaceProperties();
             props.Size = new GraphicsSize(256, 256);
-            props.Type = GraphicsSurfaceType.Surface;
+            props.Type = GraphicsSurfaceType.RenderTarget;
             props.PixelFormat = GraphicsPixelFormat.BGRA;
 
             D2D1Surface surface = (D2D1Surface)this.CreateSurface(props);
@@ -361,7 +360,7 @@ namespace D2DEngine
 
 
             GraphicsBrushProperties props2 = new GraphicsBrushProperties();
-            props2.Type = GraphicsBrushType.Linear;
+            props2.Type = GraphicsBrushType.LinearGradient;
             props2.StartPoint = new GraphicsVector2(0, 0);
             props2.EndPoint = new GraphicsVector2(0, 1);
             // The gradient runs from top (0) to bottom (1). It stays transparent down to 1 -
@@ -409,7 +408,7 @@ namespace D2DEngine
 
             switch (type)
             {
-                case GraphicsBrushType.Linear:
+                case GraphicsBrushType.LinearGradient:
                     {
                         GradientStopCollection stops = this.CreateStopCollection(props);
                         // The stop collection is disposed right after the brush is built. The
@@ -431,7 +430,7 @@ namespace D2DEngine
                         }
 
                     }
-                case GraphicsBrushType.Radial:
+                case GraphicsBrushType.RadialGradient:
                     {
                         GradientStopCollection stops = this.CreateStopCollection(props);
                         try
@@ -529,7 +528,7 @@ namespace D2DEngine
             }
 
             // Colors are interpolated in premultiplied form in sRGB with 8 bits per channel.
-            v = new GradientStopCollection1(m_D2Context, stops, ColorSpace.Srgb, ColorSpace.Srgb, BufferPrecision.PerChannel8UNorm, extendmode, ColorInterpolationMode.Premultiplied);
+            v = new GradientStopCollection1(m_D2Context, stops, ColorSpace.SRgb, ColorSpace.SRgb, BufferPrecision.PerChannel8UNorm, extendmode, ColorInterpolationMode.Premultiplied);
             return v;
         }
 
@@ -621,7 +620,7 @@ namespace D2DEngine
             Effect xe = null;
             switch (props.Type)
             {
-                case GraphicsEffectType.Blur:
+                case GraphicsEffectType.GaussianBlur:
                     {
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{1feb6d69-2fe6-4ac9-8c58-1d7f93e7a6a5}"));
                         // Four bytes hold one float or one Int32. The same buffer is reused for
@@ -656,7 +655,7 @@ namespace D2DEngine
                         return new D2D1Effect(this, xe, props);
                     }
 
-                case GraphicsEffectType.LuminanceToAlpha:
+                case GraphicsEffectType.Composite:
                     {
 
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{48FC9F51-F6AC-48F1-8B58-3B28AC46F76D}"));
@@ -664,25 +663,25 @@ namespace D2DEngine
                         return new D2D1Effect(this, xe, props);
                     }
 
-                case GraphicsEffectType.Colormatrix:
+                case GraphicsEffectType.FlipX:
                     {
 
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{E8467B04-EC61-4B8A-B5DE-D4D73DEBEA5A}"));
                         return new D2D1Effect(this, xe, props);
                     }
-                case GraphicsEffectType.ColorMatrix:
+                case GraphicsEffectType.FlipY:
                     {
 
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
                         return new D2D1Effect(this, xe, props);
                     }
-                case GraphicsEffectType.AffineTransform2D:
+                case GraphicsEffectType.Skew:
                     {
 
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{6aa97485-6354-4cfc-908c-e4a74f62c96c}"));
                         return new D2D1Effect(this, xe, props);
                     }
-                case GraphicsEffectType.Directional:
+                case GraphicsEffectType.Reflection:
                     {
 
                         xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
@@ -894,7 +893,7 @@ namespace D2DEngine
                         v[i].Position = gv;
 
                     }
-                    return new GraphicsVertexDescription(v, true, GraphicsVertexType.Vertex3XYZ);
+                    return new GraphicsVertexDescription(v, true, GraphicsVertexType.TriangleList);
 
                 }
             }

@@ -6,7 +6,7 @@ namespace D2DEngine
 {
     /// <summary>
     /// Wraps one Direct2D effect; when the offset is non-zero it chains a 2D affine transform
-    /// effect after it, and for REFLECTION it owns the surfaces, bitmap and brush used to draw the
+    /// effect after it, and for Reflection it owns the surfaces, bitmap and brush used to draw the
     /// faded mirror.
     /// </summary>
     public class D2D1Effect : GraphicsEffectResource
@@ -67,12 +67,12 @@ namespace D2DEngine
         }
 
         /// <summary>
-        /// For REFLECTION the effect reads from an intermediate surface instead of src, and src
+        /// For Reflection the effect reads from an intermediate surface instead of src, and src
         /// itself becomes the source drawn by Render.
         /// </summary>
         public override void SetInput(int index, GraphicsEffectSurface src)
         {
-            if (m_Properties.Type==GraphicsEffectType.REFLECTION)
+            if (m_Properties.Type==GraphicsEffectType.Reflection)
             {
                 src = CreateReflectionOutput((D2D1EffectSurface)src);
             }
@@ -141,8 +141,8 @@ namespace D2DEngine
             GraphicsRectangleF rec = input.GetRectangle();
             GraphicsSurfaceProperties p = new GraphicsSurfaceProperties();
             p.Size = checked(new GraphicsSize((int)Math.Round(rec.Width), (int)Math.Round(rec.Height)));
-            p.Type = GraphicsSurfaceType.TEXTURE;
-            p.PixelFormat = GraphicsPixelFormat.ARGB;
+            p.Type = GraphicsSurfaceType.RenderTarget;
+            p.PixelFormat = GraphicsPixelFormat.BGRA;
             m_Offset.X = m_Properties.Offset.X + rec.X;
             m_Offset.Y = m_Properties.Offset.Y + rec.Y;
             m_ReflectionSource = input;
@@ -229,7 +229,7 @@ namespace D2DEngine
             GraphicsRectangleF rec = m_Input.GetRectangle();
             switch (m_Properties.Type)
             {
-                case GraphicsEffectType.SKEW:
+                case GraphicsEffectType.Skew:
                     SharpDX.Mathematics.Interop.RawMatrix3x2 mat = new SharpDX.Mathematics.Interop.RawMatrix3x2();
                     SharpDX.Mathematics.Interop.RawVector2 ctr = new SharpDX.Mathematics.Interop.RawVector2();
                     // Skew pivots around the input's centre plus CenterOffset, e.g. width 100 and
@@ -239,7 +239,7 @@ namespace D2DEngine
                     SharpDX.Direct2D1.D2D1.MakeSkewMatrix(-m_Properties.Angle.X, m_Properties.Angle.Y, ctr, out mat);
                     SetEffectMatrix(m_Effect, (SharpDX.Matrix3x2)mat);
                     break;
-                case GraphicsEffectType.FLIP_VERTICAL:
+                case GraphicsEffectType.FlipY:
                     {
                         SharpDX.Matrix rot = SharpDX.Matrix.RotationX(180);
                         var transl = SharpDX.Matrix.Translation(0, -rec.Height, 0);
@@ -248,14 +248,14 @@ namespace D2DEngine
                         SetEffectMatrix(m_Effect, tot);
                         break;
                     }
-                case GraphicsEffectType.FLIP_HORIZONTAL:
+                case GraphicsEffectType.FlipX:
                     SharpDX.Matrix roty = SharpDX.Matrix.RotationY(180);
                     var translx = SharpDX.Matrix.Translation(-rec.Width, 0, 0);
                     SharpDX.Matrix tota = new SharpDX.Matrix();
                     tota = translx * roty;
                     SetEffectMatrix(m_Effect, tota);
                     break;
-                case GraphicsEffectType.REFLECTION:
+                case GraphicsEffectType.Reflection:
                     {
                         SharpDX.Matrix rot = SharpDX.Matrix.RotationX(180);
                         // Twice the height, unlike a plain vertical flip, so the mirrored copy

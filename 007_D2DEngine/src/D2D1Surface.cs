@@ -23,9 +23,9 @@ namespace D2DEngine
             p.DpiX = 96;
             p.DpiY = 96;
             p.BitmapOptions = D2D1.BitmapOptions.Target;
-            // GRAY uses 16 bits per channel; every other format uses 8-bit BGRA, and both are
+            // RGBA64 uses 16 bits per channel; every other format uses 8-bit BGRA, and both are
             // premultiplied alpha.
-            if (props.PixelFormat == GraphicsPixelFormat.GRAY)
+            if (props.PixelFormat == GraphicsPixelFormat.RGBA64)
             {
                 p.PixelFormat.Format = SharpDX.DXGI.Format.R16G16B16A16_UNorm;
             }
@@ -41,7 +41,7 @@ namespace D2DEngine
         /// b.
         /// </summary>
         public D2D1Surface(D2D1Device dev, GraphicsSize sz, D2D1.Bitmap1 b)
-            : base(dev, GraphicsSurfaceProperties.Create(sz, GraphicsSurfaceType.TEXTURE), b.QueryInterface<D3D11.Texture2D>())
+            : base(dev, GraphicsSurfaceProperties.Create(sz, GraphicsSurfaceType.None), b.QueryInterface<D3D11.Texture2D>())
         {
             m_Bitmap = b;
         }

@@ -26,17 +26,17 @@ namespace D2DEngine
                 customSize = props.FontSize;
             }
 
-            var f = new SharpDX.DirectWrite.TextFormat(dev.DWFactory, props.FontFamily, props.FontWeight, props.FontStyle, props.FontStretch, customSize);
+            var f = new SharpDX.DirectWrite.TextFormat(dev.DWFactory, props.FontFamily, (SharpDX.DirectWrite.FontWeight)props.FontWeight, (SharpDX.DirectWrite.FontStyle)props.FontStyle, (SharpDX.DirectWrite.FontStretch)props.FontStretch, customSize);
 
             //auto size modifies our text properties first so all those properties are set properly later
-            if (props.AutoSize == GraphicsAutoSize.Height || props.AutoSize == GraphicsAutoSize.Both)
+            if (props.AutoSize == GraphicsAutoSize.Height || props.AutoSize == GraphicsAutoSize.WidthAndHeight)
             {
                 // Auto sizing height only makes sense from the top edge, so vertical alignment is
                 // forced to Top.
                 props.VerticalAlign = GraphicsVerticalAlign.Top;
             }
 
-            if (props.AutoSize == GraphicsAutoSize.Width || props.AutoSize == GraphicsAutoSize.Both)
+            if (props.AutoSize == GraphicsAutoSize.Width || props.AutoSize == GraphicsAutoSize.WidthAndHeight)
             {
                 // Auto width anchors text at its reading start: right for right-to-left, left
                 // otherwise.
@@ -50,7 +50,7 @@ namespace D2DEngine
                 }
             }
 
-            if (props.AutoSize == GraphicsAutoSize.Both)
+            if (props.AutoSize == GraphicsAutoSize.WidthAndHeight)
             {
                 // With both dimensions automatic there is no width to wrap against, so wrapping is
                 // turned off.
@@ -65,7 +65,7 @@ namespace D2DEngine
                 case GraphicsVerticalAlign.Bottom:
                     f.ParagraphAlignment = SharpDX.DirectWrite.ParagraphAlignment.Far;
                     break;
-                case GraphicsVerticalAlign.Middle:
+                case GraphicsVerticalAlign.Center:
                     f.ParagraphAlignment = SharpDX.DirectWrite.ParagraphAlignment.Center;
                     break;
             }
@@ -199,7 +199,7 @@ namespace D2DEngine
             if (m_BackgroundBrush is null)
             {
                 b = new GraphicsBrushProperties();
-                b.Type = GraphicsBrushType.Solid;
+                b.Type = GraphicsBrushType.Color;
                 // The highlight uses the inverse of the fill colour; when that inverse is pure
                 // white or black it is replaced by mid grey.
                 ColorF c = ColorF.Invert(m_Properties.FillBrush.Color);
@@ -223,7 +223,7 @@ namespace D2DEngine
             if (m_ForegroundBrush is null)
             {
                 b = new GraphicsBrushProperties();
-                b.Type = GraphicsBrushType.Solid;
+                b.Type = GraphicsBrushType.Color;
                 b.Color = m_Properties.FillBrush.Color;
                 m_ForegroundBrush = (D2D1Brush)m_Device.CreateBrush(b);
             }
@@ -421,14 +421,14 @@ namespace D2DEngine
             float height = m_Properties.Height;
             bool autoSize = false;
 
-            // The else-if means Both only ever takes this branch: width becomes unbounded but
+            // The else-if means WidthAndHeight only ever takes this branch: width becomes unbounded but
             // height keeps the property value.
-            if (m_Properties.AutoSize == GraphicsAutoSize.Width | m_Properties.AutoSize == GraphicsAutoSize.Both)
+            if (m_Properties.AutoSize == GraphicsAutoSize.Width | m_Properties.AutoSize == GraphicsAutoSize.WidthAndHeight)
             {
                 width = float.MaxValue;
                 autoSize = true;
             }
-            else if (m_Properties.AutoSize == GraphicsAutoSize.Height | m_Properties.AutoSize == GraphicsAutoSize.Both)
+            else if (m_Properties.AutoSize == GraphicsAutoSize.Height | m_Properties.AutoSize == GraphicsAutoSize.WidthAndHeight)
             {
                 height = float.MaxValue;
                 autoSize = true;

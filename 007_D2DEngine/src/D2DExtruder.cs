@@ -233,21 +233,6 @@ namespace D2DEngine
                 Close();
             }
 
-            public Result QueryInterface(ref Guid guid, out nint comObject)
-            {
-                return m_pSink.QueryInterface(ref guid, out comObject);
-            }
-
-            public int AddReference()
-            {
-                return m_pSink.AddReference();
-            }
-
-            public int Release()
-            {
-                return m_pSink.Release();
-            }
-
             public void Dispose()
             {
                 m_pSink.Dispose();

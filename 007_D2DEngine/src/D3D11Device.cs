@@ -115,7 +115,7 @@ namespace D2DEngine
 			if (d3D11RenderTarget is null)
 			{
 				GraphicsEngine.GraphicsRenderTargetProperties props = default(GraphicsEngine.GraphicsRenderTargetProperties);
-				props.Quality = GraphicsEngine.GraphicsQuality.Best;
+				props.Quality = GraphicsEngine.GraphicsQuality.High;
 				props.PixelFormat = p;
 				props.Size = sz;
 				props.AlphaType = GraphicsEngine.GraphicsAlphaType.Straight;
@@ -315,12 +315,12 @@ namespace D2DEngine
 			SharpDX.Direct3D11.Texture2D texture2D = m_Device.OpenSharedResource<SharpDX.Direct3D11.Texture2D>(handle);
 			SharpDX.Direct3D11.Texture2DDescription description = texture2D.Description;
 			GraphicsEngine.GraphicsSurfaceProperties props = default(GraphicsEngine.GraphicsSurfaceProperties);
-			props.PixelFormat = GraphicsEngine.GraphicsPixelFormat.Premultiplied;
+			props.PixelFormat = GraphicsEngine.GraphicsPixelFormat.BGRA;
 			props.Size = new GraphicsEngine.GraphicsSize(description.Width, description.Height);
 			// Shared textures default to premultiplied; only Format64 is treated as linear.
 			if (description.Format == (SharpDX.DXGI.Format)Format64)
 			{
-				props.PixelFormat = GraphicsEngine.GraphicsPixelFormat.Linear;
+				props.PixelFormat = GraphicsEngine.GraphicsPixelFormat.RGBA64;
 			}
 			return new D3D11Surface(this, props, texture2D);
 		}
@@ -337,7 +337,7 @@ namespace D2DEngine
 
 		public virtual GraphicsEngine.GraphicsSurface CreateSurfaceInternal(GraphicsEngine.GraphicsSurfaceProperties props, bool proxy)
 		{
-			return new D3D11Surface(this, props, proxy);
+			return new D3D11Surface(this, props, proxy, new GraphicsEngine.GraphicsData());
 		}
 
 		/// <summary>
@@ -378,13 +378,13 @@ namespace D2DEngine
 		}
 
 		/// <summary>
-		/// For Best quality, returns the highest sample count from 8 down to 1 that the device
+		/// For High quality, returns the highest sample count from 8 down to 1 that the device
 		/// supports for fmt. Quality index 0 is always used. Any other quality gets a single
 		/// sample.
 		/// </summary>
 		public SharpDX.DXGI.SampleDescription SampleDescriptionFromQuality(SharpDX.DXGI.Format fmt, GraphicsEngine.GraphicsQuality q)
 		{
-			if (q == GraphicsEngine.GraphicsQuality.Best)
+			if (q == GraphicsEngine.GraphicsQuality.High)
 			{
 				int num = 8;
 				while (num >= 1)

@@ -31,8 +31,8 @@ public class D3D11RenderTarget : GraphicsEngine.GraphicsRenderTarget
 	{
 		ReferenceCount = 0;
 		m_DepthMemory = 0L;
-		// Only Best quality can be a proxy. Lower qualities always get their own depth buffer.
-		if (q != GraphicsEngine.GraphicsQuality.Best)
+		// Only High quality can be a proxy. Lower qualities always get their own depth buffer.
+		if (q != GraphicsEngine.GraphicsQuality.High)
 		{
 			proxy = false;
 		}

@@ -58,17 +58,17 @@ namespace D2DEngine
             // target view for them.
             if (props.Type == GraphicsSurfaceType.RenderTarget) {
                 td.BindFlags = D3D11.BindFlags.RenderTarget | D3D11.BindFlags.ShaderResource;
-            } else if (props.Type == GraphicsSurfaceType.SwapChainRenderTarget) {
+            } else if (props.Type == GraphicsSurfaceType.SwapChain) {
                 td.BindFlags = D3D11.BindFlags.RenderTarget;
             } else {
                 td.BindFlags = 0;
             }
 
-            // System memory surfaces are read back by the CPU and GPU memory surfaces are written
+            // Read surfaces are read back by the CPU and Write surfaces are written
             // by it; both need a staging texture, set below.
-            if (props.Type == GraphicsSurfaceType.SystemMemory) {
+            if (props.Type == GraphicsSurfaceType.Read) {
                 td.CpuAccessFlags = D3D11.CpuAccessFlags.Read;
-            } else if (props.Type == GraphicsSurfaceType.GpuMemory) {
+            } else if (props.Type == GraphicsSurfaceType.Write) {
                 td.CpuAccessFlags = D3D11.CpuAccessFlags.Write;
             } else {
                 td.CpuAccessFlags = 0;
@@ -77,13 +77,13 @@ namespace D2DEngine
             td.MipLevels = 1;
             td.OptionFlags = 0;
 
-            // Only the exact Share flag value counts here; a flags value combining Share with
+            // Only the exact Shared flag value counts here; a flags value combining Shared with
             // other bits is not shared.
-            if (props.Flags == GraphicsSurfaceFlags.Share) {
+            if (props.Flags == GraphicsSurfaceFlags.Shared) {
                 td.OptionFlags = D3D11.ResourceOptionFlags.Shared;
             }
 
-            if (props.PixelFormat == GraphicsPixelFormat.Float16) {
+            if (props.PixelFormat == GraphicsPixelFormat.RGBA64) {
                 td.Format = DXGI.Format.R16G16B16A16_UNorm;
             } else {
                 td.Format = DXGI.Format.B8G8R8A8_UNorm;
@@ -98,17 +98,17 @@ namespace D2DEngine
             }
 
             // Memory is counted only for bound textures, so staging surfaces with no bind flags
-            // add zero. For example, 1920 by 1080 Float16 with 4 samples gives 1920*1080*8*4 =
+            // add zero. For example, 1920 by 1080 RGBA64 with 4 samples gives 1920*1080*8*4 =
             // 66,355,200 bytes.
             if (td.BindFlags != D3D11.BindFlags.None) {
-                if (props.PixelFormat == GraphicsPixelFormat.Float16) {
+                if (props.PixelFormat == GraphicsPixelFormat.RGBA64) {
                     m_MemorySize = (m_Properties.Size.Width * m_Properties.Size.Height) * 8 * td.SampleDescription.Count;
                 } else {
                     m_MemorySize = (m_Properties.Size.Width * m_Properties.Size.Height) * 4 * td.SampleDescription.Count;
                 }
             }
 
-            if ((props.Type == GraphicsSurfaceType.SystemMemory) | props.Type == GraphicsSurfaceType.GpuMemory) {
+            if ((props.Type == GraphicsSurfaceType.Read) | props.Type == GraphicsSurfaceType.Write) {
                 td.Usage = D3D11.ResourceUsage.Staging;
             } else {
                 td.Usage = D3D11.ResourceUsage.Default;
@@ -139,12 +139,12 @@ namespace D2DEngine
             m_Surface = m_Texture.QueryInterface<DXGI.Surface>();
             AddDisp(m_Surface);
 
-            if ((t == GraphicsSurfaceType.RenderTarget) | t == GraphicsSurfaceType.SwapChainRenderTarget) {
+            if ((t == GraphicsSurfaceType.RenderTarget) | t == GraphicsSurfaceType.SwapChain) {
                 m_RenderView = new D3D11.RenderTargetView(dev.Device, m_Texture);
                 AddDisp(m_RenderView);
             }
 
-            if ((t == GraphicsSurfaceType.RenderTarget) | t == GraphicsSurfaceType.Shared) {
+            if (t == GraphicsSurfaceType.RenderTarget) {
                 m_ShaderView = new D3D11.ShaderResourceView(dev.Device, m_Texture);
                 AddDisp(m_ShaderView);
             }
@@ -155,7 +155,7 @@ namespace D2DEngine
 
             // The shared handle is what lets another device, such as the Direct3D 9 preview, open
             // this texture.
-            if (m_Properties.Flags == GraphicsSurfaceFlags.Share) {
+            if (m_Properties.Flags == GraphicsSurfaceFlags.Shared) {
                 using (DXGI.Resource r = tx.QueryInterface<DXGI.Resource>()) {
                     m_Handle = r.SharedHandle;
                 }
@@ -168,7 +168,7 @@ namespace D2DEngine
         /// </summary>
         public override IntPtr Lock()
         {
-            if (m_Properties.Type == GraphicsSurfaceType.SystemMemory) {
+            if (m_Properties.Type == GraphicsSurfaceType.Read) {
                 // The immediate context is shared, so mapping is serialized on the context sync
                 // root.
                 lock (m_Device.GetContext().SyncRoot) {
@@ -185,7 +185,7 @@ namespace D2DEngine
 
         public override void Unlock()
         {
-            if (m_Properties.Type == GraphicsSurfaceType.SystemMemory) {
+            if (m_Properties.Type == GraphicsSurfaceType.Read) {
                 lock (m_Device.GetContext().SyncRoot) {
                     m_Device.Context.UnmapSubresource(m_Texture, 0);
                 }

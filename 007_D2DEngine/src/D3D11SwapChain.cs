@@ -43,12 +43,12 @@ namespace D2DEngine
             desc.Usage = DXGI.Usage.RenderTargetOutput;
             m_SwapChain = new DXGI.SwapChain(m_Device11.factory1, m_Device11.Device, desc);
             GraphicsSurfaceProperties p = new GraphicsSurfaceProperties();
-            p.Type = GraphicsSurfaceType.SwapChainRenderTarget;
+            p.Type = GraphicsSurfaceType.SwapChain;
             p.Size = m_Size;
             // The back buffer is wrapped rather than allocated, so its memory is counted at 4
             // bytes per pixel.
             m_Surface = new D3D11Surface(m_Device11, p, D3D11.Resource.FromSwapChain<D3D11.Texture2D>(m_SwapChain, 0));
-            m_RenderTarget = new D3D11RenderTarget((D3D11Device)m_Device, m_Surface, GraphicsQuality.None, default(GraphicsAlphaType), false);
+            m_RenderTarget = new D3D11RenderTarget((D3D11Device)m_Device, m_Surface, GraphicsQuality.Low, default(GraphicsAlphaType), false);
         }
 
         protected override void DisposeInternal()

@@ -48,8 +48,8 @@ namespace D2DEngine
             m_Device = d;
             GraphicsVertexType t = gvd.Type;
 
-            // Every type other than Triangle is drawn as a strip.
-            if (t == GraphicsVertexType.Triangle) {
+            // Every type other than TriangleList is drawn as a strip.
+            if (t == GraphicsVertexType.TriangleList) {
                 m_Type = PrimitiveTopology.TriangleList;
             } else {
                 m_Type = PrimitiveTopology.TriangleStrip;

@@ -59,11 +59,11 @@ namespace D2DEngine
             for (int i = 0; i <= SURFACE_COUNT - 1; i++) {
                 D3D9SharedSurface ss = new D3D9SharedSurface(m_CurrentSize.Width, m_CurrentSize.Height);
                 GraphicsSurfaceProperties gp = new GraphicsSurfaceProperties();
-                gp.PixelFormat = GraphicsPixelFormat.UInt8;
-                gp.Quality = GraphicsQuality.None;
+                gp.PixelFormat = GraphicsPixelFormat.BGRA;
+                gp.Quality = GraphicsQuality.Low;
                 gp.Size = m_CurrentSize;
                 gp.Type = GraphicsSurfaceType.RenderTarget;
-                gp.Flags = GraphicsSurfaceFlags.Share;
+                gp.Flags = GraphicsSurfaceFlags.Shared;
                 ss.Surface = d11d.CreateSurface(gp);
                 IntPtr sharedHandle = ss.Surface.Handle;
                 // Passing the Direct3D 11 shared handle makes this texture open the same memory
@@ -74,7 +74,7 @@ namespace D2DEngine
                 // The staging surface is created at a fixed 16 by 16 size, independent of the
                 // frame size.
                 gp.Size = new GraphicsSize(16, 16);
-                gp.Type = GraphicsSurfaceType.SystemMemory;
+                gp.Type = GraphicsSurfaceType.Read;
                 gp.Flags = 0;
                 ss.Staging = d11d.CreateSurface(gp);
                 m_Surfaces[i] = ss;
@@ -134,8 +134,8 @@ namespace D2DEngine
             if (tl != null) {
                 ss.Update(tl.Timestamp, tl.EventType, tl.State);
             } else {
-                // With no timeline the frame is stamped zero as an input jump.
-                ss.Update(0, GraphicsEventType.Input, GraphicsTimelineState.Jump);
+                // With no timeline the frame is stamped zero with no event or state.
+                ss.Update(0, GraphicsEventType.None, GraphicsTimelineState.None);
             }
 
             //Queue the surface for painting

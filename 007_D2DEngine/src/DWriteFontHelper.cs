@@ -94,7 +94,7 @@ namespace D2DEngine
                                                             var ss = GetNames(faceNames);
                                                             if (ss.Length != 0)
                                                             {
-                                                                var f = new GraphicsFont(s[0], ss[0], face.Weight, face.Style);
+                                                                var f = new GraphicsFont(s[0], ss[0], (GraphicsFontWeight)face.Weight, (GraphicsFontStyle)face.Style);
                                                                 fonts.Add(f);
                                                                 // continue moves to the next face; the finally
                                                                 // blocks still run, so faceNames and face are

@@ -44,7 +44,7 @@ namespace D2DEngine
                         {
                             // An odd bidi level means right-to-left text, which GetGlyphRunOutline
                             // needs to lay the glyphs in the correct direction.
-                            glyphRun.FontFace.GetGlyphRunOutline(glyphRun.FontSize, glyphRun.Indices, glyphRun.Advances, glyphRun.Offsets, glyphRun.Advances.Length, glyphRun.IsSideways, (glyphRun.BidiLevel % 2 != 0), sink);
+                            glyphRun.FontFace.GetGlyphRunOutline(glyphRun.FontSize, glyphRun.Indices, glyphRun.Advances, glyphRun.Offsets, glyphRun.IsSideways, (glyphRun.BidiLevel % 2 != 0), sink);
                             var m = CreateMatrix(originX, originY);
                             var t = new D2D1.TransformedGeometry(f, g, m);
                             if (t != null)

@@ -20,8 +20,7 @@ namespace D2DEngine
         private D2D1Brush? m_DrawBrush = null;
         private D2D1Brush? m_FillBrush = null;
         private float      m_StrokeWidth = 0.0f;
-        private D2D1
-            .StrokeStyle? m_StrokeStyle = null;
+        private D2D1StrokeStyle? m_StrokeStyle = null;
         /// <summary>
         /// Sentinel start for Left/Top so the first bounds always replace it; Right/Bottom start at
         /// 0, so the measured box always reaches the origin.

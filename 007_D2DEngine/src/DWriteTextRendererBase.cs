@@ -120,7 +120,7 @@ namespace D2DEngine
                                                                 ComObject? clientDrawingEffect)
         {
             // Only drawn when the location is Below; any other location drops the underline here.
-            if (m_Underline.location == GraphicsTextDecorationLocation.Below)
+            if (m_Underline.location == GraphicsTextDecorationLocation.Underline)
                 DrawDecoration(m_Underline, baselineOriginX, baselineOriginY, underline.Offset, underline.Width, underline.Thickness);
 
             return Result.Ok;
@@ -147,7 +147,7 @@ namespace D2DEngine
         {
             // Only drawn when the location is Over; any other location drops the strikethrough
             // here.
-            if (m_Strikethough.location == GraphicsTextDecorationLocation.Over)
+            if (m_Strikethough.location == GraphicsTextDecorationLocation.Strikethrough)
                 DrawDecoration(m_Strikethough, baselineOriginX, baselineOriginY, strikethrough.Offset, strikethrough.Width, strikethrough.Thickness);
             return Result.Ok;
         }

@@ -35,7 +35,7 @@ namespace D2DEngine
                         }
                     }
                     break;
-                case GraphicsBrushType.BitmapBrush:
+                case GraphicsBrushType.Bitmap:
                     {
                         var bmp = (GDIBitmap)m_Properties.Bitmap.GetResource();
                         if (bmp != null)

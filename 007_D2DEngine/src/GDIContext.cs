@@ -206,8 +206,8 @@ namespace D2DEngine
         /// <param name="props">属性.</param>
         public override void DrawModel(GraphicsModelProperties props)
         {
-            // Left mask mode draws nothing on this renderer.
-            if (props.MaskMode == GraphicsMaskMode.Left)
+            // A mask-defining (Write) draw draws nothing on this renderer.
+            if (props.MaskMode == GraphicsMaskMode.Write)
             {
                 return;
             }
@@ -295,9 +295,9 @@ namespace D2DEngine
             if(fill!=null|stroke!=null)
             {
                 FontStyle style = FontStyle.Regular;
-                // GDI+ has only regular and bold here, so SemiBold and heavier weights all map to
+                // GDI+ has only regular and bold here, so DemiBold and heavier weights all map to
                 // bold.
-                if(t.Properties.FontWeight>=FontWeight.SemiBold)
+                if(t.Properties.FontWeight>=GraphicsFontWeight.DemiBold)
                 {
                     style = FontStyle.Bold;
                 }

@@ -90,7 +90,7 @@ namespace D2DEngine
             ClearSwapChain();
             GraphicsRenderTargetProperties props = new GraphicsRenderTargetProperties();
             props.Size = m_Size;
-            props.Quality = GraphicsQuality.Default;
+            props.Quality = GraphicsQuality.Low;
             // Surfaces are requested as premultiplied alpha, though the GDI bitmap format is set
             // in GDISurface.
             props.AlphaType = GraphicsAlphaType.Premultiplied;

@@ -64,13 +64,27 @@ namespace D2DEngine
             UpdateClientSize();
         }
         /// <summary>
+        /// GetClientRect; without user32 (Mono on Linux) the size comes from the Windows Forms
+        /// control the handle belongs to, and an unknown handle fails.
+        /// </summary>
+        private bool ReadClientRect(ref RECT r)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return GetClientRect(m_Handle, ref r);
+            System.Windows.Forms.Control c = System.Windows.Forms.Control.FromHandle(m_Handle);
+            if (c is null) return false;
+            r.Right = c.ClientSize.Width;
+            r.Bottom = c.ClientSize.Height;
+            return true;
+        }
+        /// <summary>
         /// 更新尺寸.
         /// </summary>
         public void UpdateClientSize()
         {
             RECT r = new RECT();
             // When GetClientRect fails the previous size is kept and no change is raised.
-            if(GetClientRect(m_Handle,ref r) is true)
+            if(ReadClientRect(ref r) is true)
             {
                 // The checked subtraction throws on overflow instead of wrapping.
                 GraphicsSize s = new GraphicsSize(checked(r.Right - r.Left), checked(r.Bottom - r.Top));

@@ -417,14 +417,14 @@ namespace D2DEngine
 
             float comp = 0.0f;
 
-            // Copy and Add override the blend state chosen from the target's alpha type above.
-            // comp is set only for Copy.
-            if (props.CompositingMode == GraphicsCompositingMode.Copy)
+            // Replace and Additive override the blend state chosen from the target's alpha type above.
+            // comp is set only for Replace.
+            if (props.CompositingMode == GraphicsCompositingMode.Replace)
             {
                 m_Context.OutputMerger.BlendState = m_BlendStateReplace;
                 comp = 1.0f;
             }
-            else if (props.CompositingMode == GraphicsCompositingMode.Add)
+            else if (props.CompositingMode == GraphicsCompositingMode.Additive)
             {
                 m_Context.OutputMerger.BlendState = m_BlendStateAdditive;
             }
@@ -454,7 +454,7 @@ namespace D2DEngine
             var mode = props.Opacity;
             // A mask-defining draw writes only stencil, with no colour target bound, so opacity is
             // forced to 1 so that faded pixels still mark the mask.
-            if (props.MaskMode == GraphicsMaskMode.Define) mode = 1.0f;
+            if (props.MaskMode == GraphicsMaskMode.Write) mode = 1.0f;
 
             UpdatePixelBuffer(new Vector4(mode, targetPMA, textureProcessAlpha, comp), rawcrop, rawrcropfeather);
 
@@ -508,7 +508,7 @@ namespace D2DEngine
             }
 
             //set tex transform
-            if (props.Perspective == GraphicsPerspective.Viewport)
+            if (props.Perspective == GraphicsPerspective.Centered)
             {
                 // In viewport perspective the model itself is moved, and X is scaled by the aspect
                 // ratio so that NDC units line up with world units. In any other mode, the offset
@@ -538,10 +538,10 @@ namespace D2DEngine
             if (vb.CullBack) m_Context.Rasterizer.State = m_CullBack;
             else m_Context.Rasterizer.State = m_CullNone;
 
-            if (props.MaskMode == GraphicsMaskMode.Apply) {
+            if (props.MaskMode == GraphicsMaskMode.Read) {
                 m_Context.OutputMerger.DepthStencilState = m_DepthStencilRead;
             }
-            else if (props.MaskMode == GraphicsMaskMode.Define)
+            else if (props.MaskMode == GraphicsMaskMode.Write)
             {
                 BeginDrawMask();
             }
@@ -556,7 +556,7 @@ namespace D2DEngine
 
             m_Context.DrawIndexed(vb.Count, 0, 0);
 
-            if (props.MaskMode == GraphicsMaskMode.Define)
+            if (props.MaskMode == GraphicsMaskMode.Write)
             {
                 EndDrawMask();
             }
@@ -723,10 +723,10 @@ namespace D2DEngine
             D3D11Surface srcsurface = (D3D11Surface)src.Surface;
             D3D11Surface dstsurface = (D3D11Surface)dst;
             // ResolveSubresource needs an explicit format that both textures accept. Only the
-            // RGBAFP16 pixel format picks the 16-bit format; every other pixel format resolves as
+            // RGBA64 pixel format picks the 16-bit format; every other pixel format resolves as
             // B8G8R8A8_UNorm.
             Format format = Format.B8G8R8A8_UNorm;
-            if (dst.Properties.PixelFormat == GraphicsPixelFormat.RGBAFP16)
+            if (dst.Properties.PixelFormat == GraphicsPixelFormat.RGBA64)
                 format = Format.R16G16B16A16_UNorm;
 
             m_Context.ResolveSubresource(srcsurface.Texture, 0, dstsurface.Texture, 0, format);

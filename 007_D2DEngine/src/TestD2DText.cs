@@ -30,7 +30,13 @@ public class TestD2DText : GraphicsText
         FontText = "Client Drawing Effect Example!";
         m_TextFormat = new TextFormat(dev.DWFactory, FontFamilyName, FontSize)
         {
-            TextAlignment = prop.TextAlign,
+            TextAlignment = prop.TextAlign switch
+            {
+                GraphicsTextAlign.Right => TextAlignment.Trailing,
+                GraphicsTextAlign.Center => TextAlignment.Center,
+                GraphicsTextAlign.Justified => TextAlignment.Justified,
+                _ => TextAlignment.Leading
+            },
             ParagraphAlignment = ParagraphAlignment.Center
         };
         m_Layout = new TextLayout(dev.DWFactory, FontText, m_TextFormat, 200f, 100f);
