@@ -174,7 +174,7 @@ namespace NortaRix.MediaPlayer
             if (IsPlaying)
                 return;
 
-            await Task.Factory.StartNew(
+            await await Task.Factory.StartNew(
                 async () =>
                 {
                     // Waits up to 1 s for a seek still in progress, so the position checked next
@@ -374,7 +374,7 @@ namespace NortaRix.MediaPlayer
             stateWaitEvent?.Dispose();
             stateWaitEvent = null;
             newStreamWaitEvent?.Dispose();
-            stateWaitEvent = null;
+            newStreamWaitEvent = null;
             OnDestory?.Invoke(this, EventArgs.Empty);
         }
 
