@@ -244,7 +244,12 @@ namespace D2DEngine
         /// <returns>位图.</returns>
         public override GraphicsBitmapResource CreateBitmap(IntPtr intPtr, int pixelWidth, int pixelHeight, int stride)
         {
-            return null;
+            if (intPtr == IntPtr.Zero) return null;
+            // 32-bit BGRA rows of stride bytes (a video frame), copied, so the memory may be freed.
+            using (Bitmap view = new Bitmap(pixelWidth, pixelHeight, stride, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, intPtr))
+            {
+                return new GDIBitmap(new GraphicsSize(pixelWidth, pixelHeight), null, new Bitmap(view), true);
+            }
         }
     }
 }

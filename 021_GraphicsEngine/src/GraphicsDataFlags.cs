@@ -17,6 +17,7 @@ namespace GraphicsEngine
         Static     = 0x0008,
         Read       = 0x0010,
         Resolved   = 0x0020,
+        Gfx        = 0x0040,
     }
 
     /// <summary>

@@ -21,6 +21,9 @@ namespace GraphicsEngine
         TransitionOut = 50,
         DataChangeIn = 60,
         DataChangeOut = 65,
-        Continuous = 100
+        Continuous = 100,
+        // the host commands 022 sorts first (GTAnimationCommandComparetor); no storyboard has them
+        GET_PROPERTY = 200,
+        SHOW = 201
     }
 }

@@ -198,8 +198,9 @@ namespace GraphicsEngine
         {
             if (string.IsNullOrEmpty(filePath))
                 return false;
-            // True only when the colon is the second character, as in "C:\x".
-            return (filePath.IndexOf(':') == 1);
+            // True when the colon is the second character, as in "C:\x"; on Linux, for an existing
+            // file at an absolute path (a zip part name such as "/1.mp4" stays a part name).
+            return (filePath.IndexOf(':') == 1) || (Path.DirectorySeparatorChar == '/' && filePath.StartsWith("/") && File.Exists(filePath));
         }
         public static bool Is64BitProcess
         {

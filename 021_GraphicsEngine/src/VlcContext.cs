@@ -114,6 +114,11 @@ namespace GraphicsEngine
         }
 
         /// <summary>
+        /// bin/ffmpeg.exe where it is there; elsewhere (Linux) the ffmpeg program on the PATH.
+        /// </summary>
+        private static string FFmpegPath => File.Exists(Path.Combine(VlcLibDirectory, "ffmpeg.exe")) ? Path.Combine(VlcLibDirectory, "ffmpeg.exe") : "ffmpeg";
+
+        /// <summary>
         /// Quotes one command-line argument for the Windows parsing rules: backslashes before a
         /// quote are doubled and the quote escaped, and trailing backslashes doubled so the closing
         /// quote stays a quote. E.g. C:\dir\ becomes "C:\dir\\".
@@ -141,7 +146,7 @@ namespace GraphicsEngine
                     p.StartInfo.ErrorDialog = false;
                     p.StartInfo.RedirectStandardError = true;//从不同的流读取输出
                     p.StartInfo.CreateNoWindow = true;//不启用shell启动进程
-                    p.StartInfo.FileName = Path.Combine(VlcLibDirectory, "ffmpeg.exe");
+                    p.StartInfo.FileName = FFmpegPath;
                     p.StartInfo.Arguments = " -i " + QuoteArgument(fileName);
                     p.Start();
                     StreamReader inf = p.StandardError;
@@ -179,7 +184,7 @@ namespace GraphicsEngine
                     p.StartInfo.ErrorDialog = false;
                     p.StartInfo.RedirectStandardError = true;//从不同的流读取输出
                     p.StartInfo.CreateNoWindow = true;//不启用shell启动进程
-                    p.StartInfo.FileName = Path.Combine(VlcLibDirectory, "ffmpeg.exe");
+                    p.StartInfo.FileName = FFmpegPath;
                     // The comma in eq(n,0) is escaped so ffmpeg's filter parser does not take it
                     // as a separator.
                     string cmd = " -i " + QuoteArgument(fileName) + " -vf \"select=eq(n\\,0)\" -vframes 1 " + QuoteArgument(output);
@@ -215,7 +220,7 @@ namespace GraphicsEngine
                     p.StartInfo.ErrorDialog = false;
                     p.StartInfo.RedirectStandardError = true;//从不同的流读取输出
                     p.StartInfo.CreateNoWindow = true;//不启用shell启动进程
-                    p.StartInfo.FileName = Path.Combine(VlcLibDirectory, "ffmpeg.exe");
+                    p.StartInfo.FileName = FFmpegPath;
                     p.StartInfo.Arguments = " -i " + QuoteArgument(fileName);
                     p.Start();
                     StreamReader inf =  p.StandardError;

@@ -40,14 +40,14 @@ namespace NortaRix.GTTitleRender
         public override void FrameRendered(GraphicsRenderTarget rt)
         {
             // The shared texture is opened on the first frame, not in the constructor, and then
-            // reused for later frames.
+            // reused for later frames. A device that is not Direct3D 11 (GDI) has none to copy to.
             if (m_sharedTexture == null)
             {
                 var device = m_Device as D3D11Device;
-                m_sharedTexture = device.OpenShared(m_sharedHandle);
+                m_sharedTexture = device?.OpenShared(m_sharedHandle);
             }
 
-            if (!m_Editor)
+            if (!m_Editor && m_sharedTexture != null)
             {
                 // Flush submits the copy right away so the host can read the texture after the
                 // callback.

@@ -3,6 +3,7 @@ using GraphicsEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -225,7 +226,7 @@ namespace NortaRix.GTTitleRender
 		{
 			// m_currentEvent is set before any early return, so Reset and
 			// Composition_TimelinesCompleted always have an event to read.
-			m_currentEvent = new GraphicsEventItem(GraphicsEventType.Static, "");
+			m_currentEvent = new GraphicsEventItem(GraphicsEventType.None, "");
 
 			if (gFactory == null)
 			{
@@ -320,6 +321,7 @@ namespace NortaRix.GTTitleRender
 				if(m_instance != null)
 				{
 					m_instance.RemoveDestination(m_sharedDestination);
+					m_instance.Dispose();
 					m_instance = null;
 				}
 				m_composition?.Dispose();
@@ -447,7 +449,7 @@ namespace NortaRix.GTTitleRender
 					graphicsObject.Visible = true;
 				}
 
-				m_currentEvent = new GraphicsEngine.GraphicsEventItem(GraphicsEventType.Start, "");
+				m_currentEvent = new GraphicsEngine.GraphicsEventItem(GraphicsEventType.TransitionIn, "");
 				GraphicsEngine.GraphicsStoryboard[] storyboards = m_composition.GetAllStoryboards();
 				if (storyboards != null && storyboards.Length > 0)
 				{					
@@ -503,7 +505,7 @@ namespace NortaRix.GTTitleRender
 				}
 
 
-				m_currentEvent = new GraphicsEngine.GraphicsEventItem(GraphicsEventType.Static, "");
+				m_currentEvent = new GraphicsEngine.GraphicsEventItem(GraphicsEventType.None, "");
 
 				if (m_callback != null)
 				{
@@ -640,7 +642,7 @@ namespace NortaRix.GTTitleRender
 							break;
 						}
 
-						if (countdownState == GraphicsEngine.GraphicsCountdownState.Running && text.Countdown.State != GraphicsEngine.GraphicsCountdownState.Running)
+						if (countdownState == GraphicsEngine.GraphicsCountdownState.Playing && text.Countdown.State != GraphicsEngine.GraphicsCountdownState.Playing)
 						{
 							text.Countdown.sourceId = this.m_id;
 							text.Countdown.element = s;
@@ -678,7 +680,7 @@ namespace NortaRix.GTTitleRender
 					return -1;
 				}
 
-				string s = new string(elementName);
+				string s = elementName;
 				GraphicsEngine.GraphicsObject[] allObjects = m_composition.GetAllObjects();
 				foreach (GraphicsEngine.GraphicsObject graphicsObject in allObjects)
 				{
@@ -707,14 +709,14 @@ namespace NortaRix.GTTitleRender
 		{
 			bool ok = false;
 			GraphicsEventType t = (GraphicsEngine.GraphicsEventType)commandId;
-			if (t == GraphicsEngine.GraphicsEventType.Static || t == GraphicsEngine.GraphicsEventType.Start ||
-				t == GraphicsEngine.GraphicsEventType.Switch1 || t == GraphicsEngine.GraphicsEventType.Switch2 ||
-				t == GraphicsEngine.GraphicsEventType.Switch3 || t == GraphicsEngine.GraphicsEventType.Switch4 ||
-				t == GraphicsEngine.GraphicsEventType.Switch5 || t == GraphicsEngine.GraphicsEventType.Switch6 ||
-				t == GraphicsEngine.GraphicsEventType.Switch7 || t == GraphicsEngine.GraphicsEventType.Switch8 ||
-				t == GraphicsEngine.GraphicsEventType.Switch9 || t == GraphicsEngine.GraphicsEventType.Switch10 ||
-				t == GraphicsEngine.GraphicsEventType.Exit || t == GraphicsEngine.GraphicsEventType.EntranceView ||
-				t == GraphicsEngine.GraphicsEventType.ExitView || t == GraphicsEngine.GraphicsEventType.Others)
+			if (t == GraphicsEngine.GraphicsEventType.None || t == GraphicsEngine.GraphicsEventType.TransitionIn ||
+				t == GraphicsEngine.GraphicsEventType.Page1 || t == GraphicsEngine.GraphicsEventType.Page2 ||
+				t == GraphicsEngine.GraphicsEventType.Page3 || t == GraphicsEngine.GraphicsEventType.Page4 ||
+				t == GraphicsEngine.GraphicsEventType.Page5 || t == GraphicsEngine.GraphicsEventType.Page6 ||
+				t == GraphicsEngine.GraphicsEventType.Page7 || t == GraphicsEngine.GraphicsEventType.Page8 ||
+				t == GraphicsEngine.GraphicsEventType.Page9 || t == GraphicsEngine.GraphicsEventType.Page10 ||
+				t == GraphicsEngine.GraphicsEventType.TransitionOut || t == GraphicsEngine.GraphicsEventType.DataChangeIn ||
+				t == GraphicsEngine.GraphicsEventType.DataChangeOut || t == GraphicsEngine.GraphicsEventType.Continuous)
 			{
 				ok = true;
 			}
@@ -724,69 +726,69 @@ namespace NortaRix.GTTitleRender
 		static private string? GetGraphicsEventTypeFriendlyName(GraphicsEngine.GraphicsEventType type)
 		{
 			string? name = null;
-			if (type == GraphicsEngine.GraphicsEventType.Static)
+			if (type == GraphicsEngine.GraphicsEventType.None)
 			{
-				name = new string("静态画面");
+				name = "静态画面";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch1)
+			else if (type == GraphicsEngine.GraphicsEventType.Page1)
 			{
-				name = new string("页面切换动画1");
+				name = "页面切换动画1";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch2)
+			else if (type == GraphicsEngine.GraphicsEventType.Page2)
 			{
-				name = new string("页面切换动画2");
+				name = "页面切换动画2";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch3)
+			else if (type == GraphicsEngine.GraphicsEventType.Page3)
 			{
-				name = new string("页面切换动画3");
+				name = "页面切换动画3";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch4)
+			else if (type == GraphicsEngine.GraphicsEventType.Page4)
 			{
-				name = new string("页面切换动画4");
+				name = "页面切换动画4";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch5)
+			else if (type == GraphicsEngine.GraphicsEventType.Page5)
 			{
-				name = new string("页面切换动画5");
+				name = "页面切换动画5";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch6)
+			else if (type == GraphicsEngine.GraphicsEventType.Page6)
 			{
-				name = new string("页面切换动画6");
+				name = "页面切换动画6";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch7)
+			else if (type == GraphicsEngine.GraphicsEventType.Page7)
 			{
-				name = new string("页面切换动画7");
+				name = "页面切换动画7";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch8)
+			else if (type == GraphicsEngine.GraphicsEventType.Page8)
 			{
-				name = new string("页面切换动画8");
+				name = "页面切换动画8";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch9)
+			else if (type == GraphicsEngine.GraphicsEventType.Page9)
 			{
-				name = new string("页面切换动画9");
+				name = "页面切换动画9";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Switch10)
+			else if (type == GraphicsEngine.GraphicsEventType.Page10)
 			{
-				name = new string("页面切换动画10");
+				name = "页面切换动画10";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Start)
+			else if (type == GraphicsEngine.GraphicsEventType.TransitionIn)
 			{
-				name = new string("进入动画");
+				name = "进入动画";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Exit)
+			else if (type == GraphicsEngine.GraphicsEventType.TransitionOut)
 			{
-				name = new string("退出动画");
+				name = "退出动画";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.EntranceView)
+			else if (type == GraphicsEngine.GraphicsEventType.DataChangeIn)
 			{
-				name = new string("进入动画（修改）");
+				name = "进入动画（修改）";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.ExitView)
+			else if (type == GraphicsEngine.GraphicsEventType.DataChangeOut)
 			{
-				name = new string("退出动画（修改）");
+				name = "退出动画（修改）";
 			}
-			else if (type == GraphicsEngine.GraphicsEventType.Others)
+			else if (type == GraphicsEngine.GraphicsEventType.Continuous)
 			{
-				name = new string("持续动画");
+				name = "持续动画";
 			}
 
 
@@ -813,7 +815,7 @@ namespace NortaRix.GTTitleRender
 				if (m_currentState == GTAnimationState.Paused)
 				{
 					GraphicsEngine.GraphicsEventType commandType = (GraphicsEngine.GraphicsEventType)commandId;
-					if (commandType == GraphicsEngine.GraphicsEventType.Start)
+					if (commandType == GraphicsEngine.GraphicsEventType.TransitionIn)
 					{
 						GraphicsEngine.GraphicsObject[] allObjects = m_composition.GetAllObjects();
 						foreach (GraphicsEngine.GraphicsObject graphicsObject in allObjects)
@@ -822,7 +824,7 @@ namespace NortaRix.GTTitleRender
 						}
 						return;
 					}
-					else if (commandType == GraphicsEngine.GraphicsEventType.Exit)
+					else if (commandType == GraphicsEngine.GraphicsEventType.TransitionOut)
 					{
 						GraphicsEngine.GraphicsObject[] allObjects = m_composition.GetAllObjects();
 						foreach (GraphicsEngine.GraphicsObject graphicsObject in allObjects)
@@ -872,12 +874,12 @@ namespace NortaRix.GTTitleRender
 				// before it is serialised.
 				foreach (GraphicsEngine.GraphicsStoryboard storyboard in storyboards)
 				{
-					if (storyboard.Type == GraphicsEngine.GraphicsEventType.Start || storyboard.Type == GraphicsEngine.GraphicsEventType.Exit)
+					if (storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionIn || storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionOut)
 					{
 						String? friendlyName = GetGraphicsEventTypeFriendlyName((GraphicsEngine.GraphicsEventType)storyboard.Type);
 						if (friendlyName != null)
 						{
-							if(!foundOthers && storyboard.Type == GraphicsEngine.GraphicsEventType.Exit)
+							if(!foundOthers && storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionOut)
 								foundOthers = true;
 
 							GTAnimationCommand command = new GTAnimationCommand();
@@ -1138,7 +1140,7 @@ namespace NortaRix.GTTitleRender
 
 					m_elements.Add(rectangleObject);
 					GraphicsEngine.GraphicsBrushType type = rectangleObject.Fill.Type;
-					if (type == GraphicsEngine.GraphicsBrushType.Color || type == GraphicsEngine.GraphicsBrushType.Solid)
+					if (type == GraphicsEngine.GraphicsBrushType.Color || type == GraphicsEngine.GraphicsBrushType.Color)
 					{
 						GraphicsEngine.ColorF color = rectangleObject.Fill.Color;
 						property.properties.Add("BackColor", color.ToString());
@@ -1182,9 +1184,9 @@ namespace NortaRix.GTTitleRender
 				// next forced update re-applies it.
 				if (m_propertySet.Any<GTAnimationProperty>() && property != null && key != null && value != null)
 				{
-					string s = new string(property);
-					string s2 = new string(key);
-					string s3 = new string(value);
+					string s = property;
+					string s2 = key;
+					string s3 = value;
 
 					foreach (GTAnimationProperty tmp in m_propertySet)
 					{
@@ -1325,8 +1327,8 @@ namespace NortaRix.GTTitleRender
 				if (graphicsStoryboard.DataName.CompareTo(dataName) == 0)
 				{
 					m_composition.EndStoryboard(false);
-					m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.ExitView, dataName, false);
-					m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.EntranceView, dataName, false);
+					m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.DataChangeOut, dataName, false);
+					m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.DataChangeIn, dataName, false);
 					return;
 				}
 			}
@@ -1336,7 +1338,7 @@ namespace NortaRix.GTTitleRender
 		{
 			if (key.CompareTo("FontFamily") == 0)
 			{
-				@object.FontFamily = new string(value);
+				@object.FontFamily = value;
 				return;
 			}
 			if (key.CompareTo("FontWeight") == 0)
@@ -1700,7 +1702,7 @@ namespace NortaRix.GTTitleRender
 		{
 			string getFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			Guid guid = Guid.NewGuid();
-			string eachVideoThumbDir = string.Format("{0}\\nortarix\\tmp\\{1}\\", getFolderPath, guid.ToString());
+			string eachVideoThumbDir = Path.Combine(getFolderPath, "nortarix", "tmp", guid.ToString());
 			if (!Directory.Exists(eachVideoThumbDir))
 			{
 				Directory.CreateDirectory(eachVideoThumbDir);
@@ -1720,7 +1722,7 @@ namespace NortaRix.GTTitleRender
 				}
 
 				GraphicsEngine.VideoObject videoObject = (GraphicsEngine.VideoObject)m_videoObjects.Dequeue();
-				string text2 = string.Format("{0}\\{1}.png", eachVideoThumbDir, Path.GetFileName(videoObject.Source));
+				string text2 = Path.Combine(eachVideoThumbDir, Path.GetFileName(videoObject.Source) + ".png");
 				bool flag;
 				if (GraphicsEngine.VlcContext.SaveVideoFirstFrameAsImage(videoObject.Source, text2, out flag))
 				{
@@ -1739,9 +1741,9 @@ namespace NortaRix.GTTitleRender
 		{
 			// m_currentEvent can be a Static event after Pause, in which case the else branch
 			// runs.
-			if (m_currentEvent.EventType == GraphicsEngine.GraphicsEventType.Exit)
+			if (m_currentEvent.EventType == GraphicsEngine.GraphicsEventType.TransitionOut)
 			{
-				m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.Others, "", false);
+				m_composition.BeginStoryboard(GraphicsEngine.GraphicsEventType.Continuous, "", false);
 			}
 			else
 			{
@@ -1812,7 +1814,6 @@ namespace NortaRix.GTTitleRender
 				m_titleStream.Dispose();
 			}
 
-			m_instance?.Dispose();
 			m_composition?.Dispose();
 		}
 	}
