@@ -14,13 +14,6 @@ namespace Monitor.Tests
     /// <summary>Monitor.exe (017) sending to a 025 Server in this test, as the host program would receive it.</summary>
     public class MonitorTests
     {
-        static MonitorTests()
-        {
-            // The xunit runner starts a Timer on its way out; Mono aborts (exit 134) when that is the
-            // first use of the Timer class while it shuts down, so the class is used once here.
-            new Timer(_ => { }).Dispose();
-        }
-
         static string Exe(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 
         static JObject Param(JObject snapshot, int deviceType, int type, string name) =>
