@@ -13,17 +13,17 @@ namespace D2DEngine
 
         /// <summary>
         /// Start and end points are scaled as fractions of the given size, so (0.5, 1) on 200x100
-        /// gives (100, 100).
+        /// gives (100, 100); x and y move the brush to the shape's top-left corner.
         /// </summary>
-        public Brush? CreateBrush(float width, float height)
+        public Brush? CreateBrush(float width, float height, float x = 0, float y = 0)
         {
             Brush? b = null;
             switch (m_Properties.Type)
             {
                 case GraphicsBrushType.LinearGradient:
                     {
-                        var spt = new PointF(m_Properties.StartPoint.X * width, m_Properties.StartPoint.Y * height);
-                        var ept = new PointF(m_Properties.EndPoint.X * width, m_Properties.EndPoint.Y * height);
+                        var spt = new PointF(x + m_Properties.StartPoint.X * width, y + m_Properties.StartPoint.Y * height);
+                        var ept = new PointF(x + m_Properties.EndPoint.X * width, y + m_Properties.EndPoint.Y * height);
 
                         // Only two-stop gradients are built; any other count returns null, and
                         // callers must handle that.
@@ -40,7 +40,9 @@ namespace D2DEngine
                         var bmp = (GDIBitmap)m_Properties.Bitmap.GetResource();
                         if (bmp != null)
                         {
-                            b = new TextureBrush(bmp.Bitmap);
+                            var tb = new TextureBrush(bmp.Bitmap);
+                            tb.TranslateTransform(x, y);
+                            b = tb;
                         }
                     }
                     break;

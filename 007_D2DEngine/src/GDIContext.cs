@@ -39,9 +39,9 @@ namespace D2DEngine
             m_Graphics = Graphics.FromImage(m_RenderTarget.Bitmap);
             m_Graphics.CompositingQuality = CompositingQuality.HighSpeed;
             m_Graphics.SmoothingMode = SmoothingMode.HighSpeed;
-            // Compositing starts from a fully transparent frame, so layers left undrawn stay
-            // see-through.
-            m_Graphics.Clear(Color.Transparent);
+            // Compositing starts from the target's background colour (transparent unless the
+            // caller sets one), so layers left undrawn show it and no earlier frame stays behind.
+            m_Graphics.Clear(GDIHelper.ToColor(rt.BackgroundColor));
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace D2DEngine
                 rect.Width = props.Radius.X * 2;
                 rect.Height = props.Radius.Y * 2;
                 // The GDI brush is sized to the shape so gradient brushes span its bounds.
-                using (Brush gbrush=brush.CreateBrush(rect.Width, rect.Height))
+                using (Brush gbrush=brush.CreateBrush(rect.Width, rect.Height, rect.X, rect.Y))
                 {
                     using (Pen pen=new Pen(gbrush, props.StrokeWidth))
                     {
@@ -266,7 +266,7 @@ namespace D2DEngine
             GDIBrush brush = (GDIBrush)props.Brush.GetResource();
             if (brush != null)
             {
-                using (Brush gbrush = brush.CreateBrush(props.Rectangle.Width, props.Rectangle.Height))
+                using (Brush gbrush = brush.CreateBrush(props.Rectangle.Width, props.Rectangle.Height, props.Rectangle.X, props.Rectangle.Y))
                 {
                     using (Pen pen = new Pen(gbrush, props.StrokeWidth))
                     {
@@ -291,7 +291,7 @@ namespace D2DEngine
         public override void DrawText(GraphicsText t, float x, float y)
         {
             GDIBrush fill = (GDIBrush)t.Properties.FillBrush.GetResource();
-            GDIBrush stroke = (GDIBrush)t.Properties.StrokeBrush.GetResource();
+            GDIBrush stroke = (GDIBrush)t.Properties.StrokeBrush?.GetResource();
             if(fill!=null|stroke!=null)
             {
                 FontStyle style = FontStyle.Regular;
@@ -317,7 +317,8 @@ namespace D2DEngine
                                 m_Graphics.FillPath(gbrush, path);
                             }
                         }
-                        if (stroke != null)
+                        // A zero thickness draws no outline (GDI+ would draw it 1 pixel wide).
+                        if (stroke != null && t.Properties.StrokeThickness > 0)
                         {
                             using (Brush gbrush = stroke.CreateBrush(1, 1))
                             {
@@ -379,7 +380,7 @@ namespace D2DEngine
                 rect.Y = props.Point.Y-props.Radius.Y;
                 rect.Width = props.Radius.X * 2;
                 rect.Height = props.Radius.Y * 2;
-                using (Brush gbrush=brush.CreateBrush(rect.Width, rect.Height))
+                using (Brush gbrush=brush.CreateBrush(rect.Width, rect.Height, rect.X, rect.Y))
                 {
                     m_Graphics.FillEllipse(gbrush, rect);
                 }
@@ -395,7 +396,7 @@ namespace D2DEngine
             GDIBrush brush = (GDIBrush)props.Brush.GetResource();
             if(brush!=null)
             {
-                using (Brush gbrush=brush.CreateBrush(props.Rectangle.Width, props.Rectangle.Height))
+                using (Brush gbrush=brush.CreateBrush(props.Rectangle.Width, props.Rectangle.Height, props.Rectangle.X, props.Rectangle.Y))
                 {
                     if( props.Radius.X>0|props.Radius.Y>0)
                     {

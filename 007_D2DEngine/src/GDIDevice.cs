@@ -199,7 +199,8 @@ namespace D2DEngine
         /// <returns>顶点.</returns>
         public override GraphicsVertexDescription CreateTextVertex(GraphicsTextPropertiesBase props, string text)
         {
-            // The members from here down return null, so callers need to handle null.
+            // CreateTextVertex, CreateShape and the object and pointer bitmaps return null, so
+            // callers need to handle null.
             return null;
         }
 
@@ -220,7 +221,18 @@ namespace D2DEngine
         /// <returns>位图.</returns>
         public override GraphicsBitmapResource CreateBitmap(GraphicsBitmapGeneratorProperties props)
         {
-            return null;
+            // QR codes are drawn by ZXing as on the Direct2D device (no quiet zone, UTF-8 text);
+            // every other generator type returns null.
+            if (props.Type != GraphicsBitmapGeneratorType.QRCode)
+            {
+                return null;
+            }
+            var hints = new Dictionary<ZXing.EncodeHintType, object>();
+            hints.Add(ZXing.EncodeHintType.MARGIN, 0);
+            hints.Add(ZXing.EncodeHintType.CHARACTER_SET, "UTF-8");
+            var matrix = new ZXing.MultiFormatWriter().encode(props.Value, ZXing.BarcodeFormat.QR_CODE, props.Size.Width, props.Size.Height, hints);
+            Bitmap b = new ZXing.BarcodeWriter().Write(matrix);
+            return new GDIBitmap(new GraphicsSize(b.Width, b.Height), "qr:" + Guid.NewGuid().ToString(), b, true);
         }
 
         /// <summary>

@@ -38,6 +38,7 @@ namespace D2DEngine
             // A resize is only recorded here; buffers are rebuilt after the next Present so a
             // frame is never drawn into a disposed target.
             m_PendingSize = m_Window.ClientSize;
+            base.OnSizeChanged();
         }
 
         /// <summary>

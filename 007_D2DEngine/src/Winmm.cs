@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace D2DEngine
@@ -7,7 +8,25 @@ namespace D2DEngine
     /// </summary>
     internal static class Winmm
     {
-        [DllImport("winmm.dll")]
-        internal static extern uint timeBeginPeriod(uint uPeriod);
+        private const uint TIMERR_NOCANDO = 97;
+
+        [DllImport("winmm.dll", EntryPoint = "timeBeginPeriod")]
+        private static extern uint NativeTimeBeginPeriod(uint uPeriod);
+
+        /// <summary>
+        /// Where winmm.dll is missing (not Windows) the resolution cannot be changed and
+        /// TIMERR_NOCANDO is returned.
+        /// </summary>
+        internal static uint timeBeginPeriod(uint uPeriod)
+        {
+            try
+            {
+                return NativeTimeBeginPeriod(uPeriod);
+            }
+            catch (DllNotFoundException)
+            {
+                return TIMERR_NOCANDO;
+            }
+        }
     }
 }
