@@ -17,5 +17,13 @@ namespace VZUtils
         {
             return int.TryParse(self, out value);
         }
+
+        /// <summary>
+        /// The integer the text holds, or 0 when it holds none.
+        /// </summary>
+        public static int ToInt(this string s)
+        {
+            return int.TryParse(s, out int value) ? value : 0;
+        }
     }
 }
