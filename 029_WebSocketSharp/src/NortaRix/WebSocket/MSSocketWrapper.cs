@@ -15,6 +15,7 @@ namespace NortaRix.WebSocket
     internal class MSSocketWrapper : IWebSocket
     {
         private ClientWebSocket webSocket;
+        private Task lastSend = Task.FromResult(0);
 
         public string Url { get; private set; }
 
@@ -137,9 +138,13 @@ namespace NortaRix.WebSocket
             if (string.IsNullOrEmpty(data)) return;
             var r1 = Encoding.UTF8.GetBytes(data);
             ArraySegment<byte> byteToSend = new ArraySegment<byte>(r1);
-            // Not awaited; ClientWebSocket allows one send in flight, and overlapping sends here
-            // can throw.
-            webSocket.SendAsync(byteToSend, WebSocketMessageType.Text, true, default);
+            // Not awaited; ClientWebSocket allows one send in flight, so each send starts after the
+            // one before it has ended.
+            lock (this)
+            {
+                var ws = webSocket;
+                lastSend = lastSend.ContinueWith(t => ws.SendAsync(byteToSend, WebSocketMessageType.Text, true, default)).Unwrap();
+            }
         }
     }
 }
