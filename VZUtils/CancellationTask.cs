@@ -1,39 +1,46 @@
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace NortaRix
 {
     /// <summary>
-    /// A task running on its own thread that the owner can stop: Stop cancels its token and waits
-    /// for it to end. The action itself checks its own flags to leave its loop.
+    /// An action running on a thread of its own (TaskExt.RealTimeRun). Stop lets it end by itself for up to the given
+    /// time, then ends the thread.
     /// </summary>
     public class CancellationTask
     {
-        private readonly CancellationTokenSource tokenSource;
-        private readonly Task task;
+        private readonly Thread thread;
 
         internal CancellationTask(Action action)
         {
-            tokenSource = new CancellationTokenSource();
-            task = Task.Factory.StartNew(action, tokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            thread = new Thread(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (ThreadAbortException)
+                {
+                    Thread.ResetAbort();
+                }
+            })
+            {
+                IsBackground = true
+            };
+            thread.Start();
         }
 
         /// <summary>
-        /// Cancels the task and waits up to millisecondsTimeout for it to end; true when it has
-        /// ended. A fault of the action is not thrown here.
+        /// True when the action ended within ms milliseconds; otherwise its thread is aborted.
         /// </summary>
-        public bool Stop(int millisecondsTimeout)
+        public bool Stop(int ms)
         {
-            tokenSource.Cancel();
-            try
-            {
-                return task.Wait(millisecondsTimeout);
-            }
-            catch (AggregateException)
+            if (thread.Join(ms))
             {
                 return true;
             }
+            thread.Abort();
+            return false;
         }
     }
 }

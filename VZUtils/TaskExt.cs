@@ -2,11 +2,13 @@ using System;
 
 namespace NortaRix
 {
+    /// <summary>
+    /// Runs long-lived loops off the thread pool.
+    /// </summary>
     public static class TaskExt
     {
         /// <summary>
-        /// Runs action at once on a thread of its own (not the thread pool), so a long loop or
-        /// blocking wait in it delays nothing else.
+        /// Starts action at once on a background thread of its own; the returned task stops it.
         /// </summary>
         public static CancellationTask RealTimeRun(Action action)
         {

@@ -64,19 +64,21 @@ namespace GraphicsEngine
 			    bool rendered = false;
 			    while (!m_ThreadExit)	{
 		            rendered = false;
-				    // Each stage runs over every instance before the next stage starts.
+				    // Each stage runs over every instance before the next stage starts. A failure is
+				    // logged and stops only that instance's stage, so the loop and the other
+				    // instances go on.
 				    lock (m_Instances)	{
 				        foreach (GraphicsInstance i in m_Instances) {
-                            i.WriteSharedSurface();
+                            Run(i.WriteSharedSurface, "GraphicsRenderer.WriteSharedSurface");
 						}
                         foreach (GraphicsInstance i in m_Instances) {
-                            i.Render();
+                            Run(i.Render, "GraphicsRenderer.Render");
 						}
                         foreach (GraphicsInstance i in m_Instances) {
-                            i.Compose();
+                            Run(i.Compose, "GraphicsRenderer.Compose");
 						}
                         foreach (GraphicsInstance i in m_Instances) {
-                            if (i.Present())
+                            if (Run(i.Present, "GraphicsRenderer.Present"))
 						        rendered = true;
 						}
 					}
@@ -100,6 +102,23 @@ namespace GraphicsEngine
 				Exception ex = e;
 				GraphicsLogging.WriteError(ex, "GraphicsRenderer.Thread");
 				ProjectData.ClearProjectError();
+			}
+		}
+		private static void Run(Action a, string category)
+		{
+		    Run(() => { a(); return false; }, category);
+		}
+		private static bool Run(Func<bool> a, string category)
+		{
+		    try {
+		        return a();
+		    }
+		    catch (Exception e)	{
+				ProjectData.SetProjectError(e);
+				Exception ex = e;
+				GraphicsLogging.WriteError(ex, category);
+				ProjectData.ClearProjectError();
+				return false;
 			}
 		}
 		/// <summary>
