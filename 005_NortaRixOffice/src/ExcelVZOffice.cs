@@ -57,6 +57,9 @@ namespace NortaRix.Office
         {
             this.InputWidth = Math.Max(this.InputWidth, inputWidth);
             this.InputHeight = Math.Max(this.InputHeight, inputHeight);
+            // The base constructor ran init() with the default size: run it again with this one.
+            this.ms?.Dispose();
+            init();
         }
 
         #region Override method
@@ -204,12 +207,12 @@ namespace NortaRix.Office
             Cells cells = sheet.Cells;
             int rowCount = cells.MaxDataRow + 1;
             int columnCount = cells.MaxDataColumn;
-            // Always writes the first chunk into sheet 0, so every source sheet after the first
-            // also begins its rows in sheet 0.
+            // The first chunk goes into the new workbook's first sheet while that is still empty;
+            // a later source sheet begins on a sheet of its own.
             Worksheet destSheet = newWb.Worksheets[0];
             List<SheetSegment> se = new List<SheetSegment>();
             SheetSegment tmp = new SheetSegment() ;
-            tmp.childSheetIndex = 0;
+            tmp.childSheetIndex = destSheet.Cells.MaxDataRow < 0 ? 0 : newWb.Worksheets.Add();
             int dstIndex = 0;
             for (int r = 0; r < rowCount; r++)
             {

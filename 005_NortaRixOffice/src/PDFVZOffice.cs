@@ -27,10 +27,7 @@ namespace NortaRix.Office
 			new Aspose.Pdf.License().SetLicense(pdfLicStream);
 		}
 
-		/// <summary>
-		/// deleteWhenDispose is accepted but is not passed on or stored.
-		/// </summary>
-		public PDFVZOffice(string filePath, string folder, string prefix, VZSaveImageFormat format, bool deleteWhenDispose = false) : base(filePath, folder, prefix, format)
+		public PDFVZOffice(string filePath, string folder, string prefix, VZSaveImageFormat format) : base(filePath, folder, prefix, format)
 		{
 		}
 
