@@ -9,7 +9,12 @@ namespace MSOffice
 {
     public sealed class OfficeApplication : IDisposable
     {
-        static readonly Lazy<OfficeApplication> shared = new Lazy<OfficeApplication>(() => new OfficeApplication());
+        static readonly Lazy<OfficeApplication> shared = new Lazy<OfficeApplication>(() =>
+        {
+            var app = new OfficeApplication();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => app.DeleteProfile();
+            return app;
+        });
 
         /// <summary>The instance kept running for the whole process.</summary>
         public static OfficeApplication Shared => shared.Value;
@@ -96,17 +101,23 @@ namespace MSOffice
 
         static string Quote(string s) => "\"" + s.Replace("\"", "\\\"") + "\"";
 
+        void DeleteProfile()
+        {
+            lock (busy)
+            {
+                if (Directory.Exists(profile))
+                {
+                    Directory.Delete(profile, true);
+                }
+            }
+        }
+
+        /// <summary>Closes an instance of its own; the shared one runs until the process ends.</summary>
         public void Dispose()
         {
             if (!(shared.IsValueCreated && shared.Value == this))
             {
-                lock (busy)
-                {
-                    if (Directory.Exists(profile))
-                    {
-                        Directory.Delete(profile, true);
-                    }
-                }
+                DeleteProfile();
             }
         }
     }
