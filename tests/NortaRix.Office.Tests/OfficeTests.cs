@@ -55,6 +55,33 @@ namespace NortaRix.Office.Tests
         }
 
         [Fact]
+        public void CachedPageIsReusedUntilItsFileGoesAndNearbyPagesRenderInTheBackground()
+        {
+            string pdf = Path.Combine(dir, "five.pdf");
+            TestFiles.WritePdf(pdf, 5);
+
+            using (var office = VZOfficeFactory.GetVZOffice(pdf, pages, "n", VZSaveImageFormat.PNG))
+            {
+                string page = office.GetPage(2, true);
+                var nearby = new[] { 0, 1, 3, 4 }.Select(i => Path.Combine(pages, "n" + i + ".png")).ToList();
+                var end = DateTime.Now.AddSeconds(60);
+                while (!nearby.All(File.Exists) && DateTime.Now < end)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.All(nearby, p => Assert.True(File.Exists(p), p));
+
+                File.WriteAllText(page, "cached");
+                Assert.Equal(page, office.GetPage(2));
+                Assert.Equal("cached", File.ReadAllText(page));
+                File.Delete(page);
+                Assert.Equal(page, office.GetPage(2));
+                Assert.True(TestFiles.DarkPixels(page) > 0);
+                Assert.Throws<IndexOutOfRangeException>(() => office.GetPage(5));
+            }
+        }
+
+        [Fact]
         public void DocxAndPptxRenderPageByPageThroughTheOfficeProgramsPdf()
         {
             string docx = TestFiles.Convert(dir, "text.fodt", TestFiles.Fodt, "docx");
