@@ -81,21 +81,35 @@ namespace NortaRix.WebView.WV2.Process.Tests
             return value;
         }
 
-        [Fact]
-        public async Task HostHandsShakeLoadsTheUrlObeysOperationsAndExitsWithItsParent()
+        static System.Diagnostics.Process Sleeper() => System.Diagnostics.Process.Start(new ProcessStartInfo("sleep", "120") { UseShellExecute = false });
+
+        /// <summary>Starts the host as the main program does, with the parent pid when one is given.</summary>
+        MainProgram StartHost(string url, bool initScript, int? parentPid)
         {
-            var page = Path.Combine(dir, "page.html");
-            File.WriteAllText(page, "<html><head><title>Host page</title></head><body>hello</body></html>");
-            var url = new Uri(page).AbsoluteUri;
-            var main = new MainProgram { Data = new CreateBrowserData { uri = url, existInitScript = true, color = unchecked((int)0xFF102030) } };
+            var main = new MainProgram { Data = new CreateBrowserData { uri = url, existInitScript = initScript, color = unchecked((int)0xFF102030) } };
             server = new WV2RPCServer(pipe, main);
             server.Start();
-            parent = System.Diagnostics.Process.Start(new ProcessStartInfo("sleep", "120") { UseShellExecute = false });
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NortaRix.WebView.WV2.Process.exe");
-            var start = new ProcessStartInfo("mono", $"\"{exe}\" {pipe} \"{dir}\" \"{Path.Combine(dir, "appdata")}\" 0 {parent.Id}") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", $"\"{exe}\" {pipe} \"{dir}\" \"{Path.Combine(dir, "appdata")}\" 0 {parentPid}") { UseShellExecute = false };
             // The host's log (under the application data folder) goes into the test's folder.
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
             host = System.Diagnostics.Process.Start(start);
+            return main;
+        }
+
+        string Page()
+        {
+            var page = Path.Combine(dir, "page.html");
+            File.WriteAllText(page, "<html><head><title>Host page</title></head><body>hello</body></html>");
+            return new Uri(page).AbsoluteUri;
+        }
+
+        [Fact]
+        public async Task HostHandsShakeLoadsTheUrlObeysOperationsAndExitsWithItsParent()
+        {
+            var url = Page();
+            parent = Sleeper();
+            var main = StartHost(url, true, parent.Id);
 
             Assert.True(long.Parse(main.Next("OnCreated")) != 0);
             main.Next("OnInitScripts");
@@ -117,6 +131,33 @@ namespace NortaRix.WebView.WV2.Process.Tests
 
             parent.Kill();
             Assert.True(host.WaitForExit(20000));
+        }
+
+        [Fact]
+        public async Task ExitWatchMainProcessReplacesTheEarlierWatch()
+        {
+            var url = Page();
+            var main = StartHost(url, false, null);
+            Assert.Equal(url, main.Next("OnLoadEnd"));
+            var oper = await server.GetProxy();
+            parent = Sleeper();
+            var second = Sleeper();
+            try
+            {
+                Assert.Equal(false, await oper.ExecMethod("ExitWatchMainProcess", new object[] { "not a pid" }));
+                Assert.Equal(true, await oper.ExecMethod("ExitWatchMainProcess", new object[] { parent.Id.ToString() }));
+                Assert.Equal(true, await oper.ExecMethod("ExitWatchMainProcess", new object[] { second.Id.ToString() }));
+                // Only the latest watch ends the host.
+                parent.Kill();
+                Assert.False(host.WaitForExit(3000));
+                second.Kill();
+                Assert.True(host.WaitForExit(20000));
+            }
+            finally
+            {
+                if (!second.HasExited) second.Kill();
+                second.Dispose();
+            }
         }
     }
 }
