@@ -36,7 +36,7 @@ namespace Microsoft.Web.WebView2.Core
             Environment = environment;
             this.parentWindow = parentWindow;
             context = SynchronizationContext.Current;
-            NewDocument("about:blank", "");
+            NewDocument("");
         }
 
         public CoreWebView2Environment Environment { get; }
@@ -74,18 +74,18 @@ namespace Microsoft.Web.WebView2.Core
             var id = ++navigationId;
             Post(() =>
             {
-                var starting = new CoreWebView2NavigationStartingEventArgs(uri, id);
+                var starting = new CoreWebView2NavigationStartingEventArgs(uri);
                 NavigationStarting?.Invoke(this, starting);
                 if (starting.Cancel)
                 {
-                    NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled, 0, id));
+                    NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled));
                     return;
                 }
-                var request = new CoreWebView2WebResourceRequest(uri, "GET");
-                request.Headers.SetHeader("Accept", "text/html,*/*");
+                var request = new CoreWebView2WebResourceRequest(uri);
+                request.Headers.items.Add(new KeyValuePair<string, string>("Accept", "text/html,*/*"));
                 if (Matches(uri, CoreWebView2WebResourceContext.Document))
                 {
-                    WebResourceRequested?.Invoke(this, new CoreWebView2WebResourceRequestedEventArgs(request, CoreWebView2WebResourceContext.Document));
+                    WebResourceRequested?.Invoke(this, new CoreWebView2WebResourceRequestedEventArgs(request));
                 }
                 Task.Run(() => Fetch(request)).ContinueWith(t => Post(() => Loaded(id, request, t.Result)));
             });
@@ -123,8 +123,7 @@ namespace Microsoft.Web.WebView2.Core
                     response = ex.Response;
                 }
                 var status = response is HttpWebResponse h ? (int)h.StatusCode : 200;
-                var reason = response is HttpWebResponse h2 ? h2.StatusDescription : "OK";
-                result.Response = new CoreWebView2WebResourceResponseView(status, reason);
+                result.Response = new CoreWebView2WebResourceResponseView(status);
                 foreach (string key in response.Headers.AllKeys)
                 {
                     result.Response.Headers.items.Add(new KeyValuePair<string, string>(key, response.Headers[key]));
@@ -163,31 +162,30 @@ namespace Microsoft.Web.WebView2.Core
             {
                 WebResourceResponseReceived?.Invoke(this, new CoreWebView2WebResourceResponseReceivedEventArgs(request, result.Response));
             }
-            var status = result.Response?.StatusCode ?? 0;
             if (id != navigationId)
             {
-                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled, status, id));
+                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, CoreWebView2WebErrorStatus.OperationCanceled));
                 return;
             }
             if (result.Body == null)
             {
-                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, result.Error, status, id));
+                NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false, result.Error));
                 return;
             }
             Source = request.Uri;
             var title = Regex.Match(result.Body, "<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            NewDocument(request.Uri, title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : "");
+            NewDocument(title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : "");
             foreach (var script in documentScripts.ToList())
             {
                 Run(script);
             }
-            NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true, CoreWebView2WebErrorStatus.Unknown, status, id));
+            NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true, CoreWebView2WebErrorStatus.Unknown));
         }
 
-        private void NewDocument(string uri, string title)
+        private void NewDocument(string title)
         {
             engine = new Engine(o => o.SetTypeResolver(new TypeResolver { MemberNameComparer = StringComparer.OrdinalIgnoreCase }).CatchClrExceptions());
-            engine.SetValue("__postMessage", new Action<string>(json => Post(() => WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs(uri, json)))));
+            engine.SetValue("__postMessage", new Action<string>(json => Post(() => WebMessageReceived?.Invoke(this, new CoreWebView2WebMessageReceivedEventArgs(json)))));
             engine.SetValue("__title", title);
             engine.Execute(@"var window = this;
                 var document = { title: __title, listeners: [], addEventListener: function (type, listener) { this.listeners.push({ type: type, listener: listener }); } };

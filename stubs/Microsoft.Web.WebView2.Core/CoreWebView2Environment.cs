@@ -24,17 +24,12 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        private CoreWebView2Environment(string browserExecutableFolder, string userDataFolder, CoreWebView2EnvironmentOptions options)
+        private CoreWebView2Environment(string userDataFolder)
         {
-            BrowserExecutableFolder = browserExecutableFolder;
             UserDataFolder = userDataFolder;
-            Options = options;
         }
 
-        public string BrowserExecutableFolder { get; }
         public string UserDataFolder { get; }
-        public CoreWebView2EnvironmentOptions Options { get; }
-        public string BrowserVersionString => GetAvailableBrowserVersionString();
 
         /// <summary>The stand-in's own version: it is the browser here.</summary>
         public static string GetAvailableBrowserVersionString(string browserExecutableFolder = null, CoreWebView2EnvironmentOptions options = null)
@@ -54,7 +49,7 @@ namespace Microsoft.Web.WebView2.Core
                 userDataFolder = exe + ".WebView2";
             }
             await Task.Run(() => Directory.CreateDirectory(userDataFolder));
-            return new CoreWebView2Environment(browserExecutableFolder, Path.GetFullPath(userDataFolder), options);
+            return new CoreWebView2Environment(Path.GetFullPath(userDataFolder));
         }
 
         public async Task<CoreWebView2Controller> CreateCoreWebView2ControllerAsync(IntPtr ParentWindow)

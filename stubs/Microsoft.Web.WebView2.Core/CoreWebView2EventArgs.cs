@@ -18,55 +18,45 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2NavigationStartingEventArgs : EventArgs
     {
-        internal CoreWebView2NavigationStartingEventArgs(string uri, ulong navigationId)
+        internal CoreWebView2NavigationStartingEventArgs(string uri)
         {
             Uri = uri;
-            NavigationId = navigationId;
         }
 
         public string Uri { get; }
-        public ulong NavigationId { get; }
         public bool Cancel { get; set; }
     }
 
     public class CoreWebView2NavigationCompletedEventArgs : EventArgs
     {
-        internal CoreWebView2NavigationCompletedEventArgs(bool isSuccess, CoreWebView2WebErrorStatus status, int httpStatusCode, ulong navigationId)
+        internal CoreWebView2NavigationCompletedEventArgs(bool isSuccess, CoreWebView2WebErrorStatus status)
         {
             IsSuccess = isSuccess;
             WebErrorStatus = status;
-            HttpStatusCode = httpStatusCode;
-            NavigationId = navigationId;
         }
 
         public bool IsSuccess { get; }
         public CoreWebView2WebErrorStatus WebErrorStatus { get; }
-        public int HttpStatusCode { get; }
-        public ulong NavigationId { get; }
     }
 
     public class CoreWebView2WebMessageReceivedEventArgs : EventArgs
     {
-        internal CoreWebView2WebMessageReceivedEventArgs(string source, string json)
+        internal CoreWebView2WebMessageReceivedEventArgs(string json)
         {
-            Source = source;
             WebMessageAsJson = json;
         }
 
-        public string Source { get; }
         public string WebMessageAsJson { get; }
     }
 
     public class CoreWebView2WebResourceRequestedEventArgs : EventArgs
     {
-        internal CoreWebView2WebResourceRequestedEventArgs(CoreWebView2WebResourceRequest request, CoreWebView2WebResourceContext context)
+        internal CoreWebView2WebResourceRequestedEventArgs(CoreWebView2WebResourceRequest request)
         {
             Request = request;
-            ResourceContext = context;
         }
 
         public CoreWebView2WebResourceRequest Request { get; }
-        public CoreWebView2WebResourceContext ResourceContext { get; }
     }
 
     public class CoreWebView2WebResourceResponseReceivedEventArgs : EventArgs
@@ -83,39 +73,29 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2WebResourceRequest
     {
-        internal CoreWebView2WebResourceRequest(string uri, string method)
+        internal CoreWebView2WebResourceRequest(string uri)
         {
             Uri = uri;
-            Method = method;
         }
 
         public string Uri { get; }
-        public string Method { get; }
         public CoreWebView2HttpRequestHeaders Headers { get; } = new CoreWebView2HttpRequestHeaders();
     }
 
     public class CoreWebView2WebResourceResponseView
     {
-        internal CoreWebView2WebResourceResponseView(int statusCode, string reasonPhrase)
+        internal CoreWebView2WebResourceResponseView(int statusCode)
         {
             StatusCode = statusCode;
-            ReasonPhrase = reasonPhrase;
         }
 
         public int StatusCode { get; }
-        public string ReasonPhrase { get; }
         public CoreWebView2HttpResponseHeaders Headers { get; } = new CoreWebView2HttpResponseHeaders();
     }
 
     public class CoreWebView2HttpRequestHeaders : IEnumerable<KeyValuePair<string, string>>
     {
         internal readonly List<KeyValuePair<string, string>> items = new List<KeyValuePair<string, string>>();
-
-        public void SetHeader(string name, string value)
-        {
-            items.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
-            items.Add(new KeyValuePair<string, string>(name, value));
-        }
 
         public CoreWebView2HttpHeadersCollectionIterator GetEnumerator() => new CoreWebView2HttpHeadersCollectionIterator(items);
         IEnumerator<KeyValuePair<string, string>> IEnumerable<KeyValuePair<string, string>>.GetEnumerator() => GetEnumerator();
