@@ -68,6 +68,11 @@ namespace NortaRix.WebView.WV2.Process.Tests
                 p?.Dispose();
             }
             try { Directory.Delete(dir, true); } catch { }
+            // The pipe servers' sockets that the pipe loops leave behind.
+            foreach (var socket in Directory.GetFiles(Path.GetTempPath(), "CoreFxPipe_" + pipe + "*"))
+            {
+                try { File.Delete(socket); } catch { }
+            }
         }
 
         static async Task<T> Poll<T>(Func<Task<T>> get, T expected)

@@ -45,6 +45,7 @@ namespace NortaRix.WebView.WV2.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "wv2-" + Guid.NewGuid().ToString("N"));
         readonly Form form;
+        readonly NortaRixWebView2Helper helper;
 
         [ComVisible(true)]
         public class Saver
@@ -70,6 +71,9 @@ namespace NortaRix.WebView.WV2.Tests
             form = ui.Form;
             Directory.CreateDirectory(dir);
             WebViewManager.Helpers.Clear();
+            // Init sets the process-wide folders each browser falls back to: this test's own.
+            helper = new NortaRixWebView2Helper();
+            helper.Init(Path.Combine(dir, "appdata"), dir);
         }
 
         public void Dispose()
@@ -97,8 +101,6 @@ namespace NortaRix.WebView.WV2.Tests
         [Fact]
         public async Task BrowserControlLoadsBindsObjectsRunsScriptsAndLoadsUris()
         {
-            var helper = new NortaRixWebView2Helper();
-            helper.Init(Path.Combine(dir, "appdata"), dir);
             WebViewManager.Add(helper);
             string first = Page("first.html", "First"), second = Page("second.html", "Second");
             var starts = new BlockingCollection<string>();
@@ -141,8 +143,6 @@ namespace NortaRix.WebView.WV2.Tests
         public void ClearCacheDeletesTheFolderTheBrowserUses()
         {
             // The helper is initialised but not registered, as in the host process.
-            var helper = new NortaRixWebView2Helper();
-            helper.Init(Path.Combine(dir, "appdata"), dir);
             var ends = new BlockingCollection<string>();
             var control = OnUi(() =>
             {
