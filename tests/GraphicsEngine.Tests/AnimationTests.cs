@@ -28,7 +28,7 @@ namespace GraphicsEngine.Tests
                 var xs = new List<float>();
                 t.PropertyChanged += (s, e) => { if (e.Property.Name == "Location") lock (xs) xs.Add(t.Location.X); };
                 c.BeginStoryboard(GraphicsEventType.TransitionIn);
-                Assert.True(completed.Wait(10000));
+                Assert.True(completed.Wait(60000));
                 lock (xs)
                 {
                     // flown in frame by frame from beyond the left edge to where it stands

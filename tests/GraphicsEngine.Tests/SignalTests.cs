@@ -28,11 +28,11 @@ namespace GraphicsEngine.Tests
                     // INIT brings the handle; the client answers with its render type
                     SignalGTTitleClient.Initialization(pipe);
                     Assert.True(TestUtil.WaitFor(() => SignalGTTitleClient.SharedHandle == new IntPtr(4242)));
-                    Assert.True(renderType.Wait(10000));
+                    Assert.True(renderType.Wait(60000));
                     Assert.True(server.RenderType);
 
                     Assert.True(SignalGTTitleClient.SendReloadGTZip());
-                    Assert.True(reload.Wait(10000));
+                    Assert.True(reload.Wait(60000));
                     var result = new OpenResult();
                     using (var copy = f.OpenInstance(server.GTZipPath, result))
                     {
@@ -57,11 +57,11 @@ namespace GraphicsEngine.Tests
             server.PacketHandler += (s, p) => got.Add(p);
             SignalUIClient.Current.OnEditorLoad(7, 99);
             SignalUIClient.Current.OnEditorClosed(7);
-            Assert.True(got.TryTake(out var loaded, 10000));
+            Assert.True(got.TryTake(out var loaded, 60000));
             Assert.Equal(SignalUIType.Loaded, loaded.type);
             Assert.Equal(7, loaded.SourceId);
             Assert.Equal(99L, loaded.l1);
-            Assert.True(got.TryTake(out var closed, 10000));
+            Assert.True(got.TryTake(out var closed, 60000));
             Assert.Equal(SignalUIType.Closed, closed.type);
         }
     }

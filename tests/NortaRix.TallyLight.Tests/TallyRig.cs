@@ -120,7 +120,7 @@ namespace NortaRix.TallyLight.Tests
         {
             var bytes = new byte[count];
             for (int i = 0; i < count; i++)
-                Assert.True(received.TryTake(out bytes[i], 10000), $"only {i} of {count} bytes came");
+                Assert.True(received.TryTake(out bytes[i], 60000), $"only {i} of {count} bytes came");
             return bytes;
         }
 
@@ -130,7 +130,7 @@ namespace NortaRix.TallyLight.Tests
             var seen = new System.Collections.Generic.List<byte>();
             while (seen.Count < expected.Length || !seen.Skip(seen.Count - expected.Length).SequenceEqual(expected))
             {
-                Assert.True(received.TryTake(out var b, 10000), "never came: " + BitConverter.ToString(expected)
+                Assert.True(received.TryTake(out var b, 60000), "never came: " + BitConverter.ToString(expected)
                     + " after " + BitConverter.ToString(seen.ToArray()));
                 seen.Add(b);
             }

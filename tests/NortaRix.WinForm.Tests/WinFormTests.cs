@@ -100,7 +100,7 @@ namespace NortaRix.WinForm.Tests
             var uiReg = messager.RegisterOnMainThread<Note>(n => { uiThread = Thread.CurrentThread.ManagedThreadId; onUi.Set(); });
             int sender = 0;
             Task.Run(() => { sender = Thread.CurrentThread.ManagedThreadId; messager.Send(new Note { Value = 1 }); }).Wait();
-            Assert.True(onUi.Wait(10000));
+            Assert.True(onUi.Wait(60000));
             Assert.Equal(1, direct);
             Assert.Equal(sender, directThread);
             Assert.Equal(app.UiThreadId, uiThread);

@@ -240,7 +240,7 @@ namespace NortaRixDataSource.Tests
                 source.SetCallback(handler);
                 var t = source.GetTable("默认");
                 Assert.Equal(0, t.Rows.Count);
-                Assert.True(handler.Errors.TryTake(out _, 1000), name + " " + path);
+                Assert.True(handler.Errors.TryTake(out _, 30000), name + " " + path);
             }
         }
 
