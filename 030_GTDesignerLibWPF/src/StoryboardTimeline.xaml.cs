@@ -176,7 +176,7 @@ namespace GTDesigner.Lib.WPF
                 // item; this assumes Bind created at least one item for the object.
                 PropertyAnimations.FirstOrDefault(f => f.Object == graphicsObject).ObjectName = e.Property.Value?.ToString();
             }
-            else if (m_TimelineState != GraphicsTimelineState.Playing)
+            else if (m_TimelineState != GraphicsTimelineState.Running)
             {
                 if (LibHelper.IsValidPropertyName(propertyName))
                 {
@@ -342,7 +342,7 @@ namespace GTDesigner.Lib.WPF
         private void OnTimelinePositionChanged(GraphicsTimeline timeline)
         {
             // Outside playback, the position belongs to the user through the tick bar.
-            if (m_TimelineState != GraphicsTimelineState.Playing) return;
+            if (m_TimelineState != GraphicsTimelineState.Running) return;
             this.Position = (int)Math.Ceiling(timeline.Position * 10);
         }
 
@@ -353,16 +353,16 @@ namespace GTDesigner.Lib.WPF
             {
                 // The tick bar cannot be dragged while playing, so a user seek cannot fight the
                 // engine's position updates.
-                this.tickBar.IsHitTestVisible = this.m_TimelineState != GraphicsTimelineState.Playing;
+                this.tickBar.IsHitTestVisible = this.m_TimelineState != GraphicsTimelineState.Running;
             }));
         }
 
         private void OnPauseAnimation(object[] args)
         {
-            m_TimelineState = GraphicsTimelineState.Paused;
+            m_TimelineState = GraphicsTimelineState.Holding;
             VlcContext.BeginInvoke(new Action(() =>
             {
-                this.tickBar.IsHitTestVisible = this.m_TimelineState != GraphicsTimelineState.Playing;
+                this.tickBar.IsHitTestVisible = this.m_TimelineState != GraphicsTimelineState.Running;
             }));
         }
 

@@ -148,7 +148,7 @@ namespace NortaRix.WPFTitleRender
 			}
 		}
 
-		private WPFTitle()
+		protected WPFTitle()
 		{
 			cmdQueue = Queue.Synchronized(cmdQueue);
 		}
@@ -230,9 +230,14 @@ namespace NortaRix.WPFTitleRender
 			return memoryStream;
 		}
 
+		protected virtual UserControl CreateUC()
+		{
+			return (InStream == null) ? LoadXAML(Path) : LoadXAML(InStream, string.Empty);
+		}
+
 		private bool CreateTitle()
 		{
-			UserControl = ((InStream == null) ? LoadXAML(Path) : LoadXAML(InStream, string.Empty));
+			UserControl = CreateUC();
 			if (UserControl == null)
 			{
 				return false;
@@ -771,11 +776,11 @@ namespace NortaRix.WPFTitleRender
 				Monitor.Enter(this);
 				Send(XAMLTitleState.Stop);
 				GraphicsEventType graphicsEventType = (GraphicsEventType)id;
-				if (graphicsEventType == GraphicsEventType.EventIn)
+				if (graphicsEventType == GraphicsEventType.TransitionIn)
 				{
 					CurrentStoryboard = storyboardOut ?? storyboardIn;
 				}
-				else if (graphicsEventType == GraphicsEventType.EventOut)
+				else if (graphicsEventType == GraphicsEventType.TransitionOut)
 				{
 					CurrentStoryboard = storyboardIn;
 				}
@@ -1172,12 +1177,12 @@ namespace NortaRix.WPFTitleRender
 			{
 				TitleCommand item = new TitleCommand
 				{
-					commandId = GraphicsEventType.EventIn,
+					commandId = GraphicsEventType.TransitionIn,
 					friendlyName = "进入动画"
 				};
 				TitleCommand item2 = new TitleCommand
 				{
-					commandId = GraphicsEventType.EventOut,
+					commandId = GraphicsEventType.TransitionOut,
 					friendlyName = "退出动画"
 				};
 				list.Add(item);
@@ -1187,7 +1192,7 @@ namespace NortaRix.WPFTitleRender
 			{
 				TitleCommand item3 = new TitleCommand
 				{
-					commandId = GraphicsEventType.EventIn,
+					commandId = GraphicsEventType.TransitionIn,
 					friendlyName = "进入动画"
 				};
 				list.Add(item3);

@@ -1,4 +1,3 @@
-using Common;
 using GraphicsEngine;
 using GTDesigner.Lib.WPF.Models;
 using System;
@@ -239,7 +238,7 @@ namespace GTDesigner.Lib.WPF.Helpers
             {
                 return;
             }
-            animations.Clear();
+            animations.Empty();
 
             var query = new List<GraphicsAnimation>();
             foreach (var item in collection)
