@@ -572,6 +572,7 @@ namespace GraphicsEngine
     /// <summary>
     /// Keyframe transition animation builder
     /// </summary>
+    [GraphicsAnimationBuilderXMLAttribute("KeyFrame", GraphicsAnimationBuilderType.Fixed)]
     public class KeyFrameTransition : GraphicsAnimationBuilder
     {
         /// <summary>
