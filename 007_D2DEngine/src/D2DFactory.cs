@@ -20,7 +20,7 @@ namespace D2DEngine
 
         public override GraphicsDevice CreateDevice()
         {
-            // Passes no result holder, so the caller sees no message.
+            // Passes no result holder, so on failure the caller gets null with no message.
             return CreateDevice((OpenResult?)null);
         }
 
@@ -46,12 +46,9 @@ namespace D2DEngine
             }
             catch (Exception ex)
             {
-                // Where Direct2D cannot be created (no Direct3D 11, as under Mono), the GDI device
-                // draws instead.
-                Trace.WriteLine(nameof(CreateDevice) + " uses GDI: " + ex.Message);
-                openResult.IsOK = true;
-                openResult.Message = string.Empty;
-                return new GDIDevice(m_FPS) { IsDesignMode = IsDesignMode };
+                openResult.IsOK = false;
+                openResult.Message = ex.Message;
+                return null;
             }
         }
     }

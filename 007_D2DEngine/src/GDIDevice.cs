@@ -199,7 +199,7 @@ namespace D2DEngine
         /// <returns>顶点.</returns>
         public override GraphicsVertexDescription CreateTextVertex(GraphicsTextPropertiesBase props, string text)
         {
-            // CreateTextVertex, CreateShape and the object and pointer bitmaps return null, so
+            // CreateTextVertex, CreateShape and the object bitmap return null, so
             // callers need to handle null.
             return null;
         }

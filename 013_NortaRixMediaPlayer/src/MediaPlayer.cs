@@ -195,6 +195,8 @@ namespace NortaRix.MediaPlayer
                     if (IsPlaying)
                         return;
 
+                    // A state event nobody waited for (the end of the stream) must not release the wait.
+                    stateWaitEvent.Reset();
                     VideoSDKAPI.Resume(SourceId);
                     // Blocks until the Playing state event arrives, for at most 15 s.
                     stateWaitEvent.WaitOne(15_000);

@@ -105,7 +105,7 @@ namespace NortaRix.GTTitleRender
 				Trace.WriteLine("CreateD2DFactory begin");
 				// The device is created only if gDevice is still null, so a factory recreated
 				// after a failure reuses an existing device.
-				gFactory = new D2DEngine.D2DFactory(new GraphicsRational(30, 1));
+				gFactory = new GTTitleFactory(new GraphicsRational(30, 1));
 
 				if (gDevice != null)
 				{

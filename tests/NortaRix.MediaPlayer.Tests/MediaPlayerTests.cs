@@ -73,7 +73,7 @@ namespace NortaRix.MediaPlayer.Tests
                 Assert.False(player.IsPlaying);
                 int pausedAt = videoFrames;
                 Thread.Sleep(300);
-                Assert.InRange(videoFrames, pausedAt, pausedAt + 1);
+                Assert.InRange(videoFrames, pausedAt, pausedAt + 2);   // one in flight, one shown where a late seek lands
 
                 await player.Play();
                 WaitFor(() => videoFrames > pausedAt + 5, "frames after the pause");
