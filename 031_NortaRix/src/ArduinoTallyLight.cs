@@ -175,7 +175,6 @@ namespace NortaRix
                         try
                         {
                             sp.DiscardInBuffer();
-                            sp.DiscardOutBuffer();
                         }
                         catch { }
                         
