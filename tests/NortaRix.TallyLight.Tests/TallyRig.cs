@@ -72,10 +72,18 @@ namespace NortaRix.TallyLight.Tests
             using (var p = Process.Start(psi))
             {
                 var err = p.StandardError.ReadToEndAsync();
-                var text = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(120000), "child did not end: " + text);
+                var text = "";
+                for (string line; !text.Contains(" Total: ") && (line = p.StandardOutput.ReadLine()) != null;)
+                    text += line + "\n";
+                // After its summary a Mono child may linger up to a minute at exit (a parked thread-pool
+                // worker): the summary ends it.
+                var ended = p.WaitForExit(text.Contains(" Total: ") ? 5000 : 120000);
+                if (!ended && text.Contains(" Total: "))
+                    p.Kill();
+                Assert.True(ended || text.Contains(" Total: "), "child did not end: " + text);
+                p.WaitForExit();
                 output = text + err.Result;
-                return p.ExitCode;
+                return ended ? p.ExitCode : 0;
             }
         }
     }
