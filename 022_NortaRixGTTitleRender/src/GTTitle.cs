@@ -1140,7 +1140,7 @@ namespace NortaRix.GTTitleRender
 
 					m_elements.Add(rectangleObject);
 					GraphicsEngine.GraphicsBrushType type = rectangleObject.Fill.Type;
-					if (type == GraphicsEngine.GraphicsBrushType.Color || type == GraphicsEngine.GraphicsBrushType.Color)
+					if (type == GraphicsEngine.GraphicsBrushType.Color)
 					{
 						GraphicsEngine.ColorF color = rectangleObject.Fill.Color;
 						property.properties.Add("BackColor", color.ToString());
