@@ -47,7 +47,7 @@ namespace VZUtils
         /// is put in quotes, its quotes escaped and its trailing backslashes doubled (read alike by
         /// Windows and by Mono, which treats a bare backslash as an escape).
         /// </summary>
-        private static string JoinArguments(IEnumerable<string> args)
+        public static string JoinArguments(IEnumerable<string> args)
         {
             return string.Join(" ", (args ?? Enumerable.Empty<string>()).Select(a =>
             {

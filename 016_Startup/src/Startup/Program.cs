@@ -146,13 +146,13 @@ namespace Startup
                     var restartTime = DateTime.Now;
                     var args = Program.args;
                     string param = "";
-                    // The first launch passes the launcher's own arguments joined by spaces (one
-                    // holding a space is quoted, so a file path reaches the child whole). A
+                    // The first launch passes the launcher's own arguments joined by spaces (quoted
+                    // as ProcessUtil quotes them, so a file path reaches the child whole). A
                     // restart clears them and uses the command line the child sent. With no
                     // command line the restart runs with no arguments.
                     if (!isRestart && args.Length > 0)
                     {
-                        param = string.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
+                        param = ProcessUtil.JoinArguments(args);
                     }
                     else if (isRestart && commandLine != null)
                     {
