@@ -6,7 +6,7 @@ namespace D2DEngine
 {
     /// <summary>
     /// Base of the devices that render for desktop windows (GDI and Direct3D 11): the editor's
-    /// cursor and clipboard go to Windows Forms.
+    /// cursor, clipboard and notices go to Windows Forms.
     /// </summary>
     public abstract class Win32Device : GraphicsDevice
     {
@@ -23,8 +23,8 @@ namespace D2DEngine
         }
 
         /// <summary>
-        /// Cursor and clipboard of the desktop. The clipboard is only reachable from an STA thread;
-        /// elsewhere it reads as empty and writes are dropped.
+        /// Cursor, clipboard and message boxes of the desktop. The clipboard is only reachable from an
+        /// STA thread; elsewhere it reads as empty and writes are dropped.
         /// </summary>
         private class Win32UserInterface : GraphicsUserInterface
         {
@@ -55,6 +55,16 @@ namespace D2DEngine
                 if (System.Threading.Thread.CurrentThread.GetApartmentState() != System.Threading.ApartmentState.STA)
                     return "";
                 return Clipboard.ContainsText() ? Clipboard.GetText() : "";
+            }
+
+            public override bool OnShowConfirmation(string message)
+            {
+                return MessageBox.Show(message, "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+            }
+
+            public override void OnShowError(string message)
+            {
+                MessageBox.Show(message, "", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
     }

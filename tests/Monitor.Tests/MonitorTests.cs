@@ -20,6 +20,14 @@ namespace Monitor.Tests
             snapshot["Devices"].Single(d => (int)d["DeviceType"] == deviceType)["Params"]
                 .Cast<JObject>().Single(p => (int)p["type"] == type && (string)p["name"] == name);
 
+        // utime + stime from /proc (Mono gives no other process's times), in 1/100 s
+        static long CpuTicks(int pid)
+        {
+            var stat = File.ReadAllText($"/proc/{pid}/stat");
+            var fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+            return long.Parse(fields[11]) + long.Parse(fields[12]);
+        }
+
         [Fact]
         public void SendsSnapshotsOfThisMachineUntilTheHostExits()
         {
@@ -45,6 +53,11 @@ namespace Monitor.Tests
                 var available = (float)Param(snapshot, 3, 10, "Available Memory")["value"];
                 Assert.True(used > 0 && available > 0);
                 Assert.Equal(float.Parse(memTotalKb) / 1024 / 1024, used + available, 2);
+
+                // Watching a host that is not its child, it waits out each slice instead of spinning a core.
+                var cpu = CpuTicks(monitor.Id);
+                Thread.Sleep(3000);
+                Assert.InRange(CpuTicks(monitor.Id) - cpu, 0, 150);
 
                 host.Kill();
                 Assert.True(monitor.WaitForExit(20000), "Monitor.exe did not end with its host");

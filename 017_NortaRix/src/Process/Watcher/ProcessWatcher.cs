@@ -58,10 +58,25 @@ internal class ProcessWatcher
 		if (Process != null)
 		{
 			// Waits in ms-sized slices until the process has exited.
-			while (!Process.HasExited && !Process.WaitForExit(ms))
+			while (!Process.HasExited && !WaitSlice(ms))
 			{
 			}
 		}
+	}
+
+	/// <summary>
+	/// Waits up to ms for the exit. Under Mono the wait on a process that is not a child returns
+	/// at once, so the rest of the slice is slept.
+	/// </summary>
+	private bool WaitSlice(int ms)
+	{
+		var wait = Stopwatch.StartNew();
+		if (Process.WaitForExit(ms))
+		{
+			return true;
+		}
+		System.Threading.Thread.Sleep(Math.Max(0, ms - (int)wait.ElapsedMilliseconds));
+		return false;
 	}
 
 	public Task WaitProcessExitAsync(Action exitAction, int ms = 1000)
@@ -70,7 +85,7 @@ internal class ProcessWatcher
 		{
 			if (Process != null)
 			{
-				while (!Process.HasExited && !Process.WaitForExit(ms))
+				while (!Process.HasExited && !WaitSlice(ms))
 				{
 				}
 				// Runs only when the process was found, after it exits.
