@@ -53,9 +53,7 @@ namespace Miniblink
 
         public void RegisterNetFunc(object obj) => browser.RegisterNetFunc(obj);
 
-        public object CallNetFunc(string name, params object[] args) => browser.CallNetFunc(name, args);
-
-        public void RunJs(string js) => browser.RunJs(js);
+        public object RunJs(string js) => browser.RunJs(js);
 
         public object CallJsFunc(string name, object[] args) => browser.CallJsFunc(name, args);
 

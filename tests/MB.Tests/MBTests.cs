@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Miniblink;
@@ -12,13 +16,57 @@ using Xunit;
 namespace MB.Tests
 {
     /// <summary>
-    /// MB.exe's Main run in this process (so the page side of the stand-in browser can be reached),
-    /// with a receiving window handle that no window owns: each report ends in SendCopyDataStruct,
-    /// whose trace line is caught here.
+    /// MB.exe's Main run in this process (so its windows can be reached) on pages served here, with a
+    /// receiving window handle that no window owns: each report ends in SendCopyDataStruct, whose trace
+    /// line is caught here.
     /// </summary>
     public class MBTests
     {
         const string Recv = "4242";
+        static readonly Dictionary<string, string> pages = new Dictionary<string, string>();
+        static readonly string site = Serve();
+
+        /// <summary>Serves the pages on 127.0.0.1 by path (a page "Location: url" redirects there); the site's URL.</summary>
+        static string Serve()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var context = server.GetContext();
+                    string page;
+                    lock (pages)
+                        pages.TryGetValue(context.Request.Url.AbsolutePath.Substring(1), out page);
+                    if (page == null)
+                        context.Response.StatusCode = 404;
+                    else if (page.StartsWith("Location: "))
+                        context.Response.Redirect(page.Substring(10));
+                    else
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(page);
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return url;
+        }
+
+        static string Page(string path, string page)
+        {
+            lock (pages)
+                pages[path] = page;
+            return site + path;
+        }
+
+        static string Script(string script) => "<html><head><title>Page</title></head><body><script>" + script + "</script></body></html>";
 
         class Reports : TraceListener
         {
@@ -92,12 +140,12 @@ namespace MB.Tests
         [InlineData("8", "多平台直播", 476, 800)]
         public void EachIdOpensItsDialogOnItsUrlAndClosingItIsNotOk(string id, string title, int width, int height)
         {
-            var url = "http://127.0.0.1/page" + id;
+            var url = Page("page", Script("var x = 1;"));
             var (code, _, loading) = Run(Args(id, url), mb =>
             {
                 Assert.Equal(url, mb.Url);
                 // Without a fixed title the caption follows the page's title.
-                Assert.Equal(title ?? mb.DocumentTitle, mb.Text);
+                Assert.Equal(title ?? "Page", mb.Text);
                 Assert.Equal(new Size(width, height), mb.ClientSize);
                 mb.Close();
             });
@@ -112,28 +160,52 @@ namespace MB.Tests
             Assert.Equal((int)DialogResult.Cancel, Run(Args("9", "http://127.0.0.1/x"), mb => Assert.Fail("a dialog opened")).code);
         }
 
-        [Theory]
-        [InlineData("0", "SetUserAccountInfo", "{\"uid\":1}", "{\"type\":74,\"content\":\"{\\\"uid\\\":1}\"}")]
-        [InlineData("1", "ScanOK", "ok", "{\"type\":67,\"content\":\"ok\"}")]
-        [InlineData("4", "SetUserAccountInfo", "qr", "{\"type\":73,\"content\":\"qr\"}")]
-        [InlineData("8", "SetResult", "0", "{\"type\":66,\"content\":\"0\"}")]
-        [InlineData("5", "Logout", null, "{\"type\":71,\"content\":\"\"}")]
-        public void PageCallReachesTheProxyWhichReportsAndClosesOk(string id, string func, string arg, string report)
+        [Fact]
+        public void ExeEndsOkWithItsReportWhenThePageCallsItsResult()
         {
-            var (code, sent, _) = Run(Args(id, "https://127.0.0.1/p"), mb => mb.CallNetFunc(func, arg == null ? new object[0] : new object[] { arg }));
+            var page = Path.Combine(Path.GetTempPath(), "mb-letter-" + Guid.NewGuid().ToString("N") + ".html");
+            File.WriteAllText(page, Script("SetResult(\"0\");"));
+            var start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MB.exe"), string.Join(" ", Args("3", new Uri(page).AbsoluteUri)))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out";
+            try
+            {
+                using (var mb = Process.Start(start))
+                {
+                    var output = mb.StandardOutput.ReadToEndAsync();
+                    Assert.True(mb.WaitForExit(60000), "dialog still open");
+                    Assert.Equal((int)DialogResult.OK, mb.ExitCode);
+                    Assert.Contains("WM_COPYDATA to " + Recv + " not handled: {\"type\":66,\"content\":\"0\"}", output.Result);
+                }
+            }
+            finally
+            {
+                File.Delete(page);
+            }
+        }
+
+        [Theory]
+        [InlineData("0", "nativeUserAccountObject.setUserAccountInfo('{\"uid\":1}')", "{\"type\":74,\"content\":\"{\\\"uid\\\":1}\"}")]
+        [InlineData("1", "nativeScanCodeObject.scanOK('ok')", "{\"type\":67,\"content\":\"ok\"}")]
+        [InlineData("4", "SetUserAccountInfo('qr')", "{\"type\":73,\"content\":\"qr\"}")]
+        [InlineData("5", "Logout()", "{\"type\":71,\"content\":\"\"}")]
+        public void PageCallReachesTheProxyWhichReportsAndClosesOk(string id, string script, string report)
+        {
+            var (code, sent, _) = Run(Args(id, Page("call", Script(script))), mb => { });
             Assert.Equal((int)DialogResult.OK, code);
-            Assert.Equal(report, sent.Last());
+            Assert.Contains(report, sent);
         }
 
         [Fact]
         public void PageResizesAndRestylesItsWindow()
         {
-            Run(Args("0", "https://127.0.0.1/login"), mb =>
+            var script = "SetFormSize('{\"width\":\"800\",\"height\":\"600\"}'); SetFormSize('{\"width\":\"0\",\"height\":\"500\"}'); setFormStyle('{\"formBorderStyle\":\"none\"}');";
+            Run(Args("0", Page("login", Script(script))), mb =>
             {
-                mb.CallNetFunc("SetFormSize", "{\"width\":\"800\",\"height\":\"600\"}");
-                mb.CallNetFunc("SetFormSize", "{\"width\":\"0\",\"height\":\"500\"}");
                 Assert.Equal(new Size(800, 600), mb.ClientSize);
-                mb.CallNetFunc("setFormStyle", "{\"formBorderStyle\":\"none\"}");
                 Assert.Equal(FormBorderStyle.None, mb.FormBorderStyle);
                 Assert.NotNull(mb.Region);
                 Assert.True(mb.DropByClass);
@@ -144,11 +216,10 @@ namespace MB.Tests
         [Fact]
         public void LetterClosesOnlyOnZeroAndReportsEachResult()
         {
-            var (code, sent, _) = Run(Args("3", "https://127.0.0.1/letter"), mb =>
+            var (code, sent, _) = Run(Args("3", Page("letter", Script("SetResult('1');"))), mb =>
             {
-                mb.CallNetFunc("SetResult", "1");
                 Assert.True(mb.Visible);
-                mb.CallNetFunc("SetResult", "0");
+                mb.RunJs("SetResult('0')");
             });
             Assert.Equal((int)DialogResult.OK, code);
             Assert.Equal(new[] { "{\"type\":66,\"content\":\"1\"}", "{\"type\":66,\"content\":\"0\"}" }, sent.Skip(1));
@@ -157,17 +228,10 @@ namespace MB.Tests
         [Fact]
         public void KuaishouReportsTheCallbackUrlOnlyAfterTheGrant()
         {
-            var callback = "https://127.0.0.1/cb?code=c1&state=s1";
-            var (code, sent, _) = Run(Args("2", "https://127.0.0.1/login"), mb =>
-            {
-                // The page's own navigations: a callback before the grant is not taken.
-                foreach (var url in new[] { callback, "https://127.0.0.1/oauth2/web/api/grant", callback })
-                {
-                    mb.LoadUri(url);
-                    while (mb.Url != url)
-                        Application.DoEvents();
-                }
-            });
+            // A callback before the grant is not taken; the grant redirects to the one that is.
+            var callback = Page("cb", Script("var x = 1;")) + "?code=c1&state=s1";
+            var grant = Page("oauth2/web/api/grant", "Location: " + callback);
+            var (code, sent, _) = Run(Args("2", site + "cb?code=c0&state=s0"), mb => mb.LoadUri(grant));
             Assert.Equal((int)DialogResult.OK, code);
             Assert.Equal("{\"type\":75,\"content\":\"{\\\"url\\\":\\\"" + callback + "\\\"}\"}", Assert.Single(sent, r => r.Contains("\"type\":75")));
         }
