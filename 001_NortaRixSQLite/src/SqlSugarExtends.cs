@@ -6,8 +6,8 @@ namespace NortaRix.SQLite
     public static class SqlSugarExtends
     {
         /// <summary>
-        /// Any reflection or connection lookup error falls back to the current database instead of
-        /// throwing.
+        /// Any reflection or connection lookup error is thrown to the caller instead of falling back
+        /// to the current database.
         /// </summary>
         public static ISqlSugarClient GetConncect<T>(this SqlSugarClient client)
         {
@@ -21,7 +21,7 @@ namespace NortaRix.SQLite
                     return client.GetConnection(customAttribute.Name).CopyNew();
                 }
             }
-            catch { }
+            catch { throw; }
             //没属该性不换库,方法的末尾copy当前库防止一个对象多次切库
             return client.CopyNew();
         }
