@@ -125,6 +125,19 @@ namespace NortaRix.WinForm.Tests
         }
 
         [Fact]
+        public void InvokeRunsAnAsyncCommandToItsEnd()
+        {
+            var done = new ManualResetEventSlim();
+            var cmd = ReactiveCommand.CreateFromTask<string>(async (name, ct) =>
+            {
+                await Task.Delay(200, ct);
+                done.Set();
+            });
+            cmd.Invoke("name");
+            Assert.True(done.Wait(10000));
+        }
+
+        [Fact]
         public void LogsGoIntoOneFilePerCategoryAndReactiveUiLogReachesThem()
         {
             var logger = (QLogger)app.Context.LoggerInterface;

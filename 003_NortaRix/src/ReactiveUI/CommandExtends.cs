@@ -14,10 +14,8 @@ public static class CommandExtends
     /// <param name="arg">参数</param>
     public static void Invoke<TParam, TResult>(this ReactiveCommand<TParam, TResult> cmd, TParam arg = default)
     {
-        // Subscribing starts the command. The subscription is disposed as soon as Subscribe
-        // returns, and the result is discarded.
-        using (cmd.Execute(arg).Subscribe())
-        {
-        }
+        // Subscribing starts the command. The subscription is left to end when the execution
+        // completes, and the result is discarded.
+        cmd.Execute(arg).Subscribe();
     }
 }
