@@ -132,8 +132,14 @@ namespace NortaRix
             }
             if (callbackRWLock.TryEnterReadLock(lockTimeout))
             {
-                callback.OnError(ex);
-                callbackRWLock.ExitReadLock();
+                try
+                {
+                    callback.OnError(ex);
+                }
+                finally
+                {
+                    callbackRWLock.ExitReadLock();
+                }
             }
         }
 
@@ -159,8 +165,14 @@ namespace NortaRix
                 this.tableNameList = newList;
                 if (callbackRWLock.TryEnterReadLock(lockTimeout))
                 {
-                    callback.OnTableNamesChanged(isUriChanged, this.tableNameList);
-                    callbackRWLock.ExitReadLock();
+                    try
+                    {
+                        callback.OnTableNamesChanged(isUriChanged, this.tableNameList);
+                    }
+                    finally
+                    {
+                        callbackRWLock.ExitReadLock();
+                    }
                 }
             }
         }
@@ -197,8 +209,14 @@ namespace NortaRix
                     }
                     if (callbackRWLock.TryEnterReadLock(lockTimeout))
                     {
-                        callback.OnTableColumnNameChanged(isUriChanged, tableName, newColList);
-                        callbackRWLock.ExitReadLock();
+                        try
+                        {
+                            callback.OnTableColumnNameChanged(isUriChanged, tableName, newColList);
+                        }
+                        finally
+                        {
+                            callbackRWLock.ExitReadLock();
+                        }
                     }
                 }
             }
@@ -212,8 +230,14 @@ namespace NortaRix
             }
             if (callbackRWLock.TryEnterReadLock(lockTimeout))
             {
-                callback.OnTableContentChanged();
-                callbackRWLock.ExitReadLock();
+                try
+                {
+                    callback.OnTableContentChanged();
+                }
+                finally
+                {
+                    callbackRWLock.ExitReadLock();
+                }
             }
         }
 

@@ -244,6 +244,36 @@ namespace NortaRixDataSource.Tests
             }
         }
 
+        class ThrowingHandler : NortaRixDataSourceEventHandler
+        {
+            public int Errors;
+            public void OnTableNamesChanged(bool isUriChanged, List<string> names) { }
+            public void OnTableColumnNameChanged(bool isUriChanged, string table, List<string> cols) { }
+            public void OnTableContentChanged() { }
+            public void OnError(Exception ex)
+            {
+                Errors++;
+                throw new InvalidOperationException("handler failed");
+            }
+        }
+
+        [Fact]
+        public void HandlerThatThrowsCanStillBeCleared()
+        {
+            var source = Create("Text", 600000);
+            source.Configure(new Uri(Path.Combine(dir, "none.txt")), Defaults(source));
+            var handler = new ThrowingHandler();
+            source.SetCallback(handler);
+            // Read on another thread, as a poll does; the handler's exception ends that read.
+            var reader = new Thread(() => { try { source.GetTable("默认"); } catch (InvalidOperationException) { } });
+            reader.Start();
+            reader.Join();
+            Assert.Equal(1, handler.Errors);
+            source.SetCallback(null);
+            source.GetTable("默认");
+            Assert.Equal(1, handler.Errors);
+        }
+
         [Fact]
         public void DisposeStopsPolling()
         {
