@@ -54,6 +54,8 @@ namespace NortaRix.Office
 
 		protected ConcurrentDictionary<CacheKey, string> cache = new ConcurrentDictionary<CacheKey, string>();
 
+		private readonly object renderLock = new object();
+
 		public int PageCount
 		{
 			get
@@ -160,24 +162,28 @@ namespace NortaRix.Office
 				throw new IndexOutOfRangeException(nameof(index));
 			}
 			CacheKey key = new CacheKey(index, Format);
-			if (cache.ContainsKey(key))
+			string path;
+			lock (renderLock)
 			{
-				var fromCachePath = cache[key];
-				// A cached path is reused only while its file still exists; otherwise the page is
-				// rendered again.
-				if (File.Exists(fromCachePath))
+				if (cache.ContainsKey(key))
 				{
-					return fromCachePath;
+					var fromCachePath = cache[key];
+					// A cached path is reused only while its file still exists; otherwise the page is
+					// rendered again.
+					if (File.Exists(fromCachePath))
+					{
+						return fromCachePath;
+					}
 				}
+				if (!Directory.Exists(Folder))
+				{
+					Directory.CreateDirectory(Folder);
+				}
+				// Rendering is serialized, so one thread renders a page while others wait for it.
+				// TryAdd keeps the first entry, and both paths are equal.
+				path = ToImage(index);
+				cache.TryAdd(key, path);
 			}
-			if (!Directory.Exists(Folder))
-			{
-				Directory.CreateDirectory(Folder);
-			}
-			// Two threads that miss the cache together both render the page to the same path.
-			// TryAdd keeps the first entry, and both paths are equal.
-			string path = ToImage(index);
-			cache.TryAdd(key, path);
 			// Neighbours are rendered with cacheNearby false, so prefetching does not cascade.
 			if (cacheNearby)
 			{
