@@ -501,11 +501,6 @@ namespace NortaRix
         private readonly static string tmp_folder = CONFIG_PATH + "\\tmp";
         private readonly static string office_folder = CONFIG_PATH + "\\tmp\\office";
 
-        /// <summary>
-        /// Computed once at type initialization, while ApplicationIndex is still 0. It stays under
-        /// "\data" even after the index changes, unlike ConfigDataDirectory.
-        /// </summary>
-        private readonly static string last_cfg_file = ConfigDataDirectory + "\\last.cfg";
         public static string LAST_CONFIG_FILE
         {
             get
@@ -518,11 +513,10 @@ namespace NortaRix
                     }
                 }
                 catch { }
-                return last_cfg_file;
+                return ConfigDataDirectory + "\\last.cfg";
             }
         }
 
-        private readonly static string _proxy_cfg_file = ConfigDataDirectory + "\\proxy.cfg";
         public static string PROXY_CONFIG_PATH
         {
             get
@@ -535,7 +529,7 @@ namespace NortaRix
                     }
                 }
                 catch { }
-                return _proxy_cfg_file;
+                return ConfigDataDirectory + "\\proxy.cfg";
             }
         }
 
