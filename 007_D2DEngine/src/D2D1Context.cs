@@ -60,10 +60,10 @@ public class D2D1Context : D3D11Context
 
     public void FillOpacityMask(D2D1Bitmap mask, D2D1Brush brush, GraphicsRectangleF dst)
     {
-        // The source bounds cover the whole mask. The destination starts at the origin and runs to
-        // dst.Right and dst.Bottom, so dst is not offset by its Left and Top.
+        // The source bounds cover the whole mask. The destination runs from dst.Left and dst.Top
+        // to dst.Right and dst.Bottom.
         RawRectangleF bounds = new RawRectangleF(0f, 0f, mask.Size.Width, mask.Size.Height);
-        RawRectangleF destinationRectangle = new RawRectangleF(0f, 0f, dst.Right, dst.Bottom);
+        RawRectangleF destinationRectangle = new RawRectangleF(dst.Left, dst.Top, dst.Right, dst.Bottom);
         // Direct2D requires aliased mode for FillOpacityMask. Afterwards the mode is set back to
         // PerPrimitive, not to whatever it was before.
         m_D2Context.AntialiasMode = AntialiasMode.Aliased;
