@@ -282,12 +282,13 @@ namespace D2DEngine
             /// </summary>
             private GraphicsVector2 Normalize(GraphicsVector2 pt)
             {
+                var length = Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y);
                 ref var x3 = ref pt.X;
                 ref readonly var x2 = ref x3;
-                x3 = (float)(x2 / Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y));
+                x3 = (float)(x2 / length);
                 ref var y2 = ref pt.Y;
                 ref readonly var y = ref y2;
-                y2 = (float)(y / Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y));
+                y2 = (float)(y / length);
                 return pt;
             }
 
@@ -303,7 +304,7 @@ namespace D2DEngine
                     var index = (int)((i + 1L) % m_FigureVertices.Count);
                     pt = m_FigureVertices[(int)i].pt;
                     pt2 = m_FigureVertices[index].pt;
-                    matrix = new GraphicsVector2(pt2.Y - pt.Y, pt2.X - pt.X);
+                    matrix = new GraphicsVector2(pt2.Y - pt.Y, pt.X - pt2.X);
                 }
 
                 return Normalize(matrix);
