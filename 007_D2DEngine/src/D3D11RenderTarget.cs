@@ -64,7 +64,7 @@ public class D3D11RenderTarget : GraphicsEngine.GraphicsRenderTarget
 				SharpDX.Direct3D11.DepthStencilViewDescription description = new SharpDX.Direct3D11.DepthStencilViewDescription
 				{
 					Format = desc.Format,
-					Dimension = SharpDX.Direct3D11.DepthStencilViewDimension.Texture2DMultisampled,
+					Dimension = (desc.SampleDescription.Count > 1) ? SharpDX.Direct3D11.DepthStencilViewDimension.Texture2DMultisampled : SharpDX.Direct3D11.DepthStencilViewDimension.Texture2D,
 					Texture1D = new SharpDX.Direct3D11.DepthStencilViewDescription.Texture1DResource
 					{
 						MipSlice = 0
