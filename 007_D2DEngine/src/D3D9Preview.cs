@@ -75,10 +75,11 @@ namespace D2DEngine
 
         protected override void DisposeInternal()
         {
-            // Unregistering first stops new frames; the flag only ends the loop, and it does not
-            // wait for the thread to finish.
+            // Unregistering first stops new frames; the flag ends the loop, and the join waits for
+            // the thread to finish before resources are released.
             m_Instance.RemoveDestination(m_Destination);
             m_ThreadExit = true;
+            m_Thread.Join();
             base.DisposeInternal();
         }
     }
