@@ -95,6 +95,7 @@ namespace D2DEngine
                             m_Surfaces[i].Surface9.Dispose();
                             m_Surfaces[i].Surface.Dispose();
                             m_Surfaces[i].Staging.Dispose();
+                            m_Surfaces[i] = null;
                         }
                     }
                     m_ReadQueue.Clear();
@@ -163,7 +164,10 @@ namespace D2DEngine
         public override void ReturnFrame(GraphicsFrame s)
         {
             lock (m_WriteQueue) {
-                m_WriteQueue.Enqueue((D3D9SharedSurface)s);
+                // Surfaces from a pool replaced by a resize are not taken back.
+                if (Array.IndexOf(m_Surfaces, (D3D9SharedSurface)s) >= 0) {
+                    m_WriteQueue.Enqueue((D3D9SharedSurface)s);
+                }
             }
         }
 
