@@ -141,6 +141,8 @@ public class D3D9SwapChainDestination : GraphicsDestination
         m_SharedTexture?.Dispose();
         m_Surface?.Dispose();
         m_Texture?.Dispose();
+        m_Device9?.Dispose();
+        m_D3D?.Dispose();
         base.DisposeInternal();
     }
 }
