@@ -39,11 +39,11 @@ namespace Startup
         {
             if (m.Msg == WM_SYSCOMMAND)
             {
-                // 0xF060 is the system close command; the form is hidden instead of closed, so the
-                // caption close never ends the selection loop.
+                // 0xF060 is the system close command; it ends the selection loop without a choice,
+                // leaving VersionSelection null.
                 if (m.WParam.ToInt32() == 0xF060)
                 {
-                    Hide();
+                    Application.Exit();
                     return;
                 }
             }
