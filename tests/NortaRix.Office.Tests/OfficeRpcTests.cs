@@ -117,5 +117,34 @@ namespace NortaRix.Office.Tests
             Assert.Equal("OnError", main.Next());
             Assert.Equal("LoadEnd", main.Next());
         }
+
+        [Fact]
+        public async Task ServerAndHelperConnectAgainAfterStopAndStart()
+        {
+            var main = new MainProgram();
+            var helper = new Helper();
+            server = new OfficeRPCServer(pipe, main);
+            client = new OfficeRPCClient(pipe, helper);
+            helper.Client = client;
+            for (int round = 0; round < 2; round++)
+            {
+                server.Start();
+                client.Start();
+                IOfficeOperation oper = null;
+                for (int i = 0; i < 12 && oper == null; i++)
+                {
+                    oper = await server.GetProxy();
+                }
+                Assert.NotNull(oper);
+                oper.Initialization(new InitData { filePath = Path.Combine(dir, "missing.pdf"), folder = dir, prefix = "m" });
+                Assert.Equal("LoadStart", main.Next());
+                Assert.Equal("OnError", main.Next());
+                Assert.Equal("LoadEnd", main.Next());
+                client.Stop();
+                server.Stop();
+                // The stopped loops leave on their own threads.
+                await Task.Delay(500);
+            }
+        }
     }
 }

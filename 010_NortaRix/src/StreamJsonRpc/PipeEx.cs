@@ -49,6 +49,10 @@ namespace NortaRix.StreamJsonRpc
                 return;
             }
             this.Running = true;
+            if (CTS.IsCancellationRequested)
+            {
+                CTS = new System.Threading.CancellationTokenSource();
+            }
             thServer = new System.Threading.Thread(this.OnLoop)
             {
                 IsBackground = true
