@@ -47,7 +47,7 @@ namespace NortaRix.Meter.Tests
 
             Assert.Equal(new[]
             {
-                "VZDirectorSdk\tStartSensors\t" + cache + "\thttp://127.0.0.1:1/sa\tuid-7\t0\t256\t1",
+                "VZDirectorSdk\tStartSensors\t" + cache + "\thttp://127.0.0.1:1/sa\tuid-7\t1\t256\t1",
                 "VZDirectorSdk\tSensorsLogin\t用户7",
                 "VZDirectorSdk\tTrackSensorsMsg\tplay\t{\"n\":1,\"name\":\"片头\"}",
             }, Calls());
