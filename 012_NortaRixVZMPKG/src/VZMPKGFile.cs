@@ -265,6 +265,8 @@ namespace NortaRix.VZMPKG
                 var buf = value.ToBytes();
                 if (headStream != null)
                     headStream.Close();
+                if (openStream != null)
+                    Content.Position = 0;
                 HeadLength = buf.Length;
                 headStream = new MemoryStream(buf,false);
             }
@@ -359,6 +361,11 @@ namespace NortaRix.VZMPKG
                 if (contentStream == null)
                     throw new ArgumentNullException("content stream is null");
 
+                if (openStream != null && fileStream.CanSeek)
+                {
+                    fileStream.Position = 0;
+                    fileStream.SetLength(0);
+                }
                 //文件对象头部字符串
                 fileStream.Write(NORTARIX_TITLE_FILE_FORMAT_SUFFIX, 0, NORTARIX_TITLE_FILE_FORMAT_SUFFIX.Length);
                 byte[] contentLenData = BitConverter.GetBytes((int)this.HeadInfo.type);
@@ -392,6 +399,11 @@ namespace NortaRix.VZMPKG
                 if (this.Content == null)
                     throw new ArgumentNullException("content stream is null");
 
+                if (openStream != null && fileStream.CanSeek)
+                {
+                    fileStream.Position = 0;
+                    fileStream.SetLength(0);
+                }
                 //文件对象头部字符串
                 fileStream.Write(NORTARIX_TITLE_FILE_FORMAT_SUFFIX, 0, NORTARIX_TITLE_FILE_FORMAT_SUFFIX.Length);
                 byte[] contentLenData = BitConverter.GetBytes((int)this.HeadInfo.type);

@@ -153,6 +153,22 @@ namespace NortaRix.VZMPKG.Tests
         }
 
         [Fact]
+        public void PackageOpenedForReadWriteIsRenamedAndSavedInPlace()
+        {
+            var png = MakeFile("rw.png", 2000);
+            var pkg = Pack(new HeadInfo { no = "rw", ext = ".png", type = PKGSourceType.Image, name = "a" }, png);
+            using (var file = VZMPKGFile.Open(pkg, FileMode.Open, FileAccess.ReadWrite))
+            {
+                var head = file.HeadInfo;
+                head.name = "a longer name";
+                file.HeadInfo = head;
+                file.Save();
+            }
+            Assert.Equal("a longer name", VZMPKGFile.GetHeadInfo(pkg, null).name);
+            Assert.Equal(File.ReadAllBytes(png), File.ReadAllBytes(Extract(pkg, out _)));
+        }
+
+        [Fact]
         public void ExpiredMaterialIsNotExtractedNorCounted()
         {
             var pkg = Pack(new HeadInfo { no = "old", ext = ".png", type = PKGSourceType.Image, expireTime = DateTime.UtcNow.AddDays(-1).Ticks }, MakeFile("old.png", 100));
