@@ -55,6 +55,10 @@ namespace NortaRix.StreamJsonRpc
                 return;
             }
             Running = true;
+            if (CTS.IsCancellationRequested)
+            {
+                CTS = new CancellationTokenSource();
+            }
 
             thServer = new Thread(OnLoop);
             thServer.IsBackground = true;
