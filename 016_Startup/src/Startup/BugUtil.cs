@@ -338,7 +338,7 @@ namespace Startup
 
             if (file.Length > tmp_MAX_LEN_MB_SIZE)
             {
-                var dir = Path.GetDirectoryName(file.FullName);
+                var dir = Path.Combine(Path.GetTempPath(), Constant.ApplicationWithVersion + "_dmpparts", Path.GetFileNameWithoutExtension(file.FullName));
                 var cutFiles = BugUtil.SplitFile(file.FullName, dir, CUT_NUM);
                 foreach (var cutFile in cutFiles)
                 {
