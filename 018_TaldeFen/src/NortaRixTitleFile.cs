@@ -190,6 +190,10 @@ namespace TaldeFen
                 {
                     headStream.Close();
                 }
+                if (openStream != null)
+                {
+                    Content.Position = 0;
+                }
                 HeadLength = bytes.Length;
                 headStream = new MemoryStream(bytes, false);
             }
@@ -316,6 +320,11 @@ namespace TaldeFen
                 }
                 var contentBytes = headLenStream.ToArray().Concat(headStream.ToArray().Concat(contentStream.ToArray()).ToArray()).ToArray();
                 var encrypedBytes = encryption.Encrypt(contentBytes);
+                if (openStream != null && fileStream.CanSeek)
+                {
+                    fileStream.Position = 0;
+                    fileStream.SetLength(0);
+                }
                 fileStream.Write(NORTARIX_TITLE_FILE_FORMAT_SUFFIX, 0, 3);
                 fileStream.Write(encrypedBytes, 0, encrypedBytes.Length);
             }

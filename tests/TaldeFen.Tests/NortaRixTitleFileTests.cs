@@ -115,6 +115,28 @@ namespace TaldeFen.Tests
         }
 
         [Fact]
+        public void TitleOpenedForReadWriteIsSavedInPlace()
+        {
+            var src = MakeFile("rw.xml", 700);
+            var stream = new MemoryStream();
+            var title = WriteTitle(new HeadInfo { no = "t1", name = "a" }, src);
+            stream.Write(title, 0, title.Length);
+            stream.Position = 0;
+            using (var file = NortaRixTitleFile.Open(stream, FileMode.Open, FileAccess.ReadWrite, enc))
+            {
+                var head = file.HeadInfo;
+                head.name = "a longer name";
+                file.HeadInfo = head;
+                file.Save();
+            }
+            using (var file = Read(stream.ToArray()))
+            {
+                Assert.Equal("a longer name", file.HeadInfo.name);
+                Assert.Equal(File.ReadAllBytes(src), File.ReadAllBytes(file.GetOriginTitleToTemp("x")));
+            }
+        }
+
+        [Fact]
         public void OpeningByPathReportsTheMissingKeyLibrary()
         {
             var path = Path.Combine(dir, "t.sam");
