@@ -168,7 +168,7 @@ public class ScrollingNumber : StackPanel
         // Changes before loading are ignored here because ScrollingNumber_Loaded applies them.
         if (e.NewValue == e.OldValue) return;
         if (s.IsLoaded)
-            s.SetData(e.NewValue.ToString());
+            s.SetData((string)e.NewValue);
     }
 
     public void Start()
