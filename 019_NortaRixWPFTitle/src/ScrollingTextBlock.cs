@@ -55,6 +55,7 @@ public class ScrollingTextBlock : Canvas
         // Dropping the storyboard lets a later load build a new one from the current layout.
         m_Storyboard?.Remove(this);
         m_Storyboard = null;
+        Resources.Remove("storyboard1");
     }
 
     private void ScrollingTextBlock_Loaded(object? sender, RoutedEventArgs e)
@@ -169,7 +170,17 @@ public class ScrollingTextBlock : Canvas
         if (d as ScrollingTextBlock is not { } s)
             return;
         if (s.IsLoaded)
+        {
+            if (s.m_Storyboard != null)
+            {
+                s.m_Storyboard.Remove(s);
+                s.m_Storyboard = null;
+                s.Resources.Remove("storyboard1");
+            }
+
             s.AddStoryboard();
+            s.Go2TargetText(true, s.TargetText);
+        }
     }
 
     protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
@@ -189,6 +200,7 @@ public class ScrollingTextBlock : Canvas
         var topValue2 = -(m_Panel.ActualHeight - tbHeight);
 
         var topValue3 = CalcTargetTextTop;
+        if (topValue3 == null) return null;
 
         var storyboard = new Storyboard();
 
@@ -216,7 +228,6 @@ public class ScrollingTextBlock : Canvas
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(999, 2999));
-        // A TargetText that is missing from the entries leaves this null and throws.
         frame = new EasingDoubleKeyFrame(-topValue3.Value, time);
         animation.KeyFrames.Add(frame);
 
@@ -262,7 +273,7 @@ public class ScrollingTextBlock : Canvas
     public void Seek(double sec)
     {
         // Seek times are in seconds from the start of the storyboard.
-        m_Storyboard?.Seek(TimeSpan.FromSeconds(sec), TimeSeekOrigin.BeginTime);
+        m_Storyboard?.Seek(this, TimeSpan.FromSeconds(sec), TimeSeekOrigin.BeginTime);
     }
 
     public void SeekAlignedToLastTick(double sec)
@@ -301,8 +312,8 @@ public class ScrollingTextBlock : Canvas
 
         if (!string.IsNullOrEmpty(eqText))
         {
-            // Null when the target is not among the entries, which makes either branch below
-            // throw.
+            // Null when the target is not among the entries, which makes the animated branch
+            // below throw.
             var top = CalcTargetTextTop;
             if (!immediate)
             {
@@ -326,7 +337,7 @@ public class ScrollingTextBlock : Canvas
             else
             {
                 // A negative top moves the target entry into the clipped window.
-                Canvas.SetTop(m_Panel, -top.Value);
+                if (top.HasValue) Canvas.SetTop(m_Panel, -top.Value);
             }
         }
     }
