@@ -368,7 +368,7 @@ namespace GraphicsEngine
 
         /// <summary>
         /// A leading "mm" lets minutes exceed 59. Example: 125 min 5 s with "mm:ss" gives "125:05".
-        /// Quote characters are removed first.
+        /// Quote characters are ignored when looking for the leading "mm".
         /// </summary>
         public static string FormatBigmmss(TimeSpan ts, string format)
         {
@@ -379,9 +379,11 @@ namespace GraphicsEngine
             if (f.IndexOf("mm") == 0)
             {
                 //去除mm       
-                var right = f.Replace("mm", "");
+                var right = format.Replace("mm", "");
                 //移除前置分割符:
-                if (right.IndexOf(":") == 0)
+                if (right.IndexOf("':'") == 0)
+                    right = right.Remove(0, 3);
+                else if (right.IndexOf(":") == 0)
                     right = right.Remove(0, 1);
                 //获取剩余的字符
                 var rightStr = ts.ToString(right);

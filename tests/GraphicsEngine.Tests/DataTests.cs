@@ -53,5 +53,12 @@ namespace GraphicsEngine.Tests
             Assert.StartsWith("02:0", f.GetFormattedText("{0:" + future + "|HH:mm:ss}"));
             Assert.Equal("{0:yyyy", f.GetFormattedText("{0:yyyy"));
         }
+
+        [Fact]
+        public void CountdownFormatShowsMinutesBeyondAnHourWithQuotedSeparators()
+        {
+            Assert.Equal("125:05", CountdownParam.FormatBigmmss(new TimeSpan(0, 2, 5, 5, 500), "mm:ss"));
+            Assert.Equal("125:05.50", CountdownParam.FormatBigmmss(new TimeSpan(0, 2, 5, 5, 500), "mm':'ss'.'ff"));
+        }
     }
 }
