@@ -33,6 +33,7 @@ namespace GraphicsEngine
         /// threads.
         /// </summary>
         private bool isFrameRuinng = false;
+        private readonly object frameGuardLock = new object();
 
         public bool Running
         {
@@ -312,12 +313,15 @@ namespace GraphicsEngine
 
             if (this.m_VideoFrameTimer == null)
                 return;
-            try
+            lock (this.frameGuardLock)
             {
                 if (this.isFrameRuinng)
                     return;
 
                 this.isFrameRuinng = true;
+            }
+            try
+            {
                 Messenger.Default.Send<string>(this.DevideId, GraphicsMessagerTokens.VideoFrameTimerRenderToken);
             }
             catch
@@ -325,7 +329,10 @@ namespace GraphicsEngine
             }
             finally
             {
-                this.isFrameRuinng = false;
+                lock (this.frameGuardLock)
+                {
+                    this.isFrameRuinng = false;
+                }
 
             }
         }
