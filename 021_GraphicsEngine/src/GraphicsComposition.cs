@@ -899,9 +899,9 @@ namespace GraphicsEngine
             GraphicsStoryboard[] storyboards = m_Storyboards;
             foreach (GraphicsStoryboard storyboard in storyboards)
             {
-                // The test uses "or", so any storyboard with animations is searched whatever its
-                // event type.
-                if (storyboard.Type == et || storyboard.HasAnimations())
+                // Only storyboards of the requested event type that have animations are
+                // searched.
+                if (storyboard.Type == et && storyboard.HasAnimations())
                 {
                     GraphicsAnimationBuilder[] builders = storyboard.GetAnimationBuildersForObject(o.Name);
                     if (builders != null && builders.Length != 0)
