@@ -665,25 +665,28 @@ namespace GraphicsEngine
         /// </summary>
         public void SetObjectZIndex(GraphicsObject o, int index)
         {
-            var list = new List<GraphicsObject>();
-            list.AddRange(m_Objects);
-            if (list.Contains(o))
+            lock (m_SyncRoot)
             {
-                if (index < 0)
+                var list = new List<GraphicsObject>();
+                list.AddRange(m_Objects);
+                if (list.Contains(o))
                 {
-                    index = 0;
-                }
+                    if (index < 0)
+                    {
+                        index = 0;
+                    }
 
-                if (index >= list.Count)
-                {
-                    index = list.Count - 1;
-                }
+                    if (index >= list.Count)
+                    {
+                        index = list.Count - 1;
+                    }
 
-                list.Remove(o);
-                list.Insert(index, o);
-                m_Objects = list.ToArray();
-                OnInvalidated(InvalidatedType.Composition);
-                m_Device.GetUserInterface().OnObjectsChanged();
+                    list.Remove(o);
+                    list.Insert(index, o);
+                    m_Objects = list.ToArray();
+                    OnInvalidated(InvalidatedType.Composition);
+                    m_Device.GetUserInterface().OnObjectsChanged();
+                }
             }
         }
 
@@ -693,58 +696,67 @@ namespace GraphicsEngine
         /// </summary>
         public void MoveBack(GraphicsObject o)
         {
-            var a = new List<GraphicsObject>();
-            a.AddRange(m_Objects);
-            if (!a.Contains(o))
+            lock (m_SyncRoot)
             {
-                return;
-            }
-
-            for (int i = 0, loopTo = a.Count - 1; i <= loopTo; i += 1)
-            {
-                if (ReferenceEquals(a[i], o))
+                var a = new List<GraphicsObject>();
+                a.AddRange(m_Objects);
+                if (!a.Contains(o))
                 {
-                    if (i <= 0)
+                    return;
+                }
+
+                for (int i = 0, loopTo = a.Count - 1; i <= loopTo; i += 1)
+                {
+                    if (ReferenceEquals(a[i], o))
                     {
+                        if (i <= 0)
+                        {
+                            break;
+                        }
+
+                        a.Remove(o);
+                        a.Insert(i - 1, o);
                         break;
                     }
-
-                    a.Remove(o);
-                    a.Insert(i - 1, o);
-                    break;
                 }
-            }
 
-            m_Objects = a.ToArray();
-            OnInvalidated(InvalidatedType.Composition);
-            m_Device.GetUserInterface().OnObjectsChanged();
+                m_Objects = a.ToArray();
+                OnInvalidated(InvalidatedType.Composition);
+                m_Device.GetUserInterface().OnObjectsChanged();
+            }
         }
 
         public void MoveToBack(GraphicsObject o)
         {
-            var list = new List<GraphicsObject>();
-            list.AddRange(m_Objects);
-            if (list.Contains(o))
+            lock (m_SyncRoot)
             {
-                list.Remove(o);
-                list.Insert(0, o);
-                m_Objects = list.ToArray();
-                OnInvalidated(InvalidatedType.Composition);
-                m_Device.GetUserInterface().OnObjectsChanged();
+                var list = new List<GraphicsObject>();
+                list.AddRange(m_Objects);
+                if (list.Contains(o))
+                {
+                    list.Remove(o);
+                    list.Insert(0, o);
+                    m_Objects = list.ToArray();
+                    OnInvalidated(InvalidatedType.Composition);
+                    m_Device.GetUserInterface().OnObjectsChanged();
+                }
             }
         }
 
         public void MoveToFront(GraphicsObject o)
         {
-            var list = new List<GraphicsObject>();
-            list.AddRange(m_Objects);
-            if (list.Contains(o))
+            lock (m_SyncRoot)
             {
-                list.Remove(o);
-                list.Add(o);
-                m_Objects = list.ToArray();
-                OnInvalidated(InvalidatedType.Composition);
-                m_Device.GetUserInterface().OnObjectsChanged();
+                var list = new List<GraphicsObject>();
+                list.AddRange(m_Objects);
+                if (list.Contains(o))
+                {
+                    list.Remove(o);
+                    list.Add(o);
+                    m_Objects = list.ToArray();
+                    OnInvalidated(InvalidatedType.Composition);
+                    m_Device.GetUserInterface().OnObjectsChanged();
+                }
             }
         }
 
@@ -754,31 +766,34 @@ namespace GraphicsEngine
         /// </summary>
         public void MoveForward(GraphicsObject o)
         {
-            var list = new List<GraphicsObject>();
-            list.AddRange(m_Objects);
-            if (!list.Contains(o))
+            lock (m_SyncRoot)
             {
-                return;
-            }
-
-            for (int i = 0, loopTo = list.Count - 1; i <= loopTo; i += 1)
-            {
-                if (ReferenceEquals(list[i], o))
+                var list = new List<GraphicsObject>();
+                list.AddRange(m_Objects);
+                if (!list.Contains(o))
                 {
-                    if (i >= list.Count - 1)
+                    return;
+                }
+
+                for (int i = 0, loopTo = list.Count - 1; i <= loopTo; i += 1)
+                {
+                    if (ReferenceEquals(list[i], o))
                     {
+                        if (i >= list.Count - 1)
+                        {
+                            break;
+                        }
+
+                        list.Remove(o);
+                        list.Insert(i + 1, o);
                         break;
                     }
-
-                    list.Remove(o);
-                    list.Insert(i + 1, o);
-                    break;
                 }
-            }
 
-            m_Objects = list.ToArray();
-            OnInvalidated(InvalidatedType.Composition);
-            m_Device.GetUserInterface().OnObjectsChanged();
+                m_Objects = list.ToArray();
+                OnInvalidated(InvalidatedType.Composition);
+                m_Device.GetUserInterface().OnObjectsChanged();
+            }
         }
 
         /// <summary>
