@@ -142,6 +142,7 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
         if (isStateResume)
         {
             Countdown();
+            if (State == GraphicsCountdownState.Stopped) { return; }
             State = GraphicsCountdownState.Playing;
             timer?.Start();
 
@@ -233,9 +234,10 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
     private void Countdown()
     {
         TimeSpan ts = DisplayTimeSpan;
-        // Each tick moves by exactly one second, so the loop ends only if Start and Duration are
-        // whole seconds; otherwise the equality at the end never holds.
+        // Each tick moves by one second, and the last step is held at the stop tick so the
+        // equality at the end holds even when Start and Duration are not whole seconds.
         ts = (Reverse) ? ts.Add(TimeSpan.FromSeconds(1)) : ts.Add(-TimeSpan.FromSeconds(1));
+        if ((Reverse) ? (ts.Ticks > stop) : (ts.Ticks < stop)) { ts = TimeSpan.FromTicks(stop); }
         DisplayTimeSpan = ts;
         
         FormatDisplay();

@@ -73,5 +73,23 @@ namespace GraphicsEngine.Tests
                 count.Countdown.StopCountdown(count, true);
             }
         }
+
+        [Fact]
+        public void CountdownStopsAtItsEnd()
+        {
+            // Resumed with one second left: the step that reaches the end stops it for good.
+            var one = new GraphicsCountdown(TimeSpan.FromSeconds(1).Ticks, 0, false, "mm:ss");
+            one.StartCountdown(null);
+            one.Pause(null);
+            one.StartCountdown(null);
+            Assert.Equal(GraphicsCountdownState.Stopped, one.State);
+            Assert.Equal("00:00", one.DisplayFormatTimeSpan);
+
+            // A duration of 1.5 s: the second tick ends at 0 instead of passing it.
+            var half = new GraphicsCountdown(TimeSpan.FromSeconds(1.5).Ticks, 0, false, "mm:ss");
+            half.StartCountdown(null);
+            Assert.True(TestUtil.WaitFor(() => half.State == GraphicsCountdownState.Stopped, 5000));
+            Assert.Equal(TimeSpan.Zero, half.DisplayTimeSpan);
+        }
     }
 }
