@@ -167,6 +167,7 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                             // A data-change timeline already running is reused instead of starting
                             // a new one.
                             bool isDataChangeIn = m_Composition.TimelineType == GraphicsEventType.DataChangeIn;
+                            if (isDataChangeIn) { pendingUpdate.InTimeline = m_Composition.Timeline; }
                             pendingUpdate.State = (isDataChangeIn) ? PendingUpdateState.InTransitionWait : PendingUpdateState.OutTransition;
                             break;
                         }

@@ -42,6 +42,31 @@ namespace GraphicsEngine.Tests
         }
 
         [Fact]
+        public void DataUpdateDuringARunningDataChangeInIsAppliedWhenItEnds()
+        {
+            using (var inst = TestUtil.MakeTitle(factory, ""))
+            {
+                var c = inst.Composition;
+                var sb = c.GetStoryboard(GraphicsEventType.DataChangeIn);
+                var fly = sb.Create("Fly");
+                fly.Object = "Title";
+                fly.Duration = 1f;
+                sb.Animations.Add(fly);
+                c.BeginStoryboard(GraphicsEventType.DataChangeIn);
+                Assert.True(TestUtil.WaitFor(() => c.TimelineType == GraphicsEventType.DataChangeIn && c.TimelineState == GraphicsTimelineState.Running));
+
+                var data = c.GetData();
+                data.BeginUpdate();
+                data.GetItem("Title.Text").Value = "World";
+                data.EndUpdate();
+
+                var t = TestUtil.Find<TextObject>(c, "Title");
+                Assert.True(TestUtil.WaitFor(() => t.Text == "World"));
+                Assert.True(c.Timeline.StoppedOrHolding);
+            }
+        }
+
+        [Fact]
         public void TitleFormatterExpandsDateAndCountdownToDateMacros()
         {
             var f = new TitleFormatter();
