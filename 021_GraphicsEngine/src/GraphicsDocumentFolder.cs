@@ -52,8 +52,8 @@ namespace GraphicsEngine
         }
 
         /// <summary>
-        /// A missing or unreadable XML file reads as empty text. The thumbnail file must exist or
-        /// the constructor throws.
+        /// A missing or unreadable XML file reads as empty text. A missing thumbnail file gives a
+        /// null thumbnail.
         /// </summary>
         public GraphicsDocumentFolder(string strDirName, GraphicsDevice dev)
         {
@@ -179,7 +179,12 @@ namespace GraphicsEngine
         private static byte[] GetThumbnailInternal(string strDir)
         {
             string text = "/thumbnail.png";
-            using (var stream = new FileStream(strDir + text, FileMode.Open))
+            if (!File.Exists(strDir + text))
+            {
+                return null;
+            }
+
+            using (var stream = new FileStream(strDir + text, FileMode.Open, FileAccess.Read))
             {
                 var array = new byte[checked((int)(checked(stream.Length - 1L) + 1L))];
                 stream.Read(array, 0, array.Length);
@@ -228,7 +233,7 @@ namespace GraphicsEngine
 
         private static Stream ReadStream(string strFillPath)
         {
-            return new FileStream(strFillPath, FileMode.Open);
+            return new FileStream(strFillPath, FileMode.Open, FileAccess.Read);
         }
 
         /// <summary>
