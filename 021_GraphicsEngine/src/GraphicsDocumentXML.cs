@@ -122,7 +122,7 @@ namespace GraphicsEngine
             XmlWriterSettings setting = new XmlWriterSettings();
             setting.Indent = true;
             setting.NewLineHandling = NewLineHandling.Replace;
-            using (XmlWriter xw = XmlWriter.Create(sb, setting))
+            using (XmlWriter xw = XmlWriter.Create(new Utf8StringWriter(sb), setting))
             {
                 m_Document.Save(xw);
             }
@@ -132,6 +132,12 @@ namespace GraphicsEngine
         {
             string xml = ToXML();
             File.WriteAllText(szFilename, xml, System.Text.Encoding.UTF8);
+        }
+
+        private sealed class Utf8StringWriter : StringWriter
+        {
+            public Utf8StringWriter(StringBuilder sb) : base(sb) { }
+            public override Encoding Encoding { get { return Encoding.UTF8; } }
         }
     }
 }

@@ -154,5 +154,15 @@ namespace GraphicsEngine.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ASavedXmlDocumentLoadsWithAStandardXmlReader()
+        {
+            string xml = Path.Combine(dir, "title.xml");
+            new GraphicsDocumentXML(string.Format(Xml, "pic.png")).Save(xml);
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(xml);
+            Assert.Equal("Composition", doc.DocumentElement.Name);
+        }
     }
 }
