@@ -36,6 +36,11 @@ namespace GraphicsEngine
         private const long BUFFER_SIZE = 4096L;
 
         /// <summary>
+        /// 保存時に書き換えたメディアファイルの元のパス
+        /// </summary>
+        private readonly List<KeyValuePair<XmlNode, string>> m_SavedMediaSources = new List<KeyValuePair<XmlNode, string>>();
+
+        /// <summary>
         /// ドキュメントXML
         /// </summary>
         public string DocumentXML { get; private set; } = string.Empty;
@@ -328,9 +333,11 @@ namespace GraphicsEngine
         {
             using (var s = z.GetPart(new Uri(url, UriKind.Relative)).GetStream())
             {
-                var buf = new byte[checked((int)(s.Length - 1L) + 1)];
-                s.Read(buf, 0, buf.Length);
-                return System.Text.Encoding.UTF8.GetString(buf);
+                using (var ms = new MemoryStream())
+                {
+                    s.CopyTo(ms);
+                    return System.Text.Encoding.UTF8.GetString(ms.ToArray());
+                }
             }
 
         }
@@ -372,6 +379,7 @@ namespace GraphicsEngine
         {
             using (ZipPackage z = (ZipPackage)Package.Open(szFilename, FileMode.Create))
             {
+                m_SavedMediaSources.Clear();
                 var res = new XmlDocument();
                 var resources = res.CreateElement("resources");
                 XmlNodeList nlBitmap = m_Document.SelectNodes("//Bitmap");
@@ -391,6 +399,7 @@ namespace GraphicsEngine
                             if (pathnode != null && Operators.CompareString(pathnode.InnerText, url, false) == 0)
                             {
                                 // 同じファイルだったら名前を変更
+                                m_SavedMediaSources.Add(new KeyValuePair<XmlNode, string>(n, url));
                                 pathnode.InnerText = filename;
                             }
                         }
@@ -440,6 +449,7 @@ namespace GraphicsEngine
 
                 // オーデオファイル
                 XmlNode comp = m_Document.SelectSingleNode("Composition");
+                string audioSource = null;
                 //古いファイルの場合、AudioSource属性が無い可能性がある
                 if (comp != null && comp.Attributes != null && comp.Attributes["AudioSource"] != null)
                 {
@@ -450,6 +460,7 @@ namespace GraphicsEngine
                     }
                     else
                     {
+                        audioSource = comp.Attributes["AudioSource"].Value;
                         string fileName = "/" + System.Guid.NewGuid().ToString("N") + Path.GetExtension(comp.Attributes["AudioSource"].Value).ToLower();
                         WriteFile(z, comp.Attributes["AudioSource"].Value, fileName);
                         comp.Attributes["AudioSource"].Value = fileName;
@@ -459,6 +470,14 @@ namespace GraphicsEngine
 
                 // ドキュメントの出力            
                 string xml = ToXML();
+                if (audioSource != null)
+                {
+                    comp.Attributes["AudioSource"].Value = audioSource;
+                }
+                foreach (var saved in m_SavedMediaSources)
+                {
+                    saved.Key.Attributes["Source"].Value = saved.Value;
+                }
                 WriteXML(z, "/document.xml", xml);
 
                 DocumentXML = xml;
@@ -486,6 +505,7 @@ namespace GraphicsEngine
 
                 string fileName = "/" + System.Guid.NewGuid().ToString("N") + Path.GetExtension(strTemp).ToLower();
                 WriteFile(z, strTemp, fileName);
+                m_SavedMediaSources.Add(new KeyValuePair<XmlNode, string>(node, strTemp));
                 node.Attributes["Source"].Value = fileName;
             }
         }

@@ -156,6 +156,48 @@ namespace GraphicsEngine.Tests
         }
 
         [Fact]
+        public void AZipSavedTwiceKeepsItsImageVideoAndAudio()
+        {
+            string png = Path.Combine(dir, "pic.png"), clip = Path.Combine(dir, "clip.mp4"), music = Path.Combine(dir, "music.mp3");
+            File.WriteAllBytes(png, TestUtil.Png());
+            File.WriteAllBytes(clip, new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(music, new byte[] { 4, 5, 6 });
+            string zip = Path.Combine(dir, "second.gtzip");
+            // the open title shows the image, so the package takes it into its resources
+            using (var inst = TestUtil.MakeTitle(factory, png))
+            {
+                Assert.True(((GraphicsBitmapSource)TestUtil.Find<ImageObject>(inst.Composition, "Pic").Bitmap).WaitForImage(10000));
+                var doc = new System.Xml.XmlDocument();
+                doc.LoadXml("<Composition Width=\"1280\" Height=\"720\" AudioSource=\"" + music + "\"><Layer Name=\"L1\"><Layer.Composition>" +
+                    "<Composition Width=\"1280\" Height=\"720\"><Image Name=\"Pic\"><Image.Bitmap><Bitmap Source=\"" + png + "\" /></Image.Bitmap></Image>" +
+                    "<Video Name=\"Clip\" Source=\"" + clip + "\" /></Composition></Layer.Composition></Layer></Composition>");
+                var z = new GraphicsDocumentZip(doc, factory.Device.BitmapCache, true);
+                z.Save(Path.Combine(dir, "first.gtzip"));
+                z.Save(zip);
+            }
+            using (var p = Package.Open(zip, FileMode.Open, FileAccess.Read))
+            {
+                Func<string, System.Xml.XmlDocument> load = name =>
+                {
+                    var x = new System.Xml.XmlDocument();
+                    using (var s = new StreamReader(p.GetPart(new Uri(name, UriKind.Relative)).GetStream()))
+                        x.LoadXml(s.ReadToEnd());
+                    return x;
+                };
+                var saved = load("/document.xml");
+                var video = saved.SelectSingleNode("//Layer//Video");
+                Assert.NotNull(video);
+                Assert.True(p.PartExists(new Uri(video.Attributes["Source"].Value, UriKind.Relative)));
+                var audio = saved.DocumentElement.Attributes["AudioSource"];
+                Assert.NotNull(audio);
+                Assert.True(p.PartExists(new Uri(audio.Value, UriKind.Relative)));
+                // the image is named as its resource is
+                string source = saved.SelectSingleNode("//Bitmap").Attributes["Source"].Value;
+                Assert.NotNull(load("/resources.xml").SelectSingleNode("resources/resource[@filename='" + source + "']"));
+            }
+        }
+
+        [Fact]
         public void ASavedXmlDocumentLoadsWithAStandardXmlReader()
         {
             string xml = Path.Combine(dir, "title.xml");
