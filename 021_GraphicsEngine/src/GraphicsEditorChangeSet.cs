@@ -69,8 +69,11 @@ namespace GraphicsEngine
                 if (c is GraphicsEditorChangeObject)
                 {
                     var o = ((GraphicsEditorChangeObject)c).GetObject();
-                    var xml = o.ToXML(doc, GraphicsXMLFlags.IncludeAll);
-                    objectsElement.AppendChild(xml);
+                    if (o != null)
+                    {
+                        var xml = o.ToXML(doc, GraphicsXMLFlags.IncludeAll);
+                        objectsElement.AppendChild(xml);
+                    }
                 }
                 else if (c is GraphicsEditorChangeStoryboard)
                 {
