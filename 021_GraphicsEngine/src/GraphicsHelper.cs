@@ -120,25 +120,25 @@ namespace GraphicsEngine
             }
             if (newy0gs < 0)
             {
-                float newxs = (float)(newx0gs - Math.Cos(remainrad) * newy0gs);
+                float newxs = (float)(newx0gs - newy0gs / Math.Tan(remainrad));
                 newy0gs = 0;
                 newx0gs = newxs;
             }
             if (newy0gs > 1)
             {
-                float newxs = (float)(newx0gs + Math.Cos(remainrad) * (1 - newy0gs));
+                float newxs = (float)(newx0gs + (1 - newy0gs) / Math.Tan(remainrad));
                 newy0gs = 1;
                 newx0gs = newxs;
             }
             if (newy1gs < 0)
             {
-                float newxs = (float)(newx1gs - Math.Cos(remainrad) * newy1gs);
+                float newxs = (float)(newx1gs - newy1gs / Math.Tan(remainrad));
                 newy1gs = 0;
                 newx1gs = newxs;
             }
             if (newy1gs > 1)
             {
-                float newxs = (float)(newx1gs + Math.Cos(remainrad) * (1 - newy1gs));
+                float newxs = (float)(newx1gs + (1 - newy1gs) / Math.Tan(remainrad));
                 newy1gs = 1;
                 newx1gs = newxs;
             }
