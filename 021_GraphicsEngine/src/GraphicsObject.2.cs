@@ -740,11 +740,11 @@ namespace GraphicsEngine
                     if (item.StartPosition > 0.000001f)
                     {
                         // Fills the span from 0 to the child's start. For a child starting at 2.0,
-                        // a 0 to 2 filler is inserted with the same From and To values.
+                        // a 0 to 2 filler is inserted that holds the child's From value.
                         GraphicsAnimation newItem = CreateAnimation(0.0f, item.StartPosition);
                         newItem.Object = CurrentObject?.Name;
                         newItem.From = item.From;
-                        newItem.To = item.To;
+                        newItem.To = item.From;
                         newItem.Property = item.Property;
                         // Inserting at index 0 puts the fillers before the cloned animations, in
                         // reverse order of discovery.
@@ -954,8 +954,8 @@ namespace GraphicsEngine
                 r.Y = 0;
             }
 
-            X = r.X;
-            Y = r.Y;
+            X += r.X;
+            Y += r.Y;
             Width = r.Width;
             Height = r.Height;
             // Shift the child objects in

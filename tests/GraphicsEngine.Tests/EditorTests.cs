@@ -113,5 +113,23 @@ namespace GraphicsEngine.Tests
                 File.Delete(png);
             }
         }
+
+        [Fact]
+        public void CroppingALayerKeepsItsObjectsInPlace()
+        {
+            using (var inst = factory.CreateInstance(new GraphicsDocument(1280, 720)))
+            {
+                var layer = (LayerObject)inst.Composition[0];
+                layer.Location = new GraphicsVector(100, 50, 0);
+                var r = new RectangleObject(layer.Composition) { Name = "Box" };
+                r.Location = new GraphicsVector(20, 30, 0);
+                r.Dimensions = new GraphicsVector(200, 100, 0);
+                layer.Composition.Add(r, false);
+                layer.CropLayer();
+                Assert.Equal(new GraphicsVector(120, 80, 0), layer.Location);
+                Assert.Equal(new GraphicsVector(0, 0, 0), r.Location);
+                Assert.Equal(200f, layer.Width);
+            }
+        }
     }
 }
