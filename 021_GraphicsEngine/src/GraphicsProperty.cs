@@ -221,8 +221,11 @@ namespace GraphicsEngine
                 if (!ValueEquals(m_Value, value))
                 {
                     // Values are not the same at all
-                    // Dispose last previous value
-                    DisposeValue(ref m_PreviousValue);
+                    // Dispose last previous value unless it is still kept as default
+                    if (!ReferenceEquals(m_PreviousValue, m_DefaultValue))
+                    {
+                        DisposeValue(ref m_PreviousValue);
+                    }
                     // set as previous value
                     m_PreviousValue = m_Value;
                     // Set current value
