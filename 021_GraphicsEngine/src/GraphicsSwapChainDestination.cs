@@ -88,11 +88,11 @@ namespace GraphicsEngine
 			float num2 = 16.0F / 9.0F;
 			GraphicsSize empty = GraphicsSize.Empty;
 			GraphicsVector2 zero = GraphicsVector2.Zero;
-			// With Aspect 1 both branches are identical: the width is always height*9/16, centred
-			// horizontally, whatever the window ratio.
+			// With Aspect 1 the plane is 9:16: fitted to the height and centred horizontally when
+			// the window is at least that wide, otherwise fitted to the width and centred vertically.
 			if (this.m_Composition.Aspect == 1)
 			{
-				if (num >= num2)
+				if (num >= 9.0F / 16.0F)
 				{
 					empty.Height = clientSize.Height;
 					empty.Width = checked((int)Math.Round(clientSize.Height / 16d * 9d));
@@ -101,10 +101,10 @@ namespace GraphicsEngine
 				}
 				else
 				{
-					empty.Height = clientSize.Height;
-					empty.Width = checked((int)Math.Round(clientSize.Height / 16d * 9d));
-					zero.Y = 0.0f;
-					zero.X = (float)(checked(clientSize.Width - empty.Width) / 2d);
+					empty.Width = clientSize.Width;
+					empty.Height = checked((int)Math.Round(clientSize.Width / 9d * 16d));
+					zero.X = 0.0f;
+					zero.Y = (float)(checked(clientSize.Height - empty.Height) / 2d);
 				}
 			}
 			else if (num >= num2)
