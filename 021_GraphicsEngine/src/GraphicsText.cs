@@ -104,9 +104,9 @@ namespace GraphicsEngine
 				if (Operators.CompareString(this.m_Text, value, false) != 0)
 				{
 					this.m_Text = value;
-					// Only a caret at 0 with no selection is moved to the end; any other selection
-					// is kept even when it now lies out of range.
-					if (this.m_SelectionStart == 0 && this.m_SelectionLength == 0)
+					// Only outside editing is a caret at 0 with no selection moved to the end; any
+					// other selection is kept even when it now lies out of range.
+					if (!this.m_Editing && this.m_SelectionStart == 0 && this.m_SelectionLength == 0)
 					{
 						this.m_SelectionStart = this.m_Text.Length;
 						this.OnSelectionChanged();
@@ -190,12 +190,12 @@ namespace GraphicsEngine
 					{
 						text2 = this.DeleteSelection(text2);
 					}
-					// Text is set before the caret moves, so with a caret at 0 the setter first
-					// jumps it to the end and the advance then goes past the end; KeyPress instead
-					// moves the caret first.
-					text2 = this.Text = text2.Insert(this.m_SelectionStart, text);
+					// The caret moves before Text is set, as in KeyPress, so the setter leaves it
+					// in place.
+					text2 = text2.Insert(this.m_SelectionStart, text);
 					int selectionStart = this.m_SelectionStart;
 					this.m_SelectionStart = checked(selectionStart + text.Length);
+					this.Text = text2;
 					this.OnTextChangedEvent();
 				}
 			}

@@ -115,6 +115,37 @@ namespace GraphicsEngine.Tests
         }
 
         [Fact]
+        public void TextEditingAtTheStartLeavesTheCaretThere()
+        {
+            var ui = factory.TestDevice.UI;
+            using (var inst = factory.CreateInstance(new GraphicsDocument(1280, 720)))
+            {
+                var t = factory.Device.CreateText(new TextObject(inst.Composition).ToProperties());
+                t.Text = "abcd";
+                t.BeginEdit(new GraphicsVector2());
+                t.SelectionStart = 1;
+                t.SelectionLength = 0;
+                t.KeyPress(ui, '\b');
+                Assert.Equal("bcd", t.Text);
+                Assert.Equal(0, t.SelectionStart);
+                t.CommandPress(ui, GraphicsCommandKey.Delete);
+                Assert.Equal("cd", t.Text);
+                Assert.Equal(0, t.SelectionStart);
+                var clip = new GraphicsClipboard();
+                clip.SetText("xy");
+                clip.ToClipboard(ui);
+                t.Paste(ui);
+                Assert.Equal("xycd", t.Text);
+                Assert.Equal(2, t.SelectionStart);
+                t.SelectionStart = 0;
+                t.SelectionLength = 2;
+                t.Copy(ui, true);
+                Assert.Equal("cd", t.Text);
+                Assert.Equal(0, t.SelectionStart);
+            }
+        }
+
+        [Fact]
         public void CroppingALayerKeepsItsObjectsInPlace()
         {
             using (var inst = factory.CreateInstance(new GraphicsDocument(1280, 720)))
