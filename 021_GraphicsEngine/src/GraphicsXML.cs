@@ -80,9 +80,9 @@ namespace GraphicsEngine
                 if (p.Length == 1)
                 {
                     // IsSubclassOf is false when p1 is exactly the parameter type, so passing that
-                    // exact type falls through to the parameterless constructor. A null p1 throws
-                    // here.
-                    if (p1.GetType().IsSubclassOf(p[0].ParameterType))
+                    // exact type falls through to the parameterless constructor. A null p1 also
+                    // falls through.
+                    if (p1 != null && p1.GetType().IsSubclassOf(p[0].ParameterType))
                     {
                         return ctor;
                     }
