@@ -107,9 +107,19 @@ namespace GraphicsEngine
                         // 判断Uri是否有效
                         try
                         {
-                            // If dataItem.Value is rooted, Path.Combine returns it unchanged, so
-                            // it may point outside the temp folder. Items that fail to parse, or
-                            // that are not absolute file URIs, are skipped.
+                            // Nothing is written outside the temp folder: an item resolving outside
+                            // it is listed as it is when its file exists. Items that fail to
+                            // parse, or are not absolute file URIs, are skipped.
+                            string resolvedPath = Path.GetFullPath(cacheFullPath);
+                            string folderPrefix = Path.GetFullPath(cacheFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                            if (!resolvedPath.StartsWith(folderPrefix, StringComparison.OrdinalIgnoreCase))
+                            {
+                                if (File.Exists(cacheFullPath) && !m_cacheResources.ContainsKey(dataItem.Value))
+                                {
+                                    m_cacheResources.Add(dataItem.Value, cacheFullPath);
+                                }
+                                continue;
+                            }
                             var test = new Uri(cacheFullPath, UriKind.RelativeOrAbsolute);
                             if (!test.IsFile)
                             {
