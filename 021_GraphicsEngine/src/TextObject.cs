@@ -160,7 +160,7 @@ namespace GraphicsEngine
 			// Forces a full layout rebuild so the text is formatted again now that Editing is off.
 			ResetText();
 			Invalidate(InvalidatedType.Render);
-			ConfigureClock(formattingText: false);
+			ConfigureClock(formattingText: true);
 		}
 
 		private void m_Text_EditingChanged(object sender, EventArgs e)
