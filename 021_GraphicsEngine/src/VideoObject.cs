@@ -268,11 +268,10 @@ namespace GraphicsEngine
                 }
                 // Frames that arrived during this render are dropped; the next timer tick will
                 // draw whatever comes next.
-                foreach(GraphicsBitmapResource b in m_FrameCached)
+                while(m_FrameCached.TryPop(out GraphicsBitmapResource b))
                 {
                     b.Dispose();
                 }
-                m_FrameCached.Clear();
                 ctx.EndRender();
                 m_IsRender = false;
             }
