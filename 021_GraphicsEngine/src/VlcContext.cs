@@ -187,7 +187,7 @@ namespace GraphicsEngine
                     p.StartInfo.FileName = FFmpegPath;
                     // The comma in eq(n,0) is escaped so ffmpeg's filter parser does not take it
                     // as a separator.
-                    string cmd = " -i " + QuoteArgument(fileName) + " -vf \"select=eq(n\\,0)\" -vframes 1 " + QuoteArgument(output);
+                    string cmd = " -y -i " + QuoteArgument(fileName) + " -vf \"select=eq(n\\,0)\" -vframes 1 " + QuoteArgument(output);
                     p.StartInfo.Arguments = cmd;
                     p.Start();
                     StreamReader inf = p.StandardError;
