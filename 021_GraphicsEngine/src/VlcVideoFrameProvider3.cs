@@ -231,6 +231,14 @@ namespace GraphicsEngine
             }
             catch(Exception e)
             {
+                if(!disposed)
+                {
+                    _isCreaing = false;
+                    lock(this)
+                    {
+                        _isPlayerReady = m_MediaElement is not null;
+                    }
+                }
                 if(disposed)
                 {
                     await Task.Delay(100);
@@ -488,6 +496,8 @@ namespace GraphicsEngine
             if(m_MediaElement is not null)
             {
                 _url = url;
+                m_MediaElement.MediaOpened -= MediaElement_MediaOpened;
+                m_MediaElement.MediaOpened += MediaElement_MediaOpened;
                 m_MediaElement.MediaEnded -= M_MediaElement_MediaEnded;
                 m_MediaElement.RenderingVideo -= Media_RenderingVideo;
                 if(!this.IsForAudio)
@@ -714,6 +724,8 @@ namespace GraphicsEngine
                     frameBuffer.BufferStride);
                 if(eventX is not null)
                 {
+                    // The listener owns the bitmap once it is handed over.
+                    m_LastestVideoFrame = null;
                     eventX(bitmap2);
                 }
 
