@@ -15,13 +15,21 @@ namespace NortaRix.GTTitleRender
     {
         public int Compare(GTAnimationCommand? l, GTAnimationCommand? r)
         {
-            // GET_PROPERTY on the left always sorts first and SHOW sorts before anything but
-            // GET_PROPERTY; the right side is not checked symmetrically, so two GET_PROPERTY
-            // commands never compare as equal.
+            // GET_PROPERTY always sorts first and SHOW sorts before anything but
+            // GET_PROPERTY; commands with the same id compare as equal.
+            if (l.commandId == r.commandId)
+            {
+                return 0;
+            }
             if (l.commandId == GraphicsEventType.GET_PROPERTY ||
                 (l.commandId == GraphicsEventType.SHOW && r.commandId != GraphicsEventType.GET_PROPERTY))
             {
                 return -1;
+            }
+            if (r.commandId == GraphicsEventType.GET_PROPERTY ||
+                (r.commandId == GraphicsEventType.SHOW && l.commandId != GraphicsEventType.GET_PROPERTY))
+            {
+                return 1;
             }
 
             // Remaining pairs fall back to the numeric order of GraphicsEventType.
