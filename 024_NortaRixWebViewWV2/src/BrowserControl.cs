@@ -139,10 +139,10 @@ namespace NortaRix.WebView.WV2
             var userDataPath = "";
             string? runtimePath = null;
             // Uses the first registered helper of this type as the source of the user data path;
-            // First throws if helpers exist but none matches.
+            // if helpers exist but none matches, the global folder is used.
             if (WebViewManager.Helpers.Count > 0)
             {
-                var helper = WebViewManager.Helpers.Where(h => h.GetType() == typeof(NortaRixWebView2Helper)).First() as NortaRixWebView2Helper;
+                var helper = WebViewManager.Helpers.Where(h => h.GetType() == typeof(NortaRixWebView2Helper)).FirstOrDefault() as NortaRixWebView2Helper;
                 if (helper != null)
                 {
                     userDataPath = helper.UserDataPath;
@@ -295,6 +295,7 @@ namespace NortaRix.WebView.WV2
             // Messages are expected as a JSON object with a Key; any other key and its Value go to
             // OnPostMessage.
             JObject jObject = JsonConvert.DeserializeObject(e.WebMessageAsJson) as JObject;
+            if (jObject == null) return;
             string key = jObject["Key"]?.ToString();
             switch (key)
             {
