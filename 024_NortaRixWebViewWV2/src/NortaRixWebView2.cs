@@ -143,7 +143,8 @@ namespace NortaRix.WebView.WV2
             // The stream is rewound before decoding, because the capture leaves the position at
             // the end.
             ms.Position = 0;
-            return System.Drawing.Image.FromStream(ms);
+            using var img = System.Drawing.Image.FromStream(ms);
+            return new System.Drawing.Bitmap(img);
         }
         /// <summary>
         /// Defines a global JS function that forwards its arguments to a registered host object's
@@ -192,6 +193,7 @@ namespace NortaRix.WebView.WV2
             {
                 CoreWebView2.AddHostObjectToScript(objName, obj);
                 RunJsWhenPageLoaded($"{objName} = chrome.webview.hostObjects.{objName};");
+                CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync($"{objName} = chrome.webview.hostObjects.{objName};");
             }
             else
             {
