@@ -17,9 +17,9 @@ namespace NortaRix.WebView.WV2
         {
             get
             {
-                // Path.Combine throws if AppDataFolder is null, so this property needs Init to
-                // have been called first.
-                return Path.Combine(AppDataFolder, "WebView2", "UserData");
+                // Before Init on this instance, the folder of the last Init on any instance is
+                // used.
+                return Path.Combine(AppDataFolder ?? GlobalAppDataFolder, "WebView2", "UserData");
             }
         }
         public bool Support

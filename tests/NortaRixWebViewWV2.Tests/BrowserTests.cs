@@ -160,6 +160,15 @@ namespace NortaRix.WebView.WV2.Tests
         }
 
         [Fact]
+        public void ClearCacheOnAHelperWithoutInitDeletesTheUserDataOfTheInitialisedOne()
+        {
+            Directory.CreateDirectory(helper.UserDataPath);
+            new NortaRixWebView2Helper().ClearCache();
+            Assert.False(Directory.Exists(helper.UserDataPath));
+            Assert.True(Directory.Exists(helper.AppDataFolder));
+        }
+
+        [Fact]
         public async Task AllowDragBrowserFormPageStartsADragThroughItsProxy()
         {
             var ends = new BlockingCollection<string>();
