@@ -32,6 +32,7 @@ namespace MB
             closeFormCallback?.Invoke();
         }
 
+        [NetFunc()]
         public void openSmPersonal()
         {
             openSmPersonalCallback?.Invoke();
