@@ -76,9 +76,8 @@ namespace NortaRix.ThirdStreamPlugin2.Interface
                     Assembly assembly = Assembly.LoadFile(fileInfo.FullName);
                     foreach (var type in assembly.GetTypes())
                     {
-                        // Interfaces are excluded, but abstract classes are not filtered and would
-                        // fail at creation.
-                        if (type != null && !type.IsInterface && type.Is(typeOfInterface))
+                        // Interfaces and abstract classes are excluded.
+                        if (type != null && !type.IsInterface && !type.IsAbstract && type.Is(typeOfInterface))
                         {
                             list.Add(new PluginAssemblyInfo
                             {

@@ -77,5 +77,35 @@ namespace NortaRix.DemoPlugin
                 Directory.Delete(empty, true);
             }
         }
+
+        [Fact]
+        public void FirstProxySkipsAnAbstractPluginClass()
+        {
+            var folder = NewFolder();
+            try
+            {
+                var source = Path.Combine(folder, "DemoStream.cs");
+                File.WriteAllText(source, PluginSource + @"
+namespace NortaRix.DemoPlugin
+{
+    public abstract class DemoStreamBase : DemoStream
+    {
+        public DemoStreamBase(Agent agent) : base(agent) { }
+    }
+}");
+                var mcs = Process.Start(new ProcessStartInfo("mcs",
+                    $"-target:library -out:\"{Path.Combine(folder, "NortaRix.AbstractDemoPlugin.dll")}\" -r:\"{typeof(IThirdStream).Assembly.Location}\" \"{source}\"")
+                { UseShellExecute = false });
+                Assert.True(mcs.WaitForExit(120000));
+                Assert.Equal(0, mcs.ExitCode);
+
+                var plugin = new PluginHelper<IThirdStream>(folder, folder, new Agent(null)).FirstProxy;
+                Assert.Equal("NortaRix.DemoPlugin.DemoStream", plugin.GetType().FullName);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
