@@ -278,18 +278,19 @@ namespace NortaRix.WebSocket
         }
         public virtual void Send(string msg, VZWebSocketSendMessageType type = VZWebSocketSendMessageType.Normal)
         {
+            var ws = m_WebSocket;
             if (IsMS)
             {
-                if (m_WebSocket == null || string.IsNullOrWhiteSpace(msg)) return;
+                if (ws == null || string.IsNullOrWhiteSpace(msg)) return;
 
-                m_WebSocket.Send(msg);
+                ws.Send(msg);
                 return;
             }
 
-            if (m_WebSocket == null || tokenSource.IsCancellationRequested
+            if (ws == null || tokenSource.IsCancellationRequested
                 || string.IsNullOrWhiteSpace(msg)) return;
             // Messages sent while the link isn't Open are dropped, not queued.
-            if (m_WebSocket.ReadyState != WebSocketState.Open)
+            if (ws.ReadyState != WebSocketState.Open)
             {
                 return;
             }
@@ -302,9 +303,10 @@ namespace NortaRix.WebSocket
         public virtual bool HasMsg()
         {
             if (IsMS) return false;
-            if (m_WebSocket == null || tokenSource.IsCancellationRequested)
+            var ws = m_WebSocket;
+            if (ws == null || tokenSource.IsCancellationRequested)
                 return false;
-            if (m_WebSocket.ReadyState != WebSocketState.Open)
+            if (ws.ReadyState != WebSocketState.Open)
             {
                 return false;
             }
@@ -359,20 +361,22 @@ namespace NortaRix.WebSocket
             if (IsMS) return;
             // Cap is at least 1500; for example the default 3000 gives 3000.
             var boundedCapacity = Math.Min(int.MaxValue, Math.Max(DropSendWhenFullCount, 1500));
-            while (Running)
+            var token = tokenSource.Token;
+            while (Running && !token.IsCancellationRequested)
             {
-                if (m_WebSocket != null && msgQueue.Count > 0 && msgQueue.TryPeek(out VZWebSocketSendMessage s))
+                var ws = m_WebSocket;
+                if (ws != null && msgQueue.Count > 0 && msgQueue.TryPeek(out VZWebSocketSendMessage s))
                 {
                     // This continue skips the dequeue, so a blank message at the head keeps being
                     // peeked.
-                    if (m_WebSocket == null || tokenSource.IsCancellationRequested
+                    if (ws == null || tokenSource.IsCancellationRequested
                     || string.IsNullOrWhiteSpace(s.Content))
                         continue;
 
 
                     // While the link is down, waits one heartbeat interval and trims from the head
                     // down to the cap.
-                    if (m_WebSocket.ReadyState != WebSocketState.Open)
+                    if (ws.ReadyState != WebSocketState.Open)
                     {
                         Thread.Sleep(heartBeatInterval);
                         while (msgQueue.Count > boundedCapacity)
@@ -386,7 +390,7 @@ namespace NortaRix.WebSocket
                         if (!string.IsNullOrEmpty(s.Content))
                         {
                             SendBefore(s);
-                            m_WebSocket.Send(s.Content);
+                            ws.Send(s.Content);
                             // Heartbeats don't move LastSentDT and aren't logged.
                             if (s.MessageType != VZWebSocketSendMessageType.Heartbeat)
                             {
