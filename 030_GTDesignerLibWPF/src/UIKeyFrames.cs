@@ -118,8 +118,8 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
 
         /// <summary>
         /// Returns {min, max} of the StopPosition of the first and last keyframe. It returns {0, 0}
-        /// when there are fewer than two keyframes or the first animation is null or disposed,
-        /// which OnRender treats as an empty span and draws no bar.
+        /// when there are fewer than two keyframes, the first animation is null or disposed or the
+        /// last one is null, which OnRender treats as an empty span and draws no bar.
         /// </summary>
         private float[] GetRegionSecs(PropertyAnimationItem item)
         {
@@ -136,6 +136,10 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
             }
             var beginSec = tempFrist.StopPosition;
             var validLast = tempAnimations[tempAnimations.Count - 1];
+            if (validLast.Animation == null)
+            {
+                return new float[2];
+            }
             var endSec = validLast.Animation.StopPosition;
             // Min and Max keep the pair ordered even when the last keyframe stops earlier than the
             // first one.
@@ -211,6 +215,8 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                 m_ItemsSource = (ItemsSource as ReadOnlyCollection<object>).Cast<PropertyAnimationItem>().ToArray();
                 
                 var secRegion = new float[2];
+                m_BeginSec = secRegion[0];
+                m_EndSec = secRegion[1];
                 foreach (var item in m_ItemsSource)
                 {
                     secRegion = GetRegionSecs(item);
@@ -218,8 +224,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                     item.Animations.CollectionChanged += Animations_CollectionChanged;
                     item.Update -= OnUpdate;
                     item.Update += OnUpdate;
-                    // The span starts from the current begin and end values, so on the first load
-                    // it always includes 0.
+                    // The span starts from {0, 0}, so it always includes 0.
                     m_BeginSec = Math.Min(m_BeginSec, secRegion[0]);
                     m_EndSec = Math.Max(m_EndSec, secRegion[1]);
                 }
@@ -545,7 +550,8 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
 
         /// <summary>
         /// The first keyframe is pinned to the new left time and the last to the new right time.
-        /// Each middle keyframe's StopPosition is multiplied by the ratio, and every StartPosition
+        /// Each middle keyframe's StopPosition offset from the old bar start is multiplied by the
+        /// ratio and added to the new left time, and every StartPosition
         /// is chained to the previous keyframe's StopPosition so the segments stay contiguous. If a
         /// keyframe before a non-first keyframe has a null Animation, the chaining throws.
         /// </summary>
@@ -556,6 +562,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
             
             var tempNewRectLeft = (float)LibHelper.PointX2Value(newRect.Left + 6) / 10f;
             var tempNewRectRight = (float)LibHelper.PointX2Value(newRect.Right - 6) / 10f;
+            var tempOldRectLeft = (float)LibHelper.PointX2Value(m_BarRect.Left + 6) / 10f;
 
             foreach (var e in propertyAnimationItem.Animations)
             {
@@ -573,7 +580,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                     else
                     {
                         e.Animation.StartPosition = propertyAnimationItem.Animations[index - 1].Animation.StopPosition;
-                        e.Animation.StopPosition = e.Animation.StopPosition * ratio;
+                        e.Animation.StopPosition = tempNewRectLeft + (e.Animation.StopPosition - tempOldRectLeft) * ratio;
                     }
                 }
                 index++;
@@ -811,7 +818,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                 dc.DrawGeometry(m_ResizePointBrush, m_StrokePen, m_Geometry);
                 // The list holds x positions that are already drawn, so keyframes from several
                 // properties at the same time get one diamond. In this loop a null Animation
-                // throws.
+                // is skipped.
                 List<double> list = new List<double>();
                 using (var ctx = m_Geometry.Open())
                 {
@@ -822,6 +829,10 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                         {
                             foreach (AnimationChidItem j in tempAnimationChidItems)
                             {
+                                if (j.Animation == null)
+                                {
+                                    continue;
+                                }
                                 pointX = LibHelper.Value2PointX((float)j.Animation.StopPosition);
 
                                 if (!list.Contains(pointX))
