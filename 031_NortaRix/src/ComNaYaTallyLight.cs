@@ -32,7 +32,7 @@ namespace NortaRix
         public ComNaYaTallyLight(string comPortName)
         {
             this.comPortName = comPortName;
-            // A plain Queue is used from caller threads and the loop thread without a lock.
+            // A plain Queue is used from caller threads and the loop thread under a lock on itself.
             this.dataQueue = new Queue<string>();
         }
         private Queue<string> dataQueue;
@@ -89,9 +89,16 @@ namespace NortaRix
                         sp.Open();
                         status = TallyLightConnectStatus.Connected;
                     }
-                    if(dataQueue.Count>0)
+                    string item = null;
+                    lock (dataQueue)
                     {
-                        var item = dataQueue.Dequeue();
+                        if(dataQueue.Count>0)
+                        {
+                            item = dataQueue.Dequeue();
+                        }
+                    }
+                    if (item != null)
+                    {
                         sp.Write(item);
                     }
                     Thread.Sleep(100);
@@ -110,7 +117,10 @@ namespace NortaRix
                         status = TallyLightConnectStatus.ConnectError;
                     }
 
-                    dataQueue.Clear();
+                    lock (dataQueue)
+                    {
+                        dataQueue.Clear();
+                    }
                     close();
                     if (running)
                     {
@@ -118,6 +128,7 @@ namespace NortaRix
                     }
                 }
             }
+            close();
         }
         void close()
         {
@@ -196,12 +207,18 @@ namespace NortaRix
             s=s.PadLeft(8,'0');
             string str = string.Format("tally {0}\r\n",s);
             System.Diagnostics.Trace.WriteLine(str);
-            this.dataQueue.Enqueue(str);
+            lock (dataQueue)
+            {
+                this.dataQueue.Enqueue(str);
+            }
         }
 
         public override void SendStartupData()
         {
-            this.dataQueue.Enqueue("tally 00000000\r\n");
+            lock (dataQueue)
+            {
+                this.dataQueue.Enqueue("tally 00000000\r\n");
+            }
         }
 
     }

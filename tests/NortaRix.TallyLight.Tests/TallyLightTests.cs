@@ -76,6 +76,21 @@ namespace NortaRix.TallyLight.Tests
         }
 
         [Fact]
+        public void ComNaYaTallyLightClosesItsPortOnDestory()
+        {
+            if (!Child.IsSerialChild) { Child.RunSerial(Name(nameof(ComNaYaTallyLightClosesItsPortOnDestory))); return; }
+            using (var peer = new PtyPeer())
+            {
+                var light = new ComNaYaTallyLight(peer.Port);
+                light.Init();
+                light.SendStartupData();
+                Assert.Equal("tally 00000000\r\n", Encoding.ASCII.GetString(peer.Read(16)));
+                light.Destory();
+                Assert.True(peer.Ended(5000), "port still open");
+            }
+        }
+
+        [Fact]
         public void ArduinoTallyLightDrivesPinsUpToMaxPinAndReplaysThemAfterTheBoardComesBack()
         {
             if (!Child.IsSerialChild) { Child.RunSerial(Name(nameof(ArduinoTallyLightDrivesPinsUpToMaxPinAndReplaysThemAfterTheBoardComesBack))); return; }

@@ -145,6 +145,9 @@ namespace NortaRix.TallyLight.Tests
             return seen.Take(seen.Count - expected.Length).ToArray();
         }
 
+        /// <summary>Whether socat has ended within ms: it does once the driver closes the port.</summary>
+        public bool Ended(int ms) => socat.WaitForExit(ms);
+
         public void Write(params byte[] bytes)
         {
             socat.StandardInput.BaseStream.Write(bytes, 0, bytes.Length);
