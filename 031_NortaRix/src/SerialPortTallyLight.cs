@@ -35,7 +35,14 @@ namespace NortaRix
                 {
                     if (IsConnected() && bufferQueue.TryDequeue(out buffer))
                     {
-                        sp.Write(buffer, 0, buffer.Length);
+                        try
+                        {
+                            sp.Write(buffer, 0, buffer.Length);
+                        }
+                        catch (Exception)
+                        {
+                            // The device was lost; the frame is dropped.
+                        }
                     }
                     Thread.Sleep(300);
                 }
@@ -96,7 +103,16 @@ namespace NortaRix
             byte[] buffer = TallyLightUtils.hexToBytes(GetStartupData());
             // The all-zero frame is written directly, because the send thread has already been
             // joined.
-            sp.Write(buffer, 0, buffer.Length);
+            try
+            {
+                if (IsConnected())
+                {
+                    sp.Write(buffer, 0, buffer.Length);
+                }
+            }
+            catch (Exception)
+            {
+            }
             sp.Close();
 
             OnCallback(new TallyLightEventArgs(TallyLightConnectStatus.Closed));

@@ -58,6 +58,32 @@ namespace NortaRix.TallyLight.Tests
         }
 
         [Fact]
+        public void SerialPortTallyLightOutlivesItsDeviceGoingAway()
+        {
+            if (!Child.IsSerialChild) { Child.RunSerial(Name(nameof(SerialPortTallyLightOutlivesItsDeviceGoingAway))); return; }
+            var peer = new PtyPeer();
+            var light = new SerialPortTallyLight(peer.Port, 9600, 1000);
+            light.Init();
+            Assert.Equal(Hex("EB 90 04 00 00 00 00 AC 9E"), peer.Read(9));
+            // The port still counts as open, so the send thread's write fails.
+            peer.Dispose();
+            light.Send(3, 1);
+            Thread.Sleep(2000);
+        }
+
+        [Fact]
+        public void SerialPortTallyLightClosesOnDestoryWhenItsPortIsNotOpen()
+        {
+            var light = new SerialPortTallyLight("/dev/ttyUSBnrxmissing", 9600, 1000);
+            var closed = false;
+            light.Callback += (s, e) => closed |= e.state == TallyLightConnectStatus.Closed;
+            light.Init();
+            Assert.False(light.IsConnected());
+            light.Destory();
+            Assert.True(closed);
+        }
+
+        [Fact]
         public void ComNaYaTallyLightWritesTallyLines()
         {
             if (!Child.IsSerialChild) { Child.RunSerial(Name(nameof(ComNaYaTallyLightWritesTallyLines))); return; }
