@@ -32,12 +32,14 @@ namespace NortaRix.WPFTitleRender
         /// <returns></returns>
         protected override UserControl CreateUC()
         {
-            // Only a MemoryStream is read; any other stream type falls through to the final null
-            // without being read.
+            // A MemoryStream is read directly; any other stream is first copied into memory.
+            // A null stream falls through to the final null.
             try
             {
                 //创建字幕控件
-                if (Stream is MemoryStream ms)
+                var ms = Stream as MemoryStream;
+                if (ms == null && Stream != null) { ms = new MemoryStream(); Stream.CopyTo(ms); }
+                if (ms != null)
                 {
                     // Loads the raw bytes as an assembly and takes every type implementing
                     // ITitleControl; when several match, only the first is used.
