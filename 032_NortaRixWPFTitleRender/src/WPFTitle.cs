@@ -199,7 +199,7 @@ namespace NortaRix.WPFTitleRender
 			if (!string.IsNullOrEmpty(baseUri))
 			{
 				ParserContext parserContext = new ParserContext();
-				parserContext.BaseUri = new Uri(baseUri);
+				parserContext.BaseUri = Uri.TryCreate(baseUri, UriKind.Absolute, out var absoluteUri) ? absoluteUri : new Uri(System.IO.Path.GetFullPath(baseUri));
 				return XamlReader.Load(stream, parserContext) as UserControl;
 			}
 			return XamlReader.Load(stream) as UserControl;
@@ -291,7 +291,7 @@ namespace NortaRix.WPFTitleRender
 					if (child is DoubleAnimation doubleAnimation && doubleAnimation.Duration.HasTimeSpan)
 					{
 						string targetName = Storyboard.GetTargetName(doubleAnimation);
-						doubleAnimations.Add(targetName, doubleAnimation);
+						doubleAnimations[targetName] = doubleAnimation;
 					}
 				}
 			}
@@ -304,6 +304,7 @@ namespace NortaRix.WPFTitleRender
 				CurrentStoryboard.Pause(UserControl);
 			}
 			RenderVisual();
+			DurationTS = InnerMaxDuration;
 			return Renderer?.Init((int)UserControl.Width, (int)UserControl.Height, DurationTS.TotalMilliseconds) ?? false;
 		}
 
@@ -346,7 +347,7 @@ namespace NortaRix.WPFTitleRender
 					break;
 				case XAMLTitleState.SetProperty:
 				{
-					string json = Marshal.PtrToStringAnsi(lParam);
+					string json = Marshal.PtrToStringUni(lParam);
 					SetProperty(json);
 					break;
 				}
@@ -859,14 +860,14 @@ namespace NortaRix.WPFTitleRender
 					}
 					if (string.IsNullOrEmpty(element) && forceUpdate)
 					{
-					    var arg2 = Marshal.StringToCoTaskMemAnsi(JsonConvert.SerializeObject(action2()));
+					    var arg2 = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(action2()));
 					    Send(XAMLTitleState.SetProperty, null, arg2);
 					    Marshal.FreeCoTaskMem(arg2);
 					}
 					else
 					{
 						action();
-					    var arg2 = Marshal.StringToCoTaskMemAnsi(JsonConvert.SerializeObject(action2()));
+					    var arg2 = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(action2()));
 					    Send(XAMLTitleState.SetProperty, null, arg2);
 					    Marshal.FreeCoTaskMem(arg2);
 					}
@@ -1059,12 +1060,12 @@ namespace NortaRix.WPFTitleRender
 				}
 				if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2) || text3 == null || UserControl == null)
 				{
-					break;
+					continue;
 				}
 				object obj = UserControl.FindName(text);
 				if (obj == null || UserControl == null)
 				{
-					break;
+					continue;
 				}
 				try
 				{
@@ -1078,7 +1079,10 @@ namespace NortaRix.WPFTitleRender
 				}
 				if (storyboardIn != null && text2 == "Duration" && doubleAnimations.Count > 0)
 				{
-					double num = Convert.ToDouble(text3);
+					if (!double.TryParse(text3, out double num))
+					{
+						continue;
+					}
 					if (num <= 0.0)
 					{
 						num = 1E-05;
