@@ -114,7 +114,9 @@ namespace NortaRix {
             if (Running){
                 // Same as the error path: detach first so the old socket cannot trigger another
                 // reconnect, then wait 3 seconds before reconnecting.
-                m_WebSocket.OnClose -= WebSocket_OnClose;
+                var closed = sender as WebSocketSharp.WebSocket;
+                if (closed != null) closed.OnClose -= WebSocket_OnClose;
+                if (closed != m_WebSocket) return;
                 Thread.Sleep (3000);
                 NewConn (wsUrl);
             }
@@ -225,12 +227,13 @@ namespace NortaRix {
         }
 
         private void SendLoop (){
-            while (Running){
-                while (m_WebSocket != null && msgQueue.Count > 0){
+            var token = tokenSource.Token;
+            while (Running && !token.IsCancellationRequested){
+                while (m_WebSocket != null && msgQueue.Count > 0 && !token.IsCancellationRequested){
                     // Peek, not dequeue: a message leaves the queue only after m_WebSocket.Send
                     // returns without throwing, so a failed send is retried in order rather than
                     // lost.
-                    while (msgQueue.TryPeek (out string msg)){
+                    while (!token.IsCancellationRequested && msgQueue.TryPeek (out string msg)){
                         if (m_WebSocket == null || tokenSource.IsCancellationRequested || string.IsNullOrWhiteSpace (msg)){
                             Thread.Sleep (500);
                             continue;
