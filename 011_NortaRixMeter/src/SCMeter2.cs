@@ -26,7 +26,7 @@ namespace NortaRix.Meter
             {
                 bFistInstall = isFirstInstall ? 1 : 0,
                 iMaxStagingRecordSize = 256,
-                bLoginId = isDeviceId ? 1 : 0,
+                bLoginId = isDeviceId ? 0 : 1,
                 strDistinctId = userId,
                 strServerUrl = uri,
                 strStagingFilePath = cacheFilePath

@@ -68,7 +68,7 @@ namespace NortaRix.Meter.Tests
             meter.Shutdown();
 
             var calls = Calls();
-            Assert.Equal("SensorsSDK\tStartSensors\t" + Path.Combine(dir, "cache2") + "\thttp://127.0.0.1:1/sa\tdev-1\t1\t256\t0", calls[0]);
+            Assert.Equal("SensorsSDK\tStartSensors\t" + Path.Combine(dir, "cache2") + "\thttp://127.0.0.1:1/sa\tdev-1\t0\t256\t0", calls[0]);
             Assert.Equal("SensorsSDK\tSensorsLogin\tuid-8", calls[1]);
             var key = calls[2].Split('\t')[2];
             Assert.Equal("SensorsSDK\tCreateSensorsEvent\t" + key, calls[2]);
