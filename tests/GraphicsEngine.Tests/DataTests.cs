@@ -42,6 +42,31 @@ namespace GraphicsEngine.Tests
         }
 
         [Fact]
+        public void DataUpdateDuringARunningDataChangeInIsAppliedWhenItEnds()
+        {
+            using (var inst = TestUtil.MakeTitle(factory, ""))
+            {
+                var c = inst.Composition;
+                var sb = c.GetStoryboard(GraphicsEventType.DataChangeIn);
+                var fly = sb.Create("Fly");
+                fly.Object = "Title";
+                fly.Duration = 1f;
+                sb.Animations.Add(fly);
+                c.BeginStoryboard(GraphicsEventType.DataChangeIn);
+                Assert.True(TestUtil.WaitFor(() => c.TimelineType == GraphicsEventType.DataChangeIn && c.TimelineState == GraphicsTimelineState.Running));
+
+                var data = c.GetData();
+                data.BeginUpdate();
+                data.GetItem("Title.Text").Value = "World";
+                data.EndUpdate();
+
+                var t = TestUtil.Find<TextObject>(c, "Title");
+                Assert.True(TestUtil.WaitFor(() => t.Text == "World"));
+                Assert.True(c.Timeline.StoppedOrHolding);
+            }
+        }
+
+        [Fact]
         public void TitleFormatterExpandsDateAndCountdownToDateMacros()
         {
             var f = new TitleFormatter();
@@ -52,6 +77,13 @@ namespace GraphicsEngine.Tests
             string future = DateTime.Now.AddHours(2).AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss");
             Assert.StartsWith("02:0", f.GetFormattedText("{0:" + future + "|HH:mm:ss}"));
             Assert.Equal("{0:yyyy", f.GetFormattedText("{0:yyyy"));
+        }
+
+        [Fact]
+        public void CountdownFormatShowsMinutesBeyondAnHourWithQuotedSeparators()
+        {
+            Assert.Equal("125:05", CountdownParam.FormatBigmmss(new TimeSpan(0, 2, 5, 5, 500), "mm:ss"));
+            Assert.Equal("125:05.50", CountdownParam.FormatBigmmss(new TimeSpan(0, 2, 5, 5, 500), "mm':'ss'.'ff"));
         }
     }
 }

@@ -47,7 +47,7 @@ namespace NortaRix.Meter.Tests
 
             Assert.Equal(new[]
             {
-                "VZDirectorSdk\tStartSensors\t" + cache + "\thttp://127.0.0.1:1/sa\tuid-7\t0\t256\t1",
+                "VZDirectorSdk\tStartSensors\t" + cache + "\thttp://127.0.0.1:1/sa\tuid-7\t1\t256\t1",
                 "VZDirectorSdk\tSensorsLogin\t用户7",
                 "VZDirectorSdk\tTrackSensorsMsg\tplay\t{\"n\":1,\"name\":\"片头\"}",
             }, Calls());
@@ -68,7 +68,7 @@ namespace NortaRix.Meter.Tests
             meter.Shutdown();
 
             var calls = Calls();
-            Assert.Equal("SensorsSDK\tStartSensors\t" + Path.Combine(dir, "cache2") + "\thttp://127.0.0.1:1/sa\tdev-1\t1\t256\t0", calls[0]);
+            Assert.Equal("SensorsSDK\tStartSensors\t" + Path.Combine(dir, "cache2") + "\thttp://127.0.0.1:1/sa\tdev-1\t0\t256\t0", calls[0]);
             Assert.Equal("SensorsSDK\tSensorsLogin\tuid-8", calls[1]);
             var key = calls[2].Split('\t')[2];
             Assert.Equal("SensorsSDK\tCreateSensorsEvent\t" + key, calls[2]);
