@@ -85,15 +85,15 @@ namespace D2DEngine
             SharpDX.DXGI.Device idevice = null;
             try
             {
-                FactoryOptions value0;
+                FactoryOptions factoryOptions;
 
-                value0 = default(FactoryOptions);
+                factoryOptions = default(FactoryOptions);
                 IntPtr factory1Ref = default(IntPtr);
 
 
                 // The factory is created multithreaded, so one factory can be shared by contexts
                 // on several threads. The raw pointer is wrapped in Factory1 right after creation.
-                SharpDX.Direct2D1.D2D1.CreateFactory(FactoryType.MultiThreaded, guid, value0, out factory1Ref);
+                SharpDX.Direct2D1.D2D1.CreateFactory(FactoryType.MultiThreaded, guid, factoryOptions, out factory1Ref);
 
                 this.m_Factory = new Factory1(factory1Ref);
 
@@ -359,47 +359,47 @@ namespace D2DEngine
             this.m_Context.Clear(surface, ColorF.Transparent);
 
 
-            GraphicsBrushProperties props2 = new GraphicsBrushProperties();
-            props2.Type = GraphicsBrushType.LinearGradient;
-            props2.StartPoint = new GraphicsVector2(0, 0);
-            props2.EndPoint = new GraphicsVector2(0, 1);
+            GraphicsBrushProperties brushProperties = new GraphicsBrushProperties();
+            brushProperties.Type = GraphicsBrushType.LinearGradient;
+            brushProperties.StartPoint = new GraphicsVector2(0, 0);
+            brushProperties.EndPoint = new GraphicsVector2(0, 1);
             // The gradient runs from top (0) to bottom (1). It stays transparent down to 1 -
             // depth, then fades to half-opaque white. Example: depth 0.3 starts the fade at 0.7,
             // and depth 0 leaves only a hard edge at the bottom.
-            props2.Stops = new[] { new GraphicsGradientStop(), new GraphicsGradientStop(), new GraphicsGradientStop() };
-            props2.Stops[0].Color = ColorF.Transparent;
-            props2.Stops[0].Position = 0;
-            props2.Stops[1].Color = ColorF.Transparent;
-            props2.Stops[1].Position = (1 - depth);
-            props2.Stops[2].Color = ColorF.FromARGB(0.5f, 1, 1, 1);
-            props2.Stops[2].Position = 1;
+            brushProperties.Stops = new[] { new GraphicsGradientStop(), new GraphicsGradientStop(), new GraphicsGradientStop() };
+            brushProperties.Stops[0].Color = ColorF.Transparent;
+            brushProperties.Stops[0].Position = 0;
+            brushProperties.Stops[1].Color = ColorF.Transparent;
+            brushProperties.Stops[1].Position = (1 - depth);
+            brushProperties.Stops[2].Color = ColorF.FromARGB(0.5f, 1, 1, 1);
+            brushProperties.Stops[2].Position = 1;
 
 
             // The stops and the mask bitmap are registered with the base class for disposal. The
             // cache holds the bitmap but does not dispose it.
-            base.AddDisp(props2.Stops[0]);
-            base.AddDisp(props2.Stops[1]);
-            base.AddDisp(props2.Stops[2]);
+            base.AddDisp(brushProperties.Stops[0]);
+            base.AddDisp(brushProperties.Stops[1]);
+            base.AddDisp(brushProperties.Stops[2]);
 
-            D2D1Bitmap bitmap2;
+            D2D1Bitmap bitmap;
             // The brush is needed only while drawing and is released once rendering ends, before
             // the surface is wrapped.
-            using (D2D1LinearGradientBrush b2 = (D2D1LinearGradientBrush)this.CreateBrush(props2))
+            using (D2D1LinearGradientBrush brush = (D2D1LinearGradientBrush)this.CreateBrush(brushProperties))
             {
-                GraphicsRectangleProperties props3 = new GraphicsRectangleProperties();
-                props3.Rectangle = new GraphicsRectangleF(0, 0, props.Size.Width, props.Size.Height);
+                GraphicsRectangleProperties rectangleProperties = new GraphicsRectangleProperties();
+                rectangleProperties.Rectangle = new GraphicsRectangleF(0, 0, props.Size.Width, props.Size.Height);
                 this.m_Context.BeginRender(surface);
-                this.m_Context.FillRectangleInternal(b2, props3);
+                this.m_Context.FillRectangleInternal(brush, rectangleProperties);
                 this.m_Context.EndRender();
             }
 
 
 
 
-            bitmap2 = new D2D1Bitmap(surface.Size, null, surface, true);
-            base.AddDisp(bitmap2);
-            m_OpacityMasks.Add(depth, bitmap2);
-            return (D2D1Bitmap)bitmap2;
+            bitmap = new D2D1Bitmap(surface.Size, null, surface, true);
+            base.AddDisp(bitmap);
+            m_OpacityMasks.Add(depth, bitmap);
+            return bitmap;
         }
 
         public override GraphicsBrushResource CreateBrush(GraphicsBrushProperties props)
@@ -415,14 +415,14 @@ namespace D2DEngine
                         // brush keeps its own reference to the stops.
                         try
                         {
-                            LinearGradientBrushProperties value0 = default(LinearGradientBrushProperties);
-                            value0.StartPoint.X = props.StartPoint.X;
-                            value0.StartPoint.Y = props.StartPoint.Y;
-                            value0.EndPoint.X = props.EndPoint.X;
-                            value0.EndPoint.Y = props.EndPoint.Y;
-                            Brush i1 = null;
-                            i1 = new LinearGradientBrush((RenderTarget)this.m_D2Context, value0, stops);
-                            return new D2D1LinearGradientBrush(i1, props);
+                            LinearGradientBrushProperties brushProperties = default(LinearGradientBrushProperties);
+                            brushProperties.StartPoint.X = props.StartPoint.X;
+                            brushProperties.StartPoint.Y = props.StartPoint.Y;
+                            brushProperties.EndPoint.X = props.EndPoint.X;
+                            brushProperties.EndPoint.Y = props.EndPoint.Y;
+                            Brush brush = null;
+                            brush = new LinearGradientBrush(this.m_D2Context, brushProperties, stops);
+                            return new D2D1LinearGradientBrush(brush, props);
                         }
                         finally
                         {
@@ -435,18 +435,18 @@ namespace D2DEngine
                         GradientStopCollection stops = this.CreateStopCollection(props);
                         try
                         {
-                            RadialGradientBrushProperties value0 = default(RadialGradientBrushProperties);
+                            RadialGradientBrushProperties brushProperties = default(RadialGradientBrushProperties);
 
-                            value0.Center.X = props.Center.X;
-                            value0.Center.Y = props.Center.Y;
-                            value0.GradientOriginOffset.X = props.CenterOffset.X;
-                            value0.GradientOriginOffset.Y = props.CenterOffset.Y;
-                            value0.RadiusX = props.Radius.X;
-                            value0.RadiusY = props.Radius.Y;
-                            Brush i2 = null;
+                            brushProperties.Center.X = props.Center.X;
+                            brushProperties.Center.Y = props.Center.Y;
+                            brushProperties.GradientOriginOffset.X = props.CenterOffset.X;
+                            brushProperties.GradientOriginOffset.Y = props.CenterOffset.Y;
+                            brushProperties.RadiusX = props.Radius.X;
+                            brushProperties.RadiusY = props.Radius.Y;
+                            Brush brush = null;
 
-                            i2 = new RadialGradientBrush((RenderTarget)this.m_D2Context, ref value0, stops);
-                            return new D2D1RadialGradientBrush(i2, props);
+                            brush = new RadialGradientBrush(this.m_D2Context, ref brushProperties, stops);
+                            return new D2D1RadialGradientBrush(brush, props);
                         }
                         finally
                         {
@@ -467,9 +467,8 @@ namespace D2DEngine
                 default:
                     {
                         Brush b = null;
-                        RenderTarget i0 = this.m_D2Context;
                         Color c = FromColorF(props.Color);
-                        b = new SolidColorBrush((RenderTarget)i0, c);
+                        b = new SolidColorBrush(this.m_D2Context, c);
                         return new D2D1Brush(b, props);
 
                     }
@@ -489,14 +488,14 @@ namespace D2DEngine
         internal D2D1BitmapBrush CreateBitmapBrushInternal(D2D1Bitmap b, GraphicsBrushProperties props)
         {
 
-            BitmapBrushProperties value0 = default(BitmapBrushProperties);
-            value0.ExtendModeX = (SharpDX.Direct2D1.ExtendMode)props.WrapX;
-            value0.ExtendModeY = (SharpDX.Direct2D1.ExtendMode)props.WrapY;
-            value0.InterpolationMode = BitmapInterpolationMode.Linear;
+            BitmapBrushProperties brushProperties = default(BitmapBrushProperties);
+            brushProperties.ExtendModeX = (SharpDX.Direct2D1.ExtendMode)props.WrapX;
+            brushProperties.ExtendModeY = (SharpDX.Direct2D1.ExtendMode)props.WrapY;
+            brushProperties.InterpolationMode = BitmapInterpolationMode.Linear;
 
-            Brush i1 = null;
-            i1 = new BitmapBrush((RenderTarget)this.m_D2Context, (SharpDX.Direct2D1.Bitmap)b.Bitmap, value0);
-            return new D2D1BitmapBrush(i1, props, b);
+            Brush brush = null;
+            brush = new BitmapBrush(this.m_D2Context, b.Bitmap, brushProperties);
+            return new D2D1BitmapBrush(brush, props, b);
 
         }
         private GradientStopCollection CreateStopCollection(GraphicsBrushProperties props)
@@ -617,12 +616,12 @@ namespace D2DEngine
         {
 
 
-            Effect xe = null;
+            Effect effect = null;
             switch (props.Type)
             {
                 case GraphicsEffectType.GaussianBlur:
                     {
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{1feb6d69-2fe6-4ac9-8c58-1d7f93e7a6a5}"));
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{1feb6d69-2fe6-4ac9-8c58-1d7f93e7a6a5}"));
                         // Four bytes hold one float or one Int32. The same buffer is reused for
                         // each value and freed before returning.
                         IntPtr arrayUnmanagedMemory = Marshal.AllocCoTaskMem(4);
@@ -630,62 +629,62 @@ namespace D2DEngine
                         Marshal.Copy(new float[] { props.BlurAmount }, 0, arrayUnmanagedMemory, 1);
                         // Property 0 is set to the blur amount. Property 2 is then set to the
                         // integer 1.
-                        xe.SetValue(0, PropertyType.Float, arrayUnmanagedMemory, 4);
+                        effect.SetValue(0, PropertyType.Float, arrayUnmanagedMemory, 4);
 
                         Marshal.WriteInt32(arrayUnmanagedMemory, 1);
-                        xe.SetValue(2, PropertyType.Int32, arrayUnmanagedMemory, 4);
+                        effect.SetValue(2, PropertyType.Int32, arrayUnmanagedMemory, 4);
 
                         Marshal.FreeCoTaskMem(arrayUnmanagedMemory);
-                        return new D2D1Effect(this, xe, props);
+                        return new D2D1Effect(this, effect, props);
 
                     }
 
                 case GraphicsEffectType.Shadow:
                     {
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{C67EA361-1863-4e69-89DB-695D3E9A5B6B}"));
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{C67EA361-1863-4e69-89DB-695D3E9A5B6B}"));
                         // Sixteen bytes fit the four-float color. The blur amount goes into the
                         // first float before the color overwrites the buffer.
                         IntPtr arrayUnmanagedMemory = Marshal.AllocCoTaskMem(16);
 
                         Marshal.Copy(new float[] { props.BlurAmount }, 0, arrayUnmanagedMemory, 1);
-                        xe.SetValue(0, PropertyType.Float, arrayUnmanagedMemory, 4);
+                        effect.SetValue(0, PropertyType.Float, arrayUnmanagedMemory, 4);
                         Marshal.Copy(new float[] { props.Color.R, props.Color.G, props.Color.B, props.Color.A }, 0, arrayUnmanagedMemory, 4);
-                        xe.SetValue(1, PropertyType.Vector4, arrayUnmanagedMemory, 16);
+                        effect.SetValue(1, PropertyType.Vector4, arrayUnmanagedMemory, 16);
                         Marshal.FreeCoTaskMem(arrayUnmanagedMemory);
-                        return new D2D1Effect(this, xe, props);
+                        return new D2D1Effect(this, effect, props);
                     }
 
                 case GraphicsEffectType.Composite:
                     {
 
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{48FC9F51-F6AC-48F1-8B58-3B28AC46F76D}"));
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{48FC9F51-F6AC-48F1-8B58-3B28AC46F76D}"));
 
-                        return new D2D1Effect(this, xe, props);
+                        return new D2D1Effect(this, effect, props);
                     }
 
                 case GraphicsEffectType.FlipX:
                     {
 
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{E8467B04-EC61-4B8A-B5DE-D4D73DEBEA5A}"));
-                        return new D2D1Effect(this, xe, props);
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{E8467B04-EC61-4B8A-B5DE-D4D73DEBEA5A}"));
+                        return new D2D1Effect(this, effect, props);
                     }
                 case GraphicsEffectType.FlipY:
                     {
 
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
-                        return new D2D1Effect(this, xe, props);
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
+                        return new D2D1Effect(this, effect, props);
                     }
                 case GraphicsEffectType.Skew:
                     {
 
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{6aa97485-6354-4cfc-908c-e4a74f62c96c}"));
-                        return new D2D1Effect(this, xe, props);
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{6aa97485-6354-4cfc-908c-e4a74f62c96c}"));
+                        return new D2D1Effect(this, effect, props);
                     }
                 case GraphicsEffectType.Reflection:
                     {
 
-                        xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
-                        return new D2D1Effect(this, xe, props);
+                        effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{e8467b04-ec61-4b8a-b5de-d4d73debea5a}"));
+                        return new D2D1Effect(this, effect, props);
                     }
                 default:
                     {
@@ -698,9 +697,9 @@ namespace D2DEngine
 
         public Effect Create2DAffineTransformEffect()
         {
-            Effect xe = null;
-            xe = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{6AA97485-6354-4cfc-908C-E4A74F62C96C}"));
-            return xe;
+            Effect effect = null;
+            effect = new SharpDX.Direct2D1.Effect(D2Context, new Guid("{6AA97485-6354-4cfc-908C-E4A74F62C96C}"));
+            return effect;
         }
         public override GraphicsBitmapResource CreateBitmap(GraphicsSurface s)
         {
@@ -717,10 +716,10 @@ namespace D2DEngine
         /// </summary>
         public override GraphicsEffectSurface CreateEffectsSurface(GraphicsSurface s)
         {
-            var o = (D2D1Surface)s;
+            var surface = (D2D1Surface)s;
 
 
-            return new D2D1EffectSurface(m_Context, o.Bitmap, new GraphicsRectangleF(0, 0, o.Size.Width, o.Size.Height), false);
+            return new D2D1EffectSurface(m_Context, surface.Bitmap, new GraphicsRectangleF(0, 0, surface.Size.Width, surface.Size.Height), false);
         }
 
 
@@ -905,9 +904,9 @@ namespace D2DEngine
 
             // A null or empty point list yields an empty geometry. Otherwise the points form one
             // closed, filled polygon.
-            PathGeometry m_PathGeometry = new PathGeometry(this.m_Factory);
+            PathGeometry pathGeometry = new PathGeometry(this.m_Factory);
             GeometrySink sink = null;
-            if ((sink = m_PathGeometry.Open()) != null)
+            if ((sink = pathGeometry.Open()) != null)
             {
                 try
                 {
@@ -944,7 +943,7 @@ namespace D2DEngine
                 }
             }
 
-            return new D2D1Shape(props, m_PathGeometry);
+            return new D2D1Shape(props, pathGeometry);
         }
 
         public override GraphicsFont[] GetFonts()
