@@ -41,39 +41,35 @@ public class D3D11Helper
 	/// </summary>
 	public static PointF[] ProjectPolygonTopLeft(GraphicsEngine.GraphicsSize vp, GraphicsEngine.GraphicsSize sz, SharpDX.Matrix mtx)
 	{
-		float num = (float)((double)vp.Width / (double)vp.Height);
-		PointF[] array = new PointF[4];
+		float aspectRatio = (float)((double)vp.Width / (double)vp.Height);
+		PointF[] corners = new PointF[4];
 		// Half-extents in view units, where the viewport spans ±aspect by ±1. Example: vp
 		// 1920x1080 and sz 960x540 give ±0.889 by ±0.5.
-		float num2 = (float)((double)sz.Width / (double)vp.Width * (double)num);
-		float num3 = (float)((double)sz.Height / (double)vp.Height);
-		array[0] = new PointF(0f - num2, num3);
-		array[1] = new PointF(num2, num3);
-		array[2] = new PointF(num2, 0f - num3);
-		array[3] = new PointF(0f - num2, 0f - num3);
-		PointF[] array2 = new PointF[4];
-		int num4 = 0;
+		float halfWidth = (float)((double)sz.Width / (double)vp.Width * (double)aspectRatio);
+		float halfHeight = (float)((double)sz.Height / (double)vp.Height);
+		corners[0] = new PointF(0f - halfWidth, halfHeight);
+		corners[1] = new PointF(halfWidth, halfHeight);
+		corners[2] = new PointF(halfWidth, 0f - halfHeight);
+		corners[3] = new PointF(0f - halfWidth, 0f - halfHeight);
+		PointF[] projected = new PointF[4];
+		int i = 0;
 		do
 		{
-			SharpDX.Vector3 vp2 = new SharpDX.Vector3(array[num4].X, array[num4].Y, 0f);
-			vp2 = Project(vp, vp2, mtx);
-			ref float x = ref vp2.X;
-			float num5 = x;
+			SharpDX.Vector3 point = new SharpDX.Vector3(corners[i].X, corners[i].Y, 0f);
+			point = Project(vp, point, mtx);
 			// Shifts the origin from the viewport to the quad's top-left. Example: (1920-960)/2 =
 			// 480 is subtracted from x.
-			x = (float)((double)num5 - ((double)vp.Width / 2.0 - (double)sz.Width / 2.0));
-			ref float y = ref vp2.Y;
-			float num6 = y;
-			y = (float)((double)num6 - ((double)vp.Height / 2.0 - (double)sz.Height / 2.0));
-			array2[num4].X = vp2.X;
-			array2[num4].Y = vp2.Y;
+			point.X = (float)((double)point.X - ((double)vp.Width / 2.0 - (double)sz.Width / 2.0));
+			point.Y = (float)((double)point.Y - ((double)vp.Height / 2.0 - (double)sz.Height / 2.0));
+			projected[i].X = point.X;
+			projected[i].Y = point.Y;
 			checked
 			{
-				num4++;
+				i++;
 			}
 		}
-		while (num4 <= 3);
-		return array2;
+		while (i <= 3);
+		return projected;
 	}
 
 	public static SharpDX.Vector3 Project(GraphicsEngine.GraphicsSize vp, SharpDX.Vector3 v, SharpDX.Matrix mtx)
@@ -81,10 +77,10 @@ public class D3D11Helper
 		float ar = (float)((double)vp.Width / (double)vp.Height);
 		float degrees = CreateProjectionDegrees(ar);
 		float distance = CreateProjectionDistance(degrees);
-		SharpDX.Matrix mat = CreateProjectionMatrix(ar, degrees);
-		SharpDX.Matrix mat2 = CreateViewMatrix(distance);
+		SharpDX.Matrix projection = CreateProjectionMatrix(ar, degrees);
+		SharpDX.Matrix view = CreateViewMatrix(distance);
 		// World, then view, then projection (row-vector order).
-		mtx = SharpDX.Matrix.Multiply(SharpDX.Matrix.Multiply(mtx, mat2), mat);
+		mtx = SharpDX.Matrix.Multiply(SharpDX.Matrix.Multiply(mtx, view), projection);
 		return SharpDX.Vector3.Project(v, 0f, 0f, vp.Width, vp.Height, 0.01f, 800f, mtx);
 	}
 }
