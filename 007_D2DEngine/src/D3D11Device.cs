@@ -101,18 +101,18 @@ namespace D2DEngine
 		/// </summary>
 		internal D3D11RenderTarget GetHQRenderTarget(GraphicsEngine.GraphicsSize sz, GraphicsEngine.GraphicsPixelFormat p)
 		{
-			D3D11RenderTarget d3D11RenderTarget = null;
-			foreach (D3D11RenderTarget m_HQRenderTarget in m_HQRenderTargets)
+			D3D11RenderTarget renderTarget = null;
+			foreach (D3D11RenderTarget candidate in m_HQRenderTargets)
 			{
 				// Non-short-circuit '&', so both comparisons are always evaluated; the result is
 				// the same as '&&'.
-				if (m_HQRenderTarget.Surface.Size == sz & m_HQRenderTarget.Surface.Properties.PixelFormat == p)
+				if (candidate.Surface.Size == sz & candidate.Surface.Properties.PixelFormat == p)
 				{
-					d3D11RenderTarget = m_HQRenderTarget;
+					renderTarget = candidate;
 					break;
 				}
 			}
-			if (d3D11RenderTarget is null)
+			if (renderTarget is null)
 			{
 				GraphicsEngine.GraphicsRenderTargetProperties props = default(GraphicsEngine.GraphicsRenderTargetProperties);
 				props.Quality = GraphicsEngine.GraphicsQuality.High;
@@ -121,11 +121,11 @@ namespace D2DEngine
 				props.AlphaType = GraphicsEngine.GraphicsAlphaType.Straight;
 				// Passed false, presumably the proxy flag. The pooled target then owns a real
 				// depth buffer and does not itself ask the pool for a target, which would recurse.
-				d3D11RenderTarget = (D3D11RenderTarget)m_DContext.CreateRenderTargetInternal(props, false);
-				m_HQRenderTargets.Add(d3D11RenderTarget);
+				renderTarget = (D3D11RenderTarget)m_DContext.CreateRenderTargetInternal(props, false);
+				m_HQRenderTargets.Add(renderTarget);
 			}
-			d3D11RenderTarget.ReferenceCount++;
-			return d3D11RenderTarget;
+			renderTarget.ReferenceCount++;
+			return renderTarget;
 		}
 
 		/// <summary>
@@ -189,24 +189,23 @@ namespace D2DEngine
 				factory1 = new SharpDX.DXGI.Factory1();
 				SharpDX.DXGI.Adapter adapter = null;
 				int adapterCount = factory1.GetAdapterCount();
-				List<SharpDX.DXGI.Adapter> list = new List<SharpDX.DXGI.Adapter>();
+				List<SharpDX.DXGI.Adapter> adapters = new List<SharpDX.DXGI.Adapter>();
 				for (int i = 0; i < adapterCount; i++)
 				{
-					SharpDX.DXGI.Adapter adapter2 = factory1.GetAdapter(i);
-					list.Add(adapter2);
+					adapters.Add(factory1.GetAdapter(i));
 				}
 				// A saved adapter name in this profile file takes priority over vendor matching.
 				// If the name no longer matches any adapter, vendor matching is used instead.
-				string text = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "sinsamlib", "virtual_device", "vd_profile.ini");
-				if (System.IO.File.Exists(text))
+				string profilePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "sinsamlib", "virtual_device", "vd_profile.ini");
+				if (System.IO.File.Exists(profilePath))
 				{
-					string value = GetValue("UserData", "AdapterName", "", text);
-					if (!string.IsNullOrEmpty(value))
+					string adapterName = GetValue("UserData", "AdapterName", "", profilePath);
+					if (!string.IsNullOrEmpty(adapterName))
 					{
-						IEnumerable<SharpDX.DXGI.Adapter> enumerable = System.Linq.Enumerable.Where(list, (SharpDX.DXGI.Adapter a) => a.Description.Description == value);
-						if (enumerable != null && System.Linq.Enumerable.Count(enumerable) > 0)
+						IEnumerable<SharpDX.DXGI.Adapter> namedAdapters = System.Linq.Enumerable.Where(adapters, (SharpDX.DXGI.Adapter a) => a.Description.Description == adapterName);
+						if (namedAdapters != null && System.Linq.Enumerable.Count(namedAdapters) > 0)
 						{
-							adapter = System.Linq.Enumerable.First(enumerable);
+							adapter = System.Linq.Enumerable.First(namedAdapters);
 						}
 					}
 				}
@@ -215,20 +214,20 @@ namespace D2DEngine
 					// Vendor preference is NVIDIA, then Intel, then AMD, matched
 					// case-insensitively on the adapter description. If none match, adapter stays
 					// null and the default adapter is used.
-					IEnumerable<SharpDX.DXGI.Adapter> enumerable2 = list.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("nvidia") ?? false);
-					IEnumerable<SharpDX.DXGI.Adapter> enumerable3 = list.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("intel") ?? false);
-					IEnumerable<SharpDX.DXGI.Adapter> enumerable4 = list.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("amd") ?? false);
-					if (enumerable2.Count() > 0)
+					IEnumerable<SharpDX.DXGI.Adapter> nvidiaAdapters = adapters.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("nvidia") ?? false);
+					IEnumerable<SharpDX.DXGI.Adapter> intelAdapters = adapters.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("intel") ?? false);
+					IEnumerable<SharpDX.DXGI.Adapter> amdAdapters = adapters.Where((SharpDX.DXGI.Adapter a) => a.Description.Description?.ToLower()?.Contains("amd") ?? false);
+					if (nvidiaAdapters.Count() > 0)
 					{
-						adapter = enumerable2.First();
+						adapter = nvidiaAdapters.First();
 					}
-					else if (enumerable3.Count() > 0)
+					else if (intelAdapters.Count() > 0)
 					{
-						adapter = enumerable3.First();
+						adapter = intelAdapters.First();
 					}
-					else if (enumerable4.Count() > 0)
+					else if (amdAdapters.Count() > 0)
 					{
-						adapter = enumerable4.First();
+						adapter = amdAdapters.First();
 					}
 				}
 				// First tries feature level 10.1 exactly. If that fails, retries at the highest
@@ -271,10 +270,10 @@ namespace D2DEngine
 			}
 			// Reads the adapter the device actually ended up on, which can differ from the one
 			// chosen when the default was used.
-			using (SharpDX.DXGI.Device device = ((SharpDX.ComObject)m_Device).QueryInterface<SharpDX.DXGI.Device>())
+			using (SharpDX.DXGI.Device device = m_Device.QueryInterface<SharpDX.DXGI.Device>())
 			{
-				using SharpDX.DXGI.Adapter adapter3 = device.Adapter;
-				string description = adapter3.Description.Description;
+				using SharpDX.DXGI.Adapter deviceAdapter = device.Adapter;
+				string description = deviceAdapter.Description.Description;
 				if (!string.IsNullOrEmpty(description))
 				{
 					GraphicsEngine.GraphicsLogging.WriteInfo("Graphics Device Selected: " + description, "DeviceNew");
@@ -302,7 +301,7 @@ namespace D2DEngine
 
 		public static void SetValue(string node, string key, string keyValue, string filePath)
 		{
-			long num = WritePrivateProfileString(node, key, keyValue, filePath);
+			WritePrivateProfileString(node, key, keyValue, filePath);
 		}
 
 		protected virtual void CreateContext()
@@ -348,9 +347,9 @@ namespace D2DEngine
 		{
 			if (m_HQRenderTargets != null)
 			{
-				foreach (D3D11RenderTarget m_HQRenderTarget in m_HQRenderTargets)
+				foreach (D3D11RenderTarget renderTarget in m_HQRenderTargets)
 				{
-					m_HQRenderTarget.Dispose();
+					renderTarget.Dispose();
 				}
 				m_HQRenderTargets.Clear();
 			}
@@ -386,16 +385,16 @@ namespace D2DEngine
 		{
 			if (q == GraphicsEngine.GraphicsQuality.High)
 			{
-				int num = 8;
-				while (num >= 1)
+				int sampleCount = 8;
+				while (sampleCount >= 1)
 				{
-					int num2 = m_Device.CheckMultisampleQualityLevels(fmt, num);
-					if (num2 > 0)
+					int qualityLevels = m_Device.CheckMultisampleQualityLevels(fmt, sampleCount);
+					if (qualityLevels > 0)
 					{
-						GraphicsEngine.GraphicsLogging.WriteInfo(fmt.ToString() + " " + Conversions.ToString(num) + " " + Conversions.ToString(num2), "SampleQuality");
-						return new SharpDX.DXGI.SampleDescription(num, 0);
+						GraphicsEngine.GraphicsLogging.WriteInfo(fmt.ToString() + " " + Conversions.ToString(sampleCount) + " " + Conversions.ToString(qualityLevels), "SampleQuality");
+						return new SharpDX.DXGI.SampleDescription(sampleCount, 0);
 					}
-					num += -1;
+					sampleCount += -1;
 				}
 			}
 			return new SharpDX.DXGI.SampleDescription(1, 0);
