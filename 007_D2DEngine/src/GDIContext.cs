@@ -66,13 +66,13 @@ namespace D2DEngine
         /// <param name="c">颜色.</param>
         public override void Clear(GraphicsSurface s, ColorF c)
         {
-            GDISurface s0 = (GDISurface)s;
-            Color c0 = GDIHelper.ToColor(c);
+            GDISurface surface = (GDISurface)s;
+            Color color = GDIHelper.ToColor(c);
             // A short-lived Graphics is used so clearing works outside a Begin/End pair and leaves
             // m_Graphics untouched.
-            using (Graphics g0 = Graphics.FromImage(s0.Bitmap))
+            using (Graphics g = Graphics.FromImage(surface.Bitmap))
             {
-                g0.Clear(c0);
+                g.Clear(color);
             }
         }
 
