@@ -197,9 +197,9 @@ namespace NortaRix {
 			List<string> list = new List<string>();
 			// When not splitting, each whole line becomes the single cell of a one-column row (see
 			// below).
-			bool flag = !this.NoSplit;
+			bool splitColumns = !this.NoSplit;
 			string[] split = this.getSplit();
-			int num = 0;
+			int columnCount = 0;
 			try {
 				Encoding encoding = this.getEncoding(this.filePath);
 				// The file is read fully into memory before any column is created, because the
@@ -207,43 +207,43 @@ namespace NortaRix {
 				using (FileStream fileStream = new FileStream(this.filePath, FileMode.Open, FileAccess.Read)) {
 					using (StreamReader streamReader = new StreamReader(fileStream, encoding)) {
 						while (!streamReader.EndOfStream) {
-							string text = streamReader.ReadLine();
-							if (flag) {
-								string[] array = text.Split(split, StringSplitOptions.None);
-								if (array == null) {
-									array = new string[0];
+							string line = streamReader.ReadLine();
+							if (splitColumns) {
+								string[] pieces = line.Split(split, StringSplitOptions.None);
+								if (pieces == null) {
+									pieces = new string[0];
 								}
 								// The column count is the widest line's piece count, so shorter
 								// lines leave their trailing cells null. For example, lines
 								// "a,b,c" and "d" give three columns, and the second row fills
 								// only the first. With no lines the table gets zero columns.
-								num = Math.Max(num, array.Length);
+								columnCount = Math.Max(columnCount, pieces.Length);
 							}
-							list.Add(text);
+							list.Add(line);
 						}
 					}
 				}
-				if (!flag) {
-					num = 1;
+				if (!splitColumns) {
+					columnCount = 1;
 				}
-				List<string> columnNameSuffix = base.GetColumnNameSuffix(num);
-				for (int i = 0; i < num; i++) {
+				List<string> columnNameSuffix = base.GetColumnNameSuffix(columnCount);
+				for (int i = 0; i < columnCount; i++) {
 					dataTable.Columns.Add("列" + columnNameSuffix[i]);
 				}
 				using (List<string>.Enumerator enumerator = list.GetEnumerator()) {
 					while (enumerator.MoveNext()) {
-						string text2 = enumerator.Current;
+						string line = enumerator.Current;
 						DataRow dataRow = dataTable.NewRow();
-						if (flag) {
-							string[] array2 = text2.Split(split, StringSplitOptions.None);
-							if (array2 == null) {
-								array2 = new string[0];
+						if (splitColumns) {
+							string[] pieces = line.Split(split, StringSplitOptions.None);
+							if (pieces == null) {
+								pieces = new string[0];
 							}
-							for (int j = 0; j < array2.Length; j++) {
-								dataRow[j] = array2[j];
+							for (int j = 0; j < pieces.Length; j++) {
+								dataRow[j] = pieces[j];
 							}
 						} else {
-							dataRow[0] = text2;
+							dataRow[0] = line;
 						}
 						dataTable.Rows.Add(dataRow);
 					}
@@ -273,35 +273,35 @@ namespace NortaRix {
 			// separate rows here. Each piece becomes one row in a single column.
 			bool noLine = this.NoLine;
 			string[] split = this.getSplit();
-			int num = 1;
+			int columnCount = 1;
 			StringBuilder stringBuilder = new StringBuilder();
-			string text = "";
+			string allText = "";
 			try {
 				Encoding encoding = this.getEncoding(this.filePath);
 				using (FileStream fileStream = new FileStream(this.filePath, FileMode.Open, FileAccess.Read)) {
 					using (StreamReader streamReader = new StreamReader(fileStream, encoding)) {
 						while (!streamReader.EndOfStream) {
-							string item = streamReader.ReadLine();
-							list.Add(item);
+							string line = streamReader.ReadLine();
+							list.Add(line);
 						}
 					}
 				}
 				using (List<string>.Enumerator enumerator = list.GetEnumerator()) {
 					while (enumerator.MoveNext()) {
-						string value = enumerator.Current;
-						stringBuilder.Append(value);
+						string line = enumerator.Current;
+						stringBuilder.Append(line);
 					}
 				}
-				text = stringBuilder.ToString();
-				List<string> columnNameSuffix = this.GetColumnNameSuffix(num);
-				for (int i = 0; i < num; i++) {
+				allText = stringBuilder.ToString();
+				List<string> columnNameSuffix = this.GetColumnNameSuffix(columnCount);
+				for (int i = 0; i < columnCount; i++) {
 					dataTable.Columns.Add("列" + columnNameSuffix[i]);
 				}
-				string[] array = text.Split(split, StringSplitOptions.None);
-				for (int j = 0; j < array.Length; j++) {
-					string text2 = array[j];
+				string[] pieces = allText.Split(split, StringSplitOptions.None);
+				for (int j = 0; j < pieces.Length; j++) {
+					string piece = pieces[j];
 					DataRow dataRow = dataTable.NewRow();
-					dataRow[0] = text2;
+					dataRow[0] = piece;
 					dataTable.Rows.Add(dataRow);
 				}
 				if (dataTable.Rows.Count > 0 && this.RowToCol) {
@@ -320,21 +320,21 @@ namespace NortaRix {
 			Encoding encoding = Encoding.GetEncoding("GB2312");
 			try {
 				FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-				byte[] array = new byte[4];
-				fileStream.Read(array, 0, array.Length);
-				byte b = 255;
-				byte b2 = 254;
-				byte b3 = 239;
-				byte b4 = 187;
-				byte b5 = 191;
+				byte[] header = new byte[4];
+				fileStream.Read(header, 0, header.Length);
+				byte bomFF = 255;
+				byte bomFE = 254;
+				byte bomEF = 239;
+				byte bomBB = 187;
+				byte bomBF = 191;
 				// Byte-order marks: FF FE is UTF-16 LE, FE FF is UTF-16 BE, and EF BB BF is UTF-8.
 				// A file shorter than four bytes leaves the rest of the buffer zero, which matches
 				// no mark and falls back to GB2312.
-				if (array[0] == b && array[1] == b2) {
+				if (header[0] == bomFF && header[1] == bomFE) {
 					encoding = Encoding.Unicode;
-				} else if (array[0] == b2 && array[1] == b) {
+				} else if (header[0] == bomFE && header[1] == bomFF) {
 					encoding = Encoding.BigEndianUnicode;
-				} else if (array[0] == b3 && array[1] == b4 && array[2] == b5) {
+				} else if (header[0] == bomEF && header[1] == bomBB && header[2] == bomBF) {
 					encoding = Encoding.UTF8;
 				} else {
 					encoding = Encoding.GetEncoding("GB2312");
