@@ -113,11 +113,11 @@ namespace NortaRix.GTTitleRender
 				}
 
 				Trace.WriteLine("create title device at thread:" + Thread.CurrentThread.ManagedThreadId.ToString());
-				GraphicsEngine.OpenResult _or = new GraphicsEngine.OpenResult();
-				gDevice = gFactory.CreateDevice(_or);
-				if (!_or.IsOK)
+				GraphicsEngine.OpenResult result = new GraphicsEngine.OpenResult();
+				gDevice = gFactory.CreateDevice(result);
+				if (!result.IsOK)
 				{
-					Trace.WriteLine("create title device faild,form sdk error:" + _or.Message);
+					Trace.WriteLine("create title device faild,form sdk error:" + result.Message);
 				}
 				Trace.WriteLine("CreateD2DFactory end");
 			}
@@ -430,7 +430,7 @@ namespace NortaRix.GTTitleRender
 				return;
 			}
 
-			GraphicsEngine.ResourceHelper.ExtractResource(gFactory, (GraphicsEngine.GraphicsInstance)this.m_instance, m_cacheResources);
+			GraphicsEngine.ResourceHelper.ExtractResource(gFactory, this.m_instance, m_cacheResources);
 		}
 		public void Start()
 		{
@@ -624,41 +624,40 @@ namespace NortaRix.GTTitleRender
 					return;
 				}
 
-				String s = elementName;
 				GraphicsEngine.GraphicsObject[] allObjects = m_composition.GetAllObjects();
 				foreach (GraphicsEngine.GraphicsObject graphicsObject in allObjects)
 				{
-					if (graphicsObject.Name.CompareTo(s) == 0)
+					if (graphicsObject.Name.CompareTo(elementName) == 0)
 					{
-						GraphicsEngine.TextObjectBase text = (graphicsObject as GraphicsEngine.TextObjectBase);
-						if (text.Countdown == null)
+						GraphicsEngine.TextObjectBase textObject = (graphicsObject as GraphicsEngine.TextObjectBase);
+						if (textObject.Countdown == null)
 						{
 							break;
 						}
 
 						GraphicsEngine.GraphicsCountdownState countdownState = (GraphicsEngine.GraphicsCountdownState)command;
-						if (!text.Countdown.CanRun)
+						if (!textObject.Countdown.CanRun)
 						{
 							break;
 						}
 
-						if (countdownState == GraphicsEngine.GraphicsCountdownState.Playing && text.Countdown.State != GraphicsEngine.GraphicsCountdownState.Playing)
+						if (countdownState == GraphicsEngine.GraphicsCountdownState.Playing && textObject.Countdown.State != GraphicsEngine.GraphicsCountdownState.Playing)
 						{
-							text.Countdown.sourceId = this.m_id;
-							text.Countdown.element = s;
-							text.Countdown.StartCountdown(text);
+							textObject.Countdown.sourceId = this.m_id;
+							textObject.Countdown.element = elementName;
+							textObject.Countdown.StartCountdown(textObject);
 						}
-						else if (countdownState == GraphicsEngine.GraphicsCountdownState.Paused && text.Countdown.State != GraphicsEngine.GraphicsCountdownState.Paused)
+						else if (countdownState == GraphicsEngine.GraphicsCountdownState.Paused && textObject.Countdown.State != GraphicsEngine.GraphicsCountdownState.Paused)
 						{
-							text.Countdown.sourceId = this.m_id;
-							text.Countdown.element = s;
-							text.Countdown.Pause(text);
+							textObject.Countdown.sourceId = this.m_id;
+							textObject.Countdown.element = elementName;
+							textObject.Countdown.Pause(textObject);
 						}
-						else if (countdownState == GraphicsEngine.GraphicsCountdownState.Stopped && text.Countdown.State != GraphicsEngine.GraphicsCountdownState.Stopped)
+						else if (countdownState == GraphicsEngine.GraphicsCountdownState.Stopped && textObject.Countdown.State != GraphicsEngine.GraphicsCountdownState.Stopped)
 						{
-							text.Countdown.sourceId = this.m_id;
-							text.Countdown.element = s;
-							text.Countdown.StopCountdown(text, reset);
+							textObject.Countdown.sourceId = this.m_id;
+							textObject.Countdown.element = elementName;
+							textObject.Countdown.StopCountdown(textObject, reset);
 						}
 						break;
 					}
@@ -680,20 +679,19 @@ namespace NortaRix.GTTitleRender
 					return -1;
 				}
 
-				string s = elementName;
 				GraphicsEngine.GraphicsObject[] allObjects = m_composition.GetAllObjects();
 				foreach (GraphicsEngine.GraphicsObject graphicsObject in allObjects)
 				{
-					if (graphicsObject.Name.CompareTo(s) == 0)
+					if (graphicsObject.Name.CompareTo(elementName) == 0)
 					{
-						GraphicsEngine.TextObjectBase text = (graphicsObject as GraphicsEngine.TextObjectBase);
-						if (text.Countdown == null || !text.Countdown.CanRun)
+						GraphicsEngine.TextObjectBase textObject = (graphicsObject as GraphicsEngine.TextObjectBase);
+						if (textObject.Countdown == null || !textObject.Countdown.CanRun)
 						{
 							break;
 						}
 
 
-						return (int)text.Countdown.State;
+						return (int)textObject.Countdown.State;
 					}
 				}
 
@@ -866,7 +864,7 @@ namespace NortaRix.GTTitleRender
 					return "[]";
 				}
 
-				bool foundOthers = false;
+				bool foundTransitionOut = false;
 				GraphicsEngine.GraphicsStoryboard[] storyboards = m_composition.GetAllStoryboards();
 				List<GTAnimationCommand> list = new List<GTAnimationCommand>();
 				// Only Start and Exit storyboards are offered. The list is returned only if an
@@ -876,11 +874,11 @@ namespace NortaRix.GTTitleRender
 				{
 					if (storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionIn || storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionOut)
 					{
-						String? friendlyName = GetGraphicsEventTypeFriendlyName((GraphicsEngine.GraphicsEventType)storyboard.Type);
+						String? friendlyName = GetGraphicsEventTypeFriendlyName(storyboard.Type);
 						if (friendlyName != null)
 						{
-							if(!foundOthers && storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionOut)
-								foundOthers = true;
+							if(!foundTransitionOut && storyboard.Type == GraphicsEngine.GraphicsEventType.TransitionOut)
+								foundTransitionOut = true;
 
 							GTAnimationCommand command = new GTAnimationCommand();
 							command.commandId = storyboard.Type;
@@ -889,7 +887,7 @@ namespace NortaRix.GTTitleRender
 						}
 					}
 				}
-				if (foundOthers)
+				if (foundTransitionOut)
 				{
 					list.Sort(new GTAnimationCommandComparetor());
 					return JsonConvert.SerializeObject(list);
@@ -1151,10 +1149,10 @@ namespace NortaRix.GTTitleRender
 					{
 						return;
 					}
-					GraphicsEngine.GraphicsProperty property2 = rectangleObject.Fill.Bitmap.GetProperty("Source");
-					if (m_cacheResources.ContainsKey((String)property2.Value))
+					GraphicsEngine.GraphicsProperty sourceProperty = rectangleObject.Fill.Bitmap.GetProperty("Source");
+					if (m_cacheResources.ContainsKey((String)sourceProperty.Value))
 					{
-						String absoluteResourcePath = m_cacheResources[(String)property2.Value];
+						String absoluteResourcePath = m_cacheResources[(String)sourceProperty.Value];
 						property.properties = new Dictionary<string, string>();
 						property.properties.Add("Source", absoluteResourcePath);
 						m_propertySet.Add(property);
@@ -1184,24 +1182,20 @@ namespace NortaRix.GTTitleRender
 				// next forced update re-applies it.
 				if (m_propertySet.Any<GTAnimationProperty>() && property != null && key != null && value != null)
 				{
-					string s = property;
-					string s2 = key;
-					string s3 = value;
-
-					foreach (GTAnimationProperty tmp in m_propertySet)
+					foreach (GTAnimationProperty candidate in m_propertySet)
 					{
-						if (tmp.element.CompareTo(s) == 0)
+						if (candidate.element.CompareTo(property) == 0)
 						{
-							gtprop = tmp;
+							gtprop = candidate;
 							break;
 						}
 					}
 
 
-					if (gtprop != null && gtprop.properties.ContainsKey(s2))
+					if (gtprop != null && gtprop.properties.ContainsKey(key))
 					{
-						gtprop.properties[s2] = s3;
-						m_propUpdateCache[s] = true;
+						gtprop.properties[key] = value;
+						m_propUpdateCache[property] = true;
 					}
 				}
 
@@ -1222,29 +1216,29 @@ namespace NortaRix.GTTitleRender
 						if (dict[name])
 						{
 							dict[name] = false;
-							foreach (GTAnimationProperty tmp2 in m_propertySet)
+							foreach (GTAnimationProperty candidate in m_propertySet)
 							{
-								if (tmp2.element.CompareTo(name) == 0)
+								if (candidate.element.CompareTo(name) == 0)
 								{
-									gtprop = tmp2;
+									gtprop = candidate;
 									break;
 								}
 							}
 
 							if (gtprop != null)
 							{
-								GraphicsEngine.GraphicsObject? object1 = null;
+								GraphicsEngine.GraphicsObject? target = null;
 
-								foreach (GraphicsEngine.GraphicsObject tmp3 in m_elements)
+								foreach (GraphicsEngine.GraphicsObject element in m_elements)
 								{
-									if (tmp3.Name.CompareTo(name) == 0)
+									if (element.Name.CompareTo(name) == 0)
 									{
-										object1 = tmp3;
+										target = element;
 										break;
 									}
 								}
 
-								if (object1 != null)
+								if (target != null)
 								{
 									Dictionary<string, string> props = gtprop.properties;
 
@@ -1252,16 +1246,16 @@ namespace NortaRix.GTTitleRender
 									// SetTextProperty can skip a Fill that has not changed.
 									// Non-text objects get an empty dictionary.
 									Dictionary<string, string> srcProps = new Dictionary<string, string>();
-									GraphicsEngine.TextObjectBase? _textbase = object1 as GraphicsEngine.TextObjectBase;
-									if (_textbase != null)
+									GraphicsEngine.TextObjectBase? textObject = target as GraphicsEngine.TextObjectBase;
+									if (textObject != null)
 									{
-										this.GetTextObjectProperty(_textbase, srcProps);
+										this.GetTextObjectProperty(textObject, srcProps);
 									}
 
 
 									foreach (var item in props)
 									{
-										AcutalSetProperty(object1, item.Key, item.Value, srcProps, true);
+										AcutalSetProperty(target, item.Key, item.Value, srcProps, true);
 									}
 
 								}
@@ -1398,7 +1392,7 @@ namespace NortaRix.GTTitleRender
 				int g = (intValue >> 8) & 255;
 				int b = intValue & 255;
 				GraphicsEngine.GraphicsBrush brush = new GraphicsEngine.GraphicsBrush(m_composition);
-				brush.Color = GraphicsEngine.ColorF.FromARGB((float)(a / 255f), (float)(r / 255f), (float)(g / 255f), (float)(b / 255f));
+				brush.Color = GraphicsEngine.ColorF.FromARGB(a / 255f, r / 255f, g / 255f, b / 255f);
 				@object.Fill = brush;
 				return;
 			}
@@ -1623,8 +1617,7 @@ namespace NortaRix.GTTitleRender
 			{
 			}
 
-			string pipe = pipeName;
-			if (pipe == m_pipeName)
+			if (pipeName == m_pipeName)
 			{
 				return;
 			}
@@ -1635,18 +1628,18 @@ namespace NortaRix.GTTitleRender
 				m_signalGTTitleServer = null;
 			}
 
-			if (string.IsNullOrEmpty(pipe))
+			if (string.IsNullOrEmpty(pipeName))
 			{
 				return;
 			}
 
-			m_signalGTTitleServer = new GraphicsEngine.SignalGTTitleServer(pipe);
+			m_signalGTTitleServer = new GraphicsEngine.SignalGTTitleServer(pipeName);
 			m_signalGTTitleServer.Instance = m_instance;
 			m_signalGTTitleServer.SharedHandle = m_sharedTextureHandle;
 			m_signalGTTitleServer.OnRenderTypeChanged += OnRenderTypeChanged;
 			m_signalGTTitleServer.OnReloadZip += OnReloadZip;
 			m_signalGTTitleServer.Start();
-			m_pipeName = pipe;
+			m_pipeName = pipeName;
 		}
 
 		public bool GetRenderType()
@@ -1700,9 +1693,9 @@ namespace NortaRix.GTTitleRender
 		/// </summary>
 		private void GenThumbnailLoop()
 		{
-			string getFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			string appDataFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 			Guid guid = Guid.NewGuid();
-			string eachVideoThumbDir = Path.Combine(getFolderPath, "nortarix", "tmp", guid.ToString());
+			string eachVideoThumbDir = Path.Combine(appDataFolder, "nortarix", "tmp", guid.ToString());
 			if (!Directory.Exists(eachVideoThumbDir))
 			{
 				Directory.CreateDirectory(eachVideoThumbDir);
@@ -1722,11 +1715,11 @@ namespace NortaRix.GTTitleRender
 				}
 
 				GraphicsEngine.VideoObject videoObject = (GraphicsEngine.VideoObject)m_videoObjects.Dequeue();
-				string text2 = Path.Combine(eachVideoThumbDir, Path.GetFileName(videoObject.Source) + ".png");
-				bool flag;
-				if (GraphicsEngine.VlcContext.SaveVideoFirstFrameAsImage(videoObject.Source, text2, out flag))
+				string thumbnailPath = Path.Combine(eachVideoThumbDir, Path.GetFileName(videoObject.Source) + ".png");
+				bool hasError;
+				if (GraphicsEngine.VlcContext.SaveVideoFirstFrameAsImage(videoObject.Source, thumbnailPath, out hasError))
 				{
-					m_videoSourceThumbnails.Add(Path.GetFileName(videoObject.Source), text2);
+					m_videoSourceThumbnails.Add(Path.GetFileName(videoObject.Source), thumbnailPath);
 				}
 			}
 		}
