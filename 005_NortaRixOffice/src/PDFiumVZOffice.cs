@@ -72,10 +72,10 @@ namespace NortaRix.Office
 		protected override string ToImage(int index)
 		{
 			string path = getPath(index);
-			int display = Resoultion;
+			int dpi = Resoultion;
 			// CorrectFromDpi with Resoultion as both DPI values; at the default of 160 the page
 			// renders at 160 DPI.
-			using (var img = doc.Render(index, (float)display, (float)display, PdfRenderFlags.CorrectFromDpi))
+			using (var img = doc.Render(index, (float)dpi, (float)dpi, PdfRenderFlags.CorrectFromDpi))
 			{
 				Guid formatID;
 				switch (Format)
