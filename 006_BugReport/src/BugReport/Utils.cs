@@ -89,12 +89,12 @@ namespace BugReport
                 if(param != null && param.Count > 0)
                 {
                     string writestr = null;
-                    int item = param.Count;
+                    int remaining = param.Count;
                     foreach (var kv in param)
                     {
                         writestr += string.Format("{0}={1}", HttpUtility.UrlEncode(kv.Key), HttpUtility.UrlEncode(kv.Value));
-                        item--;
-                        if (item > 0)
+                        remaining--;
+                        if (remaining > 0)
                         {
                             writestr += "&";
                         }
