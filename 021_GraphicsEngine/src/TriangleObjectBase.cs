@@ -18,13 +18,11 @@ namespace GraphicsEngine
 		private GraphicsRectangleF CalculatePadding(GraphicsRectangleF r, float sw)
 		{
 			sw /= 2f;
-			float num = (float)Math.Atan2((double)(r.Width / 2f), (double)r.Height);
-			float num2 = sw;
-			num2 = (float)((double)num2 / Math.Sin((double)num));
-			double a = 1.5707963267948966 - (double)num;
-			float num3 = sw;
-			num3 = (float)((double)num3 / Math.Sin(a));
-			return new GraphicsRectangleF(num3, num2, num3 * 2f, num2 + sw);
+			float halfAngle = (float)Math.Atan2(r.Width / 2f, r.Height);
+			float verticalInset = (float)(sw / Math.Sin(halfAngle));
+			double a = 1.5707963267948966 - halfAngle;
+			float horizontalInset = (float)(sw / Math.Sin(a));
+			return new GraphicsRectangleF(horizontalInset, verticalInset, horizontalInset * 2f, verticalInset + sw);
 		}
 
 		protected override void OnRender(GraphicsContext ctx)
