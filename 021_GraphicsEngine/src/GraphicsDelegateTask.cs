@@ -43,14 +43,12 @@ namespace GraphicsEngine
         }
         protected override void DisposeInternal()
         {
-            bool flag = m_Task != null;
-            if (flag)
+            if (m_Task != null)
             {
                 m_Task = null;
             }
 
-            bool flag2 = m_Complete != null;
-			if (flag2)
+			if (m_Complete != null)
 			{
 				m_Complete.Close();
 				m_Complete = null;
