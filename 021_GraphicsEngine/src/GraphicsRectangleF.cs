@@ -76,11 +76,11 @@ namespace GraphicsEngine
 		/// </summary>
 		public static GraphicsRectangleF Union(GraphicsRectangleF a, GraphicsRectangleF b)
 		{
-			float x = System.Math.Min(a.X, b.X);
-			float num = System.Math.Max(a.X + a.Width, b.X + b.Width);
-			float num2 = System.Math.Min(a.Y, b.Y);
-			float num3 = System.Math.Max(a.Y + a.Height, b.Y + b.Height);
-			return new GraphicsRectangleF(x, num2, num - x, num3 - num2);
+			float left = System.Math.Min(a.X, b.X);
+			float right = System.Math.Max(a.X + a.Width, b.X + b.Width);
+			float top = System.Math.Min(a.Y, b.Y);
+			float bottom = System.Math.Max(a.Y + a.Height, b.Y + b.Height);
+			return new GraphicsRectangleF(left, top, right - left, bottom - top);
 		}
 		/// <summary>
 		/// Component-wise difference, larger minus smaller. It is negative where the first argument
