@@ -26,17 +26,17 @@ public class GraphicsDataBitmap
         [MethodImpl(MethodImplOptions.Synchronized)]
         set
         {
-            GraphicsDataImpl.ItemChangedEventHandler value2 = m_Data_ItemChanged;
-            GraphicsDataImpl data_ = _m_Data;
-            if (data_ != null)
+            GraphicsDataImpl.ItemChangedEventHandler handler = m_Data_ItemChanged;
+            GraphicsDataImpl data = _m_Data;
+            if (data != null)
             {
-                data_.ItemChanged -= value2;
+                data.ItemChanged -= handler;
             }
             _m_Data = value;
-            data_ = _m_Data;
-            if (data_ != null)
+            data = _m_Data;
+            if (data != null)
             {
-                data_.ItemChanged += value2;
+                data.ItemChanged += handler;
             }
         }
     }
@@ -82,17 +82,14 @@ public class GraphicsDataBitmap
         for (int i = 0; i < ii.Length; i = checked(i + 1))
         {
             IGraphicsDataItem item = ii[i];
-            bool flag = m_Item == item;
-            if (!flag) { continue; }
+            if (m_Item != item) { continue; }
 
             GraphicsBitmapSource gbs = GetSource();
-            bool flag2 = gbs != null;
-            if (flag2)
+            if (gbs != null)
             {
                 // A source with no resources loaded is treated as a failed load, and the displayed
                 // value goes back to the property's static source.
-                bool flag3 = (pi.Resources == null) & !string.IsNullOrEmpty(pi.Source);
-                if (flag3)
+                if ((pi.Resources == null) & !string.IsNullOrEmpty(pi.Source))
                 {
                     Update();
                     return;
@@ -107,8 +104,7 @@ public class GraphicsDataBitmap
     {
         // Late callbacks for a source that has since been replaced are dropped because the value
         // no longer matches.
-        bool flag = m_Item != null && Operators.CompareString(m_Item.Value, source, false) == 0;
-        if (flag)
+        if (m_Item != null && Operators.CompareString(m_Item.Value, source, false) == 0)
         {
             m_ResourcesPending = new PendingItem()
             {                
@@ -124,12 +120,10 @@ public class GraphicsDataBitmap
     }
     private void m_Data_ItemChanged(object sender, GraphicsDataEventArgs e)
     {
-        bool flag = e.Item == m_Item;
-        if (flag)
+        if (e.Item == m_Item)
         {
             string value = m_Item.Value;
-            bool flag2 = !string.IsNullOrEmpty(value);
-            if (flag2)
+            if (!string.IsNullOrEmpty(value))
             {
                 m_Data.SetWaiting(true);
                 // A non-empty value marks the data as waiting until the bitmap cache calls back;
