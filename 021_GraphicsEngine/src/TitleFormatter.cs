@@ -34,12 +34,12 @@ namespace GraphicsEngine
 			DateTime dateTime;
 			if (array.Length >= 2 && DateTime.TryParse(array[0], out dateTime))
 			{
-				long num = dateTime.Subtract(DateTime.Now).Ticks;
-				if (num < 0L)
+				long ticksLeft = dateTime.Subtract(DateTime.Now).Ticks;
+				if (ticksLeft < 0L)
 				{
-					num = 0L;
+					ticksLeft = 0L;
 				}
-				result = (num <= 0L);
+				result = (ticksLeft <= 0L);
 			}
 			return result;
 		}
@@ -49,39 +49,39 @@ namespace GraphicsEngine
 		/// than zero, as a DateTime built from those ticks. Any other format goes to the normal
 		/// formatting.
 		/// </summary>
-		public string Format(string format1, object arg, IFormatProvider formatProvider)
+		public string Format(string format, object arg, IFormatProvider formatProvider)
 		{
-            if (format1 != null && format1.Contains("|"))
+            if (format != null && format.Contains("|"))
             {
-                string[] array = format1.Split(new char[]
+                string[] array = format.Split(new char[]
                 {
                     '|'
                 });
                 DateTime dateTime;
                 if (DateTime.TryParse(array[0], out dateTime))
                 {
-                    long num = dateTime.Subtract(DateTime.Now).Ticks;
-                    if (num < 0L)
+                    long ticksLeft = dateTime.Subtract(DateTime.Now).Ticks;
+                    if (ticksLeft < 0L)
                     {
-                        num = 0L;
+                        ticksLeft = 0L;
                     }
-                    return new DateTime(num).ToString(array[1]);
+                    return new DateTime(ticksLeft).ToString(array[1]);
                 }
             }
-            return string.Format("{0:" + format1 + "}", arg);
+            return string.Format("{0:" + format + "}", arg);
         }
 
         /// <summary>
         /// Countdown parameters take priority over the date and pattern form.
         /// </summary>
-        string ICustomFormatter.Format(string format1, object arg, IFormatProvider formatProvider)
+        string ICustomFormatter.Format(string format, object arg, IFormatProvider formatProvider)
 		{
-			CountdownParam countdownParam = CountdownParam.Parse(format1);
+			CountdownParam countdownParam = CountdownParam.Parse(format);
 			if (countdownParam != null)
 			{
 				return countdownParam.ToFinalTSString();
 			}
-			return this.Format(format1, arg, formatProvider);
+			return this.Format(format, arg, formatProvider);
 		}
 
 		public object GetFormat(Type formatType)
