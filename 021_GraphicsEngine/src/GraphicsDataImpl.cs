@@ -33,9 +33,8 @@ namespace GraphicsEngine
         {
             get
             {
-                bool flag = m_Object != null;
                 string result;
-                if (flag)
+                if (m_Object != null)
                 {
                     result = m_Object.Name;
                 }
@@ -56,16 +55,13 @@ namespace GraphicsEngine
         {
             get
             {
-                List<IGraphicsDataItem> pendingItems = m_PendingItems;
-                lock (pendingItems)
+                lock (m_PendingItems)
                 {
-                    foreach (var iGraphicsDataItem in m_PendingItems)
+                    foreach (var item in m_PendingItems)
                     {
-                        var add = iGraphicsDataItem;
                         // Complementing the flags and masking with Static is nonzero when the
                         // Static bit is clear.
-                        bool flag = ((~add.Flags & GraphicsDataFlags.Static) != GraphicsDataFlags.None);
-                        if (flag)
+                        if ((~item.Flags & GraphicsDataFlags.Static) != GraphicsDataFlags.None)
                         {
                             return true;
                         }
@@ -102,13 +98,11 @@ namespace GraphicsEngine
         /// </summary>
         public void SetFlags()
         {
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
-                foreach (var iGraphicsDataItem in m_DataItems)
+                foreach (var item in m_DataItems)
                 {
-                    var add = (GraphicsDataItemImpl)iGraphicsDataItem;
-                    add.SetFlags(m_Object.DataFlags);
+                    ((GraphicsDataItemImpl)item).SetFlags(m_Object.DataFlags);
                 }
             }
         }
@@ -135,14 +129,12 @@ namespace GraphicsEngine
         {
             var e = new GraphicsDataEventArgs();
             e.Item = itm;
-            bool flag = ItemChanged != null;
-            if (flag)
+            if (ItemChanged != null)
             {
                 ItemChanged(this, e);
             }
 
-            bool flag2 = !e.Handled;
-            if (flag2)
+            if (!e.Handled)
             {
                 AddPendingItem(itm);
             }
@@ -154,11 +146,9 @@ namespace GraphicsEngine
         /// </summary>
         public void AddPendingItem(IGraphicsDataItem itm)
         {
-            List<IGraphicsDataItem> pendingItems = m_PendingItems;
-            lock (pendingItems)
+            lock (m_PendingItems)
             {
-                bool flag = !m_PendingItems.Contains(itm);
-                if (flag)
+                if (!m_PendingItems.Contains(itm))
                 {
                     m_PendingItems.Add(itm);
                 }
@@ -167,8 +157,7 @@ namespace GraphicsEngine
 
         public void Clear()
         {
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
                 m_DataItems.Clear();
             }
@@ -176,8 +165,7 @@ namespace GraphicsEngine
 
         public IGraphicsDataItem[] GetItems()
         {
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
                 return m_DataItems.ToArray();
             }
@@ -188,11 +176,9 @@ namespace GraphicsEngine
         /// </summary>
         public IGraphicsDataItem[] GetNextPendingItems()
         {
-            Queue<IGraphicsDataItem[]> queue = m_PendingQueue;
-            lock (queue)
+            lock (m_PendingQueue)
             {
-                bool flag = m_PendingQueue.Count > 0;
-                if (flag)
+                if (m_PendingQueue.Count > 0)
                 {
                     return m_PendingQueue.Dequeue();
                 }
@@ -203,16 +189,13 @@ namespace GraphicsEngine
 
         public IGraphicsDataItem GetItem(string name)
         {
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
-                foreach (var iGraphicsDataItem in m_DataItems)
+                foreach (var item in m_DataItems)
                 {
-                    var add = iGraphicsDataItem;
-                    bool flag = Operators.CompareString(add.Name, name, TextCompare: false) == 0;
-                    if (flag)
+                    if (Operators.CompareString(item.Name, name, TextCompare: false) == 0)
                     {
-                        return add;
+                        return item;
                     }
                 }
             }
@@ -233,16 +216,13 @@ namespace GraphicsEngine
         public void UpdateValue(string szName, string value)
         {
             szName = Name + "." + szName;
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
-                foreach (var iGraphicsDataItem in m_DataItems)
+                foreach (var item in m_DataItems)
                 {
-                    var add = iGraphicsDataItem;
-                    bool flag = Operators.CompareString(add.Name, szName, TextCompare: false) == 0;
-                    if (flag)
+                    if (Operators.CompareString(item.Name, szName, TextCompare: false) == 0)
                     {
-                        add.SetInitialValue(value);
+                        item.SetInitialValue(value);
                         return;
                     }
                 }
@@ -257,14 +237,12 @@ namespace GraphicsEngine
             string v)
         {
             var gp = new GraphicsDataItemImpl(this, name, t, v);
-            bool flag = f != null;
-            if (flag)
+            if (f != null)
             {
                 gp.AddInterface(f);
             }
 
-            bool flag2 = obj != null;
-            if (flag2)
+            if (obj != null)
             {
                 gp.AddInterface(obj);
             }
@@ -276,8 +254,7 @@ namespace GraphicsEngine
 
         private void Add(IGraphicsDataItem itm)
         {
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
                 m_DataItems.Add(itm);
             }
@@ -301,30 +278,25 @@ namespace GraphicsEngine
             // Dropping to zero or below resets to zero, so an extra EndUpdate cannot leave a
             // negative count that would block later flushes.
             m_Updating = checked(m_Updating - 1);
-            bool flag = m_Updating <= 0;
-            if (flag)
+            if (m_Updating <= 0)
             {
                 m_Updating = 0;
-                List<IGraphicsDataItem> pendingItems = m_PendingItems;
-                lock (pendingItems)
+                lock (m_PendingItems)
                 {
-                    bool flag2 = m_PendingItems.Count > 0;
-                    if (flag2)
+                    if (m_PendingItems.Count > 0)
                     {
                         // The pending list is copied then cleared inside its lock, so changes
                         // arriving later start a new batch instead of joining this one.
                         var array = m_PendingItems.ToArray();
                         m_PendingItems.Clear();
-                        Queue<IGraphicsDataItem[]> queue = m_PendingQueue;
-                        lock (queue)
+                        lock (m_PendingQueue)
                         {
                             m_PendingQueue.Enqueue(array);
                         }
                     }
                 }
 
-                bool flag3 = m_PendingQueue.Count > 0;
-                if (flag3)
+                if (m_PendingQueue.Count > 0)
                 {
                     // Tasks are raised whenever batches remain queued, including older ones nobody
                     // has taken yet.
@@ -349,13 +321,11 @@ namespace GraphicsEngine
         /// </summary>
         protected void RaiseTasks()
         {
-            bool flag = m_Object != null;
-            if (flag)
+            if (m_Object != null)
             {
                 GraphicsCompositionRenderBase graphicsCompositionRenderBase =
                     (GraphicsCompositionRenderBase)m_Object.OwnerComposition.GetRootComposition();
-                bool flag2 = graphicsCompositionRenderBase != null;
-                if (flag2)
+                if (graphicsCompositionRenderBase != null)
                 {
                     graphicsCompositionRenderBase.AddTask(m_Object);
                 }
@@ -365,12 +335,11 @@ namespace GraphicsEngine
         private string[] GetNames()
         {
             var list = new List<string>();
-            List<IGraphicsDataItem> dataItems = m_DataItems;
-            lock (dataItems)
+            lock (m_DataItems)
             {
-                foreach (var iGraphicsDataItem in m_DataItems)
+                foreach (var item in m_DataItems)
                 {
-                    list.Add(iGraphicsDataItem.Name);
+                    list.Add(item.Name);
                 }
             }
 
