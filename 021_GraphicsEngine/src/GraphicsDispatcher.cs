@@ -25,8 +25,7 @@ namespace GraphicsEngine
             public GraphicsDispatch(WaitCallback c, bool async)
             {
                 m_Callback = c;
-                bool flag = !async;
-                if (flag)
+                if (!async)
                 {
                     m_Complete = new AutoResetEvent(false);
                 }
@@ -48,8 +47,7 @@ namespace GraphicsEngine
                 }
                 finally
                 {
-                    bool flag = m_Complete != null; 
-                    if (flag)
+                    if (m_Complete != null)
                     {
                         m_Complete.Set();
                     }
@@ -63,8 +61,7 @@ namespace GraphicsEngine
             public void Wait()
             {
                 m_Complete.WaitOne(5000);
-                bool flag = m_Exception != null; 
-                if (flag)
+                if (m_Exception != null)
                 {
                     // An exception from the callback is rethrown on the waiting caller's thread.
                     throw m_Exception;
@@ -126,24 +123,22 @@ namespace GraphicsEngine
         /// </summary>
         public void Invoke(WaitCallback w)
         {
-            var add = new GraphicsDispatch(w, async: false);
-            Queue<GraphicsDispatch> queue = m_Queue;
-            lock (queue)
+            var dispatch = new GraphicsDispatch(w, async: false);
+            lock (m_Queue)
             {
-                m_Queue.Enqueue(add);
+                m_Queue.Enqueue(dispatch);
             }
 
             m_QueueReady.Set();
-            add.Wait();
+            dispatch.Wait();
         }
 
         public void BeginInvoke(WaitCallback w)
         {
-            var add = new GraphicsDispatch(w, async: true);
-            Queue<GraphicsDispatch> queue = m_Queue;
-            lock (queue)
+            var dispatch = new GraphicsDispatch(w, async: true);
+            lock (m_Queue)
             {
-                m_Queue.Enqueue(add);
+                m_Queue.Enqueue(dispatch);
             }
 
             m_QueueReady.Set();
@@ -162,18 +157,15 @@ namespace GraphicsEngine
                 while (!m_ThreadExit)
                 {
                     GraphicsDispatch graphicsDispatch = null;
-                    Queue<GraphicsDispatch> queue = m_Queue;
-                    lock (queue)
+                    lock (m_Queue)
                     {
-                        bool flag = m_Queue.Count > 0;
-                        if (flag)
+                        if (m_Queue.Count > 0)
                         {
                             graphicsDispatch = m_Queue.Dequeue();
                         }
                     }
 
-                    bool flag2 = graphicsDispatch == null;
-                    if (flag2)
+                    if (graphicsDispatch == null)
                     {
                         break;
                     }
@@ -190,21 +182,18 @@ namespace GraphicsEngine
             // still queued are not run.
             m_ThreadExit = true;
             
-            bool flag = m_QueueReady != null;
-            if (flag)
+            if (m_QueueReady != null)
             {
                 m_QueueReady.Set();
             }
 
-            bool flag2 = m_Thread != null;
-            if (flag2)
+            if (m_Thread != null)
             {
                 m_Thread.Join();
                 m_Thread = null;
             }
 
-            bool flag3 = m_QueueReady != null;
-			if (flag3)
+			if (m_QueueReady != null)
 			{
 				m_QueueReady.Close();
 				m_QueueReady = null;
