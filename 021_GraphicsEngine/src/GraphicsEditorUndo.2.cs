@@ -159,15 +159,14 @@ namespace GraphicsEngine
                 m_UI.BeginObjectsUpdating();
                 try
                 {
-                    int num = checked(m_UndoList.Count - 1);
-                    for (int num2 = num; num2 >= 0; num2 = checked(num2 + -1))
+                    for (int index = checked(m_UndoList.Count - 1); index >= 0; index = checked(index + -1))
                     {
-                        GraphicsEditorChangeSet graphicsEditorChangeSet = m_UndoList[num2];
+                        GraphicsEditorChangeSet graphicsEditorChangeSet = m_UndoList[index];
                         r.BeginInternal(graphicsEditorChangeSet.Description, clearRedo: false);
                         graphicsEditorChangeSet.Apply(r);
                         r.Commit();
-                        m_UndoList.RemoveAt(num2);
-                        if ((object)graphicsEditorChangeSet == (object)s)
+                        m_UndoList.RemoveAt(index);
+                        if (graphicsEditorChangeSet == s)
                         {
                             break;
                         }
