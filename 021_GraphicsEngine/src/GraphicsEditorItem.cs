@@ -125,8 +125,8 @@ namespace GraphicsEngine
                 i = checked(i + 1);
             }
             while (i <= 1);
-            int num = checked(m_Notches.Length - 1);
-            for (int j = 0; j <= num; j = checked(j + 1))
+            int lastIndex = checked(m_Notches.Length - 1);
+            for (int j = 0; j <= lastIndex; j = checked(j + 1))
             {
                 m_Notches[j] = CreateNotch(j);
                 AddDisp(m_Notches[j].Rectangle);
@@ -152,7 +152,7 @@ namespace GraphicsEngine
         private EditNotch CreateNotch(int i)
         {
             EditNotch editNotch = new EditNotch(i);
-            RectangleObject rectangleObject = new RectangleObject(m_Composition){Width = 16f, Height = 16f, Fill = { 
+            RectangleObject rectangleObject = new RectangleObject(m_Composition){Width = NOTCH_WIDTH, Height = NOTCH_WIDTH, Fill = { 
             Type = GraphicsBrushType.Color, Color = ColorF.White }, StrokeBrush = { Type = GraphicsBrushType.Color, Color = ColorF.DarkGray }, StrokeThickness = 2f};
             editNotch.Rectangle = rectangleObject;
             AddDisp(rectangleObject);
@@ -190,13 +190,13 @@ namespace GraphicsEngine
             GraphicsSize size = m_Composition.Size;
             // The label normally sits 30 units (its height) above the outline; when the object is
             // within 30 of the top it sits inside instead so it stays on the canvas.
-            if (editingObject.Y <= 30f)
+            if (editingObject.Y <= LABEL_HEIGHT)
             {
                 m_Label.Location = new GraphicsVector(location.X + 30f, location.Y, 0f);
             }
             else
             {
-                m_Label.Location = new GraphicsVector(location.X + 30f, location.Y - 30f, 0f);
+                m_Label.Location = new GraphicsVector(location.X + 30f, location.Y - LABEL_HEIGHT, 0f);
             }
 
             m_LabelText.Location = m_Label.Location;
@@ -204,31 +204,31 @@ namespace GraphicsEngine
             m_LabelText.Compose(ctx);
             // The rotate button sits just right of the 200-wide label (30 + 200 + 8 from the left
             // edge) and 50 above the outline.
-            m_Rotate.Location = new GraphicsVector(location.X + 30f + 200f + 8f, location.Y - 50f, 0f);
+            m_Rotate.Location = new GraphicsVector(location.X + 30f + LABEL_WIDTH + 8f, location.Y - 50f, 0f);
             m_Rotate.Compose(ctx);
             // When the bounds touch or pass any canvas edge the notches are drawn inside the
             // outline so they stay reachable; otherwise they sit just outside it.
-            if (editBounds.X <= 0f || editBounds.Y <= 0f || editBounds.Right >= (float)size.Width || editBounds.Bottom >= (float)size.Height)
+            if (editBounds.X <= 0f || editBounds.Y <= 0f || editBounds.Right >= size.Width || editBounds.Bottom >= size.Height)
             {
                 m_Notches[0].Rectangle.Location = new GraphicsVector(location.X, location.Y, 0f);
                 // Centred notch: half the width minus half the 16-unit notch, e.g. X 50 and width
                 // 100 give 50 + 50 - 8 = 92.
                 m_Notches[1].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y, 0f);
-                m_Notches[2].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - 16f, location.Y, 0f);
+                m_Notches[2].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - NOTCH_WIDTH, location.Y, 0f);
                 m_Notches[3].Rectangle.Location = new GraphicsVector(location.X, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
-                m_Notches[4].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - 16f, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
-                m_Notches[5].Rectangle.Location = new GraphicsVector(location.X, location.Y + editBounds.Height - 16f, 0f);
-                m_Notches[6].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y + editBounds.Height - 16f, 0f);
-                m_Notches[7].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - 16f, location.Y + editBounds.Height - 16f, 0f);
+                m_Notches[4].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - NOTCH_WIDTH, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
+                m_Notches[5].Rectangle.Location = new GraphicsVector(location.X, location.Y + editBounds.Height - NOTCH_WIDTH, 0f);
+                m_Notches[6].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y + editBounds.Height - NOTCH_WIDTH, 0f);
+                m_Notches[7].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width - NOTCH_WIDTH, location.Y + editBounds.Height - NOTCH_WIDTH, 0f);
             }
             else
             {
-                m_Notches[0].Rectangle.Location = new GraphicsVector(location.X - 16f, location.Y - 16f, 0f);
-                m_Notches[1].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y - 16f, 0f);
-                m_Notches[2].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width, location.Y - 16f, 0f);
-                m_Notches[3].Rectangle.Location = new GraphicsVector(location.X - 16f, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
+                m_Notches[0].Rectangle.Location = new GraphicsVector(location.X - NOTCH_WIDTH, location.Y - NOTCH_WIDTH, 0f);
+                m_Notches[1].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y - NOTCH_WIDTH, 0f);
+                m_Notches[2].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width, location.Y - NOTCH_WIDTH, 0f);
+                m_Notches[3].Rectangle.Location = new GraphicsVector(location.X - NOTCH_WIDTH, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
                 m_Notches[4].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width, (float)(editBounds.Location.Y + editBounds.Height / 2f - 8.0), 0f);
-                m_Notches[5].Rectangle.Location = new GraphicsVector(location.X - 16f, location.Y + editBounds.Height, 0f);
+                m_Notches[5].Rectangle.Location = new GraphicsVector(location.X - NOTCH_WIDTH, location.Y + editBounds.Height, 0f);
                 m_Notches[6].Rectangle.Location = new GraphicsVector((float)(location.X + editBounds.Width / 2f - 8.0), location.Y + editBounds.Height, 0f);
                 m_Notches[7].Rectangle.Location = new GraphicsVector(location.X + editBounds.Width, location.Y + editBounds.Height, 0f);
             }
@@ -243,10 +243,9 @@ namespace GraphicsEngine
             m_Notches[5].Cursor = GraphicsCursor.SizeNESW;
             m_Notches[6].Cursor = GraphicsCursor.SizeNS;
             m_Notches[7].Cursor = GraphicsCursor.SizeNWSE;
-            EditNotch[] notches = m_Notches;
-            for (int i = 0; i < notches.Length; i = checked(i + 1))
+            for (int i = 0; i < m_Notches.Length; i = checked(i + 1))
             {
-                notches[i].Rectangle.Compose(ctx);
+                m_Notches[i].Rectangle.Compose(ctx);
             }
 
             if (m_Alignment[0].Visible)
@@ -262,10 +261,9 @@ namespace GraphicsEngine
 
         private EditNotch HitNotch(GraphicsVector2 p)
         {
-            EditNotch[] notches = m_Notches;
             // The first notch whose bounds contain the point wins, so overlapping notches on a
             // tiny object resolve to the lowest index.
-            foreach (EditNotch editNotch in notches)
+            foreach (EditNotch editNotch in m_Notches)
             {
                 if (editNotch.Rectangle.Bounds.Contains(p))
                 {
@@ -346,32 +344,32 @@ namespace GraphicsEngine
             // precedence over resizing.
             if (m_RotateDrag.Dragging)
             {
-                GraphicsVector2 graphicsVector2 = m_RotateDrag.Move(p);
-                if (graphicsVector2 != GraphicsVector2.Zero)
+                GraphicsVector2 delta = m_RotateDrag.Move(p);
+                if (delta != GraphicsVector2.Zero)
                 {
                     GraphicsVector rotate = m_Object.Transform.Rotate;
                     // Whichever mouse axis moved further drives the angle, so dragging either
                     // horizontally or vertically rotates.
-                    float num = graphicsVector2.X;
-                    if (Math.Abs(graphicsVector2.Y) > Math.Abs(graphicsVector2.X))
+                    float angleDelta = delta.X;
+                    if (Math.Abs(delta.Y) > Math.Abs(delta.X))
                     {
-                        num = graphicsVector2.Y;
+                        angleDelta = delta.Y;
                     }
 
                     // Angles are handled in degrees here and stored in radians; subtracting the
                     // delta makes the turn direction opposite to the mouse delta sign.
-                    float num2 = GraphicsHelper.RadiansToDegrees(rotate.Z) - num;
+                    float degrees = GraphicsHelper.RadiansToDegrees(rotate.Z) - angleDelta;
                     if (shiftKey)
                     {
                         // Shift snaps to multiples of 45 degrees, e.g. 52 becomes 45 and 70
                         // becomes 90.
-                        num2 = (float)Math.Round(num2 / 45f) * 45f;
+                        degrees = (float)Math.Round(degrees / 45f) * 45f;
                     }
 
                     // The angle is always rounded to a whole degree, so each step rotates by at
                     // least one degree once the delta is applied.
-                    num2 = (float)Math.Round(num2, 0);
-                    rotate.Z = GraphicsHelper.DegreesToRadians(num2);
+                    degrees = (float)Math.Round(degrees, 0);
+                    rotate.Z = GraphicsHelper.DegreesToRadians(degrees);
                     m_Object.Transform.Rotate = rotate;
                     m_UserInterface.OnObjectsEdited();
                     return true;
@@ -380,8 +378,8 @@ namespace GraphicsEngine
 
             if (m_Drag.Dragging)
             {
-                GraphicsVector2 graphicsVector3 = m_Drag.Move(p);
-                if (graphicsVector3 != GraphicsVector2.Zero)
+                GraphicsVector2 delta = m_Drag.Move(p);
+                if (delta != GraphicsVector2.Zero)
                 {
                     GraphicsCubeF editBounds = m_Object.GetEditBounds();
                     GraphicsVector dimensions = editBounds.Dimensions;
@@ -393,32 +391,32 @@ namespace GraphicsEngine
                     switch (index)
                     {
                         case 0:
-                            location.X += graphicsVector3.X;
-                            location.Y += graphicsVector3.Y;
-                            dimensions.X -= graphicsVector3.X;
-                            dimensions.Y -= graphicsVector3.Y;
+                            location.X += delta.X;
+                            location.Y += delta.Y;
+                            dimensions.X -= delta.X;
+                            dimensions.Y -= delta.Y;
                             if (shiftKey)
                             {
                                 // Shift derives the width from the new height; the extra width is
                                 // also subtracted from X so the right edge stays put. E.g. ratio
                                 // 2, height 50, width 80: difference 20, width becomes 100 and X
                                 // moves left by 20.
-                                float num9 = dimensions.Y * m_DragAspectRatio - dimensions.X;
-                                dimensions.X += num9;
-                                location.X -= num9;
+                                float widthIncrease = dimensions.Y * m_DragAspectRatio - dimensions.X;
+                                dimensions.X += widthIncrease;
+                                location.X -= widthIncrease;
                             }
 
                             mode = GraphicsAlignmentMode.TopLeftSize;
                             break;
                         case 1:
-                            location.Y += graphicsVector3.Y;
-                            dimensions.Y -= graphicsVector3.Y;
+                            location.Y += delta.Y;
+                            dimensions.Y -= delta.Y;
                             mode = GraphicsAlignmentMode.TopSize;
                             break;
                         case 2:
-                            location.Y += graphicsVector3.Y;
-                            dimensions.Y -= graphicsVector3.Y;
-                            dimensions.X += graphicsVector3.X;
+                            location.Y += delta.Y;
+                            dimensions.Y -= delta.Y;
+                            dimensions.X += delta.X;
                             if (shiftKey)
                             {
                                 // The right-side corners only change the width under shift, since
@@ -429,36 +427,36 @@ namespace GraphicsEngine
                             mode = GraphicsAlignmentMode.TopRightSize;
                             break;
                         case 3:
-                            location.X += graphicsVector3.X;
-                            dimensions.X -= graphicsVector3.X;
+                            location.X += delta.X;
+                            dimensions.X -= delta.X;
                             mode = GraphicsAlignmentMode.LeftSize;
                             break;
                         case 4:
-                            dimensions.X += graphicsVector3.X;
+                            dimensions.X += delta.X;
                             mode = GraphicsAlignmentMode.RightSize;
                             break;
                         case 5:
                             {
-                                location.X += graphicsVector3.X;
-                                dimensions.X -= graphicsVector3.X;
-                                dimensions.Y += graphicsVector3.Y;
+                                location.X += delta.X;
+                                dimensions.X -= delta.X;
+                                dimensions.Y += delta.Y;
                                 if (shiftKey)
                                 {
-                                    float num12 = dimensions.Y * m_DragAspectRatio - dimensions.X;
-                                    dimensions.X += num12;
-                                    location.X -= num12;
+                                    float widthIncrease = dimensions.Y * m_DragAspectRatio - dimensions.X;
+                                    dimensions.X += widthIncrease;
+                                    location.X -= widthIncrease;
                                 }
 
                                 mode = GraphicsAlignmentMode.BottomLeftSize;
                                 break;
                             }
                         case 6:
-                            dimensions.Y += graphicsVector3.Y;
+                            dimensions.Y += delta.Y;
                             mode = GraphicsAlignmentMode.BottomSize;
                             break;
                         case 7:
-                            dimensions.X += graphicsVector3.X;
-                            dimensions.Y += graphicsVector3.Y;
+                            dimensions.X += delta.X;
+                            dimensions.Y += delta.Y;
                             if (shiftKey)
                             {
                                 dimensions.X = dimensions.Y * m_DragAspectRatio;
@@ -552,26 +550,25 @@ namespace GraphicsEngine
             m_Outline.Render(ctx);
             // The label has a fixed 200 by 30 size; names longer than 12 characters drop to the
             // smaller font so more of the name fits without wrapping.
-            m_Label.Dimensions = new GraphicsVector(200f, 30f, 0f);
+            m_Label.Dimensions = new GraphicsVector(LABEL_WIDTH, LABEL_HEIGHT, 0f);
             m_LabelText.Dimensions = m_Label.Dimensions;
             m_LabelText.Text = editingObject.Name;
             m_LabelText.WordWrapping = GraphicsWordWrapping.NoWrap;
             if (editingObject.Name is object && editingObject.Name.Length > 12)
             {
-                m_LabelText.FontSize = 20f;
+                m_LabelText.FontSize = LABEL_FONT_SIZE_SMALL;
             }
             else
             {
-                m_LabelText.FontSize = 28f;
+                m_LabelText.FontSize = LABEL_FONT_SIZE;
             }
 
             m_Label.Render(ctx);
             m_LabelText.Render(ctx);
             m_Rotate.Render(ctx);
-            EditNotch[] notches = m_Notches;
-            for (int i = 0; i < notches.Length; i = checked(i + 1))
+            for (int i = 0; i < m_Notches.Length; i = checked(i + 1))
             {
-                notches[i].Rectangle.Render(ctx);
+                m_Notches[i].Rectangle.Render(ctx);
             }
 
             if (m_Alignment[0].Visible)
@@ -690,24 +687,24 @@ namespace GraphicsEngine
                     }
                 case GraphicsAlignmentMode.RightSize:
                     {
-                        GraphicsCubeF editBounds2 = m_Object.GetEditBounds();
-                        editBounds2.Width += adjustment.X;
-                        m_Object.SetEditBounds(editBounds2);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Width += adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.BottomSize:
                     {
-                        GraphicsCubeF editBounds4 = m_Object.GetEditBounds();
-                        editBounds4.Height += adjustment.Y;
-                        m_Object.SetEditBounds(editBounds4);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Height += adjustment.Y;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.LeftSize:
                     {
-                        GraphicsCubeF editBounds3 = m_Object.GetEditBounds();
-                        editBounds3.X += adjustment.X;
-                        editBounds3.Width -= adjustment.X;
-                        m_Object.SetEditBounds(editBounds3);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.X += adjustment.X;
+                        editBounds.Width -= adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.TopSize:
@@ -720,38 +717,38 @@ namespace GraphicsEngine
                     }
                 case GraphicsAlignmentMode.TopLeftSize:
                     {
-                        GraphicsCubeF editBounds6 = m_Object.GetEditBounds();
-                        editBounds6.Y += adjustment.Y;
-                        editBounds6.Height -= adjustment.Y;
-                        editBounds6.X += adjustment.X;
-                        editBounds6.Width -= adjustment.X;
-                        m_Object.SetEditBounds(editBounds6);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Y += adjustment.Y;
+                        editBounds.Height -= adjustment.Y;
+                        editBounds.X += adjustment.X;
+                        editBounds.Width -= adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.BottomLeftSize:
                     {
-                        GraphicsCubeF editBounds7 = m_Object.GetEditBounds();
-                        editBounds7.Height += adjustment.Y;
-                        editBounds7.X += adjustment.X;
-                        editBounds7.Width -= adjustment.X;
-                        m_Object.SetEditBounds(editBounds7);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Height += adjustment.Y;
+                        editBounds.X += adjustment.X;
+                        editBounds.Width -= adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.TopRightSize:
                     {
-                        GraphicsCubeF editBounds5 = m_Object.GetEditBounds();
-                        editBounds5.Y += adjustment.Y;
-                        editBounds5.Height -= adjustment.Y;
-                        editBounds5.Width += adjustment.X;
-                        m_Object.SetEditBounds(editBounds5);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Y += adjustment.Y;
+                        editBounds.Height -= adjustment.Y;
+                        editBounds.Width += adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
                 case GraphicsAlignmentMode.BottomRightSize:
                     {
-                        GraphicsCubeF editBounds8 = m_Object.GetEditBounds();
-                        editBounds8.Height += adjustment.Y;
-                        editBounds8.Width += adjustment.X;
-                        m_Object.SetEditBounds(editBounds8);
+                        GraphicsCubeF editBounds = m_Object.GetEditBounds();
+                        editBounds.Height += adjustment.Y;
+                        editBounds.Width += adjustment.X;
+                        m_Object.SetEditBounds(editBounds);
                         break;
                     }
             }
