@@ -184,13 +184,12 @@ namespace GraphicsEngine
 				array = this.SplitTextVertical(szData);
 				break;
 			default:
-				array = this.SplitTextHorizontal(szData, 100, true);
+				array = this.SplitTextHorizontal(szData, MAX_TEXT_PER_OBJECT_X, true);
 				break;
 			}
-			string[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
-				string s = array2[i];
+				string s = array[i];
 				TextObject textObject = (TextObject)this.m_Template.Clone();
 				this.FormatTextObject(textObject);
 				textObject.Text = s;
@@ -232,13 +231,13 @@ namespace GraphicsEngine
 			while (s.Length > maxLength)
 			{
 				string text = s.Substring(0, maxLength);
-				int num = text.LastIndexOf(" ");
+				int lastSpace = text.LastIndexOf(" ");
 				// A space at index 0 does not count, since cutting there would give an empty piece
 				// and never shorten s.
-				if (num > 0)
+				if (lastSpace > 0)
 				{
-					text = s.Substring(0, num);
-					s = ((!includeSpace) ? s.Substring(checked(num + 1)) : s.Substring(num));
+					text = s.Substring(0, lastSpace);
+					s = ((!includeSpace) ? s.Substring(checked(lastSpace + 1)) : s.Substring(lastSpace));
 				}
 				else
 				{
@@ -313,10 +312,9 @@ namespace GraphicsEngine
 						GraphicsBitmapSource graphicsBitmapSource = (GraphicsBitmapSource)imageObject.Bitmap;
 						if (graphicsBitmapSource != null)
 						{
-							IGraphicsDataItem[] array = data;
-							for (int j = 0; j < array.Length; j++)
+							for (int j = 0; j < data.Length; j++)
 							{
-								IGraphicsDataItem graphicsDataItem = array[j];
+								IGraphicsDataItem graphicsDataItem = data[j];
 								if (Operators.CompareString(graphicsDataItem.Name, this.Name + "." + imageObject.Name + ".Source", false) == 0)
 								{
 									graphicsBitmapSource.Source = graphicsDataItem.Value;
@@ -383,7 +381,7 @@ namespace GraphicsEngine
 			this.m_CompositionRender.SetOwner(this);
 			// The layer matches the ticker's size rounded to whole pixels; it is resized again
 			// when Dimensions changes.
-			this.m_CompositionRender.Resize(new GraphicsSize((int)Math.Round((double)this.Width), (int)Math.Round((double)this.Height)), new int?(c.Aspect));
+			this.m_CompositionRender.Resize(new GraphicsSize((int)Math.Round(this.Width), (int)Math.Round(this.Height)), new int?(c.Aspect));
 			this.m_Template = new TextObject(this.m_CompositionRender);
 			this.AddProperty("Template", this.m_Template);
 			this.UpdateDataItems();
@@ -490,7 +488,7 @@ namespace GraphicsEngine
 			if (this.Type == GraphicsTickerType.Add)
 			{
 				int activeAndQueuedCount = this.GetActiveAndQueuedCount();
-				if (this.m_Clock.Running && activeAndQueuedCount < 50)
+				if (this.m_Clock.Running && activeAndQueuedCount < MAXIMUM_QUEUED)
 				{
 					this.QueueObjects(this.CreateTemplate(itm));
 				}
@@ -587,50 +585,49 @@ namespace GraphicsEngine
 			{
 				if (array != null)
 				{
-					float num = 0f;
-					GraphicsObject[] array2 = array;
-					for (int i = 0; i < array2.Length; i++)
+					float visibleLength = 0f;
+					for (int i = 0; i < array.Length; i++)
 					{
-						GraphicsObject graphicsObject = array2[i];
+						GraphicsObject graphicsObject = array[i];
 						switch (direction)
 						{
 						case GraphicsTickerDirection.Right:
 							if (graphicsObject.X <= 0f)
 							{
-								num = graphicsObject.Width;
+								visibleLength = graphicsObject.Width;
 							}
 							else if (graphicsObject.X < screenLength)
 							{
-								num = graphicsObject.X;
+								visibleLength = graphicsObject.X;
 							}
 							break;
 						case GraphicsTickerDirection.Top:
-							num = ((graphicsObject.Y < 0f) ? (graphicsObject.Y + graphicsObject.Height) : graphicsObject.Height);
+							visibleLength = ((graphicsObject.Y < 0f) ? (graphicsObject.Y + graphicsObject.Height) : graphicsObject.Height);
 							break;
 						case GraphicsTickerDirection.Bottom:
 							if (graphicsObject.Y <= 0f)
 							{
-								num = graphicsObject.Height;
+								visibleLength = graphicsObject.Height;
 							}
 							else if (graphicsObject.Y < screenLength)
 							{
-								num = graphicsObject.Y;
+								visibleLength = graphicsObject.Y;
 							}
 							break;
 						default:
 							if (graphicsObject.X >= 0f)
 							{
-								num = graphicsObject.Width;
+								visibleLength = graphicsObject.Width;
 							}
 							else
 							{
-								num = graphicsObject.X + graphicsObject.Width;
+								visibleLength = graphicsObject.X + graphicsObject.Width;
 							}
 							break;
 						}
-						if (num > 0f)
+						if (visibleLength > 0f)
 						{
-							result += num;
+							result += visibleLength;
 						}
 					}
 				}
@@ -695,31 +692,31 @@ namespace GraphicsEngine
 			{
 				lock (this.m_Queue)
 				{
-					GraphicsObject[] array = this.m_Queue.ToArray();
-					GraphicsObject[] array2;
-					for (int i = 0; i < array.Length; i++)
+					GraphicsObject[] queued = this.m_Queue.ToArray();
+					GraphicsObject[] shown;
+					for (int i = 0; i < queued.Length; i++)
 					{
-						GraphicsObject graphicsObject = array[i];
+						GraphicsObject graphicsObject = queued[i];
 						if (graphicsObject is TextObject)
 						{
 							this.FormatTextObject((TextObject)graphicsObject);
 						}
 					}
-					array2 = this.m_CompositionRender.Objects;
-					for (int j = 0; j < array2.Length; j++)
+					shown = this.m_CompositionRender.Objects;
+					for (int j = 0; j < shown.Length; j++)
 					{
-						GraphicsObject graphicsObject2 = array2[j];
-						if (graphicsObject2 is TextObject)
+						GraphicsObject graphicsObject = shown[j];
+						if (graphicsObject is TextObject)
 						{
-							this.FormatTextObject((TextObject)graphicsObject2);
+							this.FormatTextObject((TextObject)graphicsObject);
 						}
 						if (clearObjects)
 						{
-							this.m_CompositionRender.Remove(graphicsObject2, false, true);
+							this.m_CompositionRender.Remove(graphicsObject, false, true);
 						}
 						else
 						{
-							this.m_CompositionRender.Remove(graphicsObject2, true, true);
+							this.m_CompositionRender.Remove(graphicsObject, true, true);
 						}
 					}
 					if (clearObjects)
@@ -729,17 +726,15 @@ namespace GraphicsEngine
 					else
 					{
 						this.m_Queue.Clear();
-						GraphicsObject[] array3 = array2;
-						for (int k = 0; k < array3.Length; k++)
+						for (int k = 0; k < shown.Length; k++)
 						{
-							GraphicsObject item = array3[k];
+							GraphicsObject item = shown[k];
 							this.m_Queue.Enqueue(item);
 						}
-						GraphicsObject[] array4 = array;
-						for (int l = 0; l < array4.Length; l++)
+						for (int l = 0; l < queued.Length; l++)
 						{
-							GraphicsObject item2 = array4[l];
-							this.m_Queue.Enqueue(item2);
+							GraphicsObject item = queued[l];
+							this.m_Queue.Enqueue(item);
 						}
 					}
 					if (this.Type == GraphicsTickerType.Replace && this.m_Queue.Count == 0)
@@ -773,10 +768,9 @@ namespace GraphicsEngine
 		{
 			lock (this.m_Queue)
 			{
-				GraphicsObject[] array = value;
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < value.Length; i++)
 				{
-					GraphicsObject item = array[i];
+					GraphicsObject item = value[i];
 					this.m_Queue.Enqueue(item);
 				}
 			}
@@ -872,9 +866,9 @@ namespace GraphicsEngine
 						this.ResetTicker(false, null);
 						this.m_FirstTick = false;
 					}
-					float num = this.GetScreenLength();
-					float num2 = this.GetActiveLength(num);
-					while (num2 <= num)
+					float screenLength = this.GetScreenLength();
+					float activeLength = this.GetActiveLength(screenLength);
+					while (activeLength <= screenLength)
 					{
 						GraphicsObject graphicsObject = null;
 						lock (this.m_Queue)
@@ -896,14 +890,14 @@ namespace GraphicsEngine
 						{
 							break;
 						}
-						num2 += this.GetObjectLength(graphicsObject);
+						activeLength += this.GetObjectLength(graphicsObject);
 						float lastPosition = this.GetLastPosition();
 						// When the last piece's trailing edge is still on screen, the new piece
 						// starts just off screen; otherwise it joins directly behind the last
 						// piece.
-						if (lastPosition >= 0f && lastPosition <= num)
+						if (lastPosition >= 0f && lastPosition <= screenLength)
 						{
-							this.SetObjectPositionOffscreen(graphicsObject, num);
+							this.SetObjectPositionOffscreen(graphicsObject, screenLength);
 						}
 						else
 						{
@@ -918,45 +912,43 @@ namespace GraphicsEngine
 						GraphicsTickerDirection direction = this.Direction;
 						if (objects != null)
 						{
-							GraphicsObject[] array = objects;
-							for (int i = 0; i < array.Length; i++)
+							for (int i = 0; i < objects.Length; i++)
 							{
-								GraphicsObject graphicsObject2 = array[i];
+								GraphicsObject graphicsObject = objects[i];
 								switch (direction)
 								{
 								case GraphicsTickerDirection.Top:
-									graphicsObject2.Y = graphicsObject2.Y - this.Speed;
+									graphicsObject.Y = graphicsObject.Y - this.Speed;
 									break;
 								case GraphicsTickerDirection.Bottom:
-									graphicsObject2.Y = graphicsObject2.Y + this.Speed;
+									graphicsObject.Y = graphicsObject.Y + this.Speed;
 									break;
 								default:
-									graphicsObject2.X = graphicsObject2.X - this.Speed;
+									graphicsObject.X = graphicsObject.X - this.Speed;
 									break;
 								case GraphicsTickerDirection.Right:
-									graphicsObject2.X = graphicsObject2.X + this.Speed;
+									graphicsObject.X = graphicsObject.X + this.Speed;
 									break;
 								}
 							}
-							GraphicsObject[] array2 = objects;
-							for (int j = 0; j < array2.Length; j++)
+							for (int j = 0; j < objects.Length; j++)
 							{
-								GraphicsObject graphicsObject3 = array2[j];
-								if (this.IsObjectPositionCompleted(graphicsObject3, num))
+								GraphicsObject graphicsObject = objects[j];
+								if (this.IsObjectPositionCompleted(graphicsObject, screenLength))
 								{
 									// Replace mode sends finished pieces to the back of the queue
 									// so they loop; Add mode disposes of them.
 									if (this.Type == GraphicsTickerType.Replace)
 									{
-										this.m_CompositionRender.Remove(graphicsObject3, true, true);
+										this.m_CompositionRender.Remove(graphicsObject, true, true);
 										lock (this.m_Queue)
 										{
-											this.m_Queue.Enqueue(graphicsObject3);
+											this.m_Queue.Enqueue(graphicsObject);
 										}
 									}
 									else
 									{
-										this.m_CompositionRender.Remove(graphicsObject3, false, true);
+										this.m_CompositionRender.Remove(graphicsObject, false, true);
 									}
 								}
 							}
@@ -1021,7 +1013,7 @@ namespace GraphicsEngine
 			GraphicsProperty property = e.Property;
 			if (Operators.CompareString(property.Name, DIMENSIONS_PROPERTY, false) == 0)
 			{
-				this.m_CompositionRender.Resize(checked(new GraphicsSize((int)Math.Round((double)this.Width), (int)Math.Round((double)this.Height))), new int?(this.OwnerComposition.Aspect));
+				this.m_CompositionRender.Resize(checked(new GraphicsSize((int)Math.Round(this.Width), (int)Math.Round(this.Height))), new int?(this.OwnerComposition.Aspect));
 			}
 			else if (Operators.CompareString(property.Name, "Direction", false) == 0)
 			{
