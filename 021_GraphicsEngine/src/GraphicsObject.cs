@@ -935,7 +935,7 @@ namespace GraphicsEngine
         protected virtual int RenderWidth
         {
             // The checked cast throws OverflowException for sizes beyond the range of int.
-            get { return checked((int)Math.Round((double)Width)); }
+            get { return checked((int)Math.Round(Width)); }
         }
 
         /// <summary>
@@ -943,7 +943,7 @@ namespace GraphicsEngine
         /// </summary>
         protected virtual int RenderHeight
         {
-            get { return checked((int)Math.Round((double)Height)); }
+            get { return checked((int)Math.Round(Height)); }
         }
 
         /// <summary>
@@ -1924,7 +1924,7 @@ namespace GraphicsEngine
             }
             set
             {
-                ((GraphicsCompositionRenderBase)(m_Composition)).SetObjectZIndex(this, (int)value);
+                ((GraphicsCompositionRenderBase)(m_Composition)).SetObjectZIndex(this, value);
             }
         }
 
@@ -2116,7 +2116,7 @@ namespace GraphicsEngine
 
                     // The caller owns the returned stream. Its position is left wherever ToStream
                     // put it.
-                    return (Stream)s;
+                    return s;
                 }
 
 
