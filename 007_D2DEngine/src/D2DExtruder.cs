@@ -48,20 +48,20 @@ namespace D2DEngine
         {
             // Curves are reduced to line segments here, with tolerance 1, before any outline or
             // snapping.
-            var geometry = Flatten(pFactory, pGeometry, 1);
+            var flatGeometry = Flatten(pFactory, pGeometry, 1);
             // The outline pass runs on the flattened geometry. Its result feeds both the face pass
             // and the wall pass.
-            var geometry2 = Outline(pFactory, geometry);
-            var geometry3 = Snap(pFactory, geometry2);
+            var outlineGeometry = Outline(pFactory, flatGeometry);
+            var snappedGeometry = Snap(pFactory, outlineGeometry);
             var extrudingSink = new ExtrudingSink(height);
             // Face triangles and wall triangles both go into the same sink, so the returned array
             // holds faces first and then walls.
-            geometry3.Tessellate(null, 0.25f, extrudingSink);
-            geometry2.Simplify(GeometrySimplificationOption.Lines, 0.25f, extrudingSink);
+            snappedGeometry.Tessellate(null, 0.25f, extrudingSink);
+            outlineGeometry.Simplify(GeometrySimplificationOption.Lines, 0.25f, extrudingSink);
             // The intermediate geometries are released only after both passes have read them.
-            geometry.Dispose();
-            geometry2.Dispose();
-            geometry3.Dispose();
+            flatGeometry.Dispose();
+            outlineGeometry.Dispose();
+            snappedGeometry.Dispose();
             // This returns a copy of the vertices the sink has gathered.
             return extrudingSink.Vertices;
         }
@@ -167,8 +167,8 @@ namespace D2DEngine
 
             public void BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
             {
-                var startPoint2 = D2DExtruder.SnapPoint(startPoint);
-                m_pSink.BeginFigure(startPoint2, figureBegin);
+                var snappedStartPoint = D2DExtruder.SnapPoint(startPoint);
+                m_pSink.BeginFigure(snappedStartPoint, figureBegin);
             }
 
             void SharpDX.Direct2D1.SimplifiedGeometrySink.BeginFigure(RawVector2 startPoint, FigureBegin figureBegin)
@@ -184,13 +184,13 @@ namespace D2DEngine
             {
                 checked
                 {
-                    var num = (uint)(pointsCount - 1L);
-                    for (var i = default(uint); i <= num; i++)
+                    var lastIndex = (uint)(pointsCount - 1L);
+                    for (var i = default(uint); i <= lastIndex; i++)
                     {
-                        var points2 = new[] {
+                        var snappedPoints = new[] {
                         D2DExtruder.SnapPoint(points[(int)i])
                     };
-                        m_pSink.AddLines(points2);
+                        m_pSink.AddLines(snappedPoints);
                     }
                 }
             }
@@ -283,12 +283,8 @@ namespace D2DEngine
             private GraphicsVector2 Normalize(GraphicsVector2 pt)
             {
                 var length = Math.Sqrt(pt.X * pt.X + pt.Y * pt.Y);
-                ref var x3 = ref pt.X;
-                ref readonly var x2 = ref x3;
-                x3 = (float)(x2 / length);
-                ref var y2 = ref pt.Y;
-                ref readonly var y = ref y2;
-                y2 = (float)(y / length);
+                pt.X = (float)(pt.X / length);
+                pt.Y = (float)(pt.Y / length);
                 return pt;
             }
 
@@ -298,16 +294,16 @@ namespace D2DEngine
             /// </summary>
             private GraphicsVector2 GetNormal(uint i)
             {
-                GraphicsVector2 pt, pt2, matrix;
+                GraphicsVector2 pt, nextPt, normal;
                 checked
                 {
                     var index = (int)((i + 1L) % m_FigureVertices.Count);
                     pt = m_FigureVertices[(int)i].pt;
-                    pt2 = m_FigureVertices[index].pt;
-                    matrix = new GraphicsVector2(pt2.Y - pt.Y, pt.X - pt2.X);
+                    nextPt = m_FigureVertices[index].pt;
+                    normal = new GraphicsVector2(nextPt.Y - pt.Y, pt.X - nextPt.X);
                 }
 
-                return Normalize(matrix);
+                return Normalize(normal);
             }
 
             public void SetFillMode(FillMode fillMode)
@@ -354,8 +350,8 @@ namespace D2DEngine
             {
                 checked
                 {
-                    var num = (uint)(pointsCount - 1L);
-                    for (var i = default(uint); i <= num; i++)
+                    var lastIndex = (uint)(pointsCount - 1L);
+                    for (var i = default(uint); i <= lastIndex; i++)
                     {
                         var item = new Vertex2D {
                             pt = new GraphicsVector2(points[(int)i].X, points[(int)i].Y)
@@ -396,11 +392,11 @@ namespace D2DEngine
             {
                 checked
                 {
-                    var pt = m_FigureVertices[0].pt;
-                    var pt2 = m_FigureVertices[m_FigureVertices.Count - 1].pt;
+                    var firstPt = m_FigureVertices[0].pt;
+                    var lastPt = m_FigureVertices[m_FigureVertices.Count - 1].pt;
                     // The closing point is dropped when it repeats the start, because the loops
                     // below already wrap from the last vertex to the first.
-                    if (pt.X == pt2.X && pt.Y == pt2.Y)
+                    if (firstPt.X == lastPt.X && firstPt.Y == lastPt.Y)
                     {
                         m_FigureVertices.RemoveAt(m_FigureVertices.Count - 1);
                     }
@@ -411,11 +407,11 @@ namespace D2DEngine
                         return;
                     }
 
-                    var num = (uint)(m_FigureVertices.Count - 1);
+                    var lastIndex = (uint)(m_FigureVertices.Count - 1);
                     // Each normal is computed before its points are snapped. The exception is the
                     // wrap-around edge, whose end point, vertex 0, has already been snapped by
                     // then.
-                    for (var i = default(uint); i <= num; i++)
+                    for (var i = default(uint); i <= lastIndex; i++)
                     {
                         var item = m_FigureVertices[(int)i];
                         item.norm = GetNormal(i);
@@ -423,63 +419,61 @@ namespace D2DEngine
                         m_FigureVertices[(int)i] = item;
                     }
 
-                    var num2 = (uint)(m_FigureVertices.Count - 1);
-                    for (var i = default(uint); i <= num2; i++)
+                    for (var i = default(uint); i <= lastIndex; i++)
                     {
                         // This gives the previous vertex with wrap-around. For example, when i is
                         // 0 and Count is 5, the index is 4.
                         var index = (int)((i + m_FigureVertices.Count - 1L) % m_FigureVertices.Count);
-                        var norm = m_FigureVertices[index].norm;
-                        var norm2 = m_FigureVertices[(int)i].norm;
+                        var incomingNorm = m_FigureVertices[index].norm;
+                        var outgoingNorm = m_FigureVertices[(int)i].norm;
                         // When the dot product of the two edge normals is above 0.5 (an angle
                         // under 60 degrees), they are averaged so the corner shades smoothly. For
                         // example, (1,0) and (0.8,0.6) give a dot of 0.8, so they blend. At a
                         // sharper corner, such as (1,0) and (0,1) with a dot of 0, each side keeps
                         // its own normal and the corner shows a crease.
-                        if (norm.X * norm2.X + norm.Y * norm2.Y > 0.5f)
+                        if (incomingNorm.X * outgoingNorm.X + incomingNorm.Y * outgoingNorm.Y > 0.5f)
                         {
-                            var matrix = m_FigureVertices[(int)i].norm + m_FigureVertices[index].norm;
-                            var item2 = m_FigureVertices[(int)i];
-                            item2.interpNorm1 = Normalize(matrix);
-                            item2.interpNorm2 = Normalize(matrix);
-                            m_FigureVertices[(int)i] = item2;
+                            var normSum = m_FigureVertices[(int)i].norm + m_FigureVertices[index].norm;
+                            var item = m_FigureVertices[(int)i];
+                            item.interpNorm1 = Normalize(normSum);
+                            item.interpNorm2 = Normalize(normSum);
+                            m_FigureVertices[(int)i] = item;
                         }
                         else
                         {
-                            var item3 = m_FigureVertices[(int)i];
-                            item3.interpNorm1 = m_FigureVertices[index].norm;
-                            item3.interpNorm2 = m_FigureVertices[(int)i].norm;
-                            m_FigureVertices[(int)i] = item3;
+                            var item = m_FigureVertices[(int)i];
+                            item.interpNorm1 = m_FigureVertices[index].norm;
+                            item.interpNorm2 = m_FigureVertices[(int)i].norm;
+                            m_FigureVertices[(int)i] = item;
                         }
                     }
 
-                    var num3 = (uint)(m_FigureVertices.Count - 1);
-                    for (var i = default(uint); i <= num3; i++)
+                    for (var i = default(uint); i <= lastIndex; i++)
                     {
-                        var index2 = (int)((i + 1L) % m_FigureVertices.Count);
-                        var pt3 = m_FigureVertices[(int)i].pt;
-                        var pt4 = m_FigureVertices[index2].pt;
-                        var interpNorm = m_FigureVertices[(int)i].interpNorm2;
-                        var interpNorm2 = m_FigureVertices[index2].interpNorm1;
+                        var nextIndex = (int)((i + 1L) % m_FigureVertices.Count);
+                        var pt = m_FigureVertices[(int)i].pt;
+                        var nextPt = m_FigureVertices[nextIndex].pt;
+                        var startNorm = m_FigureVertices[(int)i].interpNorm2;
+                        var endNorm = m_FigureVertices[nextIndex].interpNorm1;
                         // Each edge becomes one quad, made of two triangles that span from the
                         // front at z 0 to the back at z 2. Each end of the edge uses the normal on
                         // its own side of the corner.
                         var array = new GraphicsVertex[6];
-                        array[0].Position = new GraphicsVector(pt3.X, pt3.Y, m_FrontZ);
-                        array[1].Position = new GraphicsVector(pt3.X, pt3.Y, m_BackZ);
-                        array[2].Position = new GraphicsVector(pt4.X, pt4.Y, m_BackZ);
-                        array[3].Position = new GraphicsVector(pt4.X, pt4.Y, m_BackZ);
-                        array[4].Position = new GraphicsVector(pt4.X, pt4.Y, m_FrontZ);
-                        array[5].Position = new GraphicsVector(pt3.X, pt3.Y, m_FrontZ);
-                        array[0].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
-                        array[1].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
-                        array[2].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
-                        array[3].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
-                        array[4].Normal = new GraphicsVector(interpNorm2.X, interpNorm2.Y, 0f);
-                        array[5].Normal = new GraphicsVector(interpNorm.X, interpNorm.Y, 0f);
-                        var num4 = (uint)(array.Length - 1);
+                        array[0].Position = new GraphicsVector(pt.X, pt.Y, m_FrontZ);
+                        array[1].Position = new GraphicsVector(pt.X, pt.Y, m_BackZ);
+                        array[2].Position = new GraphicsVector(nextPt.X, nextPt.Y, m_BackZ);
+                        array[3].Position = new GraphicsVector(nextPt.X, nextPt.Y, m_BackZ);
+                        array[4].Position = new GraphicsVector(nextPt.X, nextPt.Y, m_FrontZ);
+                        array[5].Position = new GraphicsVector(pt.X, pt.Y, m_FrontZ);
+                        array[0].Normal = new GraphicsVector(startNorm.X, startNorm.Y, 0f);
+                        array[1].Normal = new GraphicsVector(startNorm.X, startNorm.Y, 0f);
+                        array[2].Normal = new GraphicsVector(endNorm.X, endNorm.Y, 0f);
+                        array[3].Normal = new GraphicsVector(endNorm.X, endNorm.Y, 0f);
+                        array[4].Normal = new GraphicsVector(endNorm.X, endNorm.Y, 0f);
+                        array[5].Normal = new GraphicsVector(startNorm.X, startNorm.Y, 0f);
+                        var lastVertexIndex = (uint)(array.Length - 1);
 
-                        for (var j = 0u; j <= num4; j++)
+                        for (var j = 0u; j <= lastVertexIndex; j++)
                         {
                             m_Vertices.Add(array[(int)j]);
                         }
@@ -508,20 +502,20 @@ namespace D2DEngine
             {
                 checked
                 {
-                    var num = (uint)triangles.Length;
-                    var num2 = (uint)(num - 1L);
-                    for (var i = 0u; i <= num2; i++)
+                    var count = (uint)triangles.Length;
+                    var lastIndex = (uint)(count - 1L);
+                    for (var i = 0u; i <= lastIndex; i++)
                     {
                         var triangle = triangles[(int)i];
-                        var value = new RawVector2(triangle.Point2.X - triangle.Point1.X, triangle.Point2.Y - triangle.Point1.Y);
-                        var value2 = new RawVector2(triangle.Point3.X - triangle.Point2.X, triangle.Point3.Y - triangle.Point2.Y);
+                        var edge1 = new RawVector2(triangle.Point2.X - triangle.Point1.X, triangle.Point2.Y - triangle.Point1.Y);
+                        var edge2 = new RawVector2(triangle.Point3.X - triangle.Point2.X, triangle.Point3.Y - triangle.Point2.Y);
                         triangle.Point1 = D2DExtruder.SnapPoint(triangle.Point1);
                         triangle.Point2 = D2DExtruder.SnapPoint(triangle.Point2);
                         triangle.Point3 = D2DExtruder.SnapPoint(triangle.Point3);
                         // Winding is worked out from the points before snapping. Triangles with a
                         // negative cross product get two corners swapped, so every front triangle
                         // ends up with the same winding.
-                        if (value.X * value2.Y - value.Y * value2.X < 0f)
+                        if (edge1.X * edge2.Y - edge1.Y * edge2.X < 0f)
                         {
                             var point = triangle.Point1;
                             triangle.Point1 = triangle.Point2;
@@ -543,8 +537,8 @@ namespace D2DEngine
                         array[3].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
                         array[4].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
                         array[5].Normal = new GraphicsVector(0.0f, 0.0f, 1.0f);
-                        var num3 = (uint)(array.Length - 1L);
-                        for (var j = 0u; j <= num3; j++)
+                        var lastVertexIndex = (uint)(array.Length - 1L);
+                        for (var j = 0u; j <= lastVertexIndex; j++)
                         {
                             m_Vertices.Add(array[(int)j]);
                         }
