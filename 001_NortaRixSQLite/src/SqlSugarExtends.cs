@@ -11,17 +11,13 @@ namespace NortaRix.SQLite
         /// </summary>
         public static ISqlSugarClient GetConncect<T>(this SqlSugarClient client)
         {
-            try
+            //clientSqlSugarClient当前数据库对象
+            var customAttribute = typeof(T).GetCustomAttribute<VZTenantAttribute>();
+            if (customAttribute != null)
             {
-                //clientSqlSugarClient当前数据库对象
-                var customAttribute = typeof(T).GetCustomAttribute<VZTenantAttribute>();
-                if (customAttribute != null)
-                {
-                    //如果有属该性换库Config
-                    return client.GetConnection(customAttribute.Name).CopyNew();
-                }
+                //如果有属该性换库Config
+                return client.GetConnection(customAttribute.Name).CopyNew();
             }
-            catch { throw; }
             //没属该性不换库,方法的末尾copy当前库防止一个对象多次切库
             return client.CopyNew();
         }
