@@ -34,11 +34,11 @@ public class D2D1Context : D3D11Context
 
     public override void EndRender()
     {
-        long tag = 0L;
+        long tag1 = 0L;
         long tag2 = 0L;
         // TryEndDraw returns the result instead of throwing. A failure is only logged with its hex
         // code and is not rethrown, so rendering carries on.
-        global::SharpDX.Result result = m_D2Context.TryEndDraw(out tag, out tag2);
+        global::SharpDX.Result result = m_D2Context.TryEndDraw(out tag1, out tag2);
         if (!result.Success)
         {
             GraphicsLogging.WriteError(new Exception("EndDraw: " + Conversion.Hex(result.Code)), "EndRender");
@@ -116,8 +116,8 @@ public class D2D1Context : D3D11Context
         {
             return;
         }
-        D2D1Brush d2D1Brush = ((props.FillBrush != null) ? ((D2D1Brush)props.FillBrush.GetResource()) : null);
-        D2D1Brush d2D1Brush2 = ((props.StrokeBrush != null) ? ((D2D1Brush)props.StrokeBrush.GetResource()) : null);
+        D2D1Brush fillBrush = ((props.FillBrush != null) ? ((D2D1Brush)props.FillBrush.GetResource()) : null);
+        D2D1Brush strokeBrush = ((props.StrokeBrush != null) ? ((D2D1Brush)props.StrokeBrush.GetResource()) : null);
         D2D1StrokeStyle d2D1StrokeStyle = ((props.StrokeStyle != null) ? ((D2D1StrokeStyle)props.StrokeStyle.GetResource()) : null);
         RawRectangleF bounds = default(RawRectangleF);
         bounds = d2D1Shape.Geometry.GetBounds();
@@ -127,19 +127,19 @@ public class D2D1Context : D3D11Context
         {
             // The last argument is a flattening tolerance of 1.
             RawRectangleF widenedBounds = d2D1Shape.Geometry.GetWidenedBounds(props.StrokeWidth, d2D1StrokeStyle.StrokeStyle, 1f);
-            float num = bounds.Right - bounds.Left;
-            float num2 = bounds.Bottom - bounds.Top;
-            float num3 = widenedBounds.Right - widenedBounds.Left;
-            float num4 = widenedBounds.Bottom - widenedBounds.Top;
-            float num5 = num3 / num;
-            float num6 = num4 / num2;
+            float width = bounds.Right - bounds.Left;
+            float height = bounds.Bottom - bounds.Top;
+            float widenedWidth = widenedBounds.Right - widenedBounds.Left;
+            float widenedHeight = widenedBounds.Bottom - widenedBounds.Top;
+            float widenRatioX = widenedWidth / width;
+            float widenRatioY = widenedHeight / height;
             // The transform is only built when the stroke changes the bounds.
-            if (num5 != 1f || num6 != 1f)
+            if (widenRatioX != 1f || widenRatioY != 1f)
             {
                 D2D1Device d2D1Device = (D2D1Device)m_Device;
                 RawMatrix3x2 transform = default(RawMatrix3x2);
-                transform.M11 = 1f / num5;
-                transform.M22 = 1f / num6;
+                transform.M11 = 1f / widenRatioX;
+                transform.M22 = 1f / widenRatioY;
                 transform.M31 = 0f - widenedBounds.Left;
                 transform.M32 = 0f - widenedBounds.Top;
                 transformedGeometry = new TransformedGeometry(d2D1Device.Factory, d2D1Shape.Geometry, transform);
@@ -150,18 +150,18 @@ public class D2D1Context : D3D11Context
                 }
             }
         }
-        if (d2D1Brush != null)
+        if (fillBrush != null)
         {
             // Fill and stroke brushes are fitted to the transformed bounds when a transform was
             // applied.
-            d2D1Brush.Resize(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top);
-            m_D2Context.FillGeometry(geometry, d2D1Brush.Brush);
+            fillBrush.Resize(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top);
+            m_D2Context.FillGeometry(geometry, fillBrush.Brush);
         }
         // Stroking needs a positive width, a stroke brush and a style.
-        if (props.StrokeWidth > 0f && d2D1Brush2 != null && d2D1StrokeStyle != null)
+        if (props.StrokeWidth > 0f && strokeBrush != null && d2D1StrokeStyle != null)
         {
-            d2D1Brush2.Resize(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top);
-            m_D2Context.DrawGeometry(geometry, d2D1Brush2.Brush, props.StrokeWidth, d2D1StrokeStyle.StrokeStyle);
+            strokeBrush.Resize(bounds.Left, bounds.Top, bounds.Right - bounds.Left, bounds.Bottom - bounds.Top);
+            m_D2Context.DrawGeometry(geometry, strokeBrush.Brush, props.StrokeWidth, d2D1StrokeStyle.StrokeStyle);
         }
         // Only the per-call transformed geometry is disposed here. The shape's own geometry is
         // left alone.
@@ -208,10 +208,10 @@ public class D2D1Context : D3D11Context
         D2D1StrokeStyle d2D1StrokeStyle = (D2D1StrokeStyle)props.StrokeStyle.GetResource();
         if (d2D1StrokeStyle != null)
         {
-            RawVector2 point = new RawVector2(props.Point0.X, props.Point0.Y);
-            RawVector2 point2 = new RawVector2(props.Point1.X, props.Point1.Y);
+            RawVector2 point0 = new RawVector2(props.Point0.X, props.Point0.Y);
+            RawVector2 point1 = new RawVector2(props.Point1.X, props.Point1.Y);
             // The brush is not resized here, so it keeps whatever transform was last set on it.
-            m_D2Context.DrawLine(point, point2, d2D1Brush.Brush, props.StrokeWidth, d2D1StrokeStyle.StrokeStyle);
+            m_D2Context.DrawLine(point0, point1, d2D1Brush.Brush, props.StrokeWidth, d2D1StrokeStyle.StrokeStyle);
         }
     }
 
