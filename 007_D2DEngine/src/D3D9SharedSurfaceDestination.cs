@@ -147,8 +147,6 @@ namespace D2DEngine
 
         public override GraphicsFrame GetNextFrame()
         {
-            D3D9SharedSurface ss = null;
-
             // The check outside the lock is only a fast path; the repeat inside the lock decides.
             if (m_ReadQueue.Count > 0) {
                 lock (m_ReadQueue) {
@@ -158,7 +156,7 @@ namespace D2DEngine
                 }
             }
 
-            return ss;
+            return null;
         }
 
         public override void ReturnFrame(GraphicsFrame s)
