@@ -91,10 +91,10 @@ namespace NortaRix.Office
 		/// </summary>
 		protected void DoCacheNearBy(int index)
 		{
-			int s1 = index - 2;
-			int e1 = index + 1;
+			int firstBefore = index - 2;
+			int firstAfter = index + 1;
 
-			for (int i = s1; i < index; i++)
+			for (int i = firstBefore; i < index; i++)
 			{
 				Task.Factory.StartNew((arg) =>
 				{
@@ -102,7 +102,7 @@ namespace NortaRix.Office
 					GetPage(page);
 				}, i);
 			}
-			for (int i = e1; i < e1 + 2; i++)
+			for (int i = firstAfter; i < firstAfter + 2; i++)
 			{
 				Task.Factory.StartNew((arg) =>
 				{
