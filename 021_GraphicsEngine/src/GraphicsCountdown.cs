@@ -41,10 +41,10 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
         // A value that cannot be parsed is read as 0, so assigning 0 over it still counts as a
         // change.
         set { long.TryParse(GetProperty(DURATION_PROPERTY)?.Value?.ToString() ?? "0", out long current);
-            bool flag = (current != value);
+            bool changed = (current != value);
             GetProperty(DURATION_PROPERTY).Value = value;
             // Any real change stops a running countdown and resets its display.
-            if (flag) { OnDataChanged(); }
+            if (changed) { OnDataChanged(); }
         }
     }
 
@@ -53,9 +53,9 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
     {
         get { return Convert.ToInt64(GetProperty(START_PROPERTY).Value); }
         set { long.TryParse(GetProperty(START_PROPERTY)?.Value?.ToString() ?? "0", out long current);
-            bool flag = (current != value);
+            bool changed = (current != value);
             GetProperty(START_PROPERTY).Value = value;
-            if (flag) { OnDataChanged(); }
+            if (changed) { OnDataChanged(); }
         }
     } 
 
@@ -64,9 +64,9 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
         get { return Convert.ToBoolean(GetProperty(REVERSE_PROPERTY).Value); }
         // Compared as lowercase text because the stored value may be a bool or a string such as
         // "True".
-        set { bool flag = (GetProperty(REVERSE_PROPERTY)?.Value?.ToString()?.ToLower() != value.ToString().ToLower());
+        set { bool changed = (GetProperty(REVERSE_PROPERTY)?.Value?.ToString()?.ToLower() != value.ToString().ToLower());
             GetProperty(REVERSE_PROPERTY).Value = value;
-            if (flag) { OnDataChanged(); }
+            if (changed) { OnDataChanged(); }
         }
     }
 
@@ -76,9 +76,9 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
         get { return (GetProperty(FORMAT_PROPERTY).Value != null) ? GetProperty(FORMAT_PROPERTY).Value.ToString() : ""; }
         set
         {
-            bool flag = (GetProperty(FORMAT_PROPERTY).Value as string != value);
+            bool changed = (GetProperty(FORMAT_PROPERTY).Value as string != value);
             GetProperty(FORMAT_PROPERTY).Value = value;
-            if (flag) { OnDataChanged(); }
+            if (changed) { OnDataChanged(); }
         }
     }
 
@@ -122,14 +122,14 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
     private void OnDataChanged()
     {
-        bool flag = (timer?.Enabled ?? false);
-        if (flag) { StopCountdown(null, true); }
+        bool running = (timer?.Enabled ?? false);
+        if (running) { StopCountdown(null, true); }
     }
 
     public void StartCountdown(TextObjectBase textObject)
     {
-        bool flag = ((bool)(textObject != null));
-        if (flag)
+        bool hasTextObject = (textObject != null);
+        if (hasTextObject)
         {
             // Removing before adding keeps exactly one subscription per text object however often
             // it is started.
@@ -150,8 +150,8 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
             return;
         }
 
-        bool flag2 = (State == GraphicsCountdownState.Stopped); 
-        if (flag2)
+        bool isStopped = (State == GraphicsCountdownState.Stopped); 
+        if (isStopped)
         {
             // Not reversed counts down from Start+Duration to Start; reversed counts up from Start
             // to Start+Duration. Example: Start 0, Duration 600,000,000 shows 60 s down to 0.
@@ -166,8 +166,8 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
             // A zero or negative duration shows the initial value once and returns to Stopped
             // without running the timer.
-            bool flag3 = (Duration > 0);
-            if (flag3)
+            bool hasDuration = (Duration > 0);
+            if (hasDuration)
             {
                 timer.Start();
                 return;
@@ -178,15 +178,15 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
     public void Pause(TextObjectBase textObject)
     {
-        bool flag = (textObject != null);
-        if (flag)
+        bool hasTextObject = (textObject != null);
+        if (hasTextObject)
         {
             ValueChanged -= new EventHandler<string>(textObject.Countdown_ValueChanged);
             ValueChanged += new EventHandler<string>(textObject.Countdown_ValueChanged);
         }
 
-        bool flag2 = (State == GraphicsCountdownState.Playing);
-        if (flag2)
+        bool isPlaying = (State == GraphicsCountdownState.Playing);
+        if (isPlaying)
         {
             State = GraphicsCountdownState.Paused;
             timer?.Stop();
@@ -197,15 +197,15 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
     public void StopCountdown(TextObjectBase textObject, bool reset)
     {
-        bool flag = (textObject != null);
-        if (flag) 
+        bool hasTextObject = (textObject != null);
+        if (hasTextObject) 
         {
             ValueChanged -= new EventHandler<string>(textObject.Countdown_ValueChanged);
             ValueChanged += new EventHandler<string>(textObject.Countdown_ValueChanged);
         }
 
-        bool flag2 = (State == GraphicsCountdownState.Stopped);
-        if (!flag2)
+        bool isStopped = (State == GraphicsCountdownState.Stopped);
+        if (!isStopped)
         {
             State = GraphicsCountdownState.Stopped;
             timer.Stop();
@@ -227,8 +227,8 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
     private void FormatDisplay()
     {
-        bool flag = (!string.IsNullOrEmpty(Format));
-        DisplayFormatTimeSpan = (flag) ? FormatBigmmss(DisplayTimeSpan, Format) : "";
+        bool hasFormat = (!string.IsNullOrEmpty(Format));
+        DisplayFormatTimeSpan = (hasFormat) ? FormatBigmmss(DisplayTimeSpan, Format) : "";
     }
     
     private void Countdown()
@@ -265,22 +265,22 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
     /// </summary>
     private static string FormatBigmmss(TimeSpan ts, string format)
     {
-        bool flag = (string.IsNullOrEmpty(format));
-        if (flag) { return ts.ToString(); }
+        bool noFormat = (string.IsNullOrEmpty(format));
+        if (noFormat) { return ts.ToString(); }
 
         var formatToken = format.Replace("'", "");
-        bool flag2 = (formatToken.IndexOf("mm") == 0);
-        if (flag2)
+        bool startsWithMinutes = (formatToken.IndexOf("mm") == 0);
+        if (startsWithMinutes)
         {
             string formatSec = formatToken.Replace("mm", "");
-            bool flag3 = (formatSec.IndexOf(":") == 0); if (flag3) { formatSec = formatSec.Remove(0, 1); }
+            bool startsWithColon = (formatSec.IndexOf(":") == 0); if (startsWithColon) { formatSec = formatSec.Remove(0, 1); }
             string sec = ts.ToString(formatSec);
             sec = (string.IsNullOrEmpty(formatSec)) ? "" : (":" + sec);
 
             var mins = ts.TotalMinutes; mins = Math.Floor(mins);
             string minsTxt = string.Format("{0:0}", mins);
             // Minutes are padded to at least two digits; three or more are left as they are.
-            bool flag4 = (minsTxt?.Length == 1); if (flag4) { minsTxt = "0" + minsTxt; }
+            bool singleDigit = (minsTxt?.Length == 1); if (singleDigit) { minsTxt = "0" + minsTxt; }
 
             return minsTxt + sec;
         }
@@ -295,7 +295,7 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
     private static TimeSpan ParseBigmmss(string text, string format)
     {
-        bool flag = (!string.IsNullOrEmpty(format)); if (flag) { format = format.Replace("'", ""); }
+        bool hasFormat = (!string.IsNullOrEmpty(format)); if (hasFormat) { format = format.Replace("'", ""); }
         string[] stToken = text.Split(':');
 
         double min = 0;
@@ -303,8 +303,8 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
 
         // Formats that do not start with "mm" parse exactly; otherwise the text is split into
         // minutes and seconds. Example: "125:30" gives 7,530,000 ms.
-        bool flag2 = (!string.IsNullOrEmpty(format)) && (format.IndexOf("mm") != 0);
-        if (flag2)
+        bool exactFormat = (!string.IsNullOrEmpty(format)) && (format.IndexOf("mm") != 0);
+        if (exactFormat)
         {
             format = format.Replace(":", "':'");
             return TimeSpan.ParseExact(text, format, null);
@@ -328,8 +328,8 @@ public class GraphicsCountdown : GraphicsProperties, ICloneable
     public object Clone()
     {
         // Only the stored settings are copied; state, display, events and sourceId are not.
-        var gc = new GraphicsCountdown(Duration, Start, Reverse, Format);
-        return gc;
+        var clone = new GraphicsCountdown(Duration, Start, Reverse, Format);
+        return clone;
     }
 }
 
