@@ -61,34 +61,34 @@ namespace GraphicsEngine
             closureDevice.grapDevice = dev;
             m_CacheFilenames = new List<string>();
             m_Cache = closureDevice.grapDevice.BitmapCache;
-            string xml = ReadXML(strDirName + "/document.xml");
-            Init(xml);
-            string xml2 = ReadXML(strDirName + "/resources.xml");
+            string documentXml = ReadXML(strDirName + "/document.xml");
+            Init(documentXml);
+            string resourcesXml = ReadXML(strDirName + "/resources.xml");
             var xmlDocument = new XmlDocument();
-            xmlDocument.LoadXml(xml2);
+            xmlDocument.LoadXml(resourcesXml);
             foreach (XmlNode xmlNode in xmlDocument.SelectNodes("resources/resource"))
             {
-                var namedItem = xmlNode.Attributes.GetNamedItem("filename");
-                bool flag = namedItem != null;
-                if (flag)
+                var filenameAttribute = xmlNode.Attributes.GetNamedItem("filename");
+                bool hasFilename = filenameAttribute != null;
+                if (hasFilename)
                 {
-                    var innerText = namedItem.InnerText;
-                    var list = new List<GraphicsBitmapResource>();
+                    var filename = filenameAttribute.InnerText;
+                    var bitmaps = new List<GraphicsBitmapResource>();
                     foreach (XmlNode sourceNode in xmlNode.SelectNodes("source"))
                     {
                         var closureXmlNodeDevice = new ClosureXmlNodeDevice();
                         closureXmlNodeDevice.device = closureDevice;
                         closureXmlNodeDevice.xmlNode = sourceNode;
-                        var namedItem2 =
+                        var guidAttribute =
                             closureXmlNodeDevice.xmlNode.Attributes.GetNamedItem("guid");
                         // Sources without a valid GUID attribute are skipped, since the GUID is
                         // also the data file name.
-                        bool flag2 = namedItem2 != null && Guid.TryParse(namedItem2.InnerText, out _);
-                        if (flag2)
+                        bool hasValidGuid = guidAttribute != null && Guid.TryParse(guidAttribute.InnerText, out _);
+                        if (hasValidGuid)
                         {
                             var closureStream = new ClosureStream();
                             closureStream.clsXmlNodeDevice = closureXmlNodeDevice;
-                            closureStream.stream = ReadStream(strDirName + "/" + namedItem2.InnerText);
+                            closureStream.stream = ReadStream(strDirName + "/" + guidAttribute.InnerText);
                             try
                             {
                                 var clsBitmapStream = new ClosureBitmapStream();
@@ -106,25 +106,25 @@ namespace GraphicsEngine
                                 clsBitmapStream.clsStream.stream.Position = 0L;
                                 // Length minus 1 plus 1 is just the length; checked casts throw on
                                 // files over int.MaxValue bytes.
-                                var array = new byte[checked(
+                                var sourceData = new byte[checked(
                                     (int)(checked(clsBitmapStream.clsStream.stream.Length - 1L) +
                                           1L))];
-                                clsBitmapStream.clsStream.stream.Read(array, 0, array.Length);
-                                clsBitmapStream.grapBitmap.SourceData = array;
-                                list.Add(clsBitmapStream.grapBitmap);
+                                clsBitmapStream.clsStream.stream.Read(sourceData, 0, sourceData.Length);
+                                clsBitmapStream.grapBitmap.SourceData = sourceData;
+                                bitmaps.Add(clsBitmapStream.grapBitmap);
                             }
                             finally
                             {
-                                ((IDisposable)closureStream.stream)?.Dispose();
+                                closureStream.stream?.Dispose();
                             }
                         }
                     }
 
-                    GraphicsLogging.WriteInfo(innerText, "DocumentBitmapAdd");
+                    GraphicsLogging.WriteInfo(filename, "DocumentBitmapAdd");
                     // Each file name is recorded so Dispose can remove exactly the entries this
                     // document added to the shared cache.
-                    m_Cache.AddFromDocument(innerText, list.ToArray());
-                    m_CacheFilenames.Add(innerText);
+                    m_Cache.AddFromDocument(filename, bitmaps.ToArray());
+                    m_CacheFilenames.Add(filename);
                 }
             }
 
@@ -143,10 +143,10 @@ namespace GraphicsEngine
         {
             if (m_CacheFilenames != null && m_Cache != null)
             {
-                foreach (var add in m_CacheFilenames)
+                foreach (var filename in m_CacheFilenames)
                 {
-                    GraphicsLogging.WriteInfo(add, "DocumentBitmapRemove");
-                    m_Cache.RemoveFromDocument(add);
+                    GraphicsLogging.WriteInfo(filename, "DocumentBitmapRemove");
+                    m_Cache.RemoveFromDocument(filename);
                 }
             }
 
@@ -157,9 +157,9 @@ namespace GraphicsEngine
         {
             string szPath = "/thumbnail.png";
 
-            bool flag = z.PartExists(new Uri(szPath, UriKind.Relative));
+            bool partExists = z.PartExists(new Uri(szPath, UriKind.Relative));
             byte[] result;
-            if (flag)
+            if (partExists)
             {
                 using (var stream = ReadStream(z, szPath))
                 {
@@ -178,13 +178,13 @@ namespace GraphicsEngine
 
         private static byte[] GetThumbnailInternal(string strDir)
         {
-            string text = "/thumbnail.png";
-            if (!File.Exists(strDir + text))
+            string thumbnailName = "/thumbnail.png";
+            if (!File.Exists(strDir + thumbnailName))
             {
                 return null;
             }
 
-            using (var stream = new FileStream(strDir + text, FileMode.Open, FileAccess.Read))
+            using (var stream = new FileStream(strDir + thumbnailName, FileMode.Open, FileAccess.Read))
             {
                 var array = new byte[checked((int)(checked(stream.Length - 1L) + 1L))];
                 stream.Read(array, 0, array.Length);
@@ -244,80 +244,78 @@ namespace GraphicsEngine
         public override void Save(string strDirName)
         {
             var xmlDocument = new XmlDocument();
-            XmlNode xmlNode = xmlDocument.CreateElement("resources");
-            var xmlNodeList = m_Document.SelectNodes("//Bitmap");
-            var uRLsInUse = m_Cache.GetURLsInUse();
-            foreach (var text in uRLsInUse)
+            XmlNode resourcesNode = xmlDocument.CreateElement("resources");
+            var bitmapNodes = m_Document.SelectNodes("//Bitmap");
+            var urlsInUse = m_Cache.GetURLsInUse();
+            foreach (var url in urlsInUse)
             {
                 var guid = Guid.NewGuid();
-                var text2 = text;
-                bool generalize = m_Generalize;
-                if (generalize)
+                var filename = url;
+                if (m_Generalize)
                 {
-                    text2 = guid + "\\" + Path.GetFileName(text);
-                    foreach (XmlNode bitmapNode in xmlNodeList)
+                    filename = guid + "\\" + Path.GetFileName(url);
+                    foreach (XmlNode bitmapNode in bitmapNodes)
                     {
                         var namedItem = bitmapNode.Attributes.GetNamedItem("Source");
-                        bool flag3 = namedItem != null &&
-                                     Operators.CompareString(namedItem.InnerText, text, TextCompare: false) ==
+                        bool isSameUrl = namedItem != null &&
+                                     Operators.CompareString(namedItem.InnerText, url, TextCompare: false) ==
                                      0;
-                        if (flag3)
+                        if (isSameUrl)
                         {
-                            namedItem.InnerText = text2;
+                            namedItem.InnerText = filename;
                         }
                     }
                 }
 
-                var xmlNode2 = xmlDocument.CreateElement("resource");
-                var xmlAttribute = xmlDocument.CreateAttribute("filename");
-                xmlAttribute.InnerText = text2;
-                xmlNode2.Attributes.Append(xmlAttribute);
-                var resources = m_Cache.GetResources(text);
-                var num = checked(resources.Length - 1);
-                for (var j = 0; j <= num; j = checked(j + 1))
+                var resourceNode = xmlDocument.CreateElement("resource");
+                var filenameAttribute = xmlDocument.CreateAttribute("filename");
+                filenameAttribute.InnerText = filename;
+                resourceNode.Attributes.Append(filenameAttribute);
+                var resources = m_Cache.GetResources(url);
+                var lastIndex = checked(resources.Length - 1);
+                for (var j = 0; j <= lastIndex; j = checked(j + 1))
                 {
                     // Sources with neither kept bytes nor an existing file are left out of
                     // resources.xml.
-                    bool flag = resources[j].SourceData != null || File.Exists(resources[j].Source);
-                    if (flag)
+                    bool hasSource = resources[j].SourceData != null || File.Exists(resources[j].Source);
+                    if (hasSource)
                     {
-                        var xmlNode3 = xmlDocument.CreateElement("source");
-                        var guid2 = Guid.NewGuid();
-                        var xmlAttribute2 = xmlDocument.CreateAttribute("guid");
-                        xmlAttribute2.InnerText = guid2.ToString();
-                        xmlNode3.Attributes.Append(xmlAttribute2);
-                        var text3 = resources[j].Source;
-                        bool generalize2 = m_Generalize;
-                        if (generalize2)
+                        var sourceNode = xmlDocument.CreateElement("source");
+                        var sourceGuid = Guid.NewGuid();
+                        var guidAttribute = xmlDocument.CreateAttribute("guid");
+                        guidAttribute.InnerText = sourceGuid.ToString();
+                        sourceNode.Attributes.Append(guidAttribute);
+                        var sourcePath = resources[j].Source;
+                        if (m_Generalize)
                         {
-                            text3 = guid + "\\" + Path.GetFileName(resources[j].Source);
+                            sourcePath = guid + "\\" + Path.GetFileName(resources[j].Source);
                         }
 
-                        xmlNode3.InnerText = text3;
-                        var array = resources[j].SourceData;
-                        bool flag2 = array == null;
-                        if (flag2)
+                        sourceNode.InnerText = sourcePath;
+                        var data = resources[j].SourceData;
+                        bool noSourceData = data == null;
+                        if (noSourceData)
                         {
-                            array = File.ReadAllBytes(resources[j].Source);
+                            data = File.ReadAllBytes(resources[j].Source);
                         }
 
                         // Each source is written under its own new GUID, matching the guid
                         // attribute the loader reads.
-                        WriteBinary(strDirName + "/" + guid2, array);
-                        xmlNode2.AppendChild(xmlNode3);
+                        WriteBinary(strDirName + "/" + sourceGuid, data);
+                        resourceNode.AppendChild(sourceNode);
                     }
                 }
 
-                xmlNode.AppendChild(xmlNode2);
+                resourcesNode.AppendChild(resourceNode);
             }
 
-            xmlDocument.AppendChild(xmlNode);
+            xmlDocument.AppendChild(resourcesNode);
             WriteXML(strDirName + "/resources.xml", xmlDocument.OuterXml);
             var xml = ToXML();
             WriteXML(strDirName + "/document.xml", xml);
             // The thumbnail is written only when one is set.
-            bool flag4 = m_Thumbnail != null;
-            if (flag4)
+            bool hasThumbnail = m_Thumbnail != null;
+            if (hasThumbnail)
             {
                 WriteBinary(strDirName + "/thumbnail.png", m_Thumbnail);
             }
@@ -328,11 +326,11 @@ namespace GraphicsEngine
             WriteBinary(filename, Encoding.UTF8.GetBytes(xml));
         }
 
-        private void WriteBinary(string filename, byte[] bites)
+        private void WriteBinary(string filename, byte[] bytes)
         {
             using (var fileStream = new FileStream(filename, FileMode.Create))
             {
-                fileStream.Write(bites, 0, bites.Length);
+                fileStream.Write(bytes, 0, bytes.Length);
             }
         }
 
