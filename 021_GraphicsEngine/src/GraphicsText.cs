@@ -146,9 +146,8 @@ namespace GraphicsEngine
 			if (!this.m_Editing)
 			{
 				this.m_Editing = true;
-				string text = this.m_Text;
 				this.m_SelectionStart = 0;
-				this.m_SelectionLength = text.Length;
+				this.m_SelectionLength = this.m_Text.Length;
 			}
 		}
 
@@ -177,25 +176,24 @@ namespace GraphicsEngine
 		{
 			using (GraphicsClipboard graphicsClipboard = GraphicsClipboard.FromClipboard(u))
 			{
-				string text = graphicsClipboard.GetText();
-				if (!string.IsNullOrEmpty(text))
+				string clipboardText = graphicsClipboard.GetText();
+				if (!string.IsNullOrEmpty(clipboardText))
 				{
-					string text2 = this.m_Text;
+					string newText = this.m_Text;
 					// Clamps a caret left past the end before inserting.
-					if (this.m_SelectionStart > text2.Length)
+					if (this.m_SelectionStart > newText.Length)
 					{
-						this.m_SelectionStart = text2.Length;
+						this.m_SelectionStart = newText.Length;
 					}
 					if (this.m_SelectionLength > 0)
 					{
-						text2 = this.DeleteSelection(text2);
+						newText = this.DeleteSelection(newText);
 					}
 					// The caret moves before Text is set, as in KeyPress, so the setter leaves it
 					// in place.
-					text2 = text2.Insert(this.m_SelectionStart, text);
-					int selectionStart = this.m_SelectionStart;
-					this.m_SelectionStart = checked(selectionStart + text.Length);
-					this.Text = text2;
+					newText = newText.Insert(this.m_SelectionStart, clipboardText);
+					this.m_SelectionStart = checked(this.m_SelectionStart + clipboardText.Length);
+					this.Text = newText;
 					this.OnTextChangedEvent();
 				}
 			}
@@ -230,8 +228,7 @@ namespace GraphicsEngine
 				}
 				if (cut)
 				{
-					string text = this.m_Text;
-					text = this.Text = this.DeleteSelection(text);
+					this.Text = this.DeleteSelection(this.m_Text);
 					this.OnTextChangedEvent();
 				}
 			}
@@ -248,16 +245,14 @@ namespace GraphicsEngine
 				case GraphicsCommandKey.Left:
 					if (this.m_SelectionStart > 0)
 					{
-						int selectionStart = this.m_SelectionStart;
-						this.m_SelectionStart = checked(selectionStart - 1);
+						this.m_SelectionStart = checked(this.m_SelectionStart - 1);
 					}
 					this.m_SelectionLength = 0;
 					break;
 				case GraphicsCommandKey.Right:
 					if (this.m_SelectionStart < this.m_Text.Length)
 					{
-						int selectionStart = this.m_SelectionStart;
-						this.m_SelectionStart = checked(selectionStart + 1);
+						this.m_SelectionStart = checked(this.m_SelectionStart + 1);
 					}
 					this.m_SelectionLength = 0;
 					break;
@@ -331,18 +326,17 @@ namespace GraphicsEngine
 					// use CRLF.
 					if (!char.IsControl(key) || Operators.CompareString(Conversions.ToString(key), "\r", false) == 0)
 					{
-						string text2 = key.ToString();
+						string inserted = key.ToString();
 						if (Operators.CompareString(Conversions.ToString(key), "\r", false) == 0)
 						{
-							text2 = "\r\n";
+							inserted = "\r\n";
 						}
 						if (this.m_SelectionLength > 0)
 						{
 							text = this.DeleteSelection(text);
 						}
-						text = text.Insert(this.m_SelectionStart, text2);
-						int selectionStart = this.m_SelectionStart;
-						this.m_SelectionStart = checked(selectionStart + text2.Length);
+						text = text.Insert(this.m_SelectionStart, inserted);
+						this.m_SelectionStart = checked(this.m_SelectionStart + inserted.Length);
 						this.Text = text;
 						this.OnTextChangedEvent();
 					}
@@ -364,21 +358,18 @@ namespace GraphicsEngine
 				{
 					return t;
 				}
-				int selectionStart = this.m_SelectionStart;
-				this.m_SelectionStart = checked(selectionStart - 1);
+				this.m_SelectionStart = checked(this.m_SelectionStart - 1);
 				length = 1;
 				if (this.m_SelectionStart > 0)
 				{
 					if (t.Length > this.m_SelectionStart && Operators.CompareString(t.Substring(checked(this.m_SelectionStart - 1), 2), "\r\n", false) == 0)
 					{
-						selectionStart = this.m_SelectionStart;
-						this.m_SelectionStart = checked(selectionStart - 1);
+						this.m_SelectionStart = checked(this.m_SelectionStart - 1);
 						length = 2;
 					}
 					else if (t.Length > checked(this.m_SelectionStart + 1) && Operators.CompareString(t.Substring(this.m_SelectionStart, 2), "\r\n", false) == 0)
 					{
-						selectionStart = this.m_SelectionStart;
-						this.m_SelectionStart = checked(selectionStart - 1);
+						this.m_SelectionStart = checked(this.m_SelectionStart - 1);
 					}
 				}
 			}
