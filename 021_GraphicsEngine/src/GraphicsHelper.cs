@@ -34,8 +34,8 @@ namespace GraphicsEngine
                     object[] attributes = value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(GraphicsFormatAttribute), true);
                     if (attributes.Length > 0)
                     {
-                        GraphicsFormatAttribute descriptionAttr = attributes[0] as GraphicsFormatAttribute;
-                        return new GraphicsSize(descriptionAttr.Width, descriptionAttr.Height);
+                        GraphicsFormatAttribute formatAttribute = attributes[0] as GraphicsFormatAttribute;
+                        return new GraphicsSize(formatAttribute.Width, formatAttribute.Height);
                     }
                 }
             }
@@ -160,12 +160,12 @@ namespace GraphicsEngine
         /// </summary>
         public static float[] AngleToPoints(float angle, float w, float h)
         {
-            float v = DegreesToRadians(angle);
+            float rad = DegreesToRadians(angle);
 
-            float f = (float)(Math.Pow(w, 2) + Math.Pow(h, 2));
+            float diagonalSquared = (float)(Math.Pow(w, 2) + Math.Pow(h, 2));
 
-            float newx0 = (float)(Math.Cos(v) * Math.Sqrt(f));
-            float newy0 = (float)(Math.Sin(v) * Math.Sqrt(f));
+            float newx0 = (float)(Math.Cos(rad) * Math.Sqrt(diagonalSquared));
+            float newy0 = (float)(Math.Sin(rad) * Math.Sqrt(diagonalSquared));
 
             float newx0over2 = newx0 / 2;
             float newy0over2 = newy0 / 2;
@@ -186,7 +186,7 @@ namespace GraphicsEngine
         public static float PointsToAngle(float x0, float y0, float x1, float y1)
         {
             float newx = x1 - x0;
-            float angle = RadiansToDegrees((float)Math.Atan2(y1 - y0, (double)newx));
+            float angle = RadiansToDegrees((float)Math.Atan2(y1 - y0, newx));
             if (angle < 0)
             {
                 angle += 360;
@@ -278,8 +278,8 @@ namespace GraphicsEngine
             using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 byte[] data = new byte[2];
-                int readed = fs.Read(data, 0, data.Length);
-                if (readed == data.Length)
+                int bytesRead = fs.Read(data, 0, data.Length);
+                if (bytesRead == data.Length)
                 {
                     if (data[0] == 'P' && data[1] == 'K')// 是一个ZIP文件
                         return true;
@@ -345,12 +345,12 @@ namespace GraphicsEngine
                     using (BinaryReader r = new BinaryReader(fs))
                     {
 
-                        string bx = r.ReadByte().ToString();
-                        byte buffer = r.ReadByte();
+                        string firstByte = r.ReadByte().ToString();
+                        byte secondByte = r.ReadByte();
                         // The two bytes are joined as decimal text, so 137 and 80 give "13780".
-                        string str = bx + buffer.ToString();
+                        string signature = firstByte + secondByte.ToString();
 
-                        switch (str)
+                        switch (signature)
                         {
                             case "255216":
                                 return System.Drawing.Imaging.ImageFormat.Jpeg;
@@ -390,28 +390,28 @@ namespace GraphicsEngine
             if (containerWidth >= containerHeight)
             {
                 szw = containerWidth;
-                double ration = (double)containerWidth / pixelWidth;
-                szh = (int)(ration * pixelHeight);
+                double ratio = (double)containerWidth / pixelWidth;
+                szh = (int)(ratio * pixelHeight);
 
                 if (szh > containerHeight)
                 {
                     szh = containerHeight;
-                    ration = (double)containerHeight / pixelHeight;
-                    szw = (int)(ration * pixelWidth);
+                    ratio = (double)containerHeight / pixelHeight;
+                    szw = (int)(ratio * pixelWidth);
                 }
             }
 
             else
             {
                 szh = containerHeight;
-                double ration = (double)containerHeight / pixelHeight;
-                szw = (int)(ration * pixelWidth);
+                double ratio = (double)containerHeight / pixelHeight;
+                szw = (int)(ratio * pixelWidth);
 
                 if (szw > containerWidth)
                 {
                     szw = containerWidth;
-                    ration = (double)containerWidth / pixelWidth;
-                    szh = (int)(ration * pixelHeight);
+                    ratio = (double)containerWidth / pixelWidth;
+                    szh = (int)(ratio * pixelHeight);
                 }
             }
             pixelWidth = szw;
