@@ -63,14 +63,14 @@ namespace GraphicsEngine
                 return null;
 
             // Only the first token with this index is used, and it ends at the first '}' after it.
-            string pstring = "{" + index + ":COUNT";
-            string ps = "}";
-            int sI = str.IndexOf(pstring);
+            string tokenStart = "{" + index + ":COUNT";
+            string tokenEnd = "}";
+            int sI = str.IndexOf(tokenStart);
             sIndex = sI;
             if (sI == -1)
                 return null;
 
-            int eI = str.IndexOf(ps, sI);
+            int eI = str.IndexOf(tokenEnd, sI);
             eIndex = eI;
             // When no '}' follows, eI is -1, so cLen is not positive and null is returned.
             int cLen = eI - sI + 1;
@@ -103,56 +103,56 @@ namespace GraphicsEngine
                 // is how the -1 written by ToFormat reads back.
                 if (p.StartsWith("s", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (long.TryParse(p1, out long p2))
-                        param.StartTS = TimeSpan.FromTicks(p2);
+                    string valueText = p.Remove(0, 1);
+                    if (long.TryParse(valueText, out long value))
+                        param.StartTS = TimeSpan.FromTicks(value);
                     else
                         return null;
                 }
                 else if (p.StartsWith("e", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (long.TryParse(p1, out long p2))
-                        param.EndTS = TimeSpan.FromTicks(p2);
+                    string valueText = p.Remove(0, 1);
+                    if (long.TryParse(valueText, out long value))
+                        param.EndTS = TimeSpan.FromTicks(value);
                     else
                         return null;
                 }
                 else if (p.StartsWith("o", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (int.TryParse(p1, out int p2))
-                        param.State = (GraphicsCountdownState)p2;
+                    string valueText = p.Remove(0, 1);
+                    if (int.TryParse(valueText, out int value))
+                        param.State = (GraphicsCountdownState)value;
                     else
                         return null;
                 }
                 else if (p.StartsWith("r", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (long.TryParse(p1, out long p2) && p2 > 0)
-                        param.PlayDT = ToDateTimeUseMillseconds(p2);
+                    string valueText = p.Remove(0, 1);
+                    if (long.TryParse(valueText, out long value) && value > 0)
+                        param.PlayDT = ToDateTimeUseMillseconds(value);
                     else
                         param.PlayDT = null;
                 }
                 else if (p.StartsWith("p", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (long.TryParse(p1, out long p2) && p2 > 0)
-                        param.PauseDT = ToDateTimeUseMillseconds(p2);
+                    string valueText = p.Remove(0, 1);
+                    if (long.TryParse(valueText, out long value) && value > 0)
+                        param.PauseDT = ToDateTimeUseMillseconds(value);
                     else
                         param.PauseDT = null;
                 }
                 else if (p.StartsWith("l", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    if (long.TryParse(p1, out long p2) && p2 > 0)
-                        param.LastTS = TimeSpan.FromTicks(p2);
+                    string valueText = p.Remove(0, 1);
+                    if (long.TryParse(valueText, out long value) && value > 0)
+                        param.LastTS = TimeSpan.FromTicks(value);
                     else
                         param.LastTS = null;
                 }
                 else if (p.StartsWith("f", StringComparison.OrdinalIgnoreCase))
                 {
-                    string p1 = p.Remove(0, 1);
-                    param.Format = p1;
+                    string valueText = p.Remove(0, 1);
+                    param.Format = valueText;
                 }
             }
             return param;
@@ -180,8 +180,8 @@ namespace GraphicsEngine
         /// </summary>
         public static string SaveOrUpdate(string input, CountdownParam param, int startIndex = -1, int index = 0)
         {
-            var param2 = ParseSrcString(input, index, out var start, out var end);
-            if (start > -1 && param2 != null)
+            var existing = ParseSrcString(input, index, out var start, out var end);
+            if (start > -1 && existing != null)
             {
                 //覆盖
                 string rStr = input.Remove(start, end - start + 1);
@@ -191,15 +191,15 @@ namespace GraphicsEngine
             else
             {
                 //添加
-                int index2 = startIndex;
-                if (index2 > input.Length)
-                    index2 = -1;
-                if (index2 == -1)
-                    index2 = input.Length;
-                if (index2 < 0)
-                    index2 = 0;
+                int insertIndex = startIndex;
+                if (insertIndex > input.Length)
+                    insertIndex = -1;
+                if (insertIndex == -1)
+                    insertIndex = input.Length;
+                if (insertIndex < 0)
+                    insertIndex = 0;
 
-                string rStr = input.Insert(index2, param.ToFormat(0));
+                string rStr = input.Insert(insertIndex, param.ToFormat(0));
                 return rStr;
 
             }
@@ -323,17 +323,17 @@ namespace GraphicsEngine
             }
 
             var toEnd = ((PlayDT.Value + originTS < now ? PlayDT.Value + originTS : now) - PlayDT.Value);
-            var d = !reverse ? toEnd + startTS : startTS - toEnd;
-            isEnd = d == this.EndTS;
-            return d;
+            var displayTS = !reverse ? toEnd + startTS : startTS - toEnd;
+            isEnd = displayTS == this.EndTS;
+            return displayTS;
         }
 
 
 
         public string ToFinalTSString()
         {
-            var d = FormatBigmmss(ToFinalTS(out bool isEnd, out double stopNowDiffMS), Format);
-            return d;
+            var text = FormatBigmmss(ToFinalTS(out bool isEnd, out double stopNowDiffMS), Format);
+            return text;
         }
 
         public TimeSpan ToFinalTS(out bool isEnd, out double stopNowDiffMS)
