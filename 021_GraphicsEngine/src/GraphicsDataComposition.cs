@@ -48,39 +48,39 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
 
     private IGraphicsData[] GetAllData()
     {
-        List<IGraphicsData> a = new List<IGraphicsData>();
+        List<IGraphicsData> allData = new List<IGraphicsData>();
         GraphicsObject[] objects = m_Composition.Objects;
         foreach (GraphicsObject graphicsObject in objects)
         {
             // Only objects inside layer compositions are collected; top-level objects' own data is
             // not included.
-            bool flag = graphicsObject is LayerObject;
-            if (flag)
+            bool isLayer = graphicsObject is LayerObject;
+            if (isLayer)
             {
-                GraphicsObject[] objects2 = ((LayerObject)graphicsObject).Composition.Objects;
-                for (int j = 0; j < objects2.Length; j = checked(j + 1))
+                GraphicsObject[] layerObjects = ((LayerObject)graphicsObject).Composition.Objects;
+                for (int j = 0; j < layerObjects.Length; j = checked(j + 1))
                 {
-                    IGraphicsData data = objects2[j].GetData();
-                    bool flag2 = data != null;
-                    if (flag2)
+                    IGraphicsData data = layerObjects[j].GetData();
+                    bool hasData = data != null;
+                    if (hasData)
                     {
-                        a.Add(data);
+                        allData.Add(data);
                     }
                 }
             }
         }
         // Reversed so the last layer's data comes first; GetItem returns the first name that
         // matches.
-        a.Reverse();
-        return a.ToArray();
+        allData.Reverse();
+        return allData.ToArray();
     }
 
     public void BeginUpdate()
     {
         // Nested BeginUpdate calls are ignored while an update is pending, so each data source
         // begins only once per batch.
-        bool flag = m_PendingUpdate == null;
-        if (flag)
+        bool noPendingUpdate = m_PendingUpdate == null;
+        if (noPendingUpdate)
         {
             GraphicsDataComposition.PendingUpdate pendingUpdate = new GraphicsDataComposition.PendingUpdate();
             pendingUpdate.Data = GetAllData();
@@ -112,8 +112,8 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
 
     public void ProcessTasks()
     {
-        bool flag = m_PendingUpdate == null;
-        if (flag) { return; }
+        bool noPendingUpdate = m_PendingUpdate == null;
+        if (noPendingUpdate) { return; }
 
         GraphicsDataComposition.PendingUpdate pendingUpdate = m_PendingUpdate;
         // Each case either moves to the next state and loops, or re-queues itself and returns to
@@ -126,7 +126,7 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                     {
                         bool isWaiting = false;
                         bool hasChanges = false;
-                        List<string> field = new List<string>();
+                        List<string> fields = new List<string>();
                         IGraphicsData[] data = pendingUpdate.Data;
                         foreach (IGraphicsData graphicsData in data)
                         {
@@ -140,10 +140,10 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                             if (graphicsData.HasChanges)
                             {
                                 hasChanges = true;
-                                field.AddRange(graphicsData.GetNames());
+                                fields.AddRange(graphicsData.GetNames());
                             }
                         }
-                        pendingUpdate.Fields = field.ToArray();
+                        pendingUpdate.Fields = fields.ToArray();
                         if (isWaiting)
                         {
                             m_Composition.AddTask(this);
@@ -190,8 +190,8 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                     }
                 case PendingUpdateState.InTransitionWait:
                     {
-                        bool storedOrHolding = pendingUpdate.InTimeline.StoppedOrHolding;
-                        if (!storedOrHolding)
+                        bool stoppedOrHolding = pendingUpdate.InTimeline.StoppedOrHolding;
+                        if (!stoppedOrHolding)
                         {
                             m_Composition.AddTask(this);
                             return;
@@ -201,12 +201,12 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                     }
                 case PendingUpdateState.OutTransition:
                     {
-                        IGraphicsData[] array = pendingUpdate.Data;
-                        for (int i = 0; i < array.Length; i = checked(i + 1))
+                        IGraphicsData[] data = pendingUpdate.Data;
+                        for (int i = 0; i < data.Length; i = checked(i + 1))
                         {
                             // Data is applied once the in transition finishes, before the out
                             // transition ends.
-                            array[i].EndUpdate();
+                            data[i].EndUpdate();
                         }
                         bool hasOutTimeline = pendingUpdate.OutTimeline != null;
                         pendingUpdate.State = (hasOutTimeline) ? PendingUpdateState.OutTransitionWait : PendingUpdateState.Completed;
@@ -214,8 +214,8 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                     }
                 case PendingUpdateState.OutTransitionWait:
                     {
-                        bool storedOrHolding2 = pendingUpdate.OutTimeline.StoppedOrHolding;
-                        if (!storedOrHolding2)
+                        bool stoppedOrHolding = pendingUpdate.OutTimeline.StoppedOrHolding;
+                        if (!stoppedOrHolding)
                         {
                             m_Composition.AddTask(this);
                             return;
@@ -225,12 +225,12 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
                     }
                 case PendingUpdateState.Completed:
                     {
-                        IGraphicsData[] array3 = pendingUpdate.Data;
-                        for (int k = 0; k < array3.Length; k = checked(k + 1))
+                        IGraphicsData[] data = pendingUpdate.Data;
+                        for (int k = 0; k < data.Length; k = checked(k + 1))
                         {
                             // EndUpdate is called a second time on every source in this path;
                             // sources must accept a repeated call.
-                            array3[k].EndUpdate();
+                            data[k].EndUpdate();
                         }
                         m_PendingUpdate = null;
                         return;
@@ -253,12 +253,12 @@ public class GraphicsDataComposition : IGraphicsData, IGraphicsTask
         foreach (IGraphicsData graphicsData in allData)
         {
             string[] names = graphicsData.GetNames();
-            foreach (string b in names)
+            foreach (string itemName in names)
             {
-                bool flag = Microsoft.VisualBasic.CompilerServices.Operators.CompareString(b, name, false) == 0;
-                if (flag)
+                bool matches = Microsoft.VisualBasic.CompilerServices.Operators.CompareString(itemName, name, false) == 0;
+                if (matches)
                 {
-                    return graphicsData.GetItem(b);
+                    return graphicsData.GetItem(itemName);
                 }
             }
         }
