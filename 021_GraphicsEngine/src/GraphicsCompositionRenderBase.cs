@@ -121,28 +121,28 @@ namespace GraphicsEngine
                 // Lock-free add: retry the combine until no other thread has swapped the delegate
                 // between the read and the compare-exchange.
                 ObjectPropertyChangedEventHandler handler = ObjectPropertyChangedEvent;
-                ObjectPropertyChangedEventHandler handler2;
+                ObjectPropertyChangedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    ObjectPropertyChangedEventHandler value2 = (ObjectPropertyChangedEventHandler)Delegate.Combine(handler2, value);
-                    handler = Interlocked.CompareExchange(ref ObjectPropertyChangedEvent, value2, handler2);
+                    expected = handler;
+                    ObjectPropertyChangedEventHandler combined = (ObjectPropertyChangedEventHandler)Delegate.Combine(expected, value);
+                    handler = Interlocked.CompareExchange(ref ObjectPropertyChangedEvent, combined, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
 
             remove
             {
                 // Lock-free remove using the same compare-exchange retry as add.
                 ObjectPropertyChangedEventHandler handler = ObjectPropertyChangedEvent;
-                ObjectPropertyChangedEventHandler handler2;
+                ObjectPropertyChangedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    ObjectPropertyChangedEventHandler value2 = (ObjectPropertyChangedEventHandler)Delegate.Remove(handler2, value);
-                    handler = Interlocked.CompareExchange(ref ObjectPropertyChangedEvent, value2, handler2);
+                    expected = handler;
+                    ObjectPropertyChangedEventHandler remaining = (ObjectPropertyChangedEventHandler)Delegate.Remove(expected, value);
+                    handler = Interlocked.CompareExchange(ref ObjectPropertyChangedEvent, remaining, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 
@@ -278,16 +278,16 @@ namespace GraphicsEngine
         /// </summary>
         private GraphicsObject[] FindAllObjects(string szName)
         {
-            var a = new List<GraphicsObject>();
+            var found = new List<GraphicsObject>();
 
             GraphicsCompositionBase gc = GetRootComposition();
             if (gc is GraphicsCompositionRenderBase)
             {
                 var rc = (GraphicsCompositionRenderBase)gc;
-                a.AddRange(rc.FindChildren(szName));
+                found.AddRange(rc.FindChildren(szName));
             }
 
-            return a.ToArray();
+            return found.ToArray();
         }
 
         public GraphicsObject[] GetAllObjects()
@@ -297,16 +297,16 @@ namespace GraphicsEngine
 
         private GraphicsObject[] FindChildren(string szName)
         {
-            var a = new List<GraphicsObject>();
+            var found = new List<GraphicsObject>();
 
-            GraphicsObject[] c = m_Objects;
-            foreach (GraphicsObject o in c)
+            GraphicsObject[] objects = m_Objects;
+            foreach (GraphicsObject o in objects)
             {
                 // Names are matched case-sensitively here, while CheckUniqueName compares them
                 // case-insensitively.
                 if (string.IsNullOrEmpty(szName) || Operators.CompareString(o.Name, szName, false) == 0)
                 {
-                    a.Add(o);
+                    found.Add(o);
                 }
 
                 if (o is LayerObject)
@@ -314,20 +314,20 @@ namespace GraphicsEngine
                     var lo = (LayerObject)o;
                     if (!((lo?.Composition) == (GraphicsCompositionLayer)null))
                     {
-                        a.AddRange(lo.Composition.FindChildren(szName));
+                        found.AddRange(lo.Composition.FindChildren(szName));
                     }
                 }
             }
 
-            return a.ToArray();
+            return found.ToArray();
         }
 
         public GraphicsObject FindObject(string szName)
         {
-            GraphicsObject[] a = FindAllObjects(szName);
-            if (a is object && a.Length > 0)
+            GraphicsObject[] found = FindAllObjects(szName);
+            if (found is object && found.Length > 0)
             {
-                return a[0];
+                return found[0];
             }
 
             return null;
@@ -360,10 +360,10 @@ namespace GraphicsEngine
                 return true;
             }
             {
-                var a = FindAllObjects(null);
-                if (a is object)
+                var all = FindAllObjects(null);
+                if (all is object)
                 {
-                    foreach (GraphicsObject o in a)
+                    foreach (GraphicsObject o in all)
                     {
                         if (!ReferenceEquals(o, excludeObject) && Operators.CompareString(o.Name.ToLower(), name.ToLower(), false) == 0)
                         {
@@ -382,29 +382,29 @@ namespace GraphicsEngine
         /// </summary>
         private int GetNextNumber(string baseName)
         {
-            int a = 1;
+            int next = 1;
             if (baseName is object)
             {
                 baseName = baseName.ToLower();
-                GraphicsObject[] d = FindAllObjects(null);
-                if (d is object)
+                GraphicsObject[] all = FindAllObjects(null);
+                if (all is object)
                 {
-                    foreach (GraphicsObject o in d)
+                    foreach (GraphicsObject o in all)
                     {
-                        string n = o.Name;
-                        if (!string.IsNullOrEmpty(n))
+                        string name = o.Name;
+                        if (!string.IsNullOrEmpty(name))
                         {
-                            if (n.ToLower().StartsWith(baseName))
+                            if (name.ToLower().StartsWith(baseName))
                             {
-                                n = n.Substring(baseName.Length);
-                                if (!string.IsNullOrEmpty(n))
+                                name = name.Substring(baseName.Length);
+                                if (!string.IsNullOrEmpty(name))
                                 {
-                                    int i = 0;
-                                    if (int.TryParse(n, out i))
+                                    int number = 0;
+                                    if (int.TryParse(name, out number))
                                     {
-                                        if (i >= a)
+                                        if (number >= next)
                                         {
-                                            a = i + 1;
+                                            next = number + 1;
                                         }
                                     }
                                 }
@@ -414,7 +414,7 @@ namespace GraphicsEngine
                 }
             }
 
-            return a;
+            return next;
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace GraphicsEngine
             var sb = new StringBuilder();
 
             // remove postfix numbers of base name
-            string b = baseName;
+            string stem = baseName;
             for (int i = baseName.Length - 1; i >= 0; i -= 1)
             {
                 if (char.IsNumber(baseName[i]))
@@ -436,26 +436,26 @@ namespace GraphicsEngine
                 }
                 else
                 {
-                    b = baseName.Substring(0, i + 1);
+                    stem = baseName.Substring(0, i + 1);
                     break;
                 }
             }
 
             // get next unique number
-            int n = GetNextNumber(b);
-            string c;
+            int number = GetNextNumber(stem);
+            string name;
             while (true)
             {
-                c = b + Conversions.ToString(n);
-                if (CheckUniqueName(c, excludeObject))
+                name = stem + Conversions.ToString(number);
+                if (CheckUniqueName(name, excludeObject))
                 {
                     break;
                 }
 
-                n += 1;
+                number += 1;
             }
 
-            return c;
+            return name;
         }
 
         /// <summary>
@@ -508,8 +508,8 @@ namespace GraphicsEngine
         {
             lock (m_SyncRoot)
             {
-                GraphicsObject[] d = m_Objects;
-                foreach (GraphicsObject o in d)
+                GraphicsObject[] objects = m_Objects;
+                foreach (GraphicsObject o in objects)
                 {
                     ComposeObject(o);
                 }
@@ -543,11 +543,11 @@ namespace GraphicsEngine
             {
                 lock (m_PendingTasksLock)
                 {
-                    Queue<IGraphicsTask> o = m_PendingTasks;
+                    Queue<IGraphicsTask> tasks = m_PendingTasks;
                     m_PendingTasks = new Queue<IGraphicsTask>();
-                    while (o.Count > 0)
+                    while (tasks.Count > 0)
                     {
-                        IGraphicsTask t = o.Dequeue();
+                        IGraphicsTask t = tasks.Dequeue();
                         try
                         {
                             t.Process();
@@ -568,18 +568,18 @@ namespace GraphicsEngine
                 m_Invalidated = InvalidatedType.Composition;
                 lock (m_SyncRoot)
                 {
-                    GraphicsObject[] o = m_Objects;
-                    foreach (GraphicsObject t in o)
+                    GraphicsObject[] objects = m_Objects;
+                    foreach (GraphicsObject o in objects)
                     {
                         try
                         {
                             // A failure in one object is logged under its name and the remaining
                             // objects still render.
-                            t.Render(m_Context);
+                            o.Render(m_Context);
                         }
                         catch (Exception ex)
                         {
-                            GraphicsLogging.WriteError(ex, t.Name + ".Render");
+                            GraphicsLogging.WriteError(ex, o.Name + ".Render");
                         }
                     }
                 }
@@ -649,8 +649,8 @@ namespace GraphicsEngine
 
         public void CheckUniqueNames()
         {
-            GraphicsObject[] list = m_Objects;
-            foreach (GraphicsObject o in list)
+            GraphicsObject[] objects = m_Objects;
+            foreach (GraphicsObject o in objects)
             {
                 if (!CheckUniqueName(o.Name, o))
                 {
@@ -698,29 +698,29 @@ namespace GraphicsEngine
         {
             lock (m_SyncRoot)
             {
-                var a = new List<GraphicsObject>();
-                a.AddRange(m_Objects);
-                if (!a.Contains(o))
+                var list = new List<GraphicsObject>();
+                list.AddRange(m_Objects);
+                if (!list.Contains(o))
                 {
                     return;
                 }
 
-                for (int i = 0, loopTo = a.Count - 1; i <= loopTo; i += 1)
+                for (int i = 0, loopTo = list.Count - 1; i <= loopTo; i += 1)
                 {
-                    if (ReferenceEquals(a[i], o))
+                    if (ReferenceEquals(list[i], o))
                     {
                         if (i <= 0)
                         {
                             break;
                         }
 
-                        a.Remove(o);
-                        a.Insert(i - 1, o);
+                        list.Remove(o);
+                        list.Insert(i - 1, o);
                         break;
                     }
                 }
 
-                m_Objects = a.ToArray();
+                m_Objects = list.ToArray();
                 OnInvalidated(InvalidatedType.Composition);
                 m_Device.GetUserInterface().OnObjectsChanged();
             }
@@ -814,8 +814,8 @@ namespace GraphicsEngine
             {
                 // This cast throws if the root is not a GraphicsComposition; only a null root is
                 // tolerated.
-                var withBlock = (GraphicsComposition)comp;
-                withBlock?.UpdateContinuousTimeline();
+                var root = (GraphicsComposition)comp;
+                root?.UpdateContinuousTimeline();
             }
 
             return src;
@@ -896,8 +896,8 @@ namespace GraphicsEngine
         protected virtual void OnRemoved(GraphicsObject o)
         {
             {
-                var withBlock = (GraphicsCompositionRenderBase)m_Parent;
-                withBlock?.OnRemoved(o);
+                var parent = (GraphicsCompositionRenderBase)m_Parent;
+                parent?.OnRemoved(o);
             }
         }
 
@@ -935,8 +935,8 @@ namespace GraphicsEngine
                 return;
             }
 
-            GraphicsObject[] s = m_Objects;
-            foreach (GraphicsObject o in s)
+            GraphicsObject[] objects = m_Objects;
+            foreach (GraphicsObject o in objects)
             {
                 if (o.IsExportable())
                 {
@@ -1014,48 +1014,48 @@ namespace GraphicsEngine
         // --------------------------------------------------------
         public GraphicsRectangleF Align(GraphicsAlign a, GraphicsRectangleF r)
         {
-            GraphicsRectangleF ar = r;
+            GraphicsRectangleF aligned = r;
             GraphicsSize sz = this.Size;
             switch (a)
             {
                 case GraphicsAlign.Left:
                     {
-                        ar.X = 0.0f;
+                        aligned.X = 0.0f;
                         break;
                     }
 
                 case GraphicsAlign.Right:
                     {
-                        ar.X = sz.Width - r.Width;
+                        aligned.X = sz.Width - r.Width;
                         break;
                     }
 
                 case GraphicsAlign.Center:
                     {
-                        ar.X = (float)Math.Round((sz.Width - r.Width) / 2f);
+                        aligned.X = (float)Math.Round((sz.Width - r.Width) / 2f);
                         break;
                     }
 
                 case GraphicsAlign.Middle:
                     {
-                        ar.Y = (float)Math.Round((sz.Height - r.Height) / 2f);
+                        aligned.Y = (float)Math.Round((sz.Height - r.Height) / 2f);
                         break;
                     }
 
                 case GraphicsAlign.Top:
                     {
-                        ar.Y = 0.0f;
+                        aligned.Y = 0.0f;
                         break;
                     }
 
                 case GraphicsAlign.Bottom:
                     {
-                        ar.Y = sz.Height - r.Height;
+                        aligned.Y = sz.Height - r.Height;
                         break;
                     }
             }
 
-            return ar;
+            return aligned;
         }
     }
 }
