@@ -31,21 +31,21 @@ namespace GraphicsEngine
 				// Handlers are captured first so the same delegate instances are removed from the
 				// old layout and added to the new one; without the unhook a disposed layout would
 				// keep calling back into this object.
-				GraphicsText.EditingChangedEventHandler obj = m_Text_EditingChanged;
-				GraphicsText.TextChangedEventHandler value2 = m_Text_TextChanged;
-				GraphicsText accessedThroughProperty = _m_Text;
-				if (accessedThroughProperty != null)
+				GraphicsText.EditingChangedEventHandler editingChangedHandler = m_Text_EditingChanged;
+				GraphicsText.TextChangedEventHandler textChangedHandler = m_Text_TextChanged;
+				GraphicsText layout = _m_Text;
+				if (layout != null)
 				{
-					accessedThroughProperty.EditingChanged -= obj;
-					accessedThroughProperty.TextChanged -= value2;
+					layout.EditingChanged -= editingChangedHandler;
+					layout.TextChanged -= textChangedHandler;
 				}
 
 				_m_Text = value;
-				accessedThroughProperty = _m_Text;
-				if (accessedThroughProperty != null)
+				layout = _m_Text;
+				if (layout != null)
 				{
-					accessedThroughProperty.EditingChanged += obj;
-					accessedThroughProperty.TextChanged += value2;
+					layout.EditingChanged += editingChangedHandler;
+					layout.TextChanged += textChangedHandler;
 				}
 			}
 		}
@@ -54,11 +54,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsAutoSize)Conversions.ToInteger(GetProperty("AutoSize").Value);
+				return (GraphicsAutoSize)Conversions.ToInteger(GetProperty(AUTO_SIZE_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("AutoSize").Value = value;
+				GetProperty(AUTO_SIZE_PROPERTY).Value = value;
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace GraphicsEngine
 			// Starts true so the first render builds the layout; until then m_Text is null and
 			// SetText does nothing.
 			m_TextChanged = true;
-			AddProperty("AutoSize", GraphicsAutoSize.Fixed);
+			AddProperty(AUTO_SIZE_PROPERTY, GraphicsAutoSize.Fixed);
 		}
 
 		protected override void DisposeInternal()
@@ -194,17 +194,17 @@ namespace GraphicsEngine
 				// again instead of being lost.
 				m_TextChanged = false;
 				GraphicsVector dimensions = Dimensions;
-				GraphicsText gt = m_Text;
+				GraphicsText oldText = m_Text;
 				// Assigning through the property moves the event handlers from the old layout to
 				// the new one.
 				m_Text = CreateText(this);
 				m_Text.Text = FormatText(Text);
-				if (gt != null)
+				if (oldText != null)
 				{
 					// State is copied from the old layout before it is disposed; the old one must
 					// not be disposed first.
-					gt.CopyTo(m_Text);
-					gt.Dispose();
+					oldText.CopyTo(m_Text);
+					oldText.Dispose();
 				}
 
 				UpdateTextDimensions();
@@ -244,7 +244,7 @@ namespace GraphicsEngine
 		protected override void OnPropertyChanged(GraphicsPropertyEventArgs e)
 		{
 			base.OnPropertyChanged(e);
-			if (Operators.CompareString(e.Property.Name, "AutoSize", TextCompare: false) == 0)
+			if (Operators.CompareString(e.Property.Name, AUTO_SIZE_PROPERTY, TextCompare: false) == 0)
 			{
 				ResetText();
 			}
@@ -274,13 +274,13 @@ namespace GraphicsEngine
 			}
 
 			GraphicsVector dimensions = Dimensions;
-			GraphicsVector2 dimensions2 = m_Text.GetDimensions();
+			GraphicsVector2 textDimensions = m_Text.GetDimensions();
 			if (m_Text.Properties.AutoSize == GraphicsAutoSize.Width)
 			{
-				if (dimensions2.X != dimensions.X)
+				if (textDimensions.X != dimensions.X)
 				{
 					// Depth (Z) is always kept; only the auto-sized axis is replaced.
-					Dimensions = new GraphicsVector(dimensions2.X, dimensions.Y, dimensions.Z);
+					Dimensions = new GraphicsVector(textDimensions.X, dimensions.Y, dimensions.Z);
 				}
 
 				return;
@@ -288,17 +288,17 @@ namespace GraphicsEngine
 
 			if (m_Text.Properties.AutoSize == GraphicsAutoSize.Height)
 			{
-				if (dimensions2.Y != dimensions.Y)
+				if (textDimensions.Y != dimensions.Y)
 				{
-					Dimensions = new GraphicsVector(dimensions.X, dimensions2.Y, dimensions.Z);
+					Dimensions = new GraphicsVector(dimensions.X, textDimensions.Y, dimensions.Z);
 				}
 
 				return;
 			}
 
-			if (m_Text.Properties.AutoSize == GraphicsAutoSize.WidthAndHeight && dimensions2.X != dimensions.X | (dimensions2.Y != dimensions.Y))
+			if (m_Text.Properties.AutoSize == GraphicsAutoSize.WidthAndHeight && textDimensions.X != dimensions.X | (textDimensions.Y != dimensions.Y))
 			{
-				Dimensions = new GraphicsVector(dimensions2.X, dimensions2.Y, dimensions.Z);
+				Dimensions = new GraphicsVector(textDimensions.X, textDimensions.Y, dimensions.Z);
 			}
 		}
 	}
