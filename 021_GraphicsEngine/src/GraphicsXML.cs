@@ -30,14 +30,14 @@ namespace GraphicsEngine
         {
             var i = 0;
             // Get the named attribute
-            var n = c.Attributes.GetNamedItem(name);
-            if (n == null)
+            var attribute = c.Attributes.GetNamedItem(name);
+            if (attribute == null)
             {
                 throw new Exception(c.Name + " " + name + " missing");
             }
             // Uses the current culture and the default integer style, so a value with a decimal
             // part such as "2.0" is rejected rather than truncated.
-            if (!int.TryParse(n.InnerText, out i))
+            if (!int.TryParse(attribute.InnerText, out i))
             {
                 throw new Exception(c.Name + " " + name + " is invalid");
             }
@@ -56,14 +56,14 @@ namespace GraphicsEngine
         public static int GetPropertyEnum(XmlNode c, string name, Enum e)
         {
             // Get the named attribute
-            var n = c.Attributes.GetNamedItem(name);
-            if (n == null)
+            var attribute = c.Attributes.GetNamedItem(name);
+            if (attribute == null)
             {
                 throw new Exception(c.Name + " " + name + " missing");
             }
             // Throws if the text names no member of the enum, and is case sensitive. Only the type
             // of e is used, never its value.
-            return Convert.ToInt32(Enum.Parse(e.GetType(), n.InnerText));
+            return Convert.ToInt32(Enum.Parse(e.GetType(), attribute.InnerText));
         }
 
         /// <summary>
@@ -72,29 +72,29 @@ namespace GraphicsEngine
         /// </summary>
         private static ConstructorInfo GetConstructor(Type t, object p1)
         {
-            ConstructorInfo[] l = t.GetConstructors();
-            ConstructorInfo cFirst = null;
-            foreach (var ctor in l)
+            ConstructorInfo[] constructors = t.GetConstructors();
+            ConstructorInfo parameterless = null;
+            foreach (var ctor in constructors)
             {
-                ParameterInfo[] p = ctor.GetParameters();
-                if (p.Length == 1)
+                ParameterInfo[] parameters = ctor.GetParameters();
+                if (parameters.Length == 1)
                 {
                     // IsSubclassOf is false when p1 is exactly the parameter type, so passing that
                     // exact type falls through to the parameterless constructor. A null p1 also
                     // falls through.
-                    if (p1 != null && p1.GetType().IsSubclassOf(p[0].ParameterType))
+                    if (p1 != null && p1.GetType().IsSubclassOf(parameters[0].ParameterType))
                     {
                         return ctor;
                     }
                 }
-                else if (p.Length == 0)
+                else if (parameters.Length == 0)
                 {
                     // Only the last parameterless constructor found is kept, but a class can
                     // declare only one.
-                    cFirst = ctor;
+                    parameterless = ctor;
                 }
             }
-            return cFirst;
+            return parameterless;
         }
 
         /// <summary>
@@ -108,29 +108,29 @@ namespace GraphicsEngine
         {
             // Only public types in this assembly are searched, so graphics classes elsewhere can
             // never be created by name.
-            Assembly m = System.Reflection.Assembly.GetExecutingAssembly();
-            Type[] l = m.GetExportedTypes();
-            foreach (Type t in l)
+            Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+            Type[] types = assembly.GetExportedTypes();
+            foreach (Type t in types)
             {
                 if (t.IsSubclassOf(typeof(GraphicsProperties)))
                 {
-                    GraphicsXMLAttribute a = GraphicsXMLAttribute.GetAttribute(t);
-                    if (a != null)
+                    GraphicsXMLAttribute attribute = GraphicsXMLAttribute.GetAttribute(t);
+                    if (attribute != null)
                     {
                         // Matching is ordinal and case sensitive. If two classes share a type
                         // name, the first in reflection order that has a usable constructor wins.
-                        if (string.CompareOrdinal(a.TypeName, name) == 0)
+                        if (string.CompareOrdinal(attribute.TypeName, name) == 0)
                         {
-                            ConstructorInfo c = GetConstructor(t, p1);
-                            if (c != null)
+                            ConstructorInfo ctor = GetConstructor(t, p1);
+                            if (ctor != null)
                             {
-                                if (c.GetParameters().Length == 1)
+                                if (ctor.GetParameters().Length == 1)
                                 {
-                                    return c.Invoke(new object[] { p1 });
+                                    return ctor.Invoke(new object[] { p1 });
                                 }
                                 else
                                 {
-                                    return c.Invoke(null);
+                                    return ctor.Invoke(null);
                                 }
                             }
                         }
@@ -152,22 +152,22 @@ namespace GraphicsEngine
         {
             // Only types that carry a GraphicsXMLAttribute are listed; undecorated subclasses are
             // skipped.
-            var l = new List<GraphicsType>();
-            var m = Assembly.GetExecutingAssembly();
-            var t = m.GetExportedTypes();
-            foreach (var y in t)
+            var found = new List<GraphicsType>();
+            var assembly = Assembly.GetExecutingAssembly();
+            var types = assembly.GetExportedTypes();
+            foreach (var type in types)
             {
-                if (y.IsSubclassOf(baseClass))
+                if (type.IsSubclassOf(baseClass))
                 {
-                    GraphicsXMLAttribute a = GraphicsXMLAttribute.GetAttribute(y);
-                    if (a != null)
+                    GraphicsXMLAttribute attribute = GraphicsXMLAttribute.GetAttribute(type);
+                    if (attribute != null)
                     {
-                        l.Add(new GraphicsType(y, a));
+                        found.Add(new GraphicsType(type, attribute));
                     }
                 }
             }
 
-            return l.ToArray();
+            return found.ToArray();
         }
 
         /// <summary>
@@ -197,42 +197,42 @@ namespace GraphicsEngine
                     return value;
 
                 case "GraphicsVector":
-                    var p = new GraphicsVector();
-                    p.FromString(value);
-                    return p;
+                    var vector = new GraphicsVector();
+                    vector.FromString(value);
+                    return vector;
 
                 case "GraphicsRange":
-                    var r = new GraphicsRange();
-                    r.FromString(value);
-                    return r;
+                    var range = new GraphicsRange();
+                    range.FromString(value);
+                    return range;
 
                 case "GraphicsVector2":
-                    var v = new GraphicsVector2();
-                    v.FromString(value);
-                    return v;
+                    var vector2 = new GraphicsVector2();
+                    vector2.FromString(value);
+                    return vector2;
 
                 case "ColorF":
-                    var c = new ColorF();
-                    c.FromString(value);
-                    return c;
+                    var color = new ColorF();
+                    color.FromString(value);
+                    return color;
 
                 case "Boolean":
                     return Convert.ToBoolean(value);
 
                 case "GraphicsRational":
-                    var o = new GraphicsRational();
-                    o.FromString(value);
-                    return o;
+                    var rational = new GraphicsRational();
+                    rational.FromString(value);
+                    return rational;
 
                 // Untyped values are tried as a vector first and then as a float, falling back to
                 // the raw string. Text that parses as a vector never comes back as a float.
                 case "Object":
-                    var a = new GraphicsVector();
-                    if (GraphicsVector.TryParse(value, ref a))
-                        return a;
-                    var f = 0.0f;
-                    if (SingleTryParse(value, ref f))
-                        return f;
+                    var parsedVector = new GraphicsVector();
+                    if (GraphicsVector.TryParse(value, ref parsedVector))
+                        return parsedVector;
+                    var parsedSingle = 0.0f;
+                    if (SingleTryParse(value, ref parsedSingle))
+                        return parsedSingle;
                     return value;
 
                 default:
@@ -244,10 +244,10 @@ namespace GraphicsEngine
                     {
                         // Needs a parameterless constructor. A type without FromString is returned
                         // with default values and the input is ignored.
-                        object o2 = Activator.CreateInstance(t);
-                        var m = t.GetMethod("FromString");
-                        m?.Invoke(o2, new object[] { value });
-                        return o2;
+                        object instance = Activator.CreateInstance(t);
+                        var fromString = t.GetMethod("FromString");
+                        fromString?.Invoke(instance, new object[] { value });
+                        return instance;
                     }
             }
         }
@@ -265,9 +265,9 @@ namespace GraphicsEngine
             var doc = new XmlDocument();
             var n = src.ToXML(doc, GraphicsXMLFlags.None);
             
-            GraphicsProperties d = (GraphicsProperties) CreateByName(src.XMLAttribute.TypeName, c);
-            d.FromXML(n, null, null);
-            return d;
+            GraphicsProperties clone = (GraphicsProperties) CreateByName(src.XMLAttribute.TypeName, c);
+            clone.FromXML(n, null, null);
+            return clone;
         }
 
         public static bool DoubleTryParse(string s, ref double @out)
