@@ -22,17 +22,17 @@ namespace GraphicsEngine
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				GraphicsSwapChain.SizeChangedEventHandler mSizeChangedEventHandler = this.m_SwapChain_SizeChanged;
-				GraphicsSwapChain _m_SwapChain = this._m_SwapChain;
-				if (_m_SwapChain != null)
+				GraphicsSwapChain.SizeChangedEventHandler sizeChangedHandler = this.m_SwapChain_SizeChanged;
+				GraphicsSwapChain swapChain = this._m_SwapChain;
+				if (swapChain != null)
 				{
-					_m_SwapChain.SizeChanged -= mSizeChangedEventHandler;
+					swapChain.SizeChanged -= sizeChangedHandler;
 				}
 				this._m_SwapChain = value;
-				_m_SwapChain = this._m_SwapChain;
-				if (_m_SwapChain != null)
+				swapChain = this._m_SwapChain;
+				if (swapChain != null)
 				{
-					_m_SwapChain.SizeChanged += mSizeChangedEventHandler;
+					swapChain.SizeChanged += sizeChangedHandler;
 				}
 			}
 		}
@@ -84,45 +84,45 @@ namespace GraphicsEngine
 			this.m_Composition.Resize(this.m_Window.ClientSize, new int?(this.m_Aspect));
 			GraphicsSize clientSize = this.m_Window.ClientSize;
 			// A zero client height gives an infinite or NaN ratio here.
-			float num = (float)((double)clientSize.Width / (double)clientSize.Height);
-			float num2 = 16.0F / 9.0F;
-			GraphicsSize empty = GraphicsSize.Empty;
-			GraphicsVector2 zero = GraphicsVector2.Zero;
+			float clientRatio = (float)((double)clientSize.Width / (double)clientSize.Height);
+			float wideRatio = 16.0F / 9.0F;
+			GraphicsSize planeSize = GraphicsSize.Empty;
+			GraphicsVector2 planeOffset = GraphicsVector2.Zero;
 			// With Aspect 1 the plane is 9:16: fitted to the height and centred horizontally when
 			// the window is at least that wide, otherwise fitted to the width and centred vertically.
 			if (this.m_Composition.Aspect == 1)
 			{
-				if (num >= 9.0F / 16.0F)
+				if (clientRatio >= 9.0F / 16.0F)
 				{
-					empty.Height = clientSize.Height;
-					empty.Width = checked((int)Math.Round(clientSize.Height / 16d * 9d));
-					zero.Y = 0.0f;
-					zero.X = (float)(checked(clientSize.Width - empty.Width) / 2d);
+					planeSize.Height = clientSize.Height;
+					planeSize.Width = checked((int)Math.Round(clientSize.Height / 16d * 9d));
+					planeOffset.Y = 0.0f;
+					planeOffset.X = (float)(checked(clientSize.Width - planeSize.Width) / 2d);
 				}
 				else
 				{
-					empty.Width = clientSize.Width;
-					empty.Height = checked((int)Math.Round(clientSize.Width / 9d * 16d));
-					zero.X = 0.0f;
-					zero.Y = (float)(checked(clientSize.Height - empty.Height) / 2d);
+					planeSize.Width = clientSize.Width;
+					planeSize.Height = checked((int)Math.Round(clientSize.Width / 9d * 16d));
+					planeOffset.X = 0.0f;
+					planeOffset.Y = (float)(checked(clientSize.Height - planeSize.Height) / 2d);
 				}
 			}
-			else if (num >= num2)
+			else if (clientRatio >= wideRatio)
 			{
-				empty.Height = clientSize.Height;
-				empty.Width = checked((int)Math.Round(clientSize.Height / 9d * 16d));
-				zero.Y = 0.0f;
-				zero.X = (float)(checked(clientSize.Width - empty.Width) / 2d);
+				planeSize.Height = clientSize.Height;
+				planeSize.Width = checked((int)Math.Round(clientSize.Height / 9d * 16d));
+				planeOffset.Y = 0.0f;
+				planeOffset.X = (float)(checked(clientSize.Width - planeSize.Width) / 2d);
 			}
 			else
 			{
-				empty.Width = clientSize.Width;
-				empty.Height = checked((int)Math.Round(clientSize.Width / 16d * 9d));
-				zero.X = 0.0f;
-				zero.Y = (float)(checked(clientSize.Height - empty.Height) / 2d);
+				planeSize.Width = clientSize.Width;
+				planeSize.Height = checked((int)Math.Round(clientSize.Width / 16d * 9d));
+				planeOffset.X = 0.0f;
+				planeOffset.Y = (float)(checked(clientSize.Height - planeSize.Height) / 2d);
 			}
-			this.m_Model.Dimensions = new GraphicsVector((float)empty.Width, (float)empty.Height, 0.0f);
-			this.m_Model.Location = new GraphicsVector(zero.X, zero.Y, 0.0f);
+			this.m_Model.Dimensions = new GraphicsVector((float)planeSize.Width, (float)planeSize.Height, 0.0f);
+			this.m_Model.Location = new GraphicsVector(planeOffset.X, planeOffset.Y, 0.0f);
 		}
 
 		/// <summary>
