@@ -1,49 +1,23 @@
-using System.ComponentModel;
-
 namespace GraphicsEngine
 {
     /// <summary>
-    /// Extension that reports whether a format is portrait.
+    /// Each member declares its pixel size and name through GraphicsFormatAttribute. Portrait
+    /// entries swap width and height, for example HD1080Portrait is 1080 by 1920. HD1080 is zero
+    /// and is the default.
     /// </summary>
-    public static class GraphicsFormatExtension
+    public enum GraphicsFormat
     {
-        /// <summary>
-        /// 竖屏格式返回1, 否则返回0
-        /// </summary>
-        public static int AspectValue(this GraphicsFormat format)
-        {
-            if (format == GraphicsFormat.HD720Portrait ||
-                format == GraphicsFormat.HD1080Portrait ||
-                format == GraphicsFormat.UHD2160Portrait)
-            {
-                return 1;
-            }
-
-            return 0;
-        }
-    }
-    /// <summary>
-    /// Attached to format enum values to give their pixel size; without a description the text
-    /// defaults to "WxH", for example "1920x1080".
-    /// </summary>
-    public class GraphicsFormatAttribute : DescriptionAttribute
-    {
-        /// <param name="width">宽度</param>
-        /// <param name="height">高度</param>
-        /// <param name="desc">描述</param>
-        public GraphicsFormatAttribute(int width, int height, string desc) :
-            base(desc != null ? desc : string.Format("{0}x{1}", width, height))
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public int Width { get; set; }
-        public int Height { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format("{0}x{1}", Width, Height);
-        }
+        [GraphicsFormatAttribute(width:1920, height:1080, "HD1080")]
+        HD1080,
+        [GraphicsFormatAttribute(width: 1280, height: 720, "HD720")]
+        HD720,
+        [GraphicsFormatAttribute(width: 3840, height: 2160, "UHD2160")]
+        UHD2160,
+        [GraphicsFormatAttribute(width: 1080, height: 1920, "HD1080Portrait")]
+        HD1080Portrait,
+        [GraphicsFormatAttribute(width: 720, height: 1280, "HD720Portrait")]
+        HD720Portrait,
+        [GraphicsFormatAttribute(width: 2160, height: 3840, "UHD2160Portrait")]
+        UHD2160Portrait
     }
 }
