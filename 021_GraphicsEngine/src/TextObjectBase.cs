@@ -87,18 +87,18 @@ namespace GraphicsEngine
 			{
 				// The same handler delegate is removed from the old clock and added to the new
 				// one, so at most one subscription is live; assigning null just unsubscribes.
-				GraphicsClock.ClockTickEventHandler obj = m_Clock_FrameTick;
-				GraphicsClock accessedThroughProperty = _m_Clock;
-				if (accessedThroughProperty != null)
+				GraphicsClock.ClockTickEventHandler clockTickHandler = m_Clock_FrameTick;
+				GraphicsClock clock = _m_Clock;
+				if (clock != null)
 				{
-					accessedThroughProperty.ClockTick -= obj;
+					clock.ClockTick -= clockTickHandler;
 				}
 
 				_m_Clock = value;
-				accessedThroughProperty = _m_Clock;
-				if (accessedThroughProperty != null)
+				clock = _m_Clock;
+				if (clock != null)
 				{
-					accessedThroughProperty.ClockTick += obj;
+					clock.ClockTick += clockTickHandler;
 				}
 			}
 		}
@@ -107,13 +107,13 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return Conversions.ToBoolean(GetProperty("IgnoreOverhang")?.Value ?? ((object)false));
+				return Conversions.ToBoolean(GetProperty(TEXT_IGNORE_OVERHANG)?.Value ?? false);
 			}
 			set
 			{
-				if (GetProperty("IgnoreOverhang") != null)
+				if (GetProperty(TEXT_IGNORE_OVERHANG) != null)
 				{
-					GetProperty("IgnoreOverhang").Value = value;
+					GetProperty(TEXT_IGNORE_OVERHANG).Value = value;
 				}
 			}
 		}
@@ -122,11 +122,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return GetPropertySingle("LineSpacing");
+				return GetPropertySingle(TEXT_LINE_SPACING);
 			}
 			set
 			{
-				SetPropertySingle("LineSpacing", value);
+				SetPropertySingle(TEXT_LINE_SPACING, value);
 			}
 		}
 
@@ -136,13 +136,13 @@ namespace GraphicsEngine
 			{
 				// A missing property falls back to the string "0x0", which is converted to an
 				// integer before the cast.
-				return (GraphicsTextEffect)Conversions.ToInteger(GetProperty("TextEffect")?.Value ?? "0x0");
+				return (GraphicsTextEffect)Conversions.ToInteger(GetProperty(TEXT_EFFECT_PROPERTY)?.Value ?? "0x0");
 			}
 			set
 			{
-				if (GetProperty("TextEffect") != null)
+				if (GetProperty(TEXT_EFFECT_PROPERTY) != null)
 				{
-					GetProperty("TextEffect").Value = value;
+					GetProperty(TEXT_EFFECT_PROPERTY).Value = value;
 				}
 			}
 		}
@@ -151,13 +151,13 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return Conversions.ToString(GetProperty("Text")?.Value ?? "");
+				return Conversions.ToString(GetProperty(TEXT_PROPERTY)?.Value ?? "");
 			}
 			set
 			{
-				if (GetProperty("Text") != null)
+				if (GetProperty(TEXT_PROPERTY) != null)
 				{
-					GetProperty("Text").Value = value;
+					GetProperty(TEXT_PROPERTY).Value = value;
 				}
 			}
 		}
@@ -166,13 +166,13 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return Conversions.ToString(GetProperty("FontFamily")?.Value ?? "");
+				return Conversions.ToString(GetProperty(FONT_FAMILY_PROPERTY)?.Value ?? "");
 			}
 			set
 			{
-				if (GetProperty("FontFamily") != null)
+				if (GetProperty(FONT_FAMILY_PROPERTY) != null)
 				{
-					GetProperty("FontFamily").Value = value;
+					GetProperty(FONT_FAMILY_PROPERTY).Value = value;
 				}
 			}
 		}
@@ -183,13 +183,13 @@ namespace GraphicsEngine
 			{
 				// A missing FontSize property falls back to an empty string, which the conversion
 				// cannot turn into a number.
-				return Conversions.ToSingle(GetProperty("FontSize")?.Value ?? "");
+				return Conversions.ToSingle(GetProperty(FONT_SIZE_PROPERTY)?.Value ?? "");
 			}
 			set
 			{
-				if (GetProperty("FontSize") != null)
+				if (GetProperty(FONT_SIZE_PROPERTY) != null)
 				{
-					GetProperty("FontSize").Value = value;
+					GetProperty(FONT_SIZE_PROPERTY).Value = value;
 				}
 			}
 		}
@@ -198,11 +198,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsFontWeight)Conversions.ToInteger(GetProperty("FontWeight").Value);
+				return (GraphicsFontWeight)Conversions.ToInteger(GetProperty(FONT_WEIGHT_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("FontWeight").Value = value;
+				GetProperty(FONT_WEIGHT_PROPERTY).Value = value;
 			}
 		}
 
@@ -210,11 +210,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsFontStyle)Conversions.ToInteger(GetProperty("FontStyle").Value);
+				return (GraphicsFontStyle)Conversions.ToInteger(GetProperty(FONT_STYLE_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("FontStyle").Value = value;
+				GetProperty(FONT_STYLE_PROPERTY).Value = value;
 			}
 		}
 
@@ -222,11 +222,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsFontStretch)Conversions.ToInteger(GetProperty("FontStretch").Value);
+				return (GraphicsFontStretch)Conversions.ToInteger(GetProperty(FONT_STRETCH_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("FontStretch").Value = value;
+				GetProperty(FONT_STRETCH_PROPERTY).Value = value;
 			}
 		}
 
@@ -234,11 +234,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsTextAlign)Conversions.ToInteger(GetProperty("TextAlign").Value);
+				return (GraphicsTextAlign)Conversions.ToInteger(GetProperty(TEXT_ALIGN_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("TextAlign").Value = value;
+				GetProperty(TEXT_ALIGN_PROPERTY).Value = value;
 			}
 		}
 
@@ -246,11 +246,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsVerticalAlign)Conversions.ToInteger(GetProperty("VerticalAlign").Value);
+				return (GraphicsVerticalAlign)Conversions.ToInteger(GetProperty(VERTICAL_ALIGN_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("VerticalAlign").Value = value;
+				GetProperty(VERTICAL_ALIGN_PROPERTY).Value = value;
 			}
 		}
 
@@ -258,11 +258,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsPropertiesList)GetProperty("TextDecorations").Value;
+				return (GraphicsPropertiesList)GetProperty(TEXT_DECORATIONS_PROPERTY).Value;
 			}
 			set
 			{
-				GetProperty("TextDecorations").Value = value;
+				GetProperty(TEXT_DECORATIONS_PROPERTY).Value = value;
 			}
 		}
 
@@ -270,11 +270,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return GetProperty("Countdown")?.Value as GraphicsCountdown;
+				return GetProperty(TEXT_COUNT_DOWN_PROPERTY)?.Value as GraphicsCountdown;
 			}
 			set
 			{
-				GetProperty("Countdown").Value = value;
+				GetProperty(TEXT_COUNT_DOWN_PROPERTY).Value = value;
 			}
 		}
 
@@ -282,11 +282,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return GetProperty("ClockFormat")?.Value as string;
+				return GetProperty(TEXT_CLOCK_FORMAT_PROPERTY)?.Value as string;
 			}
 			set
 			{
-				GetProperty("ClockFormat").Value = value;
+				GetProperty(TEXT_CLOCK_FORMAT_PROPERTY).Value = value;
 			}
 		}
 
@@ -294,11 +294,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsWordWrapping)Conversions.ToInteger(GetProperty("TextWordWrapping").Value);
+				return (GraphicsWordWrapping)Conversions.ToInteger(GetProperty(TEXT_WORD_WRAPPING_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("TextWordWrapping").Value = value;
+				GetProperty(TEXT_WORD_WRAPPING_PROPERTY).Value = value;
 			}
 		}
 
@@ -306,11 +306,11 @@ namespace GraphicsEngine
 		{
 			get
 			{
-				return (GraphicsReadingDirection)Conversions.ToInteger(GetProperty("ReadingDirection").Value);
+				return (GraphicsReadingDirection)Conversions.ToInteger(GetProperty(TEXT_READING_DIRECTION_PROPERTY).Value);
 			}
 			set
 			{
-				GetProperty("ReadingDirection").Value = value;
+				GetProperty(TEXT_READING_DIRECTION_PROPERTY).Value = value;
 			}
 		}
 
@@ -390,23 +390,23 @@ namespace GraphicsEngine
 			m_ClockFormattingText = false;
 			// Text is added before the font properties, so the SetText call at the end of the
 			// constructor already sees every property.
-			AddProperty("Text", "请输入文字");
+			AddProperty(TEXT_PROPERTY, "请输入文字");
 			// An unset DefaultFontName falls back to Arial.
-			AddProperty("FontFamily", DefaultFontName ?? "Arial");
-			AddProperty("FontSize", 36f);
-			AddProperty("FontWeight", GraphicsFontWeight.Regular);
-			AddProperty("FontStyle", GraphicsFontStyle.Normal);
-			AddProperty("FontStretch", GraphicsFontStretch.Normal);
-			AddProperty("TextAlign", GraphicsTextAlign.Left);
-			AddProperty("VerticalAlign", GraphicsVerticalAlign.Top);
-			AddProperty("TextDecorations", new GraphicsPropertiesList());
-			AddProperty("TextWordWrapping", GraphicsWordWrapping.Wrap);
-			AddProperty("ReadingDirection", GraphicsReadingDirection.LeftToRight);
-			AddProperty("TextEffect", GraphicsTextEffect.None);
-			AddProperty("IgnoreOverhang", false);
-			AddProperty("LineSpacing", 0f);
-			AddProperty("Countdown", new GraphicsCountdown());
-			AddProperty("ClockFormat", "");
+			AddProperty(FONT_FAMILY_PROPERTY, DefaultFontName ?? "Arial");
+			AddProperty(FONT_SIZE_PROPERTY, 36f);
+			AddProperty(FONT_WEIGHT_PROPERTY, GraphicsFontWeight.Regular);
+			AddProperty(FONT_STYLE_PROPERTY, GraphicsFontStyle.Normal);
+			AddProperty(FONT_STRETCH_PROPERTY, GraphicsFontStretch.Normal);
+			AddProperty(TEXT_ALIGN_PROPERTY, GraphicsTextAlign.Left);
+			AddProperty(VERTICAL_ALIGN_PROPERTY, GraphicsVerticalAlign.Top);
+			AddProperty(TEXT_DECORATIONS_PROPERTY, new GraphicsPropertiesList());
+			AddProperty(TEXT_WORD_WRAPPING_PROPERTY, GraphicsWordWrapping.Wrap);
+			AddProperty(TEXT_READING_DIRECTION_PROPERTY, GraphicsReadingDirection.LeftToRight);
+			AddProperty(TEXT_EFFECT_PROPERTY, GraphicsTextEffect.None);
+			AddProperty(TEXT_IGNORE_OVERHANG, false);
+			AddProperty(TEXT_LINE_SPACING, 0f);
+			AddProperty(TEXT_COUNT_DOWN_PROPERTY, new GraphicsCountdown());
+			AddProperty(TEXT_CLOCK_FORMAT_PROPERTY, "");
 			Fill.Color = ColorF.Black;
 			CreateData(GraphicsDataFlags.None);
 			m_Data.Add("Text", GraphicsDataType.Text, this, this, "Text");
@@ -421,9 +421,9 @@ namespace GraphicsEngine
 			Messenger.Default.Register<object[]>(this, GraphicsMessagerTokens.StopAnimationToken, OnStopAnimation, false);
 		}
 
-		private void OnPlayAnimation(string devideId)
+		private void OnPlayAnimation(string deviceId)
 		{
-			if (!(devideId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
+			if (!(deviceId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
 			{
 				if (Countdown?.CanRun ?? false)
 				{
@@ -450,9 +450,9 @@ namespace GraphicsEngine
 			}
 		}
 
-		private void OnRePlayAnimation(string devideId)
+		private void OnRePlayAnimation(string deviceId)
 		{
-			if (!(devideId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
+			if (!(deviceId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
 			{
 				if (Countdown?.CanRun ?? false)
 				{
@@ -470,9 +470,9 @@ namespace GraphicsEngine
 			// a null id becomes an empty string.
 			if (args.Length >= 2)
 			{
-				string text = ((args[0] != null) ? args[0].ToString() : "");
-				bool flag = ((args[1] != null) ? args[1].ToString().ToLower() : null) == "true";
-				if (!(text != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
+				string deviceId = ((args[0] != null) ? args[0].ToString() : "");
+				bool seekEnd = ((args[1] != null) ? args[1].ToString().ToLower() : null) == "true";
+				if (!(deviceId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
 				{
 					Countdown?.Pause(this);
 					Text = CountdownParam.Oper(Text, GraphicsCountdownState.Paused, 0);
@@ -484,9 +484,9 @@ namespace GraphicsEngine
 		{
 			if (args.Length >= 2)
 			{
-				string text = ((args[0] != null) ? args[0].ToString() : "");
-				bool flag = ((args[1] != null) ? args[1].ToString().ToLower() : null) == "true";
-				if (!(text != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
+				string deviceId = ((args[0] != null) ? args[0].ToString() : "");
+				bool seekEnd = ((args[1] != null) ? args[1].ToString().ToLower() : null) == "true";
+				if (!(deviceId != DeviceId) && (m_Composition?.Device?.IsDesignMode).GetValueOrDefault())
 				{
 					Countdown?.StopCountdown(this, true);
 					Text = CountdownParam.Oper(Text, GraphicsCountdownState.Stopped, 0);
@@ -516,7 +516,7 @@ namespace GraphicsEngine
 
 			// Checked addition; the count is reset at 30, so it never nears overflow.
 			m_SelectionClock = checked(m_SelectionClock + 1);
-			if (m_SelectionClock == 15)
+			if (m_SelectionClock == SELECTION_DURATION)
 			{
 				m_CursorBlink = true;
 				Invalidate(InvalidatedType.Render);
@@ -536,15 +536,15 @@ namespace GraphicsEngine
 			// placeholder with a closing brace, or when any text effect is set.
 			if (!Editing && input != null && (input.Contains("{0:") && input.Contains("}") || textEffect != 0))
 			{
-				string text = input;
+				string unformattedText = input;
 				ConfigureClock(formattingText: true);
 				// An end is reported once per text: IsEndRecord latches after the formatter first
 				// sees the end and is cleared only when Text is set again.
-				bool flag = CountdownParam.IsEnd(input);
-				if (!flag && !m_Format.IsEndRecord)
+				bool ended = CountdownParam.IsEnd(input);
+				if (!ended && !m_Format.IsEndRecord)
 				{
-					flag = m_Format.IsEnd(input);
-					if (flag)
+					ended = m_Format.IsEnd(input);
+					if (ended)
 					{
 						m_Format.IsEndRecord = true;
 					}
@@ -565,9 +565,9 @@ namespace GraphicsEngine
 					input = input.Replace("\r", " ");
 				}
 
-				if (flag)
+				if (ended)
 				{
-					TextObjectBase.CountdownEnded?.Invoke(this, text);
+					TextObjectBase.CountdownEnded?.Invoke(this, unformattedText);
 				}
 
 				return input;
@@ -637,50 +637,50 @@ namespace GraphicsEngine
 			}
 
 			GraphicsTextDecorationProperties[] decorations = t.Decorations;
-			foreach (GraphicsTextDecorationProperties graphicsTextDecorationProperties in decorations)
+			foreach (GraphicsTextDecorationProperties decorationProperties in decorations)
 			{
-				GraphicsTextDecoration graphicsTextDecoration = new GraphicsTextDecoration();
-				graphicsTextDecoration.Location = graphicsTextDecorationProperties.Location;
-				if (graphicsTextDecorationProperties.FillBrush != null)
+				GraphicsTextDecoration decoration = new GraphicsTextDecoration();
+				decoration.Location = decorationProperties.Location;
+				if (decorationProperties.FillBrush != null)
 				{
-					graphicsTextDecoration.FillBrush = (GraphicsBrush)graphicsTextDecorationProperties.FillBrush.Clone();
+					decoration.FillBrush = (GraphicsBrush)decorationProperties.FillBrush.Clone();
 				}
 
-				if (graphicsTextDecorationProperties.StrokeBrush != null)
+				if (decorationProperties.StrokeBrush != null)
 				{
-					graphicsTextDecoration.StrokeBrush = (GraphicsBrush)graphicsTextDecorationProperties.StrokeBrush.Clone();
+					decoration.StrokeBrush = (GraphicsBrush)decorationProperties.StrokeBrush.Clone();
 				}
 
-				if (graphicsTextDecorationProperties.StrokeStyle != null)
+				if (decorationProperties.StrokeStyle != null)
 				{
-					graphicsTextDecoration.StrokeStyle = (GraphicsStrokeStyle)graphicsTextDecorationProperties.StrokeStyle.Clone();
+					decoration.StrokeStyle = (GraphicsStrokeStyle)decorationProperties.StrokeStyle.Clone();
 				}
 
-				graphicsTextDecoration.StrokeThickness = graphicsTextDecorationProperties.StrokeThickness;
-				textDecorations.Add(graphicsTextDecoration);
+				decoration.StrokeThickness = decorationProperties.StrokeThickness;
+				textDecorations.Add(decoration);
 			}
 		}
 
 		public virtual GraphicsTextProperties ToProperties()
 		{
-			GraphicsTextProperties graphicsTextProperties = new GraphicsTextProperties(FontFamily, FontSize, FontWeight, FontStyle, StrokeBrush, StrokeStyle, StrokeThickness, Fill, Width, Height);
-			graphicsTextProperties.TextAlign = TextAlign;
-			graphicsTextProperties.VerticalAlign = VerticalAlign;
-			graphicsTextProperties.WordWrapping = WordWrapping;
-			graphicsTextProperties.Effect = TextEffect;
-			graphicsTextProperties.IgnoreOverhang = IgnoreOverhang;
-			graphicsTextProperties.LineSpacing = LineSpacing;
-			graphicsTextProperties.ImportDecorations(TextDecorations);
-			graphicsTextProperties.ImportCountdown(Countdown);
-			graphicsTextProperties.ReadingDirection = ReadingDirection;
-			graphicsTextProperties.Countdown = new GraphicsCountdownProperties
+			GraphicsTextProperties textProperties = new GraphicsTextProperties(FontFamily, FontSize, FontWeight, FontStyle, StrokeBrush, StrokeStyle, StrokeThickness, Fill, Width, Height);
+			textProperties.TextAlign = TextAlign;
+			textProperties.VerticalAlign = VerticalAlign;
+			textProperties.WordWrapping = WordWrapping;
+			textProperties.Effect = TextEffect;
+			textProperties.IgnoreOverhang = IgnoreOverhang;
+			textProperties.LineSpacing = LineSpacing;
+			textProperties.ImportDecorations(TextDecorations);
+			textProperties.ImportCountdown(Countdown);
+			textProperties.ReadingDirection = ReadingDirection;
+			textProperties.Countdown = new GraphicsCountdownProperties
 			{
 				Duration = Countdown.Duration,
 				Format = Countdown.Format,
 				Reverse = Countdown.Reverse,
 				Start = Countdown.Start
 			};
-			return graphicsTextProperties;
+			return textProperties;
 		}
 
 		protected virtual void SetText(string value)
@@ -699,7 +699,7 @@ namespace GraphicsEngine
 		protected override void OnPropertyChanged(GraphicsPropertyEventArgs e)
 		{
 			GraphicsProperty property = e.Property;
-			if (Operators.CompareString(property.Name, "Text", TextCompare: false) == 0)
+			if (Operators.CompareString(property.Name, TEXT_PROPERTY, TextCompare: false) == 0)
 			{
 				// A new Text value re-arms countdown-end detection in FormatText.
 				m_Format.IsEndRecord = false;
@@ -738,14 +738,13 @@ namespace GraphicsEngine
 
 		protected virtual void OnProcessTextData(IGraphicsDataItem[] i)
 		{
-			IGraphicsDataItem[] array = i;
-			foreach (IGraphicsDataItem graphicsDataItem in array)
+			foreach (IGraphicsDataItem dataItem in i)
 			{
 				// Data items are matched by exact, case-sensitive name "<Name>.Text"; with several
 				// matches the last one wins.
-				if (Operators.CompareString(graphicsDataItem.Name, Name + ".Text", TextCompare: false) == 0)
+				if (Operators.CompareString(dataItem.Name, Name + ".Text", TextCompare: false) == 0)
 				{
-					Text = graphicsDataItem.Value;
+					Text = dataItem.Value;
 				}
 			}
 		}
@@ -771,14 +770,14 @@ namespace GraphicsEngine
 		/// </summary>
 		public bool get_Decorations(GraphicsTextDecorationLocation d)
 		{
-			GraphicsPropertiesList l = TextDecorations;
-			if (l == null)
+			GraphicsPropertiesList textDecorations = TextDecorations;
+			if (textDecorations == null)
 			{
 				return false;
 			}
-			for (int i = 0; i < l.Count; i++)
+			for (int i = 0; i < textDecorations.Count; i++)
 			{
-				if (l[i] is GraphicsTextDecoration && ((GraphicsTextDecoration)l[i]).Location == d)
+				if (textDecorations[i] is GraphicsTextDecoration && ((GraphicsTextDecoration)textDecorations[i]).Location == d)
 				{
 					return true;
 				}
