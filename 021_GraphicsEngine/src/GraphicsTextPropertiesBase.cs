@@ -54,15 +54,15 @@ namespace GraphicsEngine
 			List<GraphicsTextDecorationProperties> list = new List<GraphicsTextDecorationProperties>();
 			if (p != null)
 			{
-				int num = checked(p.Count - 1);
-				for (int i = 0; i <= num; i++)
+				int lastIndex = checked(p.Count - 1);
+				for (int i = 0; i <= lastIndex; i++)
 				{
-					GraphicsTextDecoration graphicsTextDecoration = (GraphicsTextDecoration)p[i];
+					GraphicsTextDecoration decoration = (GraphicsTextDecoration)p[i];
 					GraphicsTextDecorationProperties item = new GraphicsTextDecorationProperties();
-					item.Location = graphicsTextDecoration.Location;
-					item.StrokeBrush = graphicsTextDecoration.StrokeBrush;
-					item.StrokeStyle = graphicsTextDecoration.StrokeStyle;
-					item.StrokeThickness = graphicsTextDecoration.StrokeThickness;
+					item.Location = decoration.Location;
+					item.StrokeBrush = decoration.StrokeBrush;
+					item.StrokeStyle = decoration.StrokeStyle;
+					item.StrokeThickness = decoration.StrokeThickness;
 					list.Add(item);
 				}
 			}
