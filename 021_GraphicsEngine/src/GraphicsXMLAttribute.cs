@@ -62,12 +62,12 @@ namespace GraphicsEngine
         {
             // Inherited is true, so a subclass without its own attribute takes its base class's
             // type name. Such a subclass could be matched in place of its base in CreateByName.
-            object[] h = t.GetCustomAttributes(typeof(GraphicsXMLAttribute), true);
-            if (h == null || h.Length == 0)
+            object[] attributes = t.GetCustomAttributes(typeof(GraphicsXMLAttribute), true);
+            if (attributes == null || attributes.Length == 0)
                 return null;
             // AllowMultiple is not set, so at most one attribute exists per declaration and the
             // first is used.
-            return (GraphicsXMLAttribute)h[0];
+            return (GraphicsXMLAttribute)attributes[0];
         }
 
         /// <summary>
