@@ -31,12 +31,11 @@ namespace GraphicsEngine
         {
             get
             {
-                var text = m_Owner.Name;
-                bool flag = !string.IsNullOrEmpty(text);
+                var ownerName = m_Owner.Name;
                 string result;
-                if (flag)
+                if (!string.IsNullOrEmpty(ownerName))
                 {
-                    result = text + "." + m_Name;
+                    result = ownerName + "." + m_Name;
                 }
                 else
                 {
@@ -58,8 +57,7 @@ namespace GraphicsEngine
             // same text sends nothing to the renderer.
             set
             {
-                bool flag = Operators.CompareString(value, m_Value, TextCompare: false) != 0;
-                if (flag)
+                if (Operators.CompareString(value, m_Value, TextCompare: false) != 0)
                 {
                     m_Value = value;
                     OnItemChanged();
@@ -119,14 +117,12 @@ namespace GraphicsEngine
         /// </summary>
         public IGraphicsInterface GetInterface(System.Type t)
         {
-            foreach (var add in m_Interfaces)
+            foreach (var graphicsInterface in m_Interfaces)
             {
-                var type = add.GetType();
-                var flag =
-                    t.IsAssignableFrom(type);
-                if (flag)
+                var type = graphicsInterface.GetType();
+                if (t.IsAssignableFrom(type))
                 {
-                    return add;
+                    return graphicsInterface;
                 }
             }
 
