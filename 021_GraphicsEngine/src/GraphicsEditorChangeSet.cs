@@ -28,7 +28,7 @@ namespace GraphicsEngine
         {
             get
             {
-                var o = new List<GraphicsObject>();
+                var objects = new List<GraphicsObject>();
                 foreach (var c in m_Changes)
                 {
                     if (c is GraphicsEditorChangeObject)
@@ -36,12 +36,12 @@ namespace GraphicsEngine
                         var obj = ((GraphicsEditorChangeObject)c).GetObject();
                         if (obj != null)
                         {
-                            o.Add(obj);
+                            objects.Add(obj);
                         }
                     }
                 }
 
-                return o.ToArray();
+                return objects.ToArray();
             }
         }
 
@@ -68,21 +68,21 @@ namespace GraphicsEngine
             {
                 if (c is GraphicsEditorChangeObject)
                 {
-                    var o = ((GraphicsEditorChangeObject)c).GetObject();
-                    if (o != null)
+                    var obj = ((GraphicsEditorChangeObject)c).GetObject();
+                    if (obj != null)
                     {
-                        var xml = o.ToXML(doc, GraphicsXMLFlags.IncludeAll);
+                        var xml = obj.ToXML(doc, GraphicsXMLFlags.IncludeAll);
                         objectsElement.AppendChild(xml);
                     }
                 }
                 else if (c is GraphicsEditorChangeStoryboard)
                 {
                     {
-                        var withBlock = (GraphicsEditorChangeStoryboard)c;
-                        var o = SignalGTTitleClient.Instance.Composition.FindObject(withBlock.Name);
-                        if (o != null)
+                        var storyboardChange = (GraphicsEditorChangeStoryboard)c;
+                        var obj = SignalGTTitleClient.Instance.Composition.FindObject(storyboardChange.Name);
+                        if (obj != null)
                         {
-                            var xml = o.ToXML(doc, GraphicsXMLFlags.IncludeAll);
+                            var xml = obj.ToXML(doc, GraphicsXMLFlags.IncludeAll);
                             objectsElement.AppendChild(xml);
                         }
                     }
@@ -138,7 +138,7 @@ namespace GraphicsEngine
         /// </summary>
         public void Apply(GraphicsEditorUndo redo)
         {
-            for (int i = m_Changes.Count - 1, loopTo = 0; i >= loopTo; i += -1)
+            for (int i = m_Changes.Count - 1; i >= 0; i--)
             {
                 m_Changes[i].Apply(redo);
             }
