@@ -215,8 +215,8 @@ namespace GraphicsEngine
             GraphicsEventType type = Type;
 
             GraphicsPropertiesList props = Animations;
-            int num = props.Count - 1;
-            for (int i = 0; i <= num; i++) {
+            int lastIndex = props.Count - 1;
+            for (int i = 0; i <= lastIndex; i++) {
                 GraphicsAnimationBuilder anim = (GraphicsAnimationBuilder)props[i];
                 anim.Build(t, type);
             }
@@ -232,9 +232,9 @@ namespace GraphicsEngine
             GraphicsPropertiesList list = this.Animations;
             for (int i = 0; i <= list.Count - 1; i++)
             {
-                GraphicsAnimationBuilder newt = (GraphicsAnimationBuilder)((GraphicsAnimationBuilder)list[i]).Clone();
-                newt.Reverse = reverse;
-                dst.Animations.Add(newt);
+                GraphicsAnimationBuilder copy = (GraphicsAnimationBuilder)((GraphicsAnimationBuilder)list[i]).Clone();
+                copy.Reverse = reverse;
+                dst.Animations.Add(copy);
             }
         }
     }
