@@ -75,13 +75,13 @@ namespace GraphicsEngine
 		/// path, an unknown segment, a null value, or a segment whose value cannot be descended
 		/// into.
 		/// </summary>
-		private GraphicsProperty GetSubProperty(GraphicsProperties o, string path)
+		private GraphicsProperty GetSubProperty(GraphicsProperties properties, string path)
 		{
 			if (!string.IsNullOrEmpty(path))	{
 				string[] paths = path.Split(new char[] {
 					'.'
 				});
-				var prop = o.GetProperty(paths[0]);
+				var prop = properties.GetProperty(paths[0]);
 				if (paths.Length == 1)	{
 					return prop;
 				}
@@ -95,8 +95,8 @@ namespace GraphicsEngine
 					else if (prop.Value is GraphicsVector)	{
 						path = path.Substring((paths[0].Length) + 1);
 						if (!string.IsNullOrEmpty(path))	{
-							GraphicsVectorProperties v = new GraphicsVectorProperties(prop);
-							return GetSubProperty(v, path);
+							GraphicsVectorProperties vectorProperties = new GraphicsVectorProperties(prop);
+							return GetSubProperty(vectorProperties, path);
 						}
 					}
 				}
