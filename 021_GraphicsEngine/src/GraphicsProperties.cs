@@ -268,9 +268,9 @@ namespace GraphicsEngine
                                 if (propNode != null)
                                 {
                                     var targetComposition = GetCompositionForProperty(p);
-                                    var pl = new GraphicsPropertiesList();
-                                    pl.FromXML(propNode, targetComposition);
-                                    p.Value = pl;
+                                    var list = new GraphicsPropertiesList();
+                                    list.FromXML(propNode, targetComposition);
+                                    p.Value = list;
                                 }
                                 break;
                             }
@@ -360,17 +360,15 @@ namespace GraphicsEngine
                 return "";
             xDoc.AppendChild(node);
             // Convert to XML text
-            var sWriter = new StringBuilder();
+            var builder = new StringBuilder();
             var settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.NewLineHandling = NewLineHandling.Replace;
-            string retVal;
-            using (var xTextWriter = XmlWriter.Create(sWriter, settings))
+            using (var writer = XmlWriter.Create(builder, settings))
             {
-                xDoc.Save(xTextWriter);
+                xDoc.Save(writer);
             }
-            retVal = sWriter.ToString();
-            return retVal;
+            return builder.ToString();
         }
 
         /// <summary>
