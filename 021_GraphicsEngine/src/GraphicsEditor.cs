@@ -61,9 +61,9 @@ namespace GraphicsEngine
         {
             get
             {
-                var so = GetSelectedObjects();
-                if (so != null)
-                    return so.Length;
+                var selectedObjects = GetSelectedObjects();
+                if (selectedObjects != null)
+                    return selectedObjects.Length;
 
                 return 0;
             }
@@ -147,12 +147,12 @@ namespace GraphicsEngine
 
                 var doc = new System.Xml.XmlDocument();
 
-                var go = GetSelectedObjects();
-                for (var i = 0; i < go.Length; i++)
+                var selectedObjects = GetSelectedObjects();
+                for (var i = 0; i < selectedObjects.Length; i++)
                 {
-                    var node = go[i].ToXML(doc, GraphicsXMLFlags.IncludeAll);
-                    var cit = new GraphicsClipboardItem {Value = node.OuterXml};
-                    clip.Items.Add(cit);
+                    var node = selectedObjects[i].ToXML(doc, GraphicsXMLFlags.IncludeAll);
+                    var clipboardItem = new GraphicsClipboardItem {Value = node.OuterXml};
+                    clip.Items.Add(clipboardItem);
                 }
 
                 clip.ToClipboard(m_UI);
@@ -165,10 +165,10 @@ namespace GraphicsEngine
             {
                 if (clip.Type == GraphicsClipboardType.Objects && clip.Items.Count > 0)
                 {
-                    var glist = new List<GraphicsObject>();
-                    var ue = GetUndo();
-                    ue.Begin("粘贴");
-                    for (int i = 0, loopTo = clip.Items.Count - 1; i <= loopTo; i++)
+                    var pastedObjects = new List<GraphicsObject>();
+                    var undo = GetUndo();
+                    undo.Begin("粘贴");
+                    for (int i = 0, lastIndex = clip.Items.Count - 1; i <= lastIndex; i++)
                     {
                         var item = (GraphicsClipboardItem) clip.Items[i];
                         var doc = new System.Xml.XmlDocument();
@@ -194,38 +194,38 @@ namespace GraphicsEngine
                             continue;
                         }
 
-                        GraphicsObject go = (GraphicsObject) GraphicsXML.CreateByName(node.Name, c);
+                        GraphicsObject pastedObject = (GraphicsObject) GraphicsXML.CreateByName(node.Name, c);
 
-                        var mo = go as MediaObject;
-                        if (mo != null)
+                        var mediaObject = pastedObject as MediaObject;
+                        if (mediaObject != null)
                         {
                             // Media objects start playing on paste only when the composition clock
                             // is running.
-                            mo.IsAutoPlay = m_Composition.GetClock().Running;
+                            mediaObject.IsAutoPlay = m_Composition.GetClock().Running;
                         }
                         
-                        if (go != null)
+                        if (pastedObject != null)
                         {
-                            go.FromXML(node, null, null);
+                            pastedObject.FromXML(node, null, null);
 
-                            c.Add(go, true);
+                            c.Add(pastedObject, true);
 
-                            glist.Add(go);
-                            ue.Add(go, GraphicsEditorChangeType.AddObject);
+                            pastedObjects.Add(pastedObject);
+                            undo.Add(pastedObject, GraphicsEditorChangeType.AddObject);
                         }
                     }
 
                     // Commit runs even when every item was skipped, closing the group opened
                     // above.
-                    ue.Commit();
-                    if (glist.Count > 0)
+                    undo.Commit();
+                    if (pastedObjects.Count > 0)
                     {
                         // Pasted objects replace the selection so they can be dragged straight
                         // away.
                         UnselectAll(null);
-                        foreach (var go in glist)
+                        foreach (var pastedObject in pastedObjects)
                         {
-                            SelectObject(go);
+                            SelectObject(pastedObject);
                         }
 
                         m_UI.OnObjectsChanged();
@@ -377,15 +377,15 @@ namespace GraphicsEngine
 
             // One undo group covers the nudge of all selected objects, so one undo reverts them
             // together.
-            var ue = GetUndo();
-            ue.Begin("位置微调");
+            var undo = GetUndo();
+            undo.Begin("位置微调");
             foreach (var item in items)
             {
-                var p = item.EditingObject.GetProperty("Location");
+                var p = item.EditingObject.GetProperty(GraphicsObject.LOCATION_PROPERTY);
                 var value = p.StaticValue;
                 GraphicsVector vect = value == null ? new GraphicsVector() : (GraphicsVector) value;
                 // The value before the move is recorded as the undo state.
-                ue.Add(item.EditingObject, "Location", vect);
+                undo.Add(item.EditingObject, GraphicsObject.LOCATION_PROPERTY, vect);
                 switch (a)
                 {
                     case GraphicsCommandKey.Up:
@@ -405,7 +405,7 @@ namespace GraphicsEngine
                 p.Value = vect;
             }
 
-            ue.Commit();
+            undo.Commit();
         }
 
         public void DoubleClick(GraphicsVector2 v)
@@ -443,9 +443,9 @@ namespace GraphicsEngine
 
             if (m_Composition is GraphicsComposition && items[0].EditingObject is LayerObject)
             {
-                var cp = (GraphicsComposition) m_Composition;
+                var composition = (GraphicsComposition) m_Composition;
                 // Deleting as many layers as exist, or more, would leave none, so it is refused.
-                if (items.Length >= cp.LayerCount)
+                if (items.Length >= composition.LayerCount)
                 {
                     m_UI.OnShowError("至少要保留一个图层");
                     return;
@@ -457,16 +457,16 @@ namespace GraphicsEngine
                 }
             }
 
-            var ue = GetUndo();
+            var undo = GetUndo();
 
-            ue.Begin("删除");
+            undo.Begin("删除");
             // Removals are recorded from top ZIndex down to bottom.
-            for (int i = items.Length - 1, loopTo = 0; i >= loopTo; i--)
+            for (int i = items.Length - 1; i >= 0; i--)
             {
-                ue.Add(items[i].EditingObject, GraphicsEditorChangeType.RemoveObject);
+                undo.Add(items[i].EditingObject, GraphicsEditorChangeType.RemoveObject);
             }
 
-            ue.Commit();
+            undo.Commit();
 
             // Batches object-list notifications so the UI refreshes once for the whole delete.
             m_UI.BeginObjectsUpdating();
@@ -474,12 +474,12 @@ namespace GraphicsEngine
             {
                 foreach (var item in items)
                 {
-                    var og = item.EditingObject;
-                    if (og != null)
+                    var editingObject = item.EditingObject;
+                    if (editingObject != null)
                     {
-                        UnselectObject(og);
+                        UnselectObject(editingObject);
 
-                        m_Composition.Remove(og, false, false);
+                        m_Composition.Remove(editingObject, false, false);
                     }
                 }
             }
@@ -603,16 +603,16 @@ namespace GraphicsEngine
                             // Starts a move: the undo group stays open until MouseUp and records
                             // each selected object's Location.
                             m_Drag.Begin(v, true);
-                            var ue = GetUndo();
-                            ue.Begin("移动");
+                            var undo = GetUndo();
+                            undo.Begin("移动");
                             foreach (var item in items)
                             {
-                                ue.Add(item.EditingObject, "Location");
+                                undo.Add(item.EditingObject, GraphicsObject.LOCATION_PROPERTY);
                             }
 
                             // Snap targets are gathered once here from the objects that are not
                             // being moved.
-                            m_AlignmentDst = CreateAlignmentDstPoints(ue.Pending.Objects);
+                            m_AlignmentDst = CreateAlignmentDstPoints(undo.Pending.Objects);
                             return true;
                         }
                     }
@@ -662,19 +662,19 @@ namespace GraphicsEngine
         /// Gives a click-created object (smaller than 2 in either axis) a default size. Text
         /// 185x51, ticker 354x97; other types keep their size.
         /// </summary>
-        private void SetInitDimensions(GraphicsObject graohicsObject, ref GraphicsVector vector)
+        private void SetInitDimensions(GraphicsObject graphicsObject, ref GraphicsVector vector)
         {
             ref float width = ref vector.X;
             ref float height = ref vector.Y;
 
-            if (graohicsObject is Text3DObject)
+            if (graphicsObject is Text3DObject)
             {
                 width = 185;
                 height = 51;
                 return;
             }
 
-            var textObject = graohicsObject as TextObject;
+            var textObject = graphicsObject as TextObject;
             if (textObject != null)
             {
                 width = 185;
@@ -685,7 +685,7 @@ namespace GraphicsEngine
                 return;
             }
 
-            if (graohicsObject is TickerObject)
+            if (graphicsObject is TickerObject)
             {
                 width = 354;
                 height = 97;
@@ -694,27 +694,27 @@ namespace GraphicsEngine
 
         private void CreateObjectUndo(GraphicsObject o)
         {
-            var ue = GetUndo();
-            ue.Begin("创建");
-            ue.Add(o, GraphicsEditorChangeType.AddObject);
+            var undo = GetUndo();
+            undo.Begin("创建");
+            undo.Add(o, GraphicsEditorChangeType.AddObject);
         }
 
         private void CommitUndo()
         {
-            var ue = GetUndo();
-            ue?.Commit();
+            var undo = GetUndo();
+            undo?.Commit();
         }
 
         public void AddImageObject(ImageObject img)
         {
             m_Composition.Add(img, false);
 
-            var bmp = (GraphicsBitmapSource) img.Bitmap;
+            var bitmap = (GraphicsBitmapSource) img.Bitmap;
             // Waits up to 10 s for the bitmap so the object can take the image's native size; on
             // timeout it keeps its current size.
-            if (bmp.WaitForImage(10000))
+            if (bitmap.WaitForImage(10000))
             {
-                var imageSize = bmp.NativeSize;
+                var imageSize = bitmap.NativeSize;
 
                 if (imageSize != GraphicsSize.Empty)
                 {
@@ -766,49 +766,49 @@ namespace GraphicsEngine
 
         public void OnVisibilityChanged(GraphicsObject o)
         {
-            var ue = GetUndo();
-            ue.Begin("可视修改");
+            var undo = GetUndo();
+            undo.Begin("可视修改");
             // Records the earlier state: the negation of the current value, so the visibility
             // change has already been applied.
-            ue.Add(o, "Visible", !o.Visible);
-            ue.Commit();
+            undo.Add(o, GraphicsObject.VISIBLE_PROPERTY, !o.Visible);
+            undo.Commit();
         }
 
         private GraphicsObject[] GetSelectedObjects()
         {
-            var so = new List<GraphicsObject>();
+            var selectedObjects = new List<GraphicsObject>();
 
-            var si = m_Items;
+            var items = m_Items;
 
-            if (si != null)
+            if (items != null)
             {
-                foreach (var item in si)
+                foreach (var item in items)
                 {
-                    var g = item.EditingObject;
-                    if (g != null)
+                    var editingObject = item.EditingObject;
+                    if (editingObject != null)
                     {
-                        so.Add(g);
+                        selectedObjects.Add(editingObject);
                     }
                 }
             }
 
-            return so.ToArray();
+            return selectedObjects.ToArray();
         }
 
         private GraphicsEditorItem[] GetSelectedItems()
         {
-            var sl = new List<GraphicsEditorItem>();
-            var se = m_Items;
-            if (se != null)
+            var selectedItems = new List<GraphicsEditorItem>();
+            var items = m_Items;
+            if (items != null)
             {
-                foreach (var i in se)
+                foreach (var item in items)
                 {
-                    if (i.EditingObject != null)
-                        sl.Add(i);
+                    if (item.EditingObject != null)
+                        selectedItems.Add(item);
                 }
             }
 
-            return sl.ToArray();
+            return selectedItems.ToArray();
         }
 
         /// <summary>
@@ -840,9 +840,9 @@ namespace GraphicsEngine
 
         private GraphicsEditorItem[] GetSelectedItemsSorted()
         {
-            var m = GetSelectedItems();
+            var selectedItems = GetSelectedItems();
             var list = new List<GraphicsEditorItem>();
-            list.AddRange(m);
+            list.AddRange(selectedItems);
             list.Sort(new ZIndexComparer());
             return list.ToArray();
         }
@@ -852,7 +852,7 @@ namespace GraphicsEngine
             if (IsSelectMode())
             {
                 var items = GetSelectedItems();
-                for (int i = 0, loopTo = items.Length - 1; i <= loopTo; i++)
+                for (int i = 0, lastIndex = items.Length - 1; i <= lastIndex; i++)
                 {
                     if (items[i].MouseMove(v, shiftKey))
                     {
@@ -867,26 +867,26 @@ namespace GraphicsEngine
                     // selected at MouseDown.
                     if (move != new GraphicsVector2(0, 0))
                     {
-                        var pe = GetUndo().Pending;
-                        if (pe != null)
+                        var pending = GetUndo().Pending;
+                        if (pending != null)
                         {
-                            var so = pe.Objects;
-                            if (so != null && so.Length != 0)
+                            var movedObjects = pending.Objects;
+                            if (movedObjects != null && movedObjects.Length != 0)
                             {
-                                foreach (var i in so)
+                                foreach (var obj in movedObjects)
                                 {
-                                    var loc = i.Location;
+                                    var loc = obj.Location;
                                     loc.X += move.X;
                                     loc.Y += move.Y;
                                     // SetEditLocation is used during the drag; the undo group is
                                     // committed on MouseUp.
-                                    i.SetEditLocation(loc);
+                                    obj.SetEditLocation(loc);
                                     m_UI.OnObjectsEdited();
                                 }
 
                                 if (m_AlignmentDst != null && m_AlignLock)
                                 {
-                                    ConfigureAlignment(so, m_AlignmentDst, GraphicsAlignmentMode.Location);
+                                    ConfigureAlignment(movedObjects, m_AlignmentDst, GraphicsAlignmentMode.Location);
                                 }
 
                                 return true;
@@ -938,13 +938,13 @@ namespace GraphicsEngine
             return false;
         }
 
-        private GraphicsVector2[] GetAlignmentPoints(GraphicsObject[] so, GraphicsAlignmentMode m)
+        private GraphicsVector2[] GetAlignmentPoints(GraphicsObject[] objects, GraphicsAlignmentMode mode)
         {
             // Extent corners followed by a centre; the size modes use only the corners their edge
             // or corner moves: 0 top-left, 1 top-right, 2 bottom-right, 3 bottom-left.
-            var points = GraphicsObject.GetExtent(so, false).GetPointsWithCenter();
+            var points = GraphicsObject.GetExtent(objects, false).GetPointsWithCenter();
 
-            switch (m)
+            switch (mode)
             {
                 case GraphicsAlignmentMode.Location:
                     return points;
@@ -975,27 +975,27 @@ namespace GraphicsEngine
             {
                 var rootComp = (GraphicsComposition) m_Composition.GetRootComposition();
 
-                var ao = rootComp.GetAllObjects();
+                var allObjects = rootComp.GetAllObjects();
 
-                var soList = new List<GraphicsObject>();
-                soList.AddRange(so);
+                var movedList = new List<GraphicsObject>();
+                movedList.AddRange(so);
 
-                var ptList = new List<GraphicsVector2>();
+                var targetPoints = new List<GraphicsVector2>();
 
-                foreach (var ob in ao)
+                foreach (var obj in allObjects)
                 {
-                    if (!soList.Contains(ob))
+                    if (!movedList.Contains(obj))
                     {
                         // Bounds of the other objects are taken relative to the first selected
                         // object, so every target shares its coordinate space.
-                        ptList.AddRange(ob.GetRelativeBounds(so[0]).GetPoints());
+                        targetPoints.AddRange(obj.GetRelativeBounds(so[0]).GetPoints());
                     }
                 }
 
                 // The canvas centre is always a snap target.
-                ptList.Add(new GraphicsVector2((float) (rootComp.Width / (double) 2), (float) (rootComp.Height / (double) 2)));
+                targetPoints.Add(new GraphicsVector2((float) (rootComp.Width / (double) 2), (float) (rootComp.Height / (double) 2)));
 
-                return ptList.ToArray();
+                return targetPoints.ToArray();
             }
 
             return null;
@@ -1011,48 +1011,48 @@ namespace GraphicsEngine
             var x = new GraphicsAlignSet();
             var y = new GraphicsAlignSet();
 
-            foreach (var d in dst)
+            foreach (var target in dst)
             {
-                for (int i = 0, loopTo = pts.Length - 1; i <= loopTo; i++)
+                for (int i = 0, lastIndex = pts.Length - 1; i <= lastIndex; i++)
                 {
                     var p = pts[i];
-                    float dx = System.Math.Abs(p.X - d.X);
-                    float dy = System.Math.Abs(p.Y - d.Y);
+                    float dx = System.Math.Abs(p.X - target.X);
+                    float dy = System.Math.Abs(p.Y - target.Y);
 
                     // Snaps within 5 units, choosing the candidate with the smallest adjustment on
                     // each axis separately.
                     if (dx < 5)
                     {
-                        var s = new GraphicsAlignSet(p, d);
-                        if (x == GraphicsAlignSet.Zero | s.Adjustment.X < x.Adjustment.X)
+                        var candidate = new GraphicsAlignSet(p, target);
+                        if (x == GraphicsAlignSet.Zero | candidate.Adjustment.X < x.Adjustment.X)
                         {
-                            x = s;
+                            x = candidate;
                         }
                     }
 
                     if (dy < 5)
                     {
-                        var s = new GraphicsAlignSet(p, d);
-                        if (y == GraphicsAlignSet.Zero | s.Adjustment.Y < y.Adjustment.Y)
+                        var candidate = new GraphicsAlignSet(p, target);
+                        if (y == GraphicsAlignSet.Zero | candidate.Adjustment.Y < y.Adjustment.Y)
                         {
-                            y = s;
+                            y = candidate;
                         }
                     }
                 }
             }
 
-            foreach (var s in so)
+            foreach (var obj in so)
             {
-                var i = GetEditorByObject(s);
+                var item = GetEditorByObject(obj);
 
                 // When nothing is in range, each item's alignment guide is cleared.
                 if (x != GraphicsAlignSet.Zero | y != GraphicsAlignSet.Zero)
                 {
-                    i?.ConfigureAlignment(true, m, x, y);
+                    item?.ConfigureAlignment(true, m, x, y);
                 }
                 else
                 {
-                    i?.ConfigureAlignment(false, m, new GraphicsAlignSet(), new GraphicsAlignSet());
+                    item?.ConfigureAlignment(false, m, new GraphicsAlignSet(), new GraphicsAlignSet());
                 }
             }
         }
@@ -1062,7 +1062,7 @@ namespace GraphicsEngine
             var dragging = m_Drag.End();
 
             var items = GetSelectedItems();
-            for (int i = 0, loopTo = items.Length - 1; i <= loopTo; i++)
+            for (int i = 0, lastIndex = items.Length - 1; i <= lastIndex; i++)
             {
                 if (items[i].MouseUp())
                 {
@@ -1122,11 +1122,11 @@ namespace GraphicsEngine
             var items = m_Items;
             if (items != null)
             {
-                foreach (var i in items)
+                foreach (var item in items)
                 {
-                    if (i.EditingObject == obj)
+                    if (item.EditingObject == obj)
                     {
-                        return i;
+                        return item;
                     }
                 }
             }
@@ -1149,15 +1149,15 @@ namespace GraphicsEngine
             }
 
             // No free slot, so a new one is added; AddDisp ties its disposal to this editor.
-            var ie = new GraphicsEditorItem(m_Composition, this, GetUndo(), m_UI);
-            AddDisp(ie);
+            var newItem = new GraphicsEditorItem(m_Composition, this, GetUndo(), m_UI);
+            AddDisp(newItem);
 
-            var l = new List<GraphicsEditorItem>();
-            if (items != null) l.AddRange(items);
-            l.Add(ie);
-            m_Items = l.ToArray();
+            var list = new List<GraphicsEditorItem>();
+            if (items != null) list.AddRange(items);
+            list.Add(newItem);
+            m_Items = list.ToArray();
 
-            return ie;
+            return newItem;
         }
 
         public override void Compose(GraphicsContext ctx)
@@ -1172,7 +1172,7 @@ namespace GraphicsEngine
 
             if (items != null)
             {
-                for (int i = 0, loopTo = items.Length - 1; i <= loopTo; i++)
+                for (int i = 0, lastIndex = items.Length - 1; i <= lastIndex; i++)
                 {
                     items[i].Compose(ctx);
                 }
@@ -1189,7 +1189,7 @@ namespace GraphicsEngine
             var items = m_Items;
             if (items != null)
             {
-                for (int i = 0, loopTo = items.Length - 1; i <= loopTo; i++)
+                for (int i = 0, lastIndex = items.Length - 1; i <= lastIndex; i++)
                 {
                     items[i].Render(ctx);
                 }
@@ -1209,9 +1209,9 @@ namespace GraphicsEngine
         /// </summary>
         public bool WaitForRender(int timeoutMs)
         {
-            var are = new System.Threading.AutoResetEvent(false);
-            m_WaitForRender = are;
-            return are.WaitOne(timeoutMs);
+            var renderedEvent = new System.Threading.AutoResetEvent(false);
+            m_WaitForRender = renderedEvent;
+            return renderedEvent.WaitOne(timeoutMs);
         }
     }
 }
