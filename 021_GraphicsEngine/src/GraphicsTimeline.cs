@@ -48,21 +48,21 @@ namespace GraphicsEngine
 			{
 				// The same handler methods are used for detaching and attaching, so swapping
 				// clocks never leaves this timeline subscribed to the old one.
-				GraphicsClock.FrameTickEventHandler wmFrameTick = m_Clock_FrameTick;
-				GraphicsClock.RunningChangedEventHandler wmRunningChanged = m_Clock_RunningChanged;
+				GraphicsClock.FrameTickEventHandler frameTickHandler = m_Clock_FrameTick;
+				GraphicsClock.RunningChangedEventHandler runningChangedHandler = m_Clock_RunningChanged;
 			
 				if ((_m_Clock != null))
 				{
-					_m_Clock.FrameTick -= wmFrameTick;
-					_m_Clock.RunningChanged -= wmRunningChanged;
+					_m_Clock.FrameTick -= frameTickHandler;
+					_m_Clock.RunningChanged -= runningChangedHandler;
 				}
 			
 				_m_Clock = value;
 			
 				if ((_m_Clock != null))
 				{
-					_m_Clock.FrameTick += wmFrameTick;
-					_m_Clock.RunningChanged += wmRunningChanged;
+					_m_Clock.FrameTick += frameTickHandler;
+					_m_Clock.RunningChanged += runningChangedHandler;
 				}
 			}
 		}
@@ -175,8 +175,8 @@ namespace GraphicsEngine
 
 		protected void OnPositionChanged()
 		{
-			PositionChangedEventHandler ev = PositionChanged;
-			ev?.Invoke(this, System.EventArgs.Empty);
+			PositionChangedEventHandler handler = PositionChanged;
+			handler?.Invoke(this, System.EventArgs.Empty);
 
 			Messenger.Default.Send(this, GraphicsMessagerTokens.GraphicsTimelinePositionChanged);
 		}
@@ -213,109 +213,109 @@ namespace GraphicsEngine
 		// Find Animation by Property
 		public GraphicsAnimation[] Find(GraphicsProperty prop, float pos)
 		{
-			List<GraphicsAnimation> li = new List<GraphicsAnimation>();
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			List<GraphicsAnimation> found = new List<GraphicsAnimation>();
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				if ((animation.CurrentProperty == prop && animation.StartPosition <= pos & animation.StopPosition >= pos))
 				{
-					li.Add(animation);
+					found.Add(animation);
 				}
 			}
-			return li.ToArray();
+			return found.ToArray();
 		}
 
 		//Find Next Animation by Property
 		public GraphicsAnimation GetNext(GraphicsProperty prop, float pos)
 		{
-			GraphicsAnimation act = null;
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			GraphicsAnimation next = null;
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				if ((animation.CurrentProperty == prop && animation.StartPosition > pos))
 				{
-					if ((act == null))
+					if ((next == null))
 					{
-						act = animation;
+						next = animation;
 					}
-					else if (animation.StartPosition < act.StartPosition)
+					else if (animation.StartPosition < next.StartPosition)
 					{
-						act = animation;
+						next = animation;
 					}
 				}
 			}
-			return act;
+			return next;
 		}
 
 		//Find Previous Animation by Property
 		public GraphicsAnimation GetPrevious(GraphicsProperty prop, float pos)
 		{
-			GraphicsAnimation act = null;
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			GraphicsAnimation previous = null;
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				if ((animation.CurrentProperty == prop && animation.StopPosition < pos))
 				{
-					if ((act == null))
+					if ((previous == null))
 					{
-						act = animation;
+						previous = animation;
 					}
-					else if (animation.StopPosition > act.StopPosition)
+					else if (animation.StopPosition > previous.StopPosition)
 					{
-						act = animation;
+						previous = animation;
 					}
 				}
 			}
-			return act;
+			return previous;
 		}
 
 		// Find Animation by Begin-End Time and Item
 		public GraphicsAnimation[] FindAtKeyFrame(GraphicsObject obj, float pos)
 		{
-			List<GraphicsAnimation> li = new List<GraphicsAnimation>();
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			List<GraphicsAnimation> found = new List<GraphicsAnimation>();
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				// Because && binds tighter than |, this matches on the object at StartPosition, or
 				// on any object whose StopPosition equals pos.
 				if ((animation.CurrentObject == obj && animation.StartPosition == pos | animation.StopPosition == pos))
 				{
-					li.Add(animation);
+					found.Add(animation);
 				}
 			}
-			return li.ToArray();
+			return found.ToArray();
 		}
 
 		// Find Animation by Item
 		public GraphicsAnimation[] Find(GraphicsObject obj)
 		{
-			List<GraphicsAnimation> li = new List<GraphicsAnimation>();
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			List<GraphicsAnimation> found = new List<GraphicsAnimation>();
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				if ((animation.CurrentObject == obj))
 				{
-					li.Add(animation);
+					found.Add(animation);
 				}
 			}
-			return li.ToArray();
+			return found.ToArray();
 		}
 
 		// Find All KeyFrames
 		public float[] GetKeyFrames(GraphicsObject obj, string prop)
 		{
-			List<float> li = new List<float>();
+			List<float> keyFrames = new List<float>();
 			// Zero is always included, so the result is never empty, even for an object with no
 			// animations.
-			li.Add(0F);
+			keyFrames.Add(0F);
 			//	zero-position
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				// A null object or a null property name acts as a wildcard for that filter.
@@ -323,38 +323,38 @@ namespace GraphicsEngine
 				{
 					if (((prop == null)) || (Operators.CompareString(animation.Property, prop, false) == 0))
 					{
-						if (!li.Contains(animation.StartPosition))
+						if (!keyFrames.Contains(animation.StartPosition))
 						{
-							li.Add(animation.StartPosition);
+							keyFrames.Add(animation.StartPosition);
 						}
-						if (!li.Contains(animation.StopPosition))
+						if (!keyFrames.Contains(animation.StopPosition))
 						{
-							li.Add(animation.StopPosition);
+							keyFrames.Add(animation.StopPosition);
 						}
 					}
 				}
 			}
 			
-			li.Sort();
-			return li.ToArray();
+			keyFrames.Sort();
+			return keyFrames.ToArray();
 		}
 		
 		public float GetDurationByProperty(string prop)
 		{
-			float d = 0F;
+			float duration = 0F;
 			
-			int i = m_Animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			int lastIndex = m_Animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 				if ((Operators.CompareString(animation.Property, prop, false) == 0)
-					&& animation.StopPosition > d)
+					&& animation.StopPosition > duration)
 				{
-					d = animation.StopPosition;
+					duration = animation.StopPosition;
 				}
 			}
 
-			return d;
+			return duration;
 		}
 		
 		// Begin
@@ -369,8 +369,8 @@ namespace GraphicsEngine
 
 			lock (m_Lock)
 			{
-				int i = m_Animations.Count - 1;
-				for (int j = 0; j <= i; j++)
+				int lastIndex = m_Animations.Count - 1;
+				for (int j = 0; j <= lastIndex; j++)
 				{
 					((GraphicsAnimation)m_Animations[j]).Begin();
 				}
@@ -381,8 +381,8 @@ namespace GraphicsEngine
 		{
 			lock (m_Lock)
 			{
-				int i = m_Animations.Count - 1;
-				for (int j = 0; j <= i; j++)
+				int lastIndex = m_Animations.Count - 1;
+				for (int j = 0; j <= lastIndex; j++)
 				{
 					GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 					animation.Finish();
@@ -397,8 +397,8 @@ namespace GraphicsEngine
 		{
 			lock (m_Lock)
 			{
-				int i = m_Animations.Count - 1;
-				for (int j = 0; j <= i; j++)
+				int lastIndex = m_Animations.Count - 1;
+				for (int j = 0; j <= lastIndex; j++)
 				{
 					GraphicsAnimation animation = (GraphicsAnimation)m_Animations[j];
 					animation.Finish();
@@ -422,21 +422,21 @@ namespace GraphicsEngine
 				GraphicsPropertiesList animations = Animations;
 				// Starts as Stopped and is raised by any animation still in range, so a timeline
 				// with no animations finishes on its first tick.
-				GraphicsTimelineState s = GraphicsTimelineState.Stopped;
-				bool fv = false; //	if contains forever
-				int i = animations.Count - 1;
+				GraphicsTimelineState newState = GraphicsTimelineState.Stopped;
+				bool hasForever = false; //	if contains forever
+				int lastIndex = animations.Count - 1;
 
-				for (int j = 0; j <= i; j++)
+				for (int j = 0; j <= lastIndex; j++)
 				{
 					GraphicsAnimation animation = (GraphicsAnimation)animations[j];
 					if (animation.Forever)
 					{
-						fv = true;
+						hasForever = true;
 						break;
 					}
 				}
 				
-				for (int j = 0; j <= i; j++)
+				for (int j = 0; j <= lastIndex; j++)
 				{
 					GraphicsAnimation animation = (GraphicsAnimation)animations[j];
 					// Once only Forever animations are left, the others are no longer rendered, so
@@ -448,20 +448,20 @@ namespace GraphicsEngine
 						// the clock has advanced.
 						if (animation.StopPosition > m_ClockTime | animation.StopPosition == 1000F)
 						{
-							s = GraphicsTimelineState.Running;
+							newState = GraphicsTimelineState.Running;
 						}
-						else if (!animation.Forever && animation.IsActive() && s == GraphicsTimelineState.Stopped)
+						else if (!animation.Forever && animation.IsActive() && newState == GraphicsTimelineState.Stopped)
 						{
-							s = GraphicsTimelineState.Holding;
+							newState = GraphicsTimelineState.Holding;
 						}
 					}
 				}
 				
-				if (s == GraphicsTimelineState.Stopped)
+				if (newState == GraphicsTimelineState.Stopped)
 				{
 					// With no Forever animation, or with Forever ignored, the timeline stops
 					// outright and the position event is not raised for this tick.
-					if (!fv | ignoreForever)
+					if (!hasForever | ignoreForever)
 					{
 						Finish();
 						
@@ -470,7 +470,7 @@ namespace GraphicsEngine
 					}
 					else
 					{
-						for (int j = 0; j <= i; j++)
+						for (int j = 0; j <= lastIndex; j++)
 						{
 							GraphicsAnimation animation = (GraphicsAnimation)animations[j];
 							if (!animation.Forever)
@@ -487,7 +487,7 @@ namespace GraphicsEngine
 				}
 				// Only a change into Holding is applied here; Running was set by Begin, and
 				// Stopped is set only through Finish.
-				if ((m_State != s) && s == GraphicsTimelineState.Holding)
+				if ((m_State != newState) && newState == GraphicsTimelineState.Holding)
 				{
 					SetState(GraphicsTimelineState.Holding);
 				}
@@ -501,8 +501,8 @@ namespace GraphicsEngine
 		public void RefreshReferences()
 		{
 			GraphicsPropertiesList animations = Animations;
-			int i = animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			int lastIndex = animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				((GraphicsAnimation)animations[j]).RefreshProperty();
 			}
@@ -511,8 +511,8 @@ namespace GraphicsEngine
 		public void RefreshObjectNames()
 		{
 			GraphicsPropertiesList animations = Animations;
-			int i = animations.Count - 1;
-			for (int j = 0; j <= i; j++)
+			int lastIndex = animations.Count - 1;
+			for (int j = 0; j <= lastIndex; j++)
 			{
 				((GraphicsAnimation)animations[j]).RefreshObjectName();
 			}
