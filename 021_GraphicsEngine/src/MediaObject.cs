@@ -80,7 +80,7 @@ namespace GraphicsEngine
         /// Guards the repeat counter and the play, pause and animation flags, which are touched
         /// from messenger handlers and provider callbacks.
         /// </summary>
-        object m_L = new object();
+        object m_StateLock = new object();
 
 
         protected MediaObject(GraphicsCompositionBase c,bool isOnlyAudio) : base(c)
@@ -146,7 +146,7 @@ namespace GraphicsEngine
             }
             if (IsGlobalRepeatPlay)
             {
-                lock (m_L)
+                lock (m_StateLock)
                 {
                     m_IsPlayingAnimation = false;
                     m_RepeatCount = 0;
@@ -158,7 +158,7 @@ namespace GraphicsEngine
             {
                 if (RepeatBehavior == 0)
                 {
-                    lock (m_L)
+                    lock (m_StateLock)
                     {
                         m_IsPlayingAnimation = false;
                         m_RepeatCount = 0;
@@ -168,7 +168,7 @@ namespace GraphicsEngine
                 }
                 else if (RepeatBehavior == -1)
                 {
-                    lock (m_L)
+                    lock (m_StateLock)
                     {
                         m_IsPlayingAnimation = false;
                         m_RepeatCount = 0;
@@ -177,7 +177,7 @@ namespace GraphicsEngine
                 }
                 else//多次播放
                 {
-                    lock (m_L)
+                    lock (m_StateLock)
                     {
                         // With RepeatBehavior 3 the counter reaches 3 on the third end, so the
                         // media plays three times before completion.
@@ -214,15 +214,15 @@ namespace GraphicsEngine
             }
         }
 
-        private void OnRePlayAnimation(string devideId)
+        private void OnRePlayAnimation(string deviceId)
         {
             Console.WriteLine("OnRePlayAnimation");
-            if (devideId != DeviceId)
+            if (deviceId != DeviceId)
             {
                 return;
             }
 
-            lock (m_L)
+            lock (m_StateLock)
             {
                 m_RepeatCount = 0;
                 m_IsPlayingAnimation = true;
@@ -283,14 +283,14 @@ namespace GraphicsEngine
             }
         }
 
-        private void OnPlayAnimation(string devideId)
+        private void OnPlayAnimation(string deviceId)
         {
-            if (devideId != DeviceId)
+            if (deviceId != DeviceId)
             {
                 return;
             }
 
-            lock (m_L)
+            lock (m_StateLock)
             {
                 m_RepeatCount = 0;
                 m_IsPlayingAnimation = true;
@@ -326,14 +326,14 @@ namespace GraphicsEngine
                 return;
             }
 
-            string devideId = args[0]?.ToString() ?? "";
+            string deviceId = args[0]?.ToString() ?? "";
             bool seekEnd = args[1].ToString().ToLower() == "true";
-            if (devideId != DeviceId)
+            if (deviceId != DeviceId)
             {
                 return;
             }
 
-            lock (m_L)
+            lock (m_StateLock)
             {
                 m_RepeatCount = 0;
                 m_IsPause = true;
@@ -351,13 +351,13 @@ namespace GraphicsEngine
                 // the pause task ends, so a sender can wait for every matching object to finish
                 // pausing.
                 System.Collections.Generic.HashSet<CustomCountEvent> countdownEvents = new System.Collections.Generic.HashSet<CustomCountEvent>();
-                foreach (var  i in args)
+                foreach (var  arg in args)
                 {
-                    var j = i as CustomCountEvent;
-                    if (j!=null)
+                    var countEvent = arg as CustomCountEvent;
+                    if (countEvent!=null)
                     {
-                        j.AddTask();
-                        countdownEvents.Add(j);
+                        countEvent.AddTask();
+                        countdownEvents.Add(countEvent);
                     }
                 }
                 m_FrameProvider?.Pause(seekEnd?MediaPlaySeekType.End: MediaPlaySeekType.None).ContinueWith(task =>
@@ -365,11 +365,11 @@ namespace GraphicsEngine
 
                     if (countdownEvents.Count > 0)
                     {
-                        foreach (var i in countdownEvents)
+                        foreach (var countEvent in countdownEvents)
                         {
                             try
                             {
-                                i.CompleteTask();
+                                countEvent.CompleteTask();
                             }
                             catch
                             {
@@ -391,14 +391,14 @@ namespace GraphicsEngine
                 return;
             }
 
-            string devideId = args[0]?.ToString() ?? "";
+            string deviceId = args[0]?.ToString() ?? "";
             bool seekStart = args[1]?.ToString()?.ToLower() == "true";
-            if (devideId != DeviceId)
+            if (deviceId != DeviceId)
             {
                 return;
             }
 
-            lock (m_L)
+            lock (m_StateLock)
             {
                 m_RepeatCount = 0;
                 m_IsPlayingAnimation = false;
@@ -427,16 +427,16 @@ namespace GraphicsEngine
 
             try
             {
-                string[] s = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
-                bool isRepeat = bool.Parse(s[0]);
-                string id = s[1];
+                string[] parts = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
+                bool isRepeat = bool.Parse(parts[0]);
+                string id = parts[1];
 
                 if (DeviceId != id)
                 {
                     return;
                 }
 
-                lock (m_L)
+                lock (m_StateLock)
                 {
                     Visible = true;
                     IsGlobalRepeatPlay = isRepeat;
@@ -461,16 +461,16 @@ namespace GraphicsEngine
 
             try
             {
-                string[] s = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
-                bool isMute = bool.Parse(s[0]);
-                string id = s[1];
+                string[] parts = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
+                bool isMute = bool.Parse(parts[0]);
+                string id = parts[1];
 
                 if (DeviceId != id)
                 {
                     return;
                 }
 
-                lock (m_L)
+                lock (m_StateLock)
                 {
 
                     if (m_FrameProvider != null)
@@ -497,21 +497,21 @@ namespace GraphicsEngine
 
             try
             {
-                string[] s = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
-                int vol = int.Parse(s[0]);
-                string id = s[1];
+                string[] parts = content.Split(new string[] { " " }, 2, StringSplitOptions.RemoveEmptyEntries);
+                int volume = int.Parse(parts[0]);
+                string id = parts[1];
 
                 if (DeviceId != id)
                 {
                     return;
                 }
 
-                lock (m_L)
+                lock (m_StateLock)
                 {
 
                     if (m_FrameProvider != null)
                     {
-                        m_FrameProvider.GlobalVolume = vol;
+                        m_FrameProvider.GlobalVolume = volume;
                     }
                 }
             }
@@ -658,7 +658,7 @@ namespace GraphicsEngine
                 }
                 else if (e.Property.Name == nameof(RepeatBehavior))
                 {
-                    lock (m_L)
+                    lock (m_StateLock)
                     {
                         if (!m_IsPause && RepeatBehavior == 0)
                         {
@@ -671,7 +671,7 @@ namespace GraphicsEngine
 
             if (e.Property.Name == nameof(IsMuted))
             {
-                lock (m_L)
+                lock (m_StateLock)
                 {
                     if (m_FrameProvider != null)
                     {
@@ -681,7 +681,7 @@ namespace GraphicsEngine
             }
             else if (e.Property.Name == nameof(Volume))
             {
-                lock (m_L)
+                lock (m_StateLock)
                 {
                     if (m_FrameProvider != null)
                     {
