@@ -152,16 +152,16 @@ namespace GraphicsEngine
         {
             get
             {
-                int n = 0;
+                int count = 0;
                 GraphicsObject[] objs = m_Objects;
                 for (int i = 0; i < objs.Length; i++)
                 {
                     if (objs[i] is LayerObject)
                     {
-                        n++;
+                        count++;
                     }
                 }
-                return n;
+                return count;
             }
         }
 
@@ -204,15 +204,15 @@ namespace GraphicsEngine
         {
             get
             {
-                Queue<GraphicsTimeline> q = m_PendingTimelines;
-                if (q == null)
+                Queue<GraphicsTimeline> queue = m_PendingTimelines;
+                if (queue == null)
                 {
                     return 0;
                 }
                 // Locked because the render thread dequeues while callers may be enqueuing.
-                lock (q)
+                lock (queue)
                 {
-                    return q.Count;
+                    return queue.Count;
                 }
             }
         }
@@ -234,27 +234,27 @@ namespace GraphicsEngine
         {
             add
             {
-                TimelinesCompletedEventHandler pointerA = TimelinesCompletedEvent;
-                TimelinesCompletedEventHandler pointerB;
+                TimelinesCompletedEventHandler current = TimelinesCompletedEvent;
+                TimelinesCompletedEventHandler expected;
                 do
                 {
-                    pointerB = pointerA;
-                    TimelinesCompletedEventHandler pointerC = (TimelinesCompletedEventHandler)System.Delegate.Combine(pointerB, value);
-                    pointerA = System.Threading.Interlocked.CompareExchange(ref TimelinesCompletedEvent, pointerC, pointerB);
+                    expected = current;
+                    TimelinesCompletedEventHandler updated = (TimelinesCompletedEventHandler)System.Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref TimelinesCompletedEvent, updated, expected);
                 }
-                while (pointerA != pointerB);
+                while (current != expected);
             }
             remove
             {
-                TimelinesCompletedEventHandler pointerA = TimelinesCompletedEvent;
-                TimelinesCompletedEventHandler pointerB;
+                TimelinesCompletedEventHandler current = TimelinesCompletedEvent;
+                TimelinesCompletedEventHandler expected;
                 do
                 {
-                    pointerB = pointerA;
-                    TimelinesCompletedEventHandler pointerC = (TimelinesCompletedEventHandler)System.Delegate.Remove(pointerB, value);
-                    pointerA = System.Threading.Interlocked.CompareExchange(ref TimelinesCompletedEvent, pointerC, pointerB);
+                    expected = current;
+                    TimelinesCompletedEventHandler updated = (TimelinesCompletedEventHandler)System.Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref TimelinesCompletedEvent, updated, expected);
                 }
-                while (pointerA != pointerB);
+                while (current != expected);
             }
         }
 
@@ -378,11 +378,11 @@ namespace GraphicsEngine
             {
                 return;
             }
-            string src = this.AudioSource;
-            if (!(string.IsNullOrEmpty(src) || m_Audio != null))
+            string source = this.AudioSource;
+            if (!(string.IsNullOrEmpty(source) || m_Audio != null))
             {
                 m_Audio = new AudioObject(this);
-                m_Audio.Source = src;
+                m_Audio.Source = source;
                 m_Audio.Init();
             }
         }
@@ -620,21 +620,21 @@ namespace GraphicsEngine
             var buildersList =  new GraphicsPropertiesList();
 
             Dictionary<string, GraphicsStoryboard> storyboardDict = new Dictionary<string, GraphicsStoryboard>();
-            foreach (GraphicsStoryboard srgStoryboard in this.m_Storyboards)
+            foreach (GraphicsStoryboard sourceStoryboard in this.m_Storyboards)
             {
-                GraphicsAnimationBuilder[] animBuilders = srgStoryboard.GetAnimationBuildersForObject(o.Name);
+                GraphicsAnimationBuilder[] animBuilders = sourceStoryboard.GetAnimationBuildersForObject(o.Name);
                 if (animBuilders == null || animBuilders.Length == 0)
                 {
                     continue;
                 }
                 GraphicsStoryboard storyboard = null;
 
-                var key = new GraphicsEventItem(srgStoryboard.Type, srgStoryboard.DataName).ToString();
+                var key = new GraphicsEventItem(sourceStoryboard.Type, sourceStoryboard.DataName).ToString();
                 if (!storyboardDict.ContainsKey(key))
                 {
                     storyboard = new GraphicsStoryboard(this);
-                    storyboard.DataName = srgStoryboard.DataName;
-                    storyboard.Type = srgStoryboard.Type;
+                    storyboard.DataName = sourceStoryboard.DataName;
+                    storyboard.Type = sourceStoryboard.Type;
 
                     storyboardDict.Add(key, storyboard);
                 }
@@ -643,9 +643,9 @@ namespace GraphicsEngine
                     storyboard = storyboardDict[key];
                 }
 
-                foreach (GraphicsAnimationBuilder animation1 in animBuilders)
+                foreach (GraphicsAnimationBuilder builder in animBuilders)
                 {
-                    storyboard.Animations?.Add((GraphicsProperties)animation1.Clone());
+                    storyboard.Animations?.Add((GraphicsProperties)builder.Clone());
                 }
             }
 
@@ -668,10 +668,10 @@ namespace GraphicsEngine
                 var storyboard = (GraphicsStoryboard)l[i];
                 GraphicsEventItem key = new GraphicsEventItem(storyboard.Type, storyboard.DataName);
                 var dest = GetStoryboard(key);
-                var builds = storyboard.Animations;
-                if (builds != null)
+                var builders = storyboard.Animations;
+                if (builders != null)
                 {
-                    for (int j = 0; j <= builds.Count - 1; j++)
+                    for (int j = 0; j <= builders.Count - 1; j++)
                     {
                         var anim = (GraphicsAnimationBuilder)storyboard.Animations[j];
                         anim = (GraphicsAnimationBuilder)anim.Clone();
@@ -688,23 +688,23 @@ namespace GraphicsEngine
         /// </summary>
         public void UpdateReferences(string oldName, string newName)
         {
-            foreach (GraphicsStoryboard s in m_Storyboards)
+            foreach (GraphicsStoryboard storyboard in m_Storyboards)
             {
-                if (!string.IsNullOrEmpty(s.DataName))
+                if (!string.IsNullOrEmpty(storyboard.DataName))
                 {
                     string prefix = oldName + ".";
-                    if (s.DataName.StartsWith(prefix))
+                    if (storyboard.DataName.StartsWith(prefix))
                     {
-                        s.DataName = newName + "." + s.DataName.Substring(prefix.Length);
+                        storyboard.DataName = newName + "." + storyboard.DataName.Substring(prefix.Length);
                     }
                 }
 
-                for (int i = s.Animations.Count - 1; i >= 0; i--)
+                for (int i = storyboard.Animations.Count - 1; i >= 0; i--)
                 {
-                    GraphicsAnimationBuilder b = (GraphicsAnimationBuilder)s.Animations[i];
-                    if (Operators.CompareString(b.Object, oldName, false) == 0)
+                    GraphicsAnimationBuilder builder = (GraphicsAnimationBuilder)storyboard.Animations[i];
+                    if (Operators.CompareString(builder.Object, oldName, false) == 0)
                     {
-                        b.Object = newName;
+                        builder.Object = newName;
                     }
                 }
             }
@@ -776,16 +776,15 @@ namespace GraphicsEngine
             {
                 names.AddRange(data.GetNames());
             }
-            GraphicsStoryboard[] sourceArray = m_Storyboards;
-            foreach (GraphicsStoryboard s in sourceArray)
+            foreach (GraphicsStoryboard storyboard in m_Storyboards)
             {
                 // Only storyboards with an event, with animations, and with no data name or one
                 // the data still knows are saved; storyboards for removed data fields are dropped.
-                if (s.Type != GraphicsEventType.None
-                    && (string.IsNullOrEmpty(s.DataName) || names.Contains(s.DataName))
-                    && s.Animations.Count > 0)
+                if (storyboard.Type != GraphicsEventType.None
+                    && (string.IsNullOrEmpty(storyboard.DataName) || names.Contains(storyboard.DataName))
+                    && storyboard.Animations.Count > 0)
                 {
-                    XmlNode xmlNode = s.ToXML(c.OwnerDocument, GraphicsXMLFlags.None);
+                    XmlNode xmlNode = storyboard.ToXML(c.OwnerDocument, GraphicsXMLFlags.None);
                     c.AppendChild(xmlNode);
                 }
             }
@@ -793,13 +792,12 @@ namespace GraphicsEngine
         internal void RemoveTransitions(GraphicsObject o)
         {
             string name = o.Name;
-            GraphicsStoryboard[] sourceArray = m_Storyboards;
-            foreach (GraphicsStoryboard s in sourceArray)
+            foreach (GraphicsStoryboard storyboard in m_Storyboards)
             {
-                GraphicsAnimationBuilder[] anims = s.GetAnimationBuildersForObject(name);
+                GraphicsAnimationBuilder[] anims = storyboard.GetAnimationBuildersForObject(name);
                 foreach (GraphicsAnimationBuilder anim in anims)
                 {
-                    s.Animations.Remove(anim);
+                    storyboard.Animations.Remove(anim);
                 }
             }
         }
@@ -809,10 +807,10 @@ namespace GraphicsEngine
             ClearPendingTimelines();
             if (m_Storyboards != null)
             {
-                GraphicsStoryboard[] sourceArray = m_Storyboards;
-                for (int i = 0; i < sourceArray.Length; i++)
+                GraphicsStoryboard[] storyboards = m_Storyboards;
+                for (int i = 0; i < storyboards.Length; i++)
                 {
-                    sourceArray[i].Dispose();
+                    storyboards[i].Dispose();
                 }
             }
             m_Storyboards = new GraphicsStoryboard[0];
@@ -851,15 +849,15 @@ namespace GraphicsEngine
             if (m_Data != null)
             {
                 string[] names = m_Data.GetNames();
-                foreach (string n in names)
+                foreach (string name in names)
                 {
-                    IGraphicsDataItem i = m_Data.GetItem(n);
+                    IGraphicsDataItem item = m_Data.GetItem(name);
                     // Items that are read-only or hidden are left out; each remaining data name
                     // gets both a change-in and a change-out entry.
-                    if (i.Flags != (i.Flags | GraphicsDataFlags.Read) & i.Flags != (i.Flags | GraphicsDataFlags.Hidden))
+                    if (item.Flags != (item.Flags | GraphicsDataFlags.Read) & item.Flags != (item.Flags | GraphicsDataFlags.Hidden))
                     {
-                        itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeIn, n));
-                        itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeOut, n));
+                        itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeIn, name));
+                        itemList.Add(new GraphicsEventItem(GraphicsEventType.DataChangeOut, name));
                     }
                 }
             }
@@ -918,8 +916,8 @@ namespace GraphicsEngine
 
         public bool HasAnimations(GraphicsEventType et)
         {
-            GraphicsStoryboard sb = GetStoryboardNoCreate(et, "");
-            if (sb != null && sb.HasAnimations())
+            GraphicsStoryboard storyboard = GetStoryboardNoCreate(et, "");
+            if (storyboard != null && storyboard.HasAnimations())
             {
                 return true;
             }
@@ -932,11 +930,10 @@ namespace GraphicsEngine
             {
                 return true;
             }
-            string[] array = dataNames;
-            foreach (string dataName in array)
+            foreach (string dataName in dataNames)
             {
-                GraphicsStoryboard sb = GetStoryboardNoCreate(et, dataName);
-                if (sb != null && sb.HasAnimations())
+                GraphicsStoryboard storyboard = GetStoryboardNoCreate(et, dataName);
+                if (storyboard != null && storyboard.HasAnimations())
                 {
                     return true;
                 }
@@ -946,11 +943,11 @@ namespace GraphicsEngine
 
         public LayerObject AddLayer()
         {
-            LayerObject l = new LayerObject(this);
-            l.Dimensions = new GraphicsVector((float)(m_Size.Width), (float)(m_Size.Height), 0f);
-            l.Location = GraphicsVector.Zero;
-            this.Add(l, false);
-            return l;
+            LayerObject layer = new LayerObject(this);
+            layer.Dimensions = new GraphicsVector(m_Size.Width, m_Size.Height, 0f);
+            layer.Location = GraphicsVector.Zero;
+            this.Add(layer, false);
+            return layer;
         }
 
         public void RemoveLayer(LayerObject l)
@@ -1087,8 +1084,7 @@ namespace GraphicsEngine
         {
             GraphicsTimeline t = new GraphicsTimeline(m_Clock, e, false);
             BuildTimeline(e, t, "");
-            string[] array = dataFields;
-            foreach (string dataField in array)
+            foreach (string dataField in dataFields)
             {
                 if (!string.IsNullOrEmpty(dataField))
                 {
@@ -1102,10 +1098,10 @@ namespace GraphicsEngine
         protected override void AddObject(GraphicsProperties o)
         {
             base.AddObject(o);
-            GraphicsStoryboard sb = o as GraphicsStoryboard;
-            if (sb != null)
+            GraphicsStoryboard storyboard = o as GraphicsStoryboard;
+            if (storyboard != null)
             {
-                AddStoryboard(sb);
+                AddStoryboard(storyboard);
             }
         }
 
