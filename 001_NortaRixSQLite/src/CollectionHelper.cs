@@ -70,35 +70,31 @@ namespace NortaRix.SQLite
                 {
                     // Property lookup is case-sensitive, so a column named "id" will not fill a
                     // property named "Id".
-                    PropertyInfo pro = type.GetProperty(column.ColumnName);
-                    if (pro == null) continue;
-                    try
+                    PropertyInfo property = type.GetProperty(column.ColumnName);
+                    if (property == null) continue;
+                    object value = row[column.ColumnName];
+                    // DBNull leaves the property at its constructed default.
+                    if (value is DBNull) continue;
+                    if (value.GetType() == property.PropertyType)
                     {
-                        object value = row[column.ColumnName];
-                        // DBNull leaves the property at its constructed default.
-                        if (value is DBNull) continue;
-                        if (value.GetType() == pro.PropertyType)
+                        property.SetValue(obj, value, null);
+                    }
+                    else
+                    {
+                        // Only decimal and int targets are converted; any other type mismatch
+                        // is silently skipped, e.g. a long 5 fills an int property as 5 but a
+                        // string "5" never fills a long property.
+                        if (property.PropertyType == typeof(decimal))
                         {
-                            pro.SetValue(obj, value, null);
+                            decimal decimalValue = Convert.ToDecimal(value);
+                            property.SetValue(obj, decimalValue, null);
                         }
-                        else
+                        else if (property.PropertyType == typeof(int))
                         {
-                            // Only decimal and int targets are converted; any other type mismatch
-                            // is silently skipped, e.g. a long 5 fills an int property as 5 but a
-                            // string "5" never fills a long property.
-                            if (pro.PropertyType == typeof(decimal))
-                            {
-                                decimal e = Convert.ToDecimal(value);
-                                pro.SetValue(obj, e, null);
-                            }
-                            else if (pro.PropertyType == typeof(int))
-                            {
-                                int i = Convert.ToInt32(value);
-                                pro.SetValue(obj, i, null);
-                            }
+                            int intValue = Convert.ToInt32(value);
+                            property.SetValue(obj, intValue, null);
                         }
                     }
-                    catch { throw; }
                 }
             }
             return obj;
