@@ -41,8 +41,8 @@ namespace NortaRix.SQLite
                 {
                     if (LogActionRef?.TryGetTarget(out var logAction) ?? false)
                     {
-                        var s = UtilMethods.GetNativeSql(sql, pars);
-                        logAction(s);
+                        var nativeSql = UtilMethods.GetNativeSql(sql, pars);
+                        logAction(nativeSql);
                     }
                 };
                 // Runs before InitTables because tables cannot be created until the database
@@ -182,10 +182,10 @@ namespace NortaRix.SQLite
             total = 0;
             // ToPageList reports the total through an int ref, which is then widened to the long
             // out value.
-            int tt = 0;
-            List<T> comments = db.GetConncect<T>().Queryable<T>().Where(exp).ToPageList(pageNum, pageSize, ref tt);
-            total = tt;
-            return comments;
+            int totalCount = 0;
+            List<T> page = db.GetConncect<T>().Queryable<T>().Where(exp).ToPageList(pageNum, pageSize, ref totalCount);
+            total = totalCount;
+            return page;
         }
 
         public List<T> FindAll<T>() where T : class
