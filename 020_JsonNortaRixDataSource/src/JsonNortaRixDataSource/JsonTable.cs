@@ -210,14 +210,12 @@ namespace JsonNortaRixDataSource
                     }
 
                     //添加行 填充值
-                    var j = rowNum;
-                    for (int rowIndex = 0; rowIndex <= j - 1; ++rowIndex)
+                    for (int rowIndex = 0; rowIndex <= rowNum - 1; ++rowIndex)
                     {
                         DataRow row = result.NewRow();
-                        var columnlen = unchecked(columns.Length);
-                        for (int columnIndex = columnlen - 1, yy = 0; yy <= columnIndex; ++yy)
+                        for (int lastColumnIndex = columns.Length - 1, columnIndex = 0; columnIndex <= lastColumnIndex; ++columnIndex)
                         {
-                            TreeNode column = columns[yy];
+                            TreeNode column = columns[columnIndex];
                             // A leaf missing in later rows has a shorter list; those cells stay
                             // DBNull.
                             if (column.Values != null && column.Values.Count > rowIndex)
@@ -225,7 +223,7 @@ namespace JsonNortaRixDataSource
                                 XmlNode value = column.Values[rowIndex];
                                 if (value != null)
                                 {
-                                    row[yy] = value.InnerText;
+                                    row[columnIndex] = value.InnerText;
                                 }
                             }
                         }
@@ -241,7 +239,7 @@ namespace JsonNortaRixDataSource
         {
             // Position among siblings; it advances only under an array, so object members all keep
             // index 0 and match by name alone.
-            int j = 0;
+            int siblingIndex = 0;
             //当前节点类型
             bool arrayTypeFlag = t.IsArrayType();
 
@@ -251,14 +249,14 @@ namespace JsonNortaRixDataSource
                 //column节点名称
                 string name = columnNode.Name;
                 //在树结构中查找行节点名称的子节点  
-                TreeNode node = t.GetNode(name, j);
+                TreeNode node = t.GetNode(name, siblingIndex);
                 //若column节点不存在，新增一个节点并挂载到t节点下
                 if (node == null)
                 {
                     node = new TreeNode();
                     node.Name = name;
                     node.Parent = t;
-                    node.Index = j;
+                    node.Index = siblingIndex;
                     // The type is taken from the first row that creates the node; later rows with
                     // a different type reuse it unchanged.
                     node.Type = GetNodeType(columnNode);
@@ -300,7 +298,7 @@ namespace JsonNortaRixDataSource
                 //为每个列添加编号 ，表示具体个或者第几列
                 if (arrayTypeFlag)
                 {
-                    j++;
+                    siblingIndex++;
                 }
             }
         }
@@ -327,10 +325,10 @@ namespace JsonNortaRixDataSource
         //寻找数组节点
         private static XmlNode FindArrayNode(XmlNode n)
         {
-            string nt = GetNodeType(n);
+            string nodeType = GetNodeType(n);
             // A matching node is returned before its children are searched, so an outer array wins
             // over arrays nested in it.
-            if (nt != null && nt.CompareTo(ARRAY_TYPE) == 0)
+            if (nodeType != null && nodeType.CompareTo(ARRAY_TYPE) == 0)
             {
                 return n;
             }
@@ -341,10 +339,10 @@ namespace JsonNortaRixDataSource
                     //依次查找所有数组节点
                     foreach (XmlNode child in n.ChildNodes)
                     {
-                        XmlNode ret = FindArrayNode(child);
-                        if (ret != null)
+                        XmlNode arrayNode = FindArrayNode(child);
+                        if (arrayNode != null)
                         {
-                            return ret;
+                            return arrayNode;
                         }
                     }
                 }
