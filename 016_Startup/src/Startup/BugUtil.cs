@@ -216,15 +216,15 @@ namespace Startup
             var dmpLogFiles = SearchFilesByExts2(new string[] { DMP_FOLDER_PATH, DMP_FOLDER2_PATH }, ".dmp");
             if (dmpLogFiles != null && dmpLogFiles.Count > 0)
             {
-                var fileenumables = from file in dmpLogFiles
-                                    let tmp = new FileInfo(file)
-                                    where tmp.CreationTime >= startTime && tmp.CreationTime <= endTime
+                var dumpsInWindow = from file in dmpLogFiles
+                                    let info = new FileInfo(file)
+                                    where info.CreationTime >= startTime && info.CreationTime <= endTime
                                     select file;
-                if (fileenumables == null)
+                if (dumpsInWindow == null)
                 {
                     return false;
                 }
-                return fileenumables.Count() > 0;
+                return dumpsInWindow.Count() > 0;
             }
 
             return false;
@@ -236,16 +236,16 @@ namespace Startup
             {
                 return new List<string>();
             }
-            List<string> alllist = new List<string>();
-            foreach (var f in folders)
+            List<string> allFiles = new List<string>();
+            foreach (var folder in folders)
             {
-                var list = VZUtils.FileUtil.SearchFilesByExts(f, exts);
+                var list = VZUtils.FileUtil.SearchFilesByExts(folder, exts);
                 if (list != null && list.Count > 0)
                 {
-                    alllist.AddRange(list);
+                    allFiles.AddRange(list);
                 }
             }
-            return alllist;
+            return allFiles;
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace Startup
                 var dmpFiles = SearchFilesByExts2(new string[] { DMP_FOLDER_PATH, DMP_FOLDER2_PATH }, ".dmp");//搜索目录文件
                 if (dmpFiles != null && dmpFiles.Count > 0)
                 {
-                    int tmpCount = 0;
+                    int sessionDumpCount = 0;
                     dmpFiles.ForEach(f =>
                     {
                         var file = new FileInfo(f);
@@ -376,14 +376,14 @@ namespace Startup
                         var crashEnable = crashCheckEnable && isThisAppCreateDmpFile;
                         if (crashEnable)
                         {
-                            tmpCount++;
+                            sessionDumpCount++;
                             UploadCrashFile(file, bugReportPath);
                         }
                     });
                     // Written only after the whole scan. ExistDump in the sibling upload tasks
                     // reads this count, so they see dumps only if they run after this point or
                     // find them on their own scan.
-                    BugUtil.dmpFileCount = tmpCount;//只有创建日期是这次创建的dmp文件才需要创建dll.log上传
+                    BugUtil.dmpFileCount = sessionDumpCount;//只有创建日期是这次创建的dmp文件才需要创建dll.log上传
 
                     if (BugUtil.dmpFileCount > 0)
                     {
