@@ -275,13 +275,13 @@ namespace NortaRix.WinForm
         /// <param name="g">Graphics surface</param>
         private void DrawToGraphics(Graphics g)
         {
-            Color c = this.ForeColor;
+            Color foreColor = this.ForeColor;
 
             // The crosshair uses ForeColor at alpha 96, and the dashed guides use alpha 128.
             Color c25 = Color.FromArgb(96, this.ForeColor);
             Color c50 = Color.FromArgb(128, this.ForeColor);
 
-            Pen whitePen = new Pen(c, 1);
+            Pen foreColorPen = new Pen(foreColor, 1);
             Pen pen50 = new Pen(c50, 1);
             Pen pen25 = new Pen(c25, 1);
             pen50.DashStyle = DashStyle.Dash;
@@ -371,17 +371,17 @@ namespace NortaRix.WinForm
                     float cy = ((this.entries - 1) - ct.Values[i]) * (h - 1) / (this.Entries - 1);
                     // The hot point is the one nearest the mouse on a selected channel. It is
                     // drawn larger and filled white.
-                    bool inBounds = this.mask[ch] && (this.pointsNearMousePerChannel[ch] == i);
-                    float sizeFactor = inBounds ? 4 : this.mask[ch] ? 3 : 2;
+                    bool isHotPoint = this.mask[ch] && (this.pointsNearMousePerChannel[ch] == i);
+                    float sizeFactor = isHotPoint ? 4 : this.mask[ch] ? 3 : 2;
                     RectangleF r2 = Utility.RectangleFromCenter(new PointF(cx, cy), sizeFactor);
-                    g.FillEllipse(inBounds ? whiteBrush : curveBrush, r2.X, r2.Y, r2.Width, r2.Height);
-                    g.DrawEllipse(inBounds ? curvePen : curveSplinePen, r2.X, r2.Y, r2.Width, r2.Height);
+                    g.FillEllipse(isHotPoint ? whiteBrush : curveBrush, r2.X, r2.Y, r2.Width, r2.Height);
+                    g.DrawEllipse(isHotPoint ? curvePen : curveSplinePen, r2.X, r2.Y, r2.Width, r2.Height);
                 }
 
                 curveSplinePen.Dispose();
             }
 
-            whitePen.Dispose();
+            foreColorPen.Dispose();
             pen50.Dispose();
             pen25.Dispose();
         }
