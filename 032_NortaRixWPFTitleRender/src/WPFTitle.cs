@@ -47,7 +47,7 @@ namespace NortaRix.WPFTitleRender
 
 		private volatile bool init;
 
-		private IWPFTitleRenderer d;
+		private IWPFTitleRenderer renderer;
 
 		private long running;
 
@@ -83,12 +83,12 @@ namespace NortaRix.WPFTitleRender
 		{
 			get
 			{
-				return d;
+				return renderer;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				d = value;
+				renderer = value;
 			}
 		}
 
@@ -218,11 +218,11 @@ namespace NortaRix.WPFTitleRender
 			MemoryStream memoryStream = new MemoryStream();
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.Load(xmlStream);
-			for (int num = xmlDocument.DocumentElement.Attributes.Count - 1; num >= 0; num += -1)
+			for (int index = xmlDocument.DocumentElement.Attributes.Count - 1; index >= 0; index--)
 			{
-				if (xmlDocument.DocumentElement.Attributes[num].Name == "x:Class")
+				if (xmlDocument.DocumentElement.Attributes[index].Name == "x:Class")
 				{
-					xmlDocument.DocumentElement.Attributes.RemoveAt(num);
+					xmlDocument.DocumentElement.Attributes.RemoveAt(index);
 				}
 			}
 			xmlDocument.Save(memoryStream);
@@ -245,17 +245,17 @@ namespace NortaRix.WPFTitleRender
 			HwndSource = new HwndSource(0, 0, 0, 0, 0, string.Empty, IntPtr.Zero);
 			HwndSource.CompositionTarget.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
 			HwndSource.RootVisual = UserControl;
-			Rect r = new Rect(0.0, 0.0, UserControl.Width, UserControl.Height);
-			UserControl.Arrange(r);
+			Rect finalRect = new Rect(0.0, 0.0, UserControl.Width, UserControl.Height);
+			UserControl.Arrange(finalRect);
 			HwndSource.AddHook(WPFHwndSourceHook);
 			XAMLWinMsgRegisterHelper.Register(this);
 			RTBitmap = new RenderTargetBitmap((int)UserControl.Width, (int)UserControl.Height, 96.0, 96.0, PixelFormats.Pbgra32);
 			Rect = new Int32Rect(0, 0, (int)UserControl.Width, (int)UserControl.Height);
-			IEnumerator enumerator2 = UserControl.Resources.Keys.GetEnumerator();
-			while (enumerator2.MoveNext())
+			IEnumerator enumerator = UserControl.Resources.Keys.GetEnumerator();
+			while (enumerator.MoveNext())
 			{
-				object current2 = enumerator2.Current;
-				if (UserControl.Resources[current2] is Storyboard storyboard)
+				object key = enumerator.Current;
+				if (UserControl.Resources[key] is Storyboard storyboard)
 				{
 					if (storyboardIn == null)
 					{
@@ -391,13 +391,13 @@ namespace NortaRix.WPFTitleRender
 			CurrentTS = storyboard.GetCurrentTime(UserControl);
 			if (CurrentStoryboard != null)
 			{
-				double num = 0.0;
+				double milliseconds = 0.0;
 				TimeSpan? currentTS = CurrentTS;
 				if (currentTS.HasValue)
 				{
-					num = currentTS.Value.TotalMilliseconds;
+					milliseconds = currentTS.Value.TotalMilliseconds;
 				}
-				Renderer?.OnProgress((int)num);
+				Renderer?.OnProgress((int)milliseconds);
 			}
 		}
 
@@ -438,8 +438,8 @@ namespace NortaRix.WPFTitleRender
 		{
 			if (!(data == IntPtr.Zero))
 			{
-				int num = (int)(UserControl.Width * 4.0);
-				RTBitmap.CopyPixels(Rect, data, num * Rect.Height, num);
+				int stride = (int)(UserControl.Width * 4.0);
+				RTBitmap.CopyPixels(Rect, data, stride * Rect.Height, stride);
 			}
 		}
 
@@ -486,7 +486,7 @@ namespace NortaRix.WPFTitleRender
 			bool wait_stop = false;
 			long loop_idx = 1L;
 			double position = 0.0;
-			double num = 41.666666666666664;
+			double frameInterval = 41.666666666666664;
 			stopwatch.Start();
 			while (Running)
 			{
@@ -496,28 +496,28 @@ namespace NortaRix.WPFTitleRender
 					stopwatch.Restart();
 					continue;
 				}
-				double num2 = (double)stopwatch.ElapsedMilliseconds - num * (double)loop_idx;
-				if (num2 < 0.0)
+				double drift = stopwatch.ElapsedMilliseconds - frameInterval * loop_idx;
+				if (drift < 0.0)
 				{
-					if (wait_paused && num2 < -1000.0)
+					if (wait_paused && drift < -1000.0)
 					{
-						num2 = -80.0;
+						drift = -80.0;
 					}
-					Thread.Sleep(-(int)num2);
+					Thread.Sleep(-(int)drift);
 				}
-				else if (num2 > num * 2000.0)
+				else if (drift > frameInterval * 2000.0)
 				{
 					loop_idx = 1L;
 					stopwatch.Restart();
 				}
-				XAMLTitleState? xAMLTitleState = null;
+				XAMLTitleState? command = null;
 				if (cmdQueue.Count > 0)
 				{
-					xAMLTitleState = (cmdQueue.Dequeue() as XAMLTitleState?);
+					command = (cmdQueue.Dequeue() as XAMLTitleState?);
 				}
-				if (xAMLTitleState.HasValue)
+				if (command.HasValue)
 				{
-					switch (xAMLTitleState.Value)
+					switch (command.Value)
 					{
 					case XAMLTitleState.Destory:
 						break;
@@ -540,7 +540,7 @@ namespace NortaRix.WPFTitleRender
 						position = 0.0;
 						wait_paused = false;
 						wait_stop = false;
-						Send(xAMLTitleState.Value);
+						Send(command.Value);
 						Renderer?.OnStateChanged(State);
 						break;
 					case XAMLTitleState.Completed:
@@ -559,11 +559,11 @@ namespace NortaRix.WPFTitleRender
 						break;
 					}
 				}
-				IntPtr? intPtr = Renderer?.CreateRenderPtr();
-				if (intPtr.HasValue)
+				IntPtr? renderPtr = Renderer?.CreateRenderPtr();
+				if (renderPtr.HasValue)
 				{
-					RenderVisual(intPtr.Value);
-					Renderer?.OnRenderFinshied(intPtr.Value);
+					RenderVisual(renderPtr.Value);
+					Renderer?.OnRenderFinshied(renderPtr.Value);
 				}
 				if (wait_paused || wait_stop)
 				{
@@ -571,7 +571,7 @@ namespace NortaRix.WPFTitleRender
 					continue;
 				}
 				loop_idx++;
-				position += num;
+				position += frameInterval;
 				SeekTo(TimeSpan.FromMilliseconds(position));
 			}
 		}
@@ -662,23 +662,23 @@ namespace NortaRix.WPFTitleRender
 
 		public void SeekTo(TimeSpan ts)
 		{
-			IntPtr intPtr = IntPtr.Zero;
+			IntPtr buffer = IntPtr.Zero;
 			try
 			{
 				Monitor.Enter(this);
 				if (Running)
 				{
-					long num = (long)ts.TotalMilliseconds;
-					intPtr = Marshal.AllocHGlobal(8);
-					Marshal.WriteInt64(intPtr, num);
-					Send(XAMLTitleState.Seek, null, intPtr);
+					long milliseconds = (long)ts.TotalMilliseconds;
+					buffer = Marshal.AllocHGlobal(8);
+					Marshal.WriteInt64(buffer, milliseconds);
+					Send(XAMLTitleState.Seek, null, buffer);
 				}
 			}
 			finally
 			{
-				if (intPtr != IntPtr.Zero)
+				if (buffer != IntPtr.Zero)
 				{
-					Marshal.FreeHGlobal(intPtr);
+					Marshal.FreeHGlobal(buffer);
 				}
 				Monitor.Exit(this);
 			}
@@ -820,10 +820,10 @@ namespace NortaRix.WPFTitleRender
 				Monitor.Enter(this);
 				if (Running)
 				{
-					Action action = delegate
+					Action queueProperty = delegate
 					{
 					    var key = element + "_" + property;
-					    var element1 = new TempPropData()
+					    var propData = new TempPropData()
 					    {
 					        element = element,
 					        property = property,
@@ -831,14 +831,14 @@ namespace NortaRix.WPFTitleRender
 					    };
 					    if (tempProperies.ContainsKey(key))
 					    {
-					        tempProperies[key] = element1;
+					        tempProperies[key] = propData;
 					    }
 					    else
 					    {
-					        tempProperies.Add(key, element1);
+					        tempProperies.Add(key, propData);
 					    }
 					};
-					Func<JArray> action2 = delegate
+					Func<JArray> takePendingProperties = delegate
 					{
 					    JArray jArray = new JArray();
 					    foreach (KeyValuePair<string, TempPropData> tempProperty in tempProperies)
@@ -855,21 +855,21 @@ namespace NortaRix.WPFTitleRender
 					};
 					if (!forceUpdate)
 					{
-						action();
+						queueProperty();
 						return;
 					}
 					if (string.IsNullOrEmpty(element) && forceUpdate)
 					{
-					    var arg2 = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(action2()));
-					    Send(XAMLTitleState.SetProperty, null, arg2);
-					    Marshal.FreeCoTaskMem(arg2);
+					    var jsonPtr = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(takePendingProperties()));
+					    Send(XAMLTitleState.SetProperty, null, jsonPtr);
+					    Marshal.FreeCoTaskMem(jsonPtr);
 					}
 					else
 					{
-						action();
-					    var arg2 = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(action2()));
-					    Send(XAMLTitleState.SetProperty, null, arg2);
-					    Marshal.FreeCoTaskMem(arg2);
+						queueProperty();
+					    var jsonPtr = Marshal.StringToCoTaskMemUni(JsonConvert.SerializeObject(takePendingProperties()));
+					    Send(XAMLTitleState.SetProperty, null, jsonPtr);
+					    Marshal.FreeCoTaskMem(jsonPtr);
 					}
 				}
 			}
@@ -933,65 +933,65 @@ namespace NortaRix.WPFTitleRender
 			{
 				if (child.GetType().IsSubclassOf(typeof(Panel)))
 				{
-					Panel parent2 = child as Panel;
-					EnumProperies(parent2);
+					Panel childPanel = child as Panel;
+					EnumProperies(childPanel);
 					continue;
 				}
 				TextBlockDesign textBlockDesign = child as TextBlockDesign;
 				TextBlock textBlock = child as TextBlock;
 				Image image = child as Image;
-				string text = null;
-				string text2 = null;
-				string text3 = null;
-				string text4 = null;
-				string text5 = null;
-				string text6 = null;
-				string text7 = null;
+				string name = null;
+				string content = null;
+				string fontStyle = null;
+				string fontFamily = null;
+				string fontWeight = null;
+				string fontSize = null;
+				string fill = null;
 				SolidColorBrush solidColorBrush = null;
 				if (textBlockDesign != null)
 				{
-					text = textBlockDesign.Name;
-					text2 = textBlockDesign.Text;
+					name = textBlockDesign.Name;
+					content = textBlockDesign.Text;
 					solidColorBrush = (textBlockDesign.Fill as SolidColorBrush);
-					text3 = textBlockDesign.FontStyle.ToString();
-					text4 = textBlockDesign.FontFamily.ToString();
-					text5 = $"{textBlockDesign.FontWeight.ToOpenTypeWeight()}";
-					text6 = $"{textBlockDesign.FontSize}";
+					fontStyle = textBlockDesign.FontStyle.ToString();
+					fontFamily = textBlockDesign.FontFamily.ToString();
+					fontWeight = $"{textBlockDesign.FontWeight.ToOpenTypeWeight()}";
+					fontSize = $"{textBlockDesign.FontSize}";
 					if (solidColorBrush != null)
 					{
 						byte a = solidColorBrush.Color.A;
 						byte r = solidColorBrush.Color.R;
 						byte g = solidColorBrush.Color.G;
 						byte b = solidColorBrush.Color.B;
-						text7 = $"{(a << 24) | (r << 16) | (g << 8) | b}";
+						fill = $"{(a << 24) | (r << 16) | (g << 8) | b}";
 					}
 				}
 				else if (textBlock != null)
 				{
-					text = textBlock.Name;
-					text2 = textBlock.Text;
+					name = textBlock.Name;
+					content = textBlock.Text;
 					solidColorBrush = (textBlock.Foreground as SolidColorBrush);
-					text3 = textBlock.FontStyle.ToString();
-					text4 = textBlock.FontFamily.ToString();
-					text5 = $"{textBlock.FontWeight.ToOpenTypeWeight()}";
-					text6 = $"{textBlock.FontSize}";
+					fontStyle = textBlock.FontStyle.ToString();
+					fontFamily = textBlock.FontFamily.ToString();
+					fontWeight = $"{textBlock.FontWeight.ToOpenTypeWeight()}";
+					fontSize = $"{textBlock.FontSize}";
 					if (solidColorBrush != null)
 					{
-						byte a2 = solidColorBrush.Color.A;
-						byte r2 = solidColorBrush.Color.R;
-						byte g2 = solidColorBrush.Color.G;
-						byte b2 = solidColorBrush.Color.B;
-						text7 = $"{(a2 << 24) | (r2 << 16) | (g2 << 8) | b2}";
+						byte a = solidColorBrush.Color.A;
+						byte r = solidColorBrush.Color.R;
+						byte g = solidColorBrush.Color.G;
+						byte b = solidColorBrush.Color.B;
+						fill = $"{(a << 24) | (r << 16) | (g << 8) | b}";
 					}
 				}
 				else if (image != null && image.Source is BitmapFrame bitmapFrame)
 				{
-					text = image.Name;
-					text2 = bitmapFrame.Decoder.ToString();
+					name = image.Name;
+					content = bitmapFrame.Decoder.ToString();
 				}
-				if (text != null)
+				if (name != null)
 				{
-					Func<string, string, string, string> func = delegate(string element, string property, string def)
+					Func<string, string, string, string> pendingOrDefault = delegate(string element, string property, string def)
 					{
 						string key = element + "_" + property;
 						if (!tempProperies.ContainsKey(key))
@@ -1001,30 +1001,30 @@ namespace NortaRix.WPFTitleRender
 						return tempProperies[key].value;
 					};
 					TitleElementProperty titleElementProperty = new TitleElementProperty();
-					titleElementProperty.element = text;
+					titleElementProperty.element = name;
 					titleElementProperty.properties = new Dictionary<string, string>();
 					if (image != null)
 					{
-						titleElementProperty.properties.Add("Source", func(text, "Source", text2));
+						titleElementProperty.properties.Add("Source", pendingOrDefault(name, "Source", content));
 						titleElementProperty.type = AnimationPropertyType2.Image;
 					}
 					else
 					{
-						titleElementProperty.properties.Add("Text", func(text, "Text", text2));
-						titleElementProperty.properties.Add("FontSize", func(text, "FontSize", text6));
-						titleElementProperty.properties.Add("FontWeight", func(text, "FontWeight", text5));
-						titleElementProperty.properties.Add("FontFamily", func(text, "FontFamily", text4));
-						titleElementProperty.properties.Add("FontStyle", func(text, "FontStyle", text3));
-						if (text7 != null && text7.Length > 0)
+						titleElementProperty.properties.Add("Text", pendingOrDefault(name, "Text", content));
+						titleElementProperty.properties.Add("FontSize", pendingOrDefault(name, "FontSize", fontSize));
+						titleElementProperty.properties.Add("FontWeight", pendingOrDefault(name, "FontWeight", fontWeight));
+						titleElementProperty.properties.Add("FontFamily", pendingOrDefault(name, "FontFamily", fontFamily));
+						titleElementProperty.properties.Add("FontStyle", pendingOrDefault(name, "FontStyle", fontStyle));
+						if (fill != null && fill.Length > 0)
 						{
-							titleElementProperty.properties.Add("Fill", text7);
+							titleElementProperty.properties.Add("Fill", fill);
 						}
 						titleElementProperty.type = AnimationPropertyType2.TextBlock;
 					}
-					if (doubleAnimations.Count > 0 && doubleAnimations.ContainsKey(text))
+					if (doubleAnimations.Count > 0 && doubleAnimations.ContainsKey(name))
 					{
-						DoubleAnimation doubleAnimation = doubleAnimations[text];
-						titleElementProperty.properties.Add("Duration", func(text, "Duration", $"{doubleAnimation.Duration.TimeSpan.TotalMilliseconds}"));
+						DoubleAnimation doubleAnimation = doubleAnimations[name];
+						titleElementProperty.properties.Add("Duration", pendingOrDefault(name, "Duration", $"{doubleAnimation.Duration.TimeSpan.TotalMilliseconds}"));
 					}
 					TitleElementProperties.Add(titleElementProperty);
 				}
@@ -1043,55 +1043,55 @@ namespace NortaRix.WPFTitleRender
 				{
 					continue;
 				}
-				string text = "";
-				string text2 = "";
-				string text3 = "";
+				string element = "";
+				string property = "";
+				string value = "";
 				if (jObject["element"] != null)
 				{
-					text = jObject["element"].ToString();
+					element = jObject["element"].ToString();
 				}
 				if (jObject["property"] != null)
 				{
-					text2 = jObject["property"].ToString();
+					property = jObject["property"].ToString();
 				}
 				if (jObject["value"] != null)
 				{
-					text3 = jObject["value"].ToString();
+					value = jObject["value"].ToString();
 				}
-				if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2) || text3 == null || UserControl == null)
+				if (string.IsNullOrEmpty(element) || string.IsNullOrEmpty(property) || value == null || UserControl == null)
 				{
 					continue;
 				}
-				object obj = UserControl.FindName(text);
-				if (obj == null || UserControl == null)
+				object target = UserControl.FindName(element);
+				if (target == null || UserControl == null)
 				{
 					continue;
 				}
 				try
 				{
-					SetProperty(obj as TextBlockDesign, text2, text3);
-					SetProperty(obj as TextBlock, text2, text3);
-					SetProperty(obj as Image, text2, text3);
+					SetProperty(target as TextBlockDesign, property, value);
+					SetProperty(target as TextBlock, property, value);
+					SetProperty(target as Image, property, value);
 				}
 				catch (Exception error)
 				{
 					Renderer?.OnError(error);
 				}
-				if (storyboardIn != null && text2 == "Duration" && doubleAnimations.Count > 0)
+				if (storyboardIn != null && property == "Duration" && doubleAnimations.Count > 0)
 				{
-					if (!double.TryParse(text3, out double num))
+					if (!double.TryParse(value, out double duration))
 					{
 						continue;
 					}
-					if (num <= 0.0)
+					if (duration <= 0.0)
 					{
-						num = 1E-05;
+						duration = 1E-05;
 					}
-					if (doubleAnimations.ContainsKey(text))
+					if (doubleAnimations.ContainsKey(element))
 					{
-						DoubleAnimation doubleAnimation = doubleAnimations[text];
+						DoubleAnimation doubleAnimation = doubleAnimations[element];
 						storyboardIn.Stop(UserControl);
-						doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(num));
+						doubleAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(duration));
 						storyboardIn.Seek(UserControl, TimeSpan.Zero, TimeSeekOrigin.BeginTime);
 						storyboardIn.Begin(UserControl, isControllable: true);
 						storyboardIn.Pause(UserControl);
@@ -1106,8 +1106,8 @@ namespace NortaRix.WPFTitleRender
 			{
 				return;
 			}
-			System.Reflection.PropertyInfo property2 = obj.GetType().GetProperty(property);
-			if (property2 == null)
+			System.Reflection.PropertyInfo propertyInfo = obj.GetType().GetProperty(property);
+			if (propertyInfo == null)
 			{
 				return;
 			}
@@ -1115,31 +1115,30 @@ namespace NortaRix.WPFTitleRender
 			{
 			case "Text":
 			{
-				string newValue = value;
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, value);
 				break;
 			}
 			case "Fill":
 			{
-				int num = Convert.ToInt32(value);
-				int alpha = (num >> 24) & 0xFF;
-				int red = (num >> 16) & 0xFF;
-				int green = (num >> 8) & 0xFF;
-				int blue = num & 0xFF;
+				int argb = Convert.ToInt32(value);
+				int alpha = (argb >> 24) & 0xFF;
+				int red = (argb >> 16) & 0xFF;
+				int green = (argb >> 8) & 0xFF;
+				int blue = argb & 0xFF;
 				SolidColorBrush newValue = new SolidColorBrush(Color.FromArgb((byte)alpha, (byte)red, (byte)green, (byte)blue));
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, newValue);
 				break;
 			}
 			case "FontSize":
 			{
 				double newValue = Convert.ToDouble(value);
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, newValue);
 				break;
 			}
 			case "FontWeight":
 			{
 				FontWeight newValue = FontWeight.FromOpenTypeWeight(Convert.ToInt32(value));
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, newValue);
 				break;
 			}
 			case "FontStyle":
@@ -1153,13 +1152,13 @@ namespace NortaRix.WPFTitleRender
 				{
 					newValue = System.Windows.FontStyles.Oblique;
 				}
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, newValue);
 				break;
 			}
 			case "FontFamily":
 			{
 				FontFamily newValue = new FontFamily(value);
-				property2.SetValue(obj, newValue);
+				propertyInfo.SetValue(obj, newValue);
 				break;
 			}
 			case "Source":
@@ -1167,7 +1166,7 @@ namespace NortaRix.WPFTitleRender
 				BitmapDecoder bitmapDecoder = BitmapDecoder.Create(new Uri(value, UriKind.RelativeOrAbsolute), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
 				if (bitmapDecoder != null)
 				{
-					property2.SetValue(obj, bitmapDecoder.Frames[0]);
+					propertyInfo.SetValue(obj, bitmapDecoder.Frames[0]);
 				}
 				break;
 			}
@@ -1179,27 +1178,27 @@ namespace NortaRix.WPFTitleRender
 			List<TitleCommand> list = new List<TitleCommand>();
 			if (storyboardOut != null)
 			{
-				TitleCommand item = new TitleCommand
+				TitleCommand transitionIn = new TitleCommand
 				{
 					commandId = GraphicsEventType.TransitionIn,
 					friendlyName = "进入动画"
 				};
-				TitleCommand item2 = new TitleCommand
+				TitleCommand transitionOut = new TitleCommand
 				{
 					commandId = GraphicsEventType.TransitionOut,
 					friendlyName = "退出动画"
 				};
-				list.Add(item);
-				list.Add(item2);
+				list.Add(transitionIn);
+				list.Add(transitionOut);
 			}
 			else if (storyboardIn != null)
 			{
-				TitleCommand item3 = new TitleCommand
+				TitleCommand transitionIn = new TitleCommand
 				{
 					commandId = GraphicsEventType.TransitionIn,
 					friendlyName = "进入动画"
 				};
-				list.Add(item3);
+				list.Add(transitionIn);
 			}
 			return list;
 		}
@@ -1217,15 +1216,15 @@ namespace NortaRix.WPFTitleRender
 		{
 			get
 			{
-				double num = 0.0;
+				double maxMilliseconds = 0.0;
 				if (doubleAnimations?.Count > 0)
 				{
-					foreach (KeyValuePair<string, DoubleAnimation> doubleAnimation in doubleAnimations)
+					foreach (KeyValuePair<string, DoubleAnimation> pair in doubleAnimations)
 					{
-						num = Math.Max(doubleAnimation.Value.Duration.TimeSpan.TotalMilliseconds, num);
+						maxMilliseconds = Math.Max(pair.Value.Duration.TimeSpan.TotalMilliseconds, maxMilliseconds);
 					}
 				}
-				return TimeSpan.FromMilliseconds(num);
+				return TimeSpan.FromMilliseconds(maxMilliseconds);
 			}
 		}
 
