@@ -103,9 +103,9 @@ public class ScrollingTextBlock : Canvas
         s.m_Panel.Children.Clear();
 
         // Entries are separated by '|', so "1|2|3" gives three stacked entries.
-        var arrays = e.NewValue.ToString().Split('|');
-        if (arrays.Length == 0) return;
-        foreach (var array in arrays) s.CreateTextBlock(array);
+        var entries = e.NewValue.ToString().Split('|');
+        if (entries.Length == 0) return;
+        foreach (var entry in entries) s.CreateTextBlock(entry);
     }
 
     private void CreateTextBlock(string text)
@@ -195,12 +195,12 @@ public class ScrollingTextBlock : Canvas
         // Assumes all entries have equal height; ten entries in a 300 high panel give 30 each.
         var tbHeight = m_Panel.ActualHeight / m_Panel.Children.Count;
 
-        var topValue1 = 0;
+        var firstEntryTop = 0;
         // Shifts the stack up to show the last entry, the bottom of one full roll.
-        var topValue2 = -(m_Panel.ActualHeight - tbHeight);
+        var lastEntryTop = -(m_Panel.ActualHeight - tbHeight);
 
-        var topValue3 = CalcTargetTextTop;
-        if (topValue3 == null) return null;
+        var targetTop = CalcTargetTextTop;
+        if (targetTop == null) return null;
 
         var storyboard = new Storyboard();
 
@@ -208,27 +208,27 @@ public class ScrollingTextBlock : Canvas
         // Two full rolls with random lengths, then a last roll that eases onto the target, so
         // reels stop at different times.
         var time = TimeSpan.FromMilliseconds(m_Random.Next(1, 4));
-        DoubleKeyFrame frame = new DiscreteDoubleKeyFrame(topValue1, time);
+        DoubleKeyFrame frame = new DiscreteDoubleKeyFrame(firstEntryTop, time);
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(999, 4999));
-        frame = new EasingDoubleKeyFrame(topValue2, time);
+        frame = new EasingDoubleKeyFrame(lastEntryTop, time);
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(1, 4));
-        frame = new DiscreteDoubleKeyFrame(topValue1, time);
+        frame = new DiscreteDoubleKeyFrame(firstEntryTop, time);
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(999, 4999));
-        frame = new EasingDoubleKeyFrame(topValue2, time);
+        frame = new EasingDoubleKeyFrame(lastEntryTop, time);
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(1, 4));
-        frame = new DiscreteDoubleKeyFrame(topValue1, time);
+        frame = new DiscreteDoubleKeyFrame(firstEntryTop, time);
         animation.KeyFrames.Add(frame);
 
         time += TimeSpan.FromMilliseconds(m_Random.Next(999, 2999));
-        frame = new EasingDoubleKeyFrame(-topValue3.Value, time);
+        frame = new EasingDoubleKeyFrame(-targetTop.Value, time);
         animation.KeyFrames.Add(frame);
 
         Storyboard.SetTarget(animation, m_Panel);
@@ -304,9 +304,7 @@ public class ScrollingTextBlock : Canvas
 
     public void Go2TargetText(bool immediate, string eqText)
     {
-        if (this is not { } s)
-            return;
-        if (s.m_Panel.Children.Count == 0) return;
+        if (m_Panel.Children.Count == 0) return;
 
         _ = Canvas.GetTop(m_Panel);
 
