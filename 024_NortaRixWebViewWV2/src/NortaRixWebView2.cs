@@ -118,17 +118,17 @@ namespace NortaRix.WebView.WV2
         public void LoadUri(string uri)
         {
             // The URI must be absolute, or this constructor throws.
-            var t = new Uri(uri, UriKind.Absolute);
+            var sourceUri = new Uri(uri, UriKind.Absolute);
             Uri = uri;
-            if(t.IsFile)
+            if(sourceUri.IsFile)
             {
                 if(uri.IndexOf("?")>0)
                 {
                     var split = uri.Split("?");
-                    t = new UriBuilder(split[0]) { Query = split[1] }.Uri;
+                    sourceUri = new UriBuilder(split[0]) { Query = split[1] }.Uri;
                 }
             }
-            Source = t;
+            Source = sourceUri;
         }
         public void ShowDevTools()
         {
@@ -155,7 +155,7 @@ namespace NortaRix.WebView.WV2
             // With no method name given, it defaults to "on" plus funcName. For example, funcName
             // "Save" gives "onSave".
             if (objMethodName == null) objMethodName = $"on{funcName}";
-            var ret = hasReturn ? "return" : "";
+            var returnKeyword = hasReturn ? "return" : "";
             object bindObj = BoundObjDictionary[objName];
             var method = bindObj.GetType().GetMethod(objMethodName);
             // If no method matches exactly, it retries with the first letter capitalised, for
@@ -175,7 +175,7 @@ namespace NortaRix.WebView.WV2
             paramsString.Append(")");
             // The generated body still calls objMethodName in its original case, even when
             // reflection matched the capitalised form.
-            string funcNameStr = $" function {funcName} {paramsString.ToString()}{{{ret}  chrome.webview.hostObjects.{objName}.{objMethodName}{paramsString.ToString()}}}";
+            string funcNameStr = $" function {funcName} {paramsString.ToString()}{{{returnKeyword}  chrome.webview.hostObjects.{objName}.{objMethodName}{paramsString.ToString()}}}";
             Trace.WriteLine(funcNameStr);
             if(Initialization)
             {
