@@ -368,10 +368,10 @@ namespace NortaRix.WebView.WV2
                 case "contextmenu":
                     break;
                 default:
-                    var str = jObject["Value"]?.ToString();
+                    var value = jObject["Value"]?.ToString();
                     // A message with no Value is forwarded with an empty string, never null.
-                    if (str == null) str = "";
-                    OnPostMessage?.Invoke(this, new PostMessageEventArgs(key, str));
+                    if (value == null) value = "";
+                    OnPostMessage?.Invoke(this, new PostMessageEventArgs(key, value));
                     break;
 
 
@@ -392,23 +392,23 @@ namespace NortaRix.WebView.WV2
             {
                 RequestEventArgs args = new();
                 args.Uri = e.Request.Uri;
-                List<KeyValuePair<string, string>> ls = new List<KeyValuePair<string, string>>();
-                foreach (var key in e.Request.Headers)
+                List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
+                foreach (var header in e.Request.Headers)
                 {
-                    ls.Add(new KeyValuePair<string, string>(key.Key, key.Value));
+                    headers.Add(new KeyValuePair<string, string>(header.Key, header.Value));
                 }
-                args.RequestHeaders = ls;
+                args.RequestHeaders = headers;
                 // A missing response is reported as status -1 with empty response headers.
                 args.StatusCode = e.Response?.StatusCode ?? -1;
-                ls = new List<KeyValuePair<string, string>>();
+                headers = new List<KeyValuePair<string, string>>();
                 if (e.Response?.Headers?.Count() > 0)
                 {
-                    foreach (var key in e.Response.Headers)
+                    foreach (var header in e.Response.Headers)
                     {
-                        ls.Add(new KeyValuePair<string, string>(key.Key, key.Value));
+                        headers.Add(new KeyValuePair<string, string>(header.Key, header.Value));
                     }
                 }
-                args.ResponseHeaders = ls;
+                args.ResponseHeaders = headers;
 
                 // Body content is never read here; Content is always null.
                 args.Content = null;
@@ -496,19 +496,19 @@ namespace NortaRix.WebView.WV2
                 case 0x004A: //WM_COPYDATA
                     {
                         //解析回传的数据结构体
-                        COPYDATASTRUCT cds =
+                        COPYDATASTRUCT copyData =
                             (COPYDATASTRUCT)
                             Marshal.PtrToStructure(m.LParam, typeof(COPYDATASTRUCT));
 
-                        if (cds.Length > 0)
+                        if (copyData.Length > 0)
                         {
-                            byte[] data = new byte[cds.Length];
-                            Marshal.Copy(cds.pData, data, 0, cds.Length);
+                            byte[] data = new byte[copyData.Length];
+                            Marshal.Copy(copyData.pData, data, 0, copyData.Length);
                             // Decoded with the default encoding, so the sender must use the same
                             // one for non-ASCII text.
-                            string str = System.Text.Encoding.Default.GetString(data);//接收的信息
+                            string content = System.Text.Encoding.Default.GetString(data);//接收的信息
 
-                            CopyDataEvent?.Invoke(this, new CopyDataEventArgs() { Content = str });
+                            CopyDataEvent?.Invoke(this, new CopyDataEventArgs() { Content = content });
                         }
                         break;
                     }
@@ -518,8 +518,7 @@ namespace NortaRix.WebView.WV2
         public override Task<bool> SetProxy(string address)
         {
             // Proxy cannot be changed after creation here; this always reports false.
-            var task = Task.FromResult<bool>(false);
-            return task;
+            return Task.FromResult<bool>(false);
         }
 
         public override void LoadUri(string uri)
