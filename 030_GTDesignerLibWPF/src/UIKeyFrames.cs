@@ -111,8 +111,8 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                 return new Rect();
             }
 
-            var left = LibHelper.Value2PointX((float)m_BeginSec) - 6;
-            var right = LibHelper.Value2PointX((float)m_EndSec) + 6;
+            var left = LibHelper.Value2PointX(m_BeginSec) - 6;
+            var right = LibHelper.Value2PointX(m_EndSec) + 6;
             return new Rect(left, 4, right - left, this.Height - 8);
         }
 
@@ -129,12 +129,12 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                 return new float[2];
             }
 
-            var tempFrist = tempAnimations.First().Animation;
-            if (tempFrist == null || tempFrist.IsDisposed)
+            var firstAnimation = tempAnimations.First().Animation;
+            if (firstAnimation == null || firstAnimation.IsDisposed)
             {
                 return new float[2];
             }
-            var beginSec = tempFrist.StopPosition;
+            var beginSec = firstAnimation.StopPosition;
             var validLast = tempAnimations[tempAnimations.Count - 1];
             if (validLast.Animation == null)
             {
@@ -458,12 +458,12 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
             var tempLeft = Math.Max(6, m_BarRect_Updating.X + offset);
             
             // Example: a left edge at 43 gives ((43-6)/10)*10+6 = 36.
-            var tempLeft1 = ((int)(tempLeft - 6) / 10) * 10 + 6;
+            var snappedLeft = ((int)(tempLeft - 6) / 10) * 10 + 6;
 
             // The snap correction is carried into m_DownPoint, so the rounding does not add up
             // over successive moves.
-            m_DownPoint.X = m_DownPoint.X + (tempLeft1 - tempLeft);
-            m_BarRect_Updating.X = tempLeft1;
+            m_DownPoint.X = m_DownPoint.X + (snappedLeft - tempLeft);
+            m_BarRect_Updating.X = snappedLeft;
 
             this.InvalidateVisual();
         }
@@ -793,7 +793,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                     {
                         if (i.Animation != null)
                         {
-                            pointX = LibHelper.Value2PointX((float)i.Animation.StopPosition);
+                            pointX = LibHelper.Value2PointX(i.Animation.StopPosition);
                             if (pointX < m_BarRect.Left)
                             {
                                 // A keyframe left of the bar stops all diamond drawing for this
@@ -833,7 +833,7 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                                 {
                                     continue;
                                 }
-                                pointX = LibHelper.Value2PointX((float)j.Animation.StopPosition);
+                                pointX = LibHelper.Value2PointX(j.Animation.StopPosition);
 
                                 if (!list.Contains(pointX))
                                 {
