@@ -132,13 +132,12 @@ namespace NortaRix
 
         private string GetStartupData()
         {
-            string str;
-            str = string.Format(FORMAT, "00", "00");
+            string frame = string.Format(FORMAT, "00", "00");
 
-            string[] calcRes = TallyLightUtils.CRCCalc(str);
+            string[] calcRes = TallyLightUtils.CRCCalc(frame);
 
-            str = str + " " + calcRes[0] + " " + calcRes[1];
-            return str;
+            frame = frame + " " + calcRes[0] + " " + calcRes[1];
+            return frame;
         }
         public override void SendStartupData()
         {
@@ -154,12 +153,11 @@ namespace NortaRix
             bufferQueue.Enqueue(buffer);
 
             //用来截取数据 最大保存长度为100的发送队列
-            byte[] output = null;
             // Caps the queue near 100 frames by dropping the oldest, so a long disconnect cannot
             // grow it without limit.
             if (bufferQueue.Count > 100)
             {
-                bufferQueue.TryDequeue(out output);
+                bufferQueue.TryDequeue(out _);
             }
         }
 
@@ -176,29 +174,29 @@ namespace NortaRix
             bool isPreview = ((state & 2) == 2);//预选在 预选
             // Light n maps to bit n-1; "x2" gives two hex digits only for lights 1-8. Example:
             // light 3 gives 0x04 and "04".
-            int t = 1 << tallyLightNumber - 1;
-            string hex = t.ToString("x2");
-            string str = "";
+            int lightBit = 1 << tallyLightNumber - 1;
+            string hex = lightBit.ToString("x2");
+            string frame = "";
 
             if (isInput)
             {
                 // Program goes in the second data byte and preview in the first, matching the byte
                 // order used in Send(int[], int[]).
-                str = string.Format(FORMAT, "00", hex);
+                frame = string.Format(FORMAT, "00", hex);
             }
             else if (isPreview)
             {
-                str = string.Format(FORMAT, hex, "00");
+                frame = string.Format(FORMAT, hex, "00");
             }
             else
             {
                 return;
             }
 
-            string[] calcRes = TallyLightUtils.CRCCalc(str);
+            string[] calcRes = TallyLightUtils.CRCCalc(frame);
 
-            str = str + " " + calcRes[0] + " " + calcRes[1];
-            Send(TallyLightUtils.hexToBytes(str));
+            frame = frame + " " + calcRes[0] + " " + calcRes[1];
+            Send(TallyLightUtils.hexToBytes(frame));
         }
 
         public override void Send(int[] tallyLightNumbers, int[] states)
@@ -214,38 +212,38 @@ namespace NortaRix
                 return;
             }
 
-            int inputNum = 0;
-            int previewNum = 0;
+            int previewBits = 0;
+            int programBits = 0;
 
             for (int i = 0; i < tallyLightNumbers.Length; i++)
             {
                 int tallyLightNumber = tallyLightNumbers[i];
                 int state = states[i];
-                int t = 1 << tallyLightNumber - 1;
+                int lightBit = 1 << tallyLightNumber - 1;
 
                 bool isInput = ((state & 1) == 1);//输入在 程序输出
                 bool isPreview = ((state & 2) == 2);//预选在 预选
 
-                // The variable names are swapped, but program bits still go into the second byte,
-                // consistent with Send(int, int).
+                // Program bits go into the second byte and preview bits into the first, consistent
+                // with Send(int, int).
                 if (isInput)
                 {
-                    previewNum += t;
+                    programBits += lightBit;
                 }
                 else if (isPreview)
                 {
-                    inputNum += t;
+                    previewBits += lightBit;
                 }
             }
 
-            string inputHex = inputNum.ToString("x2");
-            string previewHex = previewNum.ToString("x2");
+            string previewHex = previewBits.ToString("x2");
+            string programHex = programBits.ToString("x2");
 
-            string res = string.Format(FORMAT, inputHex, previewHex);
-            string[] calcRes = TallyLightUtils.CRCCalc(res);
+            string frame = string.Format(FORMAT, previewHex, programHex);
+            string[] calcRes = TallyLightUtils.CRCCalc(frame);
 
-            res = res + " " + calcRes[0] + " " + calcRes[1];
-            Send(TallyLightUtils.hexToBytes(res));
+            frame = frame + " " + calcRes[0] + " " + calcRes[1];
+            Send(TallyLightUtils.hexToBytes(frame));
 
         }
 
