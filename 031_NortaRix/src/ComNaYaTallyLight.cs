@@ -89,17 +89,17 @@ namespace NortaRix
                         sp.Open();
                         status = TallyLightConnectStatus.Connected;
                     }
-                    string item = null;
+                    string line = null;
                     lock (dataQueue)
                     {
                         if(dataQueue.Count>0)
                         {
-                            item = dataQueue.Dequeue();
+                            line = dataQueue.Dequeue();
                         }
                     }
-                    if (item != null)
+                    if (line != null)
                     {
-                        sp.Write(item);
+                        sp.Write(line);
                     }
                     Thread.Sleep(100);
 
@@ -172,44 +172,44 @@ namespace NortaRix
         public override void Send(int[] outputs, int[] previews)
         {
             
-            int i = 24;
-            List<int> result = new List<int>();
-            for (int x = 0; x < i; x++)
+            int bitCount = 24;
+            List<int> bits = new List<int>();
+            for (int x = 0; x < bitCount; x++)
             {
                 if (x < 12)
                 {
                     if(outputs.Contains(x))
                     {
-                        result.Add(1);
+                        bits.Add(1);
                     }
                     else
                     {
-                        result.Add(0);
+                        bits.Add(0);
                     }
                 }
                 else
                 {
                     if(previews.Contains(x-12))
                     {
-                        result.Add(1);
+                        bits.Add(1);
                     }
                     else
                     {
-                        result.Add(0);
+                        bits.Add(0);
                     }
 
                 }
             }
             // Reversing puts index 0 last, so it becomes the least significant bit of the base-2
             // parse.
-            result.Reverse();
-            string s = Convert.ToInt32(string.Join("",result), 2).ToString("X");
-            s=s.PadLeft(8,'0');
-            string str = string.Format("tally {0}\r\n",s);
-            System.Diagnostics.Trace.WriteLine(str);
+            bits.Reverse();
+            string hex = Convert.ToInt32(string.Join("",bits), 2).ToString("X");
+            hex=hex.PadLeft(8,'0');
+            string line = string.Format("tally {0}\r\n",hex);
+            System.Diagnostics.Trace.WriteLine(line);
             lock (dataQueue)
             {
-                this.dataQueue.Enqueue(str);
+                this.dataQueue.Enqueue(line);
             }
         }
 
