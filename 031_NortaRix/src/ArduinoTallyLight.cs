@@ -52,7 +52,7 @@ namespace NortaRix
         }
 
         private TallyLightConnectStatus _status;
-        private byte[] tmp;
+        private byte[] lastFrame;
         /// <summary>
         /// maxPin is the highest pin number driven; pins run 1..maxPin.
         /// </summary>
@@ -60,7 +60,7 @@ namespace NortaRix
         {
             this.maxPin = maxPin;
             this.comPortName = comPortName;
-            flags = new bool[maxPin - 1 + 1];
+            flags = new bool[maxPin];
             this.pinData = new int[16];
             this.stop = false;
             this.dataQueue = Queue.Synchronized(new Queue());
@@ -127,11 +127,11 @@ namespace NortaRix
             Send(0);
         }
 
-        void preinstall(bool a)
+        void preinstall(bool allOff)
         {
             for (int i = 1; i <= maxPin; i++)
             {
-                if (a)
+                if (allOff)
                 {
                     dataQueue.Enqueue(calc(i, false));
                 }
@@ -150,8 +150,8 @@ namespace NortaRix
         {
             for (var i = 1; !stop && i < 21; i++)
             {
-                byte[] mm = new byte[] {0xF0, 0x79, 0xF7 };
-                sp.Write(mm, 0, mm.Length);
+                byte[] versionQuery = new byte[] {0xF0, 0x79, 0xF7 };
+                sp.Write(versionQuery, 0, versionQuery.Length);
                 Thread.Sleep(500);
 
                 if (sp.BytesToRead > 0)
@@ -205,19 +205,19 @@ namespace NortaRix
         {
             for (int i = 1; i <= maxPin; i++)
             {
-                byte[] mm = new byte[] {0xf4, (byte)i, 0x01};
-                dataQueue.Enqueue(mm);
+                byte[] pinModeMessage = new byte[] {0xf4, (byte)i, 0x01};
+                dataQueue.Enqueue(pinModeMessage);
             }
         }
 
         void sendAction()
         {
-            // Drains the queue, and tmp keeps the last frame written so the loop can repeat it
+            // Drains the queue, and lastFrame keeps the last frame written so the loop can repeat it
             // when idle.
             while (dataQueue.Count > 0)
             {
-                tmp = (byte[])dataQueue.Dequeue();
-                sp.Write(tmp, 0, tmp.Length);
+                lastFrame = (byte[])dataQueue.Dequeue();
+                sp.Write(lastFrame, 0, lastFrame.Length);
             }
         }
 
@@ -244,9 +244,9 @@ namespace NortaRix
                             }
 
 
-                            var sp = new SerialPort(comPortName, 57600);
-                            this.serialPorts.Add(sp);
-                            this.sp = sp;
+                            var port = new SerialPort(comPortName, 57600);
+                            this.serialPorts.Add(port);
+                            this.sp = port;
                             this.sp.Open();
 
                             pingpong();
@@ -265,9 +265,9 @@ namespace NortaRix
 
                         // When idle, rewrites the last frame each 100 ms so the board stays in
                         // sync, and any write failure is noticed.
-                        if (dataQueue.Count == 0 && tmp != null)
+                        if (dataQueue.Count == 0 && lastFrame != null)
                         {
-                            sp.Write(tmp, 0, tmp.Length);
+                            sp.Write(lastFrame, 0, lastFrame.Length);
                         }
                         else
                         {
@@ -334,46 +334,46 @@ namespace NortaRix
 
         public void Send(int index, bool flag)
         {
-            var mm = calc(index, flag);
-            if (mm != null)
+            var message = calc(index, flag);
+            if (message != null)
             {
-                dataQueue.Enqueue(mm);
+                dataQueue.Enqueue(message);
                 flags[index - 1] = flag;
             }
 
         }
 
         /// <summary>
-        /// Builds a 3-byte Firmata digital message for pin a and updates pinData. Returns null for
+        /// Builds a 3-byte Firmata digital message for the pin and updates pinData. Returns null for
         /// a pin outside 1..maxPin.
         /// </summary>
-        byte[] calc(int a, bool b)
+        byte[] calc(int pin, bool isOn)
         {
-            if (a<= 0 || a > maxPin)
+            if (pin<= 0 || pin > maxPin)
             {
                 return null;
             }
-            int byteIndix = a >>3 &0xF;    // 寄存器（byte）位置
+            int portIndex = pin >>3 &0xF;    // 寄存器（byte）位置
             // For pin 10: port 10>>3=1, mask 1<<2=4, so the header is 0x91.
-            int bitMask = 1 << (a  & 7); // 二进制位掩码
+            int bitMask = 1 << (pin  & 7); // 二进制位掩码
 
-            var mm = new byte[3];
-            if (b)
+            var message = new byte[3];
+            if (isOn)
             {
-                pinData[byteIndix] |= bitMask;
+                pinData[portIndex] |= bitMask;
             }
             else
             {
-                pinData[byteIndix] &= ~bitMask;
+                pinData[portIndex] &= ~bitMask;
 
             } 
 
             // 拼装消息：[消息头] [字节数据D0~D6] [字节D7~D13]
-            mm[0] = (byte)(0x90 | byteIndix);  // 报文头 = 0x90 | 寄存器号
-            mm[1] = (byte)(pinData[byteIndix] & 0x7F); // 低7位
-            mm[2] = (byte)(pinData[byteIndix] >> 7);   // 高7位
+            message[0] = (byte)(0x90 | portIndex);  // 报文头 = 0x90 | 寄存器号
+            message[1] = (byte)(pinData[portIndex] & 0x7F); // 低7位
+            message[2] = (byte)(pinData[portIndex] >> 7);   // 高7位
 
-            return mm;
+            return message;
         }
 
         /// <summary>
