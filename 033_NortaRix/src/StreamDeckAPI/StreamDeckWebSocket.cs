@@ -39,7 +39,7 @@ namespace NortaRix.StreamDeckAPI
 
         private RegisterSession GetRegisterSession()
         {
-            var ret = new RegisterSession();
+            var session = new RegisterSession();
 
             var file = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
@@ -49,26 +49,26 @@ namespace NortaRix.StreamDeckAPI
 
             // The file is comma-separated as port, UUID, register event, PID; a PID is required,
             // so fewer than four fields always fail.
-            var info = File.ReadAllText(file).Split(',');
-            if (info.Length == 0 || !int.TryParse(info[0], out ret.Port))
+            var fields = File.ReadAllText(file).Split(',');
+            if (fields.Length == 0 || !int.TryParse(fields[0], out session.Port))
                 throw new ArgumentException("invalid port");
 
-            if (info.Length <= 3 || !int.TryParse(info[3], out ret.PID))
+            if (fields.Length <= 3 || !int.TryParse(fields[3], out session.PID))
                 throw new ArgumentException("invalid pid");
 
             // GetProcessById throws if no process has that id, so a stale file fails here too.
-            if (Process.GetProcessById(ret.PID).ProcessName != PLUGIN_NAME)
+            if (Process.GetProcessById(session.PID).ProcessName != PLUGIN_NAME)
                 throw new ArgumentException("invalid process");
 
             // UUID and register event stay null when absent, but the PID check already needs four
             // fields, so both are always set here.
-            if (info.Length > 1)
-                ret.UUID = info[1];
+            if (fields.Length > 1)
+                session.UUID = fields[1];
 
-            if (info.Length > 2)
-                ret.RegisterEvent = info[2];
+            if (fields.Length > 2)
+                session.RegisterEvent = fields[2];
 
-            return ret;
+            return session;
         }
 
 
@@ -83,67 +83,67 @@ namespace NortaRix.StreamDeckAPI
             {
                 try
                 {
-                    var obj = JsonConvert.DeserializeObject(msg) as JObject;
-                    if (obj["event"] != null)
+                    var json = JsonConvert.DeserializeObject(msg) as JObject;
+                    if (json["event"] != null)
                     {
-                        var evt = obj["event"].ToString();
+                        var evt = json["event"].ToString();
                         switch (evt)
                         {
                             case "willAppear":
-                                if (obj["context"] != null)
+                                if (json["context"] != null)
                                 {
-                                    var ctx = obj["context"].ToString();
+                                    var ctx = json["context"].ToString();
                                     // A message without "device" throws here and is silently
                                     // dropped by the catch.
-                                    var dev = obj["device"].ToString();                                   
-                                    int rw = 0, col = 0;
-                                    var txt_row = ((JToken)obj.SelectToken("payload.coordinates.row"))?.ToString() ?? "";
+                                    var dev = json["device"].ToString();                                   
+                                    int row = 0, col = 0;
+                                    var rowText = json.SelectToken("payload.coordinates.row")?.ToString() ?? "";
                                     // A missing or non-numeric coordinate ends handling without
                                     // registering or raising the event.
-                                    if (!int.TryParse(txt_row, out rw))
+                                    if (!int.TryParse(rowText, out row))
                                         break;
-                                    if (!int.TryParse(((JToken)obj.SelectToken("payload.coordinates.column"))?.ToString() ?? "", out col))
+                                    if (!int.TryParse(json.SelectToken("payload.coordinates.column")?.ToString() ?? "", out col))
                                         break;
 
-                                    var ses = Session;
-                                    if (ses == null)
+                                    var session = Session;
+                                    if (session == null)
                                         break;
 
                                     // A context seen again keeps its first Row and Column; only
                                     // Context and Device are refreshed.
-                                    var c = ses.GetContext(ctx);
-                                    if(c != null)
+                                    var entry = session.GetContext(ctx);
+                                    if(entry != null)
                                     {
-                                        c.Button.Context = ctx;
-                                        c.Button.Device = dev;                                        
+                                        entry.Button.Context = ctx;
+                                        entry.Button.Device = dev;                                        
                                     }
                                     else
                                     {
-                                        c = new RegisterContext(dev, ctx, rw, col);
-                                        ses.Contexts.Add(c);
+                                        entry = new RegisterContext(dev, ctx, row, col);
+                                        session.Contexts.Add(entry);
                                     }
 
                                     // Raised for both new and repeated appearances, so handlers
                                     // may see the same button more than once.
-                                    EventReceivedEvent?.Invoke(this, new StreamDeckEventArgs(StreamDeckEvent.ButtonRegistered, c.Button));
+                                    EventReceivedEvent?.Invoke(this, new StreamDeckEventArgs(StreamDeckEvent.ButtonRegistered, entry.Button));
                                 }
                                 break;
                             case "keyDown":
                             case "keyUp":                               
-                                if(obj["context"] != null)
+                                if(json["context"] != null)
                                 {                                   
-                                    var ctx = obj["context"].ToString();
-                                    var dev = obj["device"].ToString();
+                                    var ctx = json["context"].ToString();
+                                    var dev = json["device"].ToString();
                                     bool isUp = evt == "keyUp";
-                                    var ses = Session;
-                                    if (ses != null)
+                                    var session = Session;
+                                    if (session != null)
                                     {
                                         // Presses on contexts never announced by willAppear are
                                         // ignored.
-                                        var c = ses.GetContext(ctx);
-                                        if (c != null)
+                                        var entry = session.GetContext(ctx);
+                                        if (entry != null)
                                         {
-                                            EventReceivedEvent?.Invoke(this, new StreamDeckEventArgs(isUp ? StreamDeckEvent.KeyUp : StreamDeckEvent.KeyDown, c.Button));
+                                            EventReceivedEvent?.Invoke(this, new StreamDeckEventArgs(isUp ? StreamDeckEvent.KeyUp : StreamDeckEvent.KeyDown, entry.Button));
                                         }
                                     }
                                 }
@@ -163,11 +163,11 @@ namespace NortaRix.StreamDeckAPI
         /// </summary>
         public void SetImage(string context, string mimeType, byte[] data)
         {
-            var s = Session;
-            if (s == null)
+            var session = Session;
+            if (session == null)
                 return;
-            var rc = s.GetContext(context);
-            if(rc != null)
+            var entry = session.GetContext(context);
+            if(entry != null)
             {
                 string msg;
                 if(data != null)
@@ -175,11 +175,11 @@ namespace NortaRix.StreamDeckAPI
                     var img = "data:" + mimeType + ";base64," + Convert.ToBase64String(data);
                     // Built by hand, so context and mimeType go into the JSON unescaped; target 1
                     // is sent in both forms.
-                    msg = "{\"event\":\"setImage\",\"context\":\"" + rc.Button.Context + "\",\"payload\":{\"image\":\"" + img + "\",\"target\": 1}}";
+                    msg = "{\"event\":\"setImage\",\"context\":\"" + entry.Button.Context + "\",\"payload\":{\"image\":\"" + img + "\",\"target\": 1}}";
                 }
                 else
                 {
-                    msg = "{\"event\":\"setImage\",\"context\":\"" + rc.Button.Context + "\",\"payload\":{\"target\": 1}}";
+                    msg = "{\"event\":\"setImage\",\"context\":\"" + entry.Button.Context + "\",\"payload\":{\"target\": 1}}";
                 }
                 Send(msg);
             }
@@ -253,12 +253,12 @@ namespace NortaRix.StreamDeckAPI
         {
             public StreamDeckButton Button;
 
-            public RegisterContext(string dev, string ctx, int rw, int col)
+            public RegisterContext(string dev, string ctx, int row, int col)
             {
                 Button = new StreamDeckButton()
                 {
                     Device = dev,
-                    Row = rw,
+                    Row = row,
                     Column = col,
                     Context = ctx,
                 };
