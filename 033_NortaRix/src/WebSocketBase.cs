@@ -62,13 +62,13 @@ namespace NortaRix {
         private void NewConn (string wsUrl){
             if (string.IsNullOrEmpty (wsUrl)) return;
             try {
-                var _m_WebSocket = new WebSocketSharp.WebSocket (wsUrl);
-                m_WebSocket = _m_WebSocket;
-                _m_WebSocket.OnClose += WebSocket_OnClose;
-                _m_WebSocket.OnError += WebSocket_OnError;
-                _m_WebSocket.OnOpen += WebSocket_OnOpen;
-                _m_WebSocket.OnMessage += WebSocket_OnMessage;
-                _m_WebSocket.ConnectAsync ();
+                var socket = new WebSocketSharp.WebSocket (wsUrl);
+                m_WebSocket = socket;
+                socket.OnClose += WebSocket_OnClose;
+                socket.OnError += WebSocket_OnError;
+                socket.OnOpen += WebSocket_OnOpen;
+                socket.OnMessage += WebSocket_OnMessage;
+                socket.ConnectAsync ();
             } catch {
             }
         }
@@ -160,14 +160,13 @@ namespace NortaRix {
         /// </summary>
         public void CloseWS (){
             try{
-                var _m_WebSocket = m_WebSocket;
-                if (_m_WebSocket != null){
-                    _m_WebSocket.OnClose -= WebSocket_OnClose;
-                    _m_WebSocket.OnOpen -= WebSocket_OnOpen;
-                    _m_WebSocket.OnMessage -= WebSocket_OnMessage;
-                    _m_WebSocket.OnError -= WebSocket_OnError;
-                    _m_WebSocket.Close ();
-                    _m_WebSocket = null;
+                var socket = m_WebSocket;
+                if (socket != null){
+                    socket.OnClose -= WebSocket_OnClose;
+                    socket.OnOpen -= WebSocket_OnOpen;
+                    socket.OnMessage -= WebSocket_OnMessage;
+                    socket.OnError -= WebSocket_OnError;
+                    socket.Close ();
                 }
             }catch (Exception){
             }finally{
