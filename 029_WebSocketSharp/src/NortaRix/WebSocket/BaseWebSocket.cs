@@ -111,36 +111,36 @@ namespace NortaRix.WebSocket
             if (string.IsNullOrEmpty(wsUrl)) return;
             try
             {
-                IWebSocket w = null;
+                IWebSocket socket = null;
                 if (ClientType == ClientType.WebSocket4Net)
                 {
-                    w = new WebSocket4NetWrapper(wsUrl);
+                    socket = new WebSocket4NetWrapper(wsUrl);
                 }
                 else if (ClientType == ClientType.WebSocket4Net2)
                 {
-                    w = new WebSocket4NetWrapper2(wsUrl);
+                    socket = new WebSocket4NetWrapper2(wsUrl);
                 }
                 else if (ClientType == ClientType.MS)
                 {
-                    w = new MSSocketWrapper(wsUrl);
+                    socket = new MSSocketWrapper(wsUrl);
                 }
                 else if (ClientType == ClientType.MS2)
                 {
-                    w = new MSSocketWrapper(wsUrl);
+                    socket = new MSSocketWrapper(wsUrl);
                 }
                 else
                 {
-                    w = new WebScoketSharpWrapper(wsUrl);
+                    socket = new WebScoketSharpWrapper(wsUrl);
                 }
 
                 // Assigned before Connect so the sender checks in the handlers match this
                 // instance.
-                m_WebSocket = w;
-                w.OnClose += WebSocket_OnClose;
-                w.OnError += WebSocket_OnError;
-                w.OnOpen += WebSocket_OnOpen;
-                w.OnMessage += WebSocket_OnMessage;
-                w.Connect();
+                m_WebSocket = socket;
+                socket.OnClose += WebSocket_OnClose;
+                socket.OnError += WebSocket_OnError;
+                socket.OnOpen += WebSocket_OnOpen;
+                socket.OnMessage += WebSocket_OnMessage;
+                socket.Connect();
             }
             catch
             {
@@ -264,7 +264,6 @@ namespace NortaRix.WebSocket
                     ws.OnMessage -= WebSocket_OnMessage;
                     ws.OnError -= WebSocket_OnError;
                     ws.Close();
-                    ws = null;
                 }
             }
             catch (Exception)
@@ -333,14 +332,13 @@ namespace NortaRix.WebSocket
                 // Pending messages are discarded on stop; none are flushed.
                 while (msgQueue.Count > 0)
                 {
-                    VZWebSocketSendMessage s;
-                    msgQueue.TryDequeue(out s);
+                    msgQueue.TryDequeue(out _);
                 }
 
                 // Waits up to 1 s for the loop to see Running false; it is cancelled only on
                 // timeout.
-                var r = sendTask?.Wait(1000);
-                if (r == false)
+                var completed = sendTask?.Wait(1000);
+                if (completed == false)
                 {
                     tokenSource?.Cancel();
                 }
@@ -365,12 +363,12 @@ namespace NortaRix.WebSocket
             while (Running && !token.IsCancellationRequested)
             {
                 var ws = m_WebSocket;
-                if (ws != null && msgQueue.Count > 0 && msgQueue.TryPeek(out VZWebSocketSendMessage s))
+                if (ws != null && msgQueue.Count > 0 && msgQueue.TryPeek(out VZWebSocketSendMessage message))
                 {
                     // This continue skips the dequeue, so a blank message at the head keeps being
                     // peeked.
                     if (ws == null || tokenSource.IsCancellationRequested
-                    || string.IsNullOrWhiteSpace(s.Content))
+                    || string.IsNullOrWhiteSpace(message.Content))
                         continue;
 
 
@@ -381,28 +379,28 @@ namespace NortaRix.WebSocket
                         Thread.Sleep(heartBeatInterval);
                         while (msgQueue.Count > boundedCapacity)
                         {
-                            msgQueue.TryDequeue(out VZWebSocketSendMessage m);
+                            msgQueue.TryDequeue(out _);
                         }
                         continue;
                     }
                     try
                     {
-                        if (!string.IsNullOrEmpty(s.Content))
+                        if (!string.IsNullOrEmpty(message.Content))
                         {
-                            SendBefore(s);
-                            ws.Send(s.Content);
+                            SendBefore(message);
+                            ws.Send(message.Content);
                             // Heartbeats don't move LastSentDT and aren't logged.
-                            if (s.MessageType != VZWebSocketSendMessageType.Heartbeat)
+                            if (message.MessageType != VZWebSocketSendMessageType.Heartbeat)
                             {
                                 LastSentDT = DateTime.Now;
                                 // Logs at most 50 characters of the message.
-                                var v1 = s.Content.Length <= 50 ? s.Content : s.Content.Substring(0, 50);
-                                LogInfo($"[{GetType()}] WEBSOCKET SEND:{v1} [{LastSentDT}]");
+                                var excerpt = message.Content.Length <= 50 ? message.Content : message.Content.Substring(0, 50);
+                                LogInfo($"[{GetType()}] WEBSOCKET SEND:{excerpt} [{LastSentDT}]");
                             }
                         }
                         // Peek then dequeue keeps a failed send at the head, so it is retried
                         // after the pause.
-                        msgQueue.TryDequeue(out VZWebSocketSendMessage o);
+                        msgQueue.TryDequeue(out _);
                     }
                     catch (Exception ex)
                     {
