@@ -40,30 +40,29 @@ namespace NortaRix.WebView.WV2.Process
             {
                 return "";
             }
-            if (WV is Control c)
+            if (WV is Control control)
             {
                 Task<System.Drawing.Image> captureResult = null;
 
                 // The capture must start on the UI thread; the returned task is then awaited off
                 // the UI thread via the wait handle.
-                var task1 = c.BeginInvoke(new Func<Task<System.Drawing.Image>>(() =>
+                var invokeResult = control.BeginInvoke(new Func<Task<System.Drawing.Image>>(() =>
                 {
                     return captureResult = WV.CapturePreview();
                 }));
-                var task = task1.AsyncWaitHandle.ToTask();
+                var task = invokeResult.AsyncWaitHandle.ToTask();
                 await task;
-                var isCompleted = task.Result;
                 if (captureResult != null)
                 {
                     await captureResult;
-                    var r = captureResult.Result;
-                    if (r != null)
+                    var image = captureResult.Result;
+                    if (image != null)
                     {
-                        using (r)
+                        using (image)
                         {
                             using (var stream = new System.IO.MemoryStream())
                             {
-                                r.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                                image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
                                 stream.Position = 0;
                                 return Convert.ToBase64String(stream.ToArray());
                             }
@@ -107,7 +106,7 @@ namespace NortaRix.WebView.WV2.Process
         /// <returns></returns>
         public Task<object> ExecMethodOnUIThread(string methodName, object[] args)
         {
-            object obj;
+            object result;
             if (WV == null)
             {
                 return Task.FromResult<object>(null);
@@ -117,14 +116,14 @@ namespace NortaRix.WebView.WV2.Process
                 return Task.FromResult<object>(null);
             }
 
-            if (WV is Control c)
+            if (WV is Control control)
             {
-                obj = null;
+                result = null;
                 try
                 {
-                    c.Invoke(new Action(() =>
+                    control.Invoke(new Action(() =>
                     {
-                        obj = ReflectionUtil.Exec(Form, methodName, args);
+                        result = ReflectionUtil.Exec(Form, methodName, args);
                     }));
                 }
                 catch (Exception e)
@@ -132,7 +131,7 @@ namespace NortaRix.WebView.WV2.Process
                     logger.Error(e, "ExecMethodOnUIThread::" + methodName);
                     throw e;
                 }
-                return Task.FromResult<object>(obj);
+                return Task.FromResult<object>(result);
             }
             return Task.FromResult<object>(null);
         }
@@ -163,16 +162,15 @@ namespace NortaRix.WebView.WV2.Process
                 }));
                 var task = resultAsync.AsyncWaitHandle.ToTask();
                 await task;
-                var isCompleted = task.Result;
-                bool flag;
+                bool result;
                 if (runJsResult != null)
                 {
                     await runJsResult;
-                    flag = runJsResult.Result;
+                    result = runJsResult.Result;
                 }
                 else
-                    flag = false;
-                return flag;
+                    result = false;
+                return result;
             }
             return false;
         }
@@ -180,9 +178,9 @@ namespace NortaRix.WebView.WV2.Process
         public void RunJsWhenPageLoaded(string code)
         {
             logger.Debug("RunJsWhenPageLoaded:" + code);
-            if (WV is Control c)
+            if (WV is Control control)
             {
-                c.WVSafeInvoke(() =>
+                control.WVSafeInvoke(() =>
                 {
                     WV?.RunJsWhenPageLoaded(code);
                 });
@@ -199,10 +197,10 @@ namespace NortaRix.WebView.WV2.Process
             {
                 return;
             }
-            var c = Form;
-            if (c != null)
+            var form = Form;
+            if (form != null)
             {
-                c.WVSafeInvoke(() =>
+                form.WVSafeInvoke(() =>
                 {
                     ReflectionUtil.SetPropertyValue(Form, propertyValue, value);
                 });
