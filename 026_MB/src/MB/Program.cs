@@ -82,7 +82,7 @@ namespace MB
             // The id argument picks the dialog: "0" login, "1" authorization, "2" Kuaishou
             // authorization, "3" letter, "4" QR scan, "5" asset center, "6" upgrade, "7" device
             // binding, "8" multi-platform streaming. Any other value leaves dr as Abort.
-            var chart_type = launchArgs.id;
+            var dialogId = launchArgs.id;
             var url = launchArgs.url;
             // opendHandle is the owner window for the dialogs and the loading screen. recvHandle
             // is the window that receives WM_COPYDATA results.
@@ -90,44 +90,44 @@ namespace MB
             var recvPtr = new IntPtr(launchArgs.recvHandle);
             WinFormUtil.SetFormDefaultIcon(Properties.Resources.nortarix);
             DialogResult dr = DialogResult.Abort;
-            if (chart_type == "0")
+            if (dialogId == "0")
             {
                 //登录
                 dr = ShowLoginDialog(url, ptr, recvPtr);
             }
-            else if (chart_type == "1")
+            else if (dialogId == "1")
             {
                 //授权
                 dr = ShowAuthorizationDialog(url, ptr, recvPtr);
             }
-            else if (chart_type == "2")
+            else if (dialogId == "2")
             {
                 //快手授权
                 dr = ShowKuaiShouAuthoDialog(url, ptr, recvPtr);
             }
-            else if (chart_type == "3")
+            else if (dialogId == "3")
             {
                 //轮播设置教程
                 dr = ShowLetterDialog(url, ptr, recvPtr);
             }
-            else if (chart_type == "4")
+            else if (dialogId == "4")
             {
                 //扫码登录
                 dr = ShowWXQRCodeDialog(url, ptr, recvPtr);
             }
-            else if (chart_type == "5")
+            else if (dialogId == "5")
             {
                 //资产中心
                 dr = ShowAssetDialog(url, ptr, recvPtr);
-            }else if (chart_type == "6")
+            }else if (dialogId == "6")
             {
                 //升级到企业版
                 dr = ShowUpgradeDialog(url, ptr,recvPtr);
-            }   else if (chart_type == "7")
+            }   else if (dialogId == "7")
             {
                 //绑定设备
                 dr = ShowBindDeviceDialog(url, ptr, recvPtr);
-            }else if (chart_type == "8")
+            }else if (dialogId == "8")
             {
                 // Multi-platform streaming dialog.
                 dr = ShowDistributeDialog(url, ptr, recvPtr);
@@ -632,8 +632,8 @@ namespace MB
                     if (screen != null)
                     {
                         int screenWidth = screen.WorkingArea.Width;
-                        int screnHeight = screen.WorkingArea.Height;
-                        frm.Location = new Point(screen.WorkingArea.Left + (screenWidth - frm.Width) / 2, screen.WorkingArea.Top + (screnHeight - frm.Height) / 2);
+                        int screenHeight = screen.WorkingArea.Height;
+                        frm.Location = new Point(screen.WorkingArea.Left + (screenWidth - frm.Width) / 2, screen.WorkingArea.Top + (screenHeight - frm.Height) / 2);
 
                     }
                 }
@@ -656,7 +656,7 @@ namespace MB
             {
                 //(新增) 动态调整窗体形态(支持不规则外形窗体，支持透明窗体)
                 var dict = json.JsonToT<Dictionary<string, string>>();
-                Action action = () => {
+                Action applyTransparency = () => {
                     var enableTransparency = false;
                     var a = 0;
                     var r = 0;
@@ -691,9 +691,9 @@ namespace MB
                     // range throws and is swallowed by the catch below.
                     frm.TransparencyKey = Color.FromArgb(a, r, g, b);
                 };
-                action.Invoke();
+                applyTransparency.Invoke();
 
-                var action1 = () =>
+                var applyBorderless = () =>
                 {
 
                     //无边框外形处理
@@ -717,7 +717,7 @@ namespace MB
                         }
                     }
                 };
-                action1.Invoke();
+                applyBorderless.Invoke();
 
             }
             catch
@@ -1098,23 +1098,23 @@ namespace MB
                 if (e.Type == NavigateType.NewWindow)
                 {
                     var frmMB = new Form() { Text = "", Size = new System.Drawing.Size(800, 600) };
-                    var mf = new Miniblink.MiniblinkBrowser();
-                    mf.Dock = DockStyle.Fill;
-                    mf.FireDropFile = false;
-                    mf.NetResponse += (sender1, e1) =>
+                    var browser = new Miniblink.MiniblinkBrowser();
+                    browser.Dock = DockStyle.Fill;
+                    browser.FireDropFile = false;
+                    browser.NetResponse += (sender1, e1) =>
                     {
-                        var docTitle = mf.DocumentTitle;
+                        var docTitle = browser.DocumentTitle;
                         frmMB.UpdateUIAsync((_docTitle) =>
                         {
                             frmMB.Text = _docTitle;
                         }, docTitle);
                     };
-                    frmMB.Controls.Add(mf);
+                    frmMB.Controls.Add(browser);
                     frmMB.Shown += (sender1, e1) =>
                     {
                         // Loading starts only after the window is shown, so the browser control
                         // has a handle by then.
-                        mf.LoadUri(e.Url);
+                        browser.LoadUri(e.Url);
                     };
                     frmMB.Show();
                 }
