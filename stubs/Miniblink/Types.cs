@@ -1,4 +1,4 @@
-// Stand-in for the Miniblink browser library (not served): the small types 026_MB uses.
+// Stand-in for the Miniblink browser library (not served): the small types MB uses.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for SharpDX.Direct3D9 (Direct3D 9Ex, d3d9.dll, is Windows-only): the types and members
-// 007_D2DEngine calls. Creating the Direct3DEx object fails here, as the real one does without
+// D2DEngine calls. Creating the Direct3DEx object fails here, as the real one does without
 // d3d9.dll, so no device, texture, surface or swap chain is ever made on this machine.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for SqlSugar (not served): the connection settings and mapping hooks that
-// 001_NortaRixSQLite sets. Only SQLite is supported.
+// NortaRixSQLite sets. Only SQLite is supported.
 using System;
 using System.Reflection;
 

@@ -1,5 +1,5 @@
 // Stand-in for SqlSugar (not served): a client over SQLite (Microsoft.Data.Sqlite) with the members that
-// 001_NortaRixSQLite calls. Tables and columns are mapped by reflection through the configured
+// NortaRixSQLite calls. Tables and columns are mapped by reflection through the configured
 // EntityNameService/EntityService; every statement goes to Aop.OnLogExecuting before it runs.
 using System;
 using System.Collections.Generic;
