@@ -185,6 +185,14 @@ namespace NortaRix.WPFTitleRender
 			}
 		}
 
+		/// <summary>
+		/// A base that is not an absolute URI is taken as a file path and made absolute first.
+		/// </summary>
+		protected static Uri ToBaseUri(string baseUri)
+		{
+			return Uri.TryCreate(baseUri, UriKind.Absolute, out var absoluteUri) ? absoluteUri : new Uri(System.IO.Path.GetFullPath(baseUri));
+		}
+
 		public static UserControl LoadXAML(Stream stream, string baseUri)
 		{
 			if (stream == null)
@@ -199,7 +207,7 @@ namespace NortaRix.WPFTitleRender
 			if (!string.IsNullOrEmpty(baseUri))
 			{
 				ParserContext parserContext = new ParserContext();
-				parserContext.BaseUri = Uri.TryCreate(baseUri, UriKind.Absolute, out var absoluteUri) ? absoluteUri : new Uri(System.IO.Path.GetFullPath(baseUri));
+				parserContext.BaseUri = ToBaseUri(baseUri);
 				return XamlReader.Load(stream, parserContext) as UserControl;
 			}
 			return XamlReader.Load(stream) as UserControl;

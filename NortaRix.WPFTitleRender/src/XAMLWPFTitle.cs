@@ -28,7 +28,7 @@ namespace NortaRix.WPFTitleRender
             if(!string.IsNullOrEmpty(baseUri))
             {
                 var xamlParseData = new ParserContext();
-                xamlParseData.BaseUri = Uri.TryCreate(baseUri, UriKind.Absolute, out var absoluteUri) ? absoluteUri : new Uri(System.IO.Path.GetFullPath(baseUri));
+                xamlParseData.BaseUri = ToBaseUri(baseUri);
                 // Markup whose root is not a UserControl yields null rather than an exception.
                 return XamlReader.Load(stream, xamlParseData) as UserControl;
             }
