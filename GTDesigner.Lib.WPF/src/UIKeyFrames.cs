@@ -215,8 +215,8 @@ DependencyProperty.Register("PointFill", typeof(Brush), typeof(UIKeyFrames));
                 m_ItemsSource = (ItemsSource as ReadOnlyCollection<object>).Cast<PropertyAnimationItem>().ToArray();
                 
                 var secRegion = new float[2];
-                m_BeginSec = secRegion[0];
-                m_EndSec = secRegion[1];
+                m_BeginSec = 0f;
+                m_EndSec = 0f;
                 foreach (var item in m_ItemsSource)
                 {
                     secRegion = GetRegionSecs(item);
