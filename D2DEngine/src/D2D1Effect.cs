@@ -241,7 +241,7 @@ namespace D2DEngine
                     break;
                 case GraphicsEffectType.FlipY:
                     {
-                        SharpDX.Matrix rot = SharpDX.Matrix.RotationX(180);
+                        SharpDX.Matrix rot = SharpDX.Matrix.RotationX(SharpDX.MathUtil.Pi);
                         var transl = SharpDX.Matrix.Translation(0, -rec.Height, 0);
                         SharpDX.Matrix tot = new SharpDX.Matrix();
                         tot = transl * rot;
@@ -249,7 +249,7 @@ namespace D2DEngine
                         break;
                     }
                 case GraphicsEffectType.FlipX:
-                    SharpDX.Matrix roty = SharpDX.Matrix.RotationY(180);
+                    SharpDX.Matrix roty = SharpDX.Matrix.RotationY(SharpDX.MathUtil.Pi);
                     var translx = SharpDX.Matrix.Translation(-rec.Width, 0, 0);
                     SharpDX.Matrix tota = new SharpDX.Matrix();
                     tota = translx * roty;
@@ -257,7 +257,7 @@ namespace D2DEngine
                     break;
                 case GraphicsEffectType.Reflection:
                     {
-                        SharpDX.Matrix rot = SharpDX.Matrix.RotationX(180);
+                        SharpDX.Matrix rot = SharpDX.Matrix.RotationX(SharpDX.MathUtil.Pi);
                         // Twice the height, unlike a plain vertical flip, so the mirrored copy
                         // sits below the original instead of covering it.
                         var transl = SharpDX.Matrix.Translation(0, -rec.Height * 2, 0);
