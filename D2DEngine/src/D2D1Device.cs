@@ -309,7 +309,7 @@ namespace D2DEngine
             {
                 if (!uri.IsAbsoluteUri || uri.Scheme == Uri.UriSchemeFile)
                 {
-                    var r = File.ReadAllBytes(filename);
+                    var r = File.ReadAllBytes(uri.IsAbsoluteUri ? uri.LocalPath : filename);
                     m.Write(r, 0, r.Length);
                 }
                 else
@@ -545,10 +545,9 @@ namespace D2DEngine
                         dashstyle = DashStyle.Dash;
                         break;
                     }
-                // Dot is mapped to DashDot, the same as the DashDot case.
                 case GraphicsDashStyle.Dot:
                     {
-                        dashstyle = DashStyle.DashDot;
+                        dashstyle = DashStyle.Dot;
                         break;
                     }
                 case GraphicsDashStyle.DashDot:
