@@ -41,7 +41,7 @@ namespace D2DEngine
         /// b.
         /// </summary>
         public D2D1Surface(D2D1Device dev, GraphicsSize sz, D2D1.Bitmap1 b)
-            : base(dev, GraphicsSurfaceProperties.Create(sz, GraphicsSurfaceType.None), b.QueryInterface<D3D11.Texture2D>())
+            : base(dev, GraphicsSurfaceProperties.Create(sz, GraphicsSurfaceType.None), b.Surface.QueryInterface<D3D11.Texture2D>())
         {
             m_Bitmap = b;
         }
