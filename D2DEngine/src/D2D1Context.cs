@@ -140,8 +140,8 @@ public class D2D1Context : D3D11Context
                 RawMatrix3x2 transform = default(RawMatrix3x2);
                 transform.M11 = 1f / widenRatioX;
                 transform.M22 = 1f / widenRatioY;
-                transform.M31 = 0f - widenedBounds.Left;
-                transform.M32 = 0f - widenedBounds.Top;
+                transform.M31 = 0f - widenedBounds.Left / widenRatioX;
+                transform.M32 = 0f - widenedBounds.Top / widenRatioY;
                 transformedGeometry = new TransformedGeometry(d2D1Device.Factory, d2D1Shape.Geometry, transform);
                 if (transformedGeometry != null)
                 {
