@@ -161,7 +161,7 @@ namespace D2DEngine
                     if ((m_StrokeWidth > 0) && m_DrawBrush != null)
                     {
                         ConfigureBrush(g, m_DrawBrush);
-                        m_Context.DrawGeometry(g, m_DrawBrush.Brush, m_StrokeWidth, m_StrokeStyle.StrokeStyle);
+                        m_Context.DrawGeometry(g, m_DrawBrush.Brush, m_StrokeWidth, m_StrokeStyle?.StrokeStyle);
                     }
                 }
                 finally
@@ -218,7 +218,7 @@ namespace D2DEngine
                     if ((strokeWidth > 0) && outline != null)
                     {
                         ConfigureBrush(g, outline);
-                        m_Context.DrawGeometry(g, outline.Brush, strokeWidth, style.StrokeStyle);
+                        m_Context.DrawGeometry(g, outline.Brush, strokeWidth, style?.StrokeStyle);
                     }
                 }
                 finally
