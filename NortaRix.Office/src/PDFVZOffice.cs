@@ -108,6 +108,12 @@ namespace NortaRix.Office
 			pageCount = doc.Pages.Count;
 		}
 
+		public override void Dispose()
+		{
+			doc?.Dispose();
+			base.Dispose();
+		}
+
 		protected override string ToImage(int index)
 		{
 			ImageDevice device = null;
