@@ -99,6 +99,7 @@ namespace NortaRix.Meter
 
             // The native call returns nothing, so true is returned whatever the outcome.
             SCSdk2.TrackSensorsEvent(key, eventName);
+            SCSdk2.DestoryEvent(key);
             return true;
         }
     }

@@ -81,6 +81,7 @@ namespace NortaRix.Meter.Tests
                 "SensorsSDK\tsetProtiesNodeDateTime\t" + key + "\tat\t" + when,
                 "SensorsSDK\tsetProtiesNodeString\t" + key + "\ttitle\t新闻",
                 "SensorsSDK\tTrackSensorsEvent\t" + key + "\topen",
+                "SensorsSDK\tDestoryEvent\t" + key,
                 "SensorsSDK\tShutdown",
             }, calls.Skip(3).ToArray());
         }
