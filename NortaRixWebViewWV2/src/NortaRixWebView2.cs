@@ -288,10 +288,9 @@ namespace NortaRix.WebView.WV2
         }
         public Task ClearCacheAsync()
         {
-            // Returns null rather than a Task when there is no core or profile, so callers must
-            // check for null before awaiting.
-            if (CoreWebView2 == null) return null;
-            if (CoreWebView2.Profile == null) return null;
+            // With no core or profile there is nothing to clear, so a completed task is returned.
+            if (CoreWebView2 == null) return Task.CompletedTask;
+            if (CoreWebView2.Profile == null) return Task.CompletedTask;
             return CoreWebView2.Profile.ClearBrowsingDataAsync();
         }
     }

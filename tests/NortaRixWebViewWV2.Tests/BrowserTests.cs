@@ -169,6 +169,12 @@ namespace NortaRix.WebView.WV2.Tests
         }
 
         [Fact]
+        public async Task ClearCacheAsyncBeforeTheCoreIsReadyCompletes()
+        {
+            await OnUi(() => new NortaRixWebView2().ClearCacheAsync());
+        }
+
+        [Fact]
         public async Task AllowDragBrowserFormPageStartsADragThroughItsProxy()
         {
             var ends = new BlockingCollection<string>();
