@@ -325,6 +325,8 @@ namespace NortaRix.GTTitleRender
 					m_instance = null;
 				}
 				m_composition?.Dispose();
+				m_stopGenThumbnail = true;
+				m_thumbnailThread?.Join();
 				m_videoObjects?.Clear();
 				m_sharedDestination?.Dispose();
 				m_titleStream?.Dispose();
@@ -1630,6 +1632,7 @@ namespace NortaRix.GTTitleRender
 
 			if (string.IsNullOrEmpty(pipeName))
 			{
+				m_pipeName = pipeName;
 				return;
 			}
 

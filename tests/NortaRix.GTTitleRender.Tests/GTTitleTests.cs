@@ -199,5 +199,38 @@ namespace NortaRix.GTTitleRender.Tests
                 Directory.Delete(Path.GetDirectoryName(thumbnail), true);
             }
         }
+
+        [Fact]
+        public void SignalServerMadeAgainAfterAnEmptyNameReloadsTheTitle()
+        {
+            var host = new Host();
+            string pipe = "gttitle-tests-" + Guid.NewGuid().ToString("N");
+            using (var title = new GTTitle(9) { Callback = host })
+            using (var f = new DummyFactory())
+            {
+                var file = MakeTitle();
+                Assert.True(title.CreateAnimationFromFile(file));
+                var first = (GraphicsInstance)typeof(GTTitle).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(title);
+                title.CreateSignalServer(pipe);
+                title.CreateSignalServer("");
+                title.CreateSignalServer(pipe);
+                // the editor's side: its own copy of the title, sent back as the reload
+                SignalGTTitleClient.Instance = f.OpenInstance(file, new OpenResult());
+                try
+                {
+                    SignalGTTitleClient.Initialization(pipe);
+                    WaitFor(() => SignalGTTitleClient.SharedHandle == new IntPtr(1), "the shared handle");
+                    host.Width = 0;
+                    Assert.True(SignalGTTitleClient.SendReloadGTZip());
+                    WaitFor(() => host.Width == 320, "the reloaded title");
+                    Assert.True(first.IsDisposed);
+                }
+                finally
+                {
+                    SignalGTTitleClient.Release();
+                    SignalGTTitleClient.Instance.Dispose();
+                }
+            }
+        }
     }
 }
