@@ -107,9 +107,12 @@ namespace NortaRix.GTTitleRender.Tests
             return file;
         }
 
+        static GraphicsInstance Instance(GTTitle title) =>
+            (GraphicsInstance)typeof(GTTitle).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(title);
+
         static FrameGrabber Grab(GTTitle title)
         {
-            var inst = (GraphicsInstance)typeof(GTTitle).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(title);
+            var inst = Instance(title);
             var grabber = new FrameGrabber(inst.Composition.Device);
             inst.AddDestination(grabber);
             return grabber;
@@ -210,7 +213,7 @@ namespace NortaRix.GTTitleRender.Tests
             {
                 var file = MakeTitle();
                 Assert.True(title.CreateAnimationFromFile(file));
-                var first = (GraphicsInstance)typeof(GTTitle).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(title);
+                var first = Instance(title);
                 title.CreateSignalServer(pipe);
                 title.CreateSignalServer("");
                 title.CreateSignalServer(pipe);
